@@ -1,0 +1,635 @@
+using System;
+using System.Text.RegularExpressions;
+using UnityEngine;
+
+/// <summary>
+/// Login, registration and password recovery panel. The active screen is chosen by mode: 0 login, 1
+/// register, 2 recovery choice, 3 recovery by nickname, 4 recovery by e-mail.
+/// </summary>
+public class ProfileFrame : UIElement
+{
+	// Token: 0x0600064A RID: 1610 RVA: 0x00021B2C File Offset: 0x0001FD2C
+	public ProfileFrame()
+	{
+		this.fbBtnStyle.normal.background = (Resources.Load("ui/fb_login") as Texture2D);
+		this.qqtBtnStyle.normal.background = (Resources.Load("ui/qqt_login") as Texture2D);
+		this.rectBtnStyle.font = DataMgr.sysFont;
+		this.rectBtnStyle.fontSize = Rector.fontSize(20);
+		this.rectBtnStyle.wordWrap = true;
+		this.rectBtnStyle.alignment = TextAnchor.MiddleCenter;
+		this.rectBtnStyle.normal.textColor = Color.white;
+		this.rectBtnStyle.hover.textColor = Color.white;
+		this.rectBtnStyle.normal.background = (Resources.Load("ui/greenrect") as Texture2D);
+		this.rectBtnStyle.hover.background = (Resources.Load("ui/whiterect") as Texture2D);
+	}
+
+	// Token: 0x0600064B RID: 1611 RVA: 0x00021BF8 File Offset: 0x0001FDF8
+	public override void setLayout(float x, float y, float w, float h, GUIAlign a)
+	{
+		base.setLayout(x, y, w, h, a);
+		// Every other rect is placed relative to this box, so it must be computed first. It is 60%
+		// of the screen in each dimension, centred.
+		this.mRegBox = Rector.rect(0f, 0f, (float)Screen.width * 0.6f, (float)Screen.height * 0.6f, GUIAlign.Center);
+		this.mRegRect1 = Rector.rect(0f, 64f * Rector.yscale, this.mRegBox.width * 0.8f, this.mRegBox.height * 0.12f, this.mRegBox, GUIAlign.Top);
+		// mRegRect2 to mRegRect4 are stacked below mRegRect1 with a 10-unit scaled gap. Each one
+		// hangs off the rect above it, so the order of these lines matters.
+		this.mRegRect2 = Rector.rect(0f, 10f * Rector.yscale, this.mRegRect1.width, this.mRegRect1.height, this.mRegRect1, GUIAlign.Top, GUIAlign.Bottom);
+		this.mRegRect3 = Rector.rect(0f, 10f * Rector.yscale, this.mRegRect1.width, this.mRegRect1.height, this.mRegRect2, GUIAlign.Top, GUIAlign.Bottom);
+		this.mRegRect4 = Rector.rect(0f, 10f * Rector.yscale, this.mRegRect1.width, this.mRegRect1.height, this.mRegRect3, GUIAlign.Top, GUIAlign.Bottom);
+		this.nameRect = Rector.rect(0f, 60f * Rector.yscale, this.mRegBox.width * 0.5f, 40f * Rector.yscale, this.mRegBox, GUIAlign.LeftTop);
+		this.inputNameRect = Rector.rect(0f, 0f, this.nameRect.width * 0.7f, this.nameRect.height, this.nameRect, GUIAlign.Left, GUIAlign.Right);
+		this.passRect = Rector.rect(0f, 20f * Rector.yscale, this.nameRect.width, this.nameRect.height, this.nameRect, GUIAlign.Top, GUIAlign.Bottom);
+		this.inputPassRect = Rector.rect(0f, 0f, this.nameRect.width * 0.7f, this.nameRect.height, this.passRect, GUIAlign.Left, GUIAlign.Right);
+		this.mRegNORect = Rector.scaleRect(10f, -10f, 128f, 44f, this.mRegBox, GUIAlign.LeftBottom);
+		this.mRegOKRect = Rector.scaleRect(-10f, -10f, 128f, 44f, this.mRegBox, GUIAlign.RightBottom);
+		// A copy of passRect with the full box width, so the submit button centres under the whole
+		// box rather than under the label column.
+		Rect r = this.passRect;
+		r.width = this.mRegBox.width;
+		this.submitRect = Rector.scaleRect(0f, 20f, 100f, 100f, r, GUIAlign.Top, GUIAlign.Bottom);
+		this.registerRect = Rector.scaleRect(10f, 0f, 128f, 45f, this.submitRect, GUIAlign.LeftTop, GUIAlign.RightTop);
+		this.agreementRect = Rector.scaleRect(10f, 0f, 128f, 45f, this.submitRect, GUIAlign.LeftBottom, GUIAlign.RightBottom);
+		this.forgetRect = Rector.scaleRect(-10f, 0f, 128f, 45f, this.submitRect, GUIAlign.RightTop, GUIAlign.LeftTop);
+		this.btnBackRect = Rector.scaleRect(-10f, 0f, 128f, 45f, this.submitRect, GUIAlign.RightBottom, GUIAlign.LeftBottom);
+		this.gcLoginRect = Rector.scaleRect(0f, 20f, 256f, 64f, this.submitRect, GUIAlign.Top, GUIAlign.Bottom);
+		// The label rects are narrowed and shifted only after the dependent rects above have been
+		// computed from their full width. Moving these lines earlier would move every button. For
+		// example, a width of 400 becomes 160, and x moves right by 160.
+		this.nameRect.width = this.nameRect.width * 0.4f;
+		this.nameRect.x = this.nameRect.x + this.nameRect.width;
+		this.passRect.width = this.passRect.width * 0.4f;
+		this.passRect.x = this.passRect.x + this.passRect.width;
+	}
+
+	// Token: 0x0600064C RID: 1612 RVA: 0x00021E8C File Offset: 0x0002008C
+	public void update()
+	{
+		if (!this.visible)
+		{
+			return;
+		}
+		this.msg.update();
+	}
+
+	// Token: 0x0600064D RID: 1613 RVA: 0x00021EA4 File Offset: 0x000200A4
+	public void onGUI()
+	{
+		if (!this.visible)
+		{
+			return;
+		}
+		this.msg.draw();
+		// The shared skin's textField is changed here, and the change persists for every other
+		// IMGUI user drawn after this frame.
+		GUI.skin.textField.alignment = TextAnchor.MiddleLeft;
+		GUI.skin.textField.font = DataMgr.sysFont;
+		GUI.skin.textField.fontSize = Rector.fontSize(40);
+		switch (this.mode)
+		{
+			case 0:
+				this.drawLogin();
+				break;
+			case 1:
+				this.drawRegister();
+				break;
+			case 2:
+				this.drawFindPassSelection();
+				break;
+			case 3:
+				this.drawFindPassWithName();
+				break;
+			case 4:
+				this.drawFindPassWithMail();
+				// Mode 4 returns while the other cases break. Either way nothing follows the
+				// switch, so the effect is the same.
+				return;
+			default:
+				return;
+		}
+	}
+
+	// Token: 0x0600064E RID: 1614 RVA: 0x00021F54 File Offset: 0x00020154
+	private void drawLogin()
+	{
+		GUI.color = DataMgr.halfDark;
+		GUI.DrawTexture(this.mRegBox, DataMgr.blackBack);
+		GUI.color = Color.white;
+		GUI.backgroundColor = Color.clear;
+		GUI.Box(this.mRegBox, DataMgr.localString("signin"), DataMgr.boxStyle);
+		GUI.backgroundColor = Color.white;
+		DataMgr.labelStyle.fontSize = Rector.fontSize(30);
+		DataMgr.labelStyle.normal.textColor = Color.white;
+		DataMgr.labelStyle.alignment = TextAnchor.MiddleLeft;
+		// The e-mail login path has no register button. Only the nickname path offers
+		// registration.
+		if (this.mailSign)
+		{
+			GUI.Label(this.nameRect, DataMgr.localString("ID Email") + ":", DataMgr.labelStyle);
+			GUI.Label(this.passRect, DataMgr.localString("Password") + ":", DataMgr.labelStyle);
+			if (GUI.Button(this.agreementRect, DataMgr.localString("namesignin"), DataMgr.smallbtnStyle))
+			{
+				this.mailSign = !this.mailSign;
+			}
+			GUI.skin.textField.font = DataMgr.sysFont;
+			GUI.skin.textField.fontSize = Rector.fontSize(20);
+			this.userMail = GUI.TextField(this.inputNameRect, this.userMail);
+			// Whitespace and anything matching DataMgr.regularPass are removed on every frame, so
+			// unwanted characters vanish as they are typed.
+			this.userMail = Regex.Replace(this.userMail, "\\s", string.Empty);
+			this.userMail = Regex.Replace(this.userMail, DataMgr.regularPass, string.Empty);
+		}
+		else
+		{
+			GUI.Label(this.nameRect, DataMgr.localString("Nickname") + ":", DataMgr.labelStyle);
+			GUI.Label(this.passRect, DataMgr.localString("Password") + ":", DataMgr.labelStyle);
+			if (GUI.Button(this.agreementRect, DataMgr.localString("emailsignin"), DataMgr.smallbtnStyle))
+			{
+				this.mailSign = !this.mailSign;
+			}
+			GUI.skin.textField.font = DataMgr.sysFont;
+			GUI.skin.textField.fontSize = Rector.fontSize(20);
+			// The text field caps input at 16 characters. trimAccountName may change the text, so
+			// the length is checked again before the name is accepted.
+			this.mAutoName = GUI.TextField(this.inputNameRect, this.userName, 16);
+			this.mAutoName = Utility.trimAccountName(this.mAutoName);
+			if (this.mAutoName.Length <= 16)
+			{
+				this.userName = this.mAutoName;
+			}
+			if (GUI.Button(this.registerRect, DataMgr.localString("Register"), DataMgr.smallbtnStyle))
+			{
+				// Registration from the login screen is checked more strictly than from
+				// drawRegister. It needs a name that passes isValidUserName and a password of at
+				// least 8 characters.
+				if (!this.isValidUserName(this.userName))
+				{
+					this._setErrorMessage(DataMgr.localString("Please Enter More Than 2 Chars."));
+					return;
+				}
+				if (this.password == null || this.password.Length < 8)
+				{
+					this._setErrorMessage(DataMgr.localString("Password8chars"));
+					return;
+				}
+				// Raises Register_OK directly, not Login_OK. The listener receives the current
+				// userName and password fields.
+				this.onBtnClicked("Register_OK", new object[0]);
+			}
+		}
+		// The password is shared between the login and register screens, so switching modes keeps
+		// whatever was typed.
+		this.mPassword = GUI.PasswordField(this.inputPassRect, this.password, '*', 16);
+		this.mPassword = Regex.Replace(this.mPassword, DataMgr.regularPass, string.Empty);
+		if (this.mPassword != this.password)
+		{
+			this.password = this.mPassword;
+		}
+		if (GUI.Button(this.submitRect, DataMgr.localString("signin"), DataMgr.smallbtnStyle))
+		{
+			// At sign-in, only emptiness is checked for the nickname and the password. Any
+			// non-empty password goes through to Login_OK.
+			if (this.mailSign)
+			{
+				if (!Utility.isValidEmail(this.userMail))
+				{
+					this._setErrorMessage(DataMgr.localString("InvalidEmail"));
+					return;
+				}
+			}
+			else if (string.IsNullOrEmpty(this.userName))
+			{
+				this._setErrorMessage(DataMgr.localString("Please Enter More Than 2 Chars."));
+				return;
+			}
+			if (string.IsNullOrEmpty(this.password))
+			{
+				this._setErrorMessage(DataMgr.localString("Password8chars"));
+				return;
+			}
+			this.onBtnClicked("Login_OK", new object[0]);
+		}
+		if (GUI.Button(this.btnBackRect, DataMgr.localString("Cancel"), DataMgr.smallbtnStyle))
+		{
+			// onBtnClicked is invoked without a null check here and in the sound_only calls. These
+			// clicks assume a listener is attached.
+			this.onBtnClicked("Login_NO", new object[0]);
+		}
+		if (GUI.Button(this.forgetRect, DataMgr.localString("FindPassword"), DataMgr.smallbtnStyle))
+		{
+			this.msg.text = string.Empty;
+			this.mode = 2;
+			// sound_only carries no action. It lets the listener give click feedback for changes
+			// of local mode.
+			this.onBtnClicked("sound_only", new object[0]);
+		}
+	}
+
+	// Token: 0x0600064F RID: 1615 RVA: 0x0002245C File Offset: 0x0002065C
+	public void showRegisterBox()
+	{
+		// Clears any leftover error text so the register screen opens clean.
+		this.msg.text = string.Empty;
+		this.mode = 1;
+	}
+
+	// Token: 0x06000650 RID: 1616 RVA: 0x00022478 File Offset: 0x00020678
+	private void drawRegister()
+	{
+		GUI.color = DataMgr.halfDark;
+		GUI.DrawTexture(this.mRegBox, DataMgr.blackBack);
+		GUI.color = Color.white;
+		GUI.backgroundColor = Color.clear;
+		GUI.Box(this.mRegBox, DataMgr.localString("Register"), DataMgr.boxStyle);
+		GUI.backgroundColor = Color.white;
+		DataMgr.labelStyle.fontSize = Rector.fontSize(30);
+		DataMgr.labelStyle.normal.textColor = Color.white;
+		DataMgr.labelStyle.alignment = TextAnchor.MiddleLeft;
+		GUI.Label(this.nameRect, DataMgr.localString("Nickname") + ":", DataMgr.labelStyle);
+		GUI.Label(this.passRect, DataMgr.localString("Password") + ":", DataMgr.labelStyle);
+		GUI.skin.textField.font = DataMgr.sysFont;
+		GUI.skin.textField.fontSize = Rector.fontSize(20);
+		// Nicknames are limited to 10 characters here, tighter than the 16 allowed on the login
+		// screen.
+		this.mAutoName = GUI.TextField(this.inputNameRect, this.userName, 10);
+		this.mAutoName = Utility.trimAccountName(this.mAutoName);
+		if (this.mAutoName.Length <= 10)
+		{
+			this.userName = this.mAutoName;
+		}
+		this.mPassword = GUI.PasswordField(this.inputPassRect, this.password, '*', 16);
+		this.mPassword = Regex.Replace(this.mPassword, DataMgr.regularPass, string.Empty);
+		if (this.mPassword != this.password)
+		{
+			this.password = this.mPassword;
+		}
+		if (GUI.Button(this.submitRect, DataMgr.localString("Register"), DataMgr.smallbtnStyle))
+		{
+			// mailSign is left over from the login screen, so registering can demand a valid
+			// e-mail even though this screen shows no e-mail field.
+			if (this.mailSign)
+			{
+				if (!Utility.isValidEmail(this.userMail))
+				{
+					this._setErrorMessage(DataMgr.localString("InvalidEmail"));
+					return;
+				}
+			}
+			else if (string.IsNullOrEmpty(this.userName))
+			{
+				this._setErrorMessage(DataMgr.localString("Please Enter More Than 2 Chars."));
+				return;
+			}
+			if (string.IsNullOrEmpty(this.password))
+			{
+				this._setErrorMessage(DataMgr.localString("Password8chars"));
+				return;
+			}
+			this.onBtnClicked("Register_OK", new object[0]);
+		}
+		if (GUI.Button(this.btnBackRect, DataMgr.localString("Cancel"), DataMgr.smallbtnStyle))
+		{
+			this.msg.text = string.Empty;
+			this.mode = 0;
+			this.onBtnClicked("sound_only", new object[0]);
+		}
+	}
+
+	// Token: 0x06000651 RID: 1617 RVA: 0x00022718 File Offset: 0x00020918
+	private void drawFindPassSelection()
+	{
+		GUI.color = DataMgr.halfDark;
+		GUI.DrawTexture(this.mRegBox, DataMgr.blackBack);
+		GUI.color = Color.white;
+		GUI.backgroundColor = Color.clear;
+		GUI.Box(this.mRegBox, DataMgr.localString("FindPwdSelection"), DataMgr.boxStyle);
+		GUI.backgroundColor = Color.white;
+		if (GUI.Button(this.mRegRect1, DataMgr.localString("FindPasswordWithName"), DataMgr.smallbtnStyle))
+		{
+			// The current login nickname is carried over to pre-fill the recovery field.
+			this.regName = this.userName;
+			this.msg.text = string.Empty;
+			this.mode = 3;
+			this.onBtnClicked("sound_only", new object[0]);
+		}
+		// The second option uses mRegRect3, so mRegRect2 is left empty as a gap between the two
+		// choices.
+		if (GUI.Button(this.mRegRect3, DataMgr.localString("FindPasswordWithMail"), DataMgr.smallbtnStyle))
+		{
+			this.msg.text = string.Empty;
+			this.mode = 4;
+			this.onBtnClicked("sound_only", new object[0]);
+		}
+		if (GUI.Button(this.mRegNORect, DataMgr.localString("Back"), DataMgr.smallbtnStyle))
+		{
+			this.msg.text = string.Empty;
+			this.mode = 0;
+			this.onBtnClicked("sound_only", new object[0]);
+		}
+	}
+
+	// Token: 0x06000652 RID: 1618 RVA: 0x0002288C File Offset: 0x00020A8C
+	private void drawFindPassWithName()
+	{
+		GUI.color = DataMgr.halfDark;
+		GUI.DrawTexture(this.mRegBox, DataMgr.blackBack);
+		GUI.color = Color.white;
+		GUI.backgroundColor = Color.clear;
+		GUI.Box(this.mRegBox, DataMgr.localString("EnterYourName"), DataMgr.boxStyle);
+		GUI.backgroundColor = Color.white;
+		Rect r = Rector.rect(0f, 0f, this.mRegRect1.width * 0.4f, this.mRegRect1.height, this.mRegRect1, GUIAlign.Left);
+		string text = string.Empty;
+		DataMgr.labelStyle.fontSize = Rector.fontSize(30);
+		GUI.Label(r, DataMgr.localString("Nickname") + ":", DataMgr.labelStyle);
+		// Resets the shared label style after use, so the 30-point size does not leak into later
+		// labels.
+		DataMgr.resetLabelStyle();
+		GUI.skin.textField.fontSize = Rector.fontSize(25);
+		// The input field sits directly to the right of the label. Together they take 40% and 60%
+		// of mRegRect1's width.
+		r = Rector.rect(0f, 0f, this.mRegRect1.width * 0.6f, this.mRegRect1.height, r, GUIAlign.Left, GUIAlign.Right);
+		text = GUI.TextField(r, this.regName, GUI.skin.textField);
+		text = Utility.trimAccountName(text);
+		if (text != this.regName)
+		{
+			this.regName = text;
+		}
+		if (GUI.Button(this.mRegOKRect, DataMgr.localString("OK"), DataMgr.smallbtnStyle))
+		{
+			if (!this.checkName())
+			{
+				return;
+			}
+			if (this.onBtnClicked != null)
+			{
+				this.onBtnClicked("FindPass_Name", new object[0]);
+			}
+		}
+		if (GUI.Button(this.mRegNORect, DataMgr.localString("Back"), DataMgr.smallbtnStyle))
+		{
+			this.msg.text = string.Empty;
+			this.mode = 2;
+			this.onBtnClicked("sound_only", new object[0]);
+		}
+	}
+
+	// Token: 0x06000653 RID: 1619 RVA: 0x00022AD8 File Offset: 0x00020CD8
+	private void drawFindPassWithMail()
+	{
+		GUI.color = DataMgr.halfDark;
+		GUI.DrawTexture(this.mRegBox, DataMgr.blackBack);
+		GUI.color = Color.white;
+		GUI.backgroundColor = Color.clear;
+		GUI.Box(this.mRegBox, DataMgr.localString("EnterYourEMail"), DataMgr.boxStyle);
+		GUI.backgroundColor = Color.white;
+		Rect r = Rector.rect(0f, 0f, this.mRegRect1.width * 0.4f, this.mRegRect1.height, this.mRegRect1, GUIAlign.Left);
+		string text = string.Empty;
+		DataMgr.labelStyle.fontSize = Rector.fontSize(30);
+		GUI.Label(r, DataMgr.localString("Email") + ":", DataMgr.labelStyle);
+		DataMgr.resetLabelStyle();
+		GUI.skin.textField.fontSize = Rector.fontSize(25);
+		r = Rector.rect(0f, 0f, this.mRegRect1.width * 0.6f, this.mRegRect1.height, r, GUIAlign.Left, GUIAlign.Right);
+		text = GUI.TextField(r, this.regMail, GUI.skin.textField);
+		// The e-mail is cleaned the same way as on the login screen before it is validated.
+		text = Regex.Replace(text, "\\s", string.Empty);
+		text = Regex.Replace(text, DataMgr.regularPass, string.Empty);
+		this.regMail = text;
+		if (GUI.Button(this.mRegOKRect, DataMgr.localString("OK"), DataMgr.smallbtnStyle))
+		{
+			if (!Utility.isValidEmail(this.regMail))
+			{
+				this._setErrorMessage(DataMgr.localString("InvalidEmail"));
+				return;
+			}
+			if (this.onBtnClicked != null)
+			{
+				this.onBtnClicked("FindPass_Mail", new object[0]);
+			}
+		}
+		if (GUI.Button(this.mRegNORect, DataMgr.localString("Back"), DataMgr.smallbtnStyle))
+		{
+			this.msg.text = string.Empty;
+			this.mode = 2;
+			this.onBtnClicked("sound_only", new object[0]);
+		}
+	}
+
+	// Token: 0x06000654 RID: 1620 RVA: 0x00022CEC File Offset: 0x00020EEC
+	private bool _setErrorMessage(string str)
+	{
+		// Always returns false, so callers can write `return _setErrorMessage(...)` as a failed
+		// check.
+		this.msg.text = str;
+		return false;
+	}
+
+	// Token: 0x06000655 RID: 1621 RVA: 0x00022D08 File Offset: 0x00020F08
+	private bool isValidUserName(string strName)
+	{
+		// A name needs at least 3 characters. Null is rejected rather than throwing.
+		if (strName == null || strName.Length < 3)
+		{
+			return this._setErrorMessage(DataMgr.localString("Please Enter More Than 2 Chars."));
+		}
+		string[] array = new string[]
+		{
+			"waroftank",
+			"garvotia",
+			"melvavan",
+			"5550123",
+			"itank",
+			"nettest",
+			"ken",
+			"tankman"
+		};
+		// Matching is a case-insensitive substring test, so any name that contains a listed word
+		// anywhere is rejected.
+		string text = strName.ToLower();
+		foreach (string value in array)
+		{
+			if (text.Contains(value))
+			{
+				return this._setErrorMessage("[" + strName + "] " + DataMgr.localString("ACCT_PASSWORD"));
+			}
+		}
+		return true;
+	}
+
+	// Token: 0x06000656 RID: 1622 RVA: 0x00022DE0 File Offset: 0x00020FE0
+	protected bool checkName()
+	{
+		if (this.regName == null || this.regName.Length < 3)
+		{
+			return this._setErrorMessage(DataMgr.localString("Please Enter More Than 2 Chars."));
+		}
+		string[] array = new string[]
+		{
+			"waroftank",
+			"garvotia",
+			"melvavan",
+			"5550123",
+			"itank",
+			"nettest",
+			"ken",
+			"tankman"
+		};
+		string text = this.regName.ToLower();
+		foreach (string value in array)
+		{
+			if (text.Contains(value))
+			{
+				return this._setErrorMessage("[" + this.regName + "] " + DataMgr.localString("ACCT_PASSWORD"));
+			}
+		}
+		return true;
+	}
+
+	// Token: 0x06000657 RID: 1623 RVA: 0x00022EB0 File Offset: 0x000210B0
+	protected bool checkPass()
+	{
+		// regPass must be non-null; this method does not guard against null. Lengths 0 to 7 are
+		// rejected, with a separate message for empty input.
+		if (this.regPass.Length <= 0)
+		{
+			return this._setErrorMessage(DataMgr.localString("Passwordempty"));
+		}
+		if (this.regPass.Length <= 7)
+		{
+			return this._setErrorMessage(DataMgr.localString("Password8chars"));
+		}
+		// The password is accepted only if both entries match exactly, including case.
+		return this.regPass.Equals(this.regPass2) || this._setErrorMessage(DataMgr.localString("Passwordsarenotsame"));
+	}
+
+	// Token: 0x06000658 RID: 1624 RVA: 0x00022F0C File Offset: 0x0002110C
+	protected bool checkMail()
+	{
+		string[] array = new string[]
+		{
+			"player2003@mail.example",
+			"studio@mail.example"
+		};
+		// The blocked addresses are checked before the emptiness check, so an empty address still
+		// reports Emailempty.
+		string text = this.regMail.ToLower();
+		foreach (string value in array)
+		{
+			if (text.Contains(value))
+			{
+				return this._setErrorMessage(DataMgr.localString("InvalidEmail"));
+			}
+		}
+		if (this.regMail.Length <= 0)
+		{
+			return this._setErrorMessage(DataMgr.localString("Emailempty"));
+		}
+		return Utility.isValidEmail(this.regMail) || this._setErrorMessage(DataMgr.localString("InvalidEmail"));
+	}
+
+	// Token: 0x04000336 RID: 822
+	public int mode;
+
+	/// <summary>
+	/// The listener receives a button key, such as Login_OK, and acts on the current public fields.
+	/// </summary>
+	public event ProfileFrame.OnBtnClicked onBtnClicked;
+
+	// Token: 0x04000337 RID: 823
+	public Notification msg = new Notification();
+
+	// Token: 0x04000338 RID: 824
+	public bool mailSign;
+
+	// Token: 0x04000339 RID: 825
+	public string userName = string.Empty;
+
+	// Token: 0x0400033A RID: 826
+	public string userMail = string.Empty;
+
+	// Token: 0x0400033B RID: 827
+	public string password = string.Empty;
+
+	// Token: 0x0400033C RID: 828
+	public string regName = string.Empty;
+
+	// Token: 0x0400033D RID: 829
+	public string regPass = string.Empty;
+
+	// Token: 0x0400033E RID: 830
+	public string regPass2 = string.Empty;
+
+	// Token: 0x0400033F RID: 831
+	public string regMail = string.Empty;
+
+	// Token: 0x04000340 RID: 832
+	protected Rect nameRect;
+
+	// Token: 0x04000341 RID: 833
+	protected Rect inputNameRect;
+
+	// Token: 0x04000342 RID: 834
+	protected Rect passRect;
+
+	// Token: 0x04000343 RID: 835
+	protected Rect inputPassRect;
+
+	// Token: 0x04000344 RID: 836
+	protected Rect submitRect;
+
+	// Token: 0x04000345 RID: 837
+	protected GUIStyle fbBtnStyle = new GUIStyle();
+
+	// Token: 0x04000346 RID: 838
+	protected GUIStyle qqtBtnStyle = new GUIStyle();
+
+	// Token: 0x04000347 RID: 839
+	protected Rect btnBackRect;
+
+	// Token: 0x04000348 RID: 840
+	protected Rect registerRect;
+
+	// Token: 0x04000349 RID: 841
+	protected Rect agreementRect;
+
+	// Token: 0x0400034A RID: 842
+	protected Rect forgetRect;
+
+	// Token: 0x0400034B RID: 843
+	protected Rect gcLoginRect;
+
+	// Token: 0x0400034C RID: 844
+	protected Rect qqtLoginRect;
+
+	// Token: 0x0400034D RID: 845
+	protected Rect mRegBox;
+
+	// Token: 0x0400034E RID: 846
+	protected Rect mRegRect1;
+
+	// Token: 0x0400034F RID: 847
+	protected Rect mRegRect2;
+
+	// Token: 0x04000350 RID: 848
+	protected Rect mRegRect3;
+
+	// Token: 0x04000351 RID: 849
+	protected Rect mRegRect4;
+
+	// Token: 0x04000352 RID: 850
+	protected Rect mRegOKRect;
+
+	// Token: 0x04000353 RID: 851
+	protected Rect mRegNORect;
+
+	// Token: 0x04000354 RID: 852
+	protected string mAutoName = string.Empty;
+
+	// Token: 0x04000355 RID: 853
+	protected string mPassword = string.Empty;
+
+	// Token: 0x04000356 RID: 854
+	private GUIStyle rectBtnStyle = new GUIStyle();
+
+	// Token: 0x020000A7 RID: 167
+	// (Invoke) Token: 0x0600065B RID: 1627
+	public delegate void OnBtnClicked(string btnName, params object[] objs);
+}

@@ -406,7 +406,7 @@ public class BotAI : MonoBehaviour
 
 		foreach (var p in players)
 		{
-			if (GameMaster.Instance.checkPlayerTeam(p.Value, ply) == GameMaster.PlayerTeam.ENEMY) 
+			if (GameMaster.Instance.checkPlayerTeam(p.Value, ply) == PlayerTeam.Enemy) 
 			{
 				if (p.Value.gd.dead)
 					continue;

@@ -674,6 +674,12 @@ public class FireCtrl : MonoBehaviour
         }
     }
 
+    private void simulateRepeatShootImpl()
+    {
+        mFireIndex++;
+        fireMissile();
+    }
+
     private void fireMissile()
     {
         Vector3 _fireDir = ply.ts.forward;

@@ -7,10 +7,13 @@ public class GameAura {
     
     public enum Type
     {
+        Invalid = -1,
         Empty = 0,       // 无状态
         Restore = 1,     // 恢复
         Powerful = 2,    // 护盾
         Invincible = 3,  // 无敌
+        MySilver = 4,
+        MyGold = 5,
         SpeedUp = 8,     // 加速
         Shotx3 = 11,     // 三连发
         Stealth = 12,    // 隐身

@@ -89,7 +89,7 @@ public class GameData : MonoBehaviour
 	}
 
 	// HurtType will effect the dead reason
-	public void onDamaged( Transform att, float dmg, HurtType ht, int weaponID, bool headshot )
+	public void onDamaged( Transform att, float dmg, HurtType ht, int weaponID, bool headshot = false )
 	{
 		// Damage at or below armor is ignored entirely, so an Invincible aura (+100 armor) blocks
 		// any hit of 100 or less. Example: armor 20, dmg 50 takes 30 health.

@@ -48,6 +48,8 @@ public class GameServer : MonoBehaviour
 	public int cachePort = 0;
 	[HideInInspector]
 	public int mode = 0;
+	public const int GAME_MODE_SINGLE = 1, GAME_MODE_MULTI = 2, GAME_MODE_ONLINE = 3, GAME_MODE_STARTUP = 4;
+	public static class Mode { public const int bm = 3; }
 	[HideInInspector]
 	public DateTime loginTimeServer = DateTime.Now;
 	[HideInInspector]

@@ -7,6 +7,7 @@ public class OptionMenu
 	public delegate void OnBtnClicked(string btnName, params object[] objs);
 
 	public int mode;
+	public static class Mode { public const int SHARE = 1; }
 
 	private Rect mBoxRect;
 

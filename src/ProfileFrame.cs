@@ -527,6 +527,7 @@ public class ProfileFrame : UIElement
 
 	// Token: 0x04000336 RID: 822
 	public int mode;
+	public static class Mode { public const int LOGIN_OR_REG = 0, FIND_PWD = 2; }
 
 	/// <summary>
 	/// The listener receives a button key, such as Login_OK, and acts on the current public fields.

@@ -195,7 +195,7 @@ public partial class SubMenu : UIElement
 		var decalTex = Resources.Load("decals/decal_" + decal) as Texture2D;
 
 		// The instance is placed at the origin and then given the prefab's own local pose.
-		var item = Instantiate(obj.transform, Vector3.zero, Quaternion.identity) as Transform;
+		var item = UnityEngine.Object.Instantiate(obj.transform, Vector3.zero, Quaternion.identity) as Transform;
 		item.name = "body";
 		item.localPosition = obj.transform.localPosition;
 		item.localRotation = obj.transform.localRotation;

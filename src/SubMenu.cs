@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.Events;
 
@@ -5,6 +6,285 @@ using LitJson;
 
 
 public partial class SubMenu:UIElement {
+
+    /// <summary>
+    /// Page numbers of mode. onGUI compares mode with the bare numbers: 0 buttons, 1 room list,
+    /// 2 bag/VIP, 3 shop, 4 bank, 5 TOP10, 6 friends, 7 chat, 8 account, 9 clan, 10 room first UI,
+    /// 11 security, 12 mail, 13 market.
+    /// </summary>
+    public static class Mode
+    {
+        public const int ITEMS = 2, BANK = 4, TOP10 = 5, CLAN = 9, ROOM_FIRSTUI_CLAN = 10, SECURY = 11, MARKET = 13;
+    }
+
+    /// <summary>
+    /// Tabs of the clan page, as mIndexPage.index: 0 members, 1 requests, 2 flags, 3 history.
+    /// </summary>
+    public static class Menu
+    {
+        public const int CLAN_MEM = 0;
+    }
+
+    public event OnBtnClicked onBtnClicked;
+
+    public int mode = 0;
+    public int selected = 0;
+    public object userData = null;
+    public Notification msg = new Notification();
+    public Camera showCamera;
+    public Transform showObject;
+
+    /// <summary>
+    /// The tab of the current page; it means the clan tab only while mode is Mode.CLAN.
+    /// </summary>
+    public int menu
+    {
+        get { return mIndexPage.index; }
+    }
+
+    GridView mShopList = new GridView();
+    GridView mSecuList = new GridView();
+    GridView mBankList = new GridView();
+    GridView mRoom1List = new GridView();
+    GridView mRoom2List = new GridView();
+    GridView mPlyTop10List = new GridView();
+    GridView mClanTop10List = new GridView();
+    GridView mClan1List = new GridView();
+    GridView mClan2List = new GridView();
+    GridView mItemList = new GridView();
+    GridView mVIPList = new GridView();
+    GridView mRelationList = new GridView();
+    GridView mClanMemList = new GridView();
+    GridView mClanReqList = new GridView();
+    GridView mClanHisList = new GridView();
+    GridView mChater1List = new GridView();
+    GridView mChater2List = new GridView();
+    GridView mChatMsg1List = new GridView();
+    GridView mChatMsg2List = new GridView();
+
+    IndexPage mIndexPage = new IndexPage(1);
+    IndexPage mChatIndexPage = new IndexPage(2);
+    ItemView mItemView = new ItemView();
+
+    Dictionary<int, GridView.Row> mRoomDatas = new Dictionary<int, GridView.Row>();
+    Dictionary<int, GridView.Row> mItemDatas = new Dictionary<int, GridView.Row>();
+    Dictionary<int, GridView.Row> mRelationDatas = new Dictionary<int, GridView.Row>();
+    Dictionary<int, GridView.Row> mPlyTopListDatas = new Dictionary<int, GridView.Row>();
+    Dictionary<int, GridView.Row> mClanTopListDatas = new Dictionary<int, GridView.Row>();
+    Dictionary<int, GridView.Row> mVIPDatas = new Dictionary<int, GridView.Row>();
+    Dictionary<int, GridView.Row> mClanMems = new Dictionary<int, GridView.Row>();
+    // Contacts of the all-players chat tab, by player id.
+    Dictionary<int, GridView.Row> mChaterDatas = new Dictionary<int, GridView.Row>();
+
+    Rect mBtn1Rect;
+    Rect mBtn2Rect;
+    Rect mBtn3Rect;
+    Rect mBtn4Rect;
+    Rect mBtn5Rect;
+    Rect mBtn6Rect;
+    Rect mBtnBackRect;
+    Rect mBtnChatRect;
+    Rect mBtnMailRect;
+    Rect mBtnSecuRect;
+    Rect mBtnStartRect;
+    Rect mChatNumRect;
+    Rect mInputBoxRect;
+    Rect mSendBtnRect;
+    Rect mNewsRect;
+    Rect mSubMenuRect;
+    Rect mRoomMenuRect;
+    Rect mRoomMenuVSRect;
+    Rect mRoomMenuMapRect;
+    Rect mRoomMenuMapNextRect;
+    Rect mRoomMenuMapPrevRect;
+    Rect mRoomStartRect;
+
+    // Bottom bar, left to right after the back button.
+    Rect mFlagRect;
+    Rect mRankRect;
+    Rect mNameRect;
+    Rect mVIPRect;
+    Rect mMoneyIconRect;
+    Rect mMoneyRect;
+    Rect mMiIconRect;
+    Rect mMiRect;
+    Rect mPingIconRect;
+    Rect mPingNumRect;
+
+    GUIStyle mBtnChatStyle = new GUIStyle();
+    GUIStyle mBtnMailStyle = new GUIStyle();
+    GUIStyle mBtnSecuStyle = new GUIStyle();
+    GUIStyle mNewsStyle = new GUIStyle();
+    GUIStyle mPlyNameStyle = new GUIStyle();
+    GUIStyle mMailStyle = new GUIStyle();
+
+    Texture2D mFlagTex;
+    Texture2D mLockTex;
+    Texture2D mNumBTex;
+    Texture2D mRankTex;
+
+    string mClan1TitleStr = string.Empty;
+    string mClan2TitleStr = string.Empty;
+    bool mCanStartGame = false;
+
+    // Colour changes wait for the Apply button; template changes apply at once.
+    bool mFlagEditorColAutoApply = false;
+    bool mFlagEditorColChanged = false;
+    bool mFlagEditorTexChanged = false;
+    int mCurFlagShapeIndex = 0;
+    int mCurFlagSigilIndex = 0;
+    int mCurFlagStyleIndex = 0;
+    int mFlagShapeTmpl = 0;
+    int mFlagSigilTmpl = 0;
+    int mFlagStyleTmpl = 0;
+    Color mFlagShapeColor = Color.white;
+    Color mFlagSigilColor = Color.red;
+    Color mFlagStyleColor = Color.white;
+
+    int mShowMeshID;
+    int mShowSkinID;
+    int mShowLacquerID;
+    int mShowDecalID;
+
+    int mUnreadMsgNum = 0;
+    // null while chatting with everyone.
+    ChatTarget mChatTarget = null;
+    string mChatStr = string.Empty;
+    string mMailStr = string.Empty;
+
+    // Flag compositing buffers, shared with the worker thread.
+    Color32[] pix;
+    Color32[] pixShape;
+    Color32[] pixSigil;
+    Color32[] pixStyle;
+    int sigilOffset;
+    int width;
+    int height;
+
+    /// <summary>
+    /// Creates every list with the columns its rows fill, so setLayout can place them. The lists
+    /// are laid out later by setLayout; rects that do not depend on them are set here.
+    /// </summary>
+    public SubMenu()
+    {
+        // Shop and market rows: icon, count, lifetime, silver price, mi price, action.
+        addColumns(mShopList, "Item", "Count", "Lifetime", "SilverCoins", "MiCoins", string.Empty);
+        // Security rows: item, its state, action. The title bar shows the account instead.
+        addColumns(mSecuList, "Item", "Value", string.Empty);
+        mSecuList.titleRenderable = false;
+        addColumns(mBankList, "Item", "Description", "Price");
+        mBankList.titleRBtnVisible = true;
+        mBankList.onTitleRBtnClicked += onShowBankRecords;
+        addColumns(mRoom1List, "Map", "RoomName", "Mode", "Players", string.Empty);
+        mRoom1List.titleRBtnVisible = true;
+        mRoom1List.onTitleRBtnClicked += onCreateRoom;
+        addColumns(mRoom2List, "Map", "Mode", "Players", "Clan", string.Empty);
+        mRoom2List.titleRBtnVisible = true;
+        mRoom2List.onTitleRBtnClicked += onCreateClanRoom;
+        addColumns(mPlyTop10List, "Rank", "Name", "Score", "Kills", "K/D", "HR", string.Empty, string.Empty);
+        addColumns(mClanTop10List, "Rank", "Clan", "Score", "Win", "Draw", "Lose", "Members", string.Empty);
+        // The team titles of the room first UI are drawn over the title bars.
+        addColumns(mClan1List, "Name", "Status");
+        mClan1List.titleRenderable = false;
+        addColumns(mClan2List, "Name", "Status");
+        mClan2List.titleRenderable = false;
+        addColumns(mItemList, "Item", "Lifetime", string.Empty, string.Empty);
+        addColumns(mVIPList, "Item", "VIP", string.Empty, string.Empty);
+        addColumns(mRelationList, "Name", "Status", string.Empty, string.Empty);
+        addColumns(mClanMemList, "Name", "Status", "Post", string.Empty, string.Empty);
+        addColumns(mClanReqList, "Name", "Level", string.Empty, string.Empty);
+        addColumns(mClanHisList, "Clan", "Time", "Result", "Score");
+        addColumns(mChater1List, "Name");
+        addColumns(mChater2List, "Name");
+        // The input box and send button are drawn over the message lists' title bars.
+        mChatMsg1List.rowHeight = 32 * Rector.yscale;
+        mChatMsg1List.titleRenderable = false;
+        mChatMsg1List.titleSortEnabled = false;
+        mChatMsg1List.autoWidth = true;
+        mChatMsg1List.addColumn(string.Empty, TextAnchor.MiddleLeft);
+        mChatMsg2List.rowHeight = 32 * Rector.yscale;
+        mChatMsg2List.titleRenderable = false;
+        mChatMsg2List.titleSortEnabled = false;
+        mChatMsg2List.autoWidth = true;
+        mChatMsg2List.addColumn(string.Empty, TextAnchor.MiddleLeft);
+
+        mChatIndexPage.setPage(0, "allplayers");
+        mChatIndexPage.setPage(1, "Room");
+
+        mItemView.onClose = onItemViewClosed;
+        mItemView.setLayout(Rector.rect(0f, -15.0f * Rector.yscale, Screen.width * 0.5f, Screen.height * 0.66f, GUIAlign.Left));
+
+        mBtnChatStyle.normal.background = Resources.Load("ui/btn_chat_n") as Texture2D;
+        mBtnSecuStyle.normal.background = Resources.Load("ui/btn_secu_n") as Texture2D;
+        mBtnMailStyle.normal.background = Resources.Load("ui/btn_mail_n") as Texture2D;
+        mLockTex = Resources.Load("ui/lock") as Texture2D;
+        mNumBTex = Resources.Load("ui/num_back") as Texture2D;
+
+        // News text is rich text sized by the server ({0} is the font size).
+        mNewsStyle.font = DataMgr.sysFont;
+        mNewsStyle.fontSize = Rector.fontSize(20);
+        mNewsStyle.alignment = TextAnchor.UpperLeft;
+        mNewsStyle.wordWrap = true;
+        mNewsStyle.richText = true;
+        mNewsStyle.normal.textColor = Color.white;
+
+        mPlyNameStyle.font = DataMgr.sysFont;
+        mPlyNameStyle.alignment = TextAnchor.MiddleLeft;
+        mPlyNameStyle.normal.textColor = Color.white;
+
+        mMailStyle.font = DataMgr.sysFont;
+        mMailStyle.fontSize = Rector.fontSize(20);
+        mMailStyle.alignment = TextAnchor.UpperLeft;
+        mMailStyle.wordWrap = true;
+        mMailStyle.normal.textColor = Color.white;
+        mMailStyle.normal.background = DataMgr.tooltipBack;
+        mMailStyle.border = new RectOffset(5, 5, 5, 5);
+
+        // The bottom bar starts right of the 64-unit back button and chains rightwards; each rect
+        // depends on the one before it.
+        mFlagRect = Rector.scaleRect(80, -5, 48, 32, GUIAlign.LeftBottom);
+        mRankRect = Rector.scaleRect(5, 0, 32, 32, mFlagRect, GUIAlign.Left, GUIAlign.Right);
+        mNameRect = Rector.scaleRect(5, 0, 140, 32, mRankRect, GUIAlign.Left, GUIAlign.Right);
+        mVIPRect = Rector.scaleRect(5, 0, 32, 32, mNameRect, GUIAlign.Left, GUIAlign.Right);
+        mMoneyIconRect = Rector.scaleRect(10, 0, 32, 32, mVIPRect, GUIAlign.Left, GUIAlign.Right);
+        mMoneyRect = Rector.scaleRect(5, 0, 80, 32, mMoneyIconRect, GUIAlign.Left, GUIAlign.Right);
+        mMiIconRect = Rector.scaleRect(10, 0, 32, 32, mMoneyRect, GUIAlign.Left, GUIAlign.Right);
+        mMiRect = Rector.scaleRect(5, 0, 80, 32, mMiIconRect, GUIAlign.Left, GUIAlign.Right);
+        mPingIconRect = Rector.scaleRect(10, 0, 32, 32, mMiRect, GUIAlign.Left, GUIAlign.Right);
+        mPingNumRect = Rector.scaleRect(5, 0, 48, 32, mPingIconRect, GUIAlign.Left, GUIAlign.Right);
+
+        refreshGameServerData();
+    }
+
+    /// <summary>
+    /// Columns share the list's width evenly.
+    /// </summary>
+    static void addColumns(GridView list, params string[] titles)
+    {
+        list.autoWidth = true;
+        for (int i = 0; i < titles.Length; ++i)
+        {
+            list.addColumn(titles[i]);
+        }
+    }
+
+    /// <summary>
+    /// Called every frame. The polls only run while the menu is shown; each checks its own page.
+    /// </summary>
+    public void update()
+    {
+        msg.update();
+
+        if (visible == false)
+        {
+            return;
+        }
+
+        updateItemLife();
+        updateRelations();
+        updateClanMembers();
+    }
+
 
     public override void setLayout(float x, float y, float w, float h, GUIAlign a)
     {
@@ -840,5 +1120,501 @@ public partial class SubMenu:UIElement {
         }
 
         showPreviewFrameImpl(item.tmpl, item.num, day);
+    }
+
+    /// <summary>
+    /// Back leaves the current page: the pages MenuUI knows are left through their events, the
+    /// others return to the buttons here. On the buttons page it asks to log out.
+    /// </summary>
+    public void onBackBtnClicked()
+    {
+        switch (mode)
+        {
+            case 0:
+                onBtnClicked("SubMenu_Back");
+                break;
+            case 1:
+                onBtnClicked("RoomList_Back");
+                break;
+            case 2:
+                onBtnClicked("MyItems_Back");
+                break;
+            case 3:
+                onBtnClicked("Shop_Back");
+                break;
+            case 7:
+                onBtnClicked("ChatBar_Back");
+                break;
+            case 8:
+                onBtnClicked("Garage_Back");
+                break;
+            case 10:
+                onBtnClicked("RoomFirstUI_Back");
+                break;
+            default:
+                mode = 0;
+                break;
+        }
+    }
+
+    void onChatBtnClicked()
+    {
+        mode = 7;
+        mUnreadMsgNum = 0;
+        mChatIndexPage.rect = Rector.rect(mChatIndexPage.rect, mChatMsg1List.rect, GUIAlign.RightTop, GUIAlign.RightBottom);
+        onBtnClicked("SubMenu_ChatBar");
+    }
+
+    void onAcctBtnClicked()
+    {
+        mode = Mode.SECURY;
+        refreshSecuryInfo();
+    }
+
+    void onMailBtnClicked()
+    {
+        mode = 12;
+        mMailStr = string.Empty;
+    }
+
+    /// <summary>
+    /// Room messages go to the room tab, the others to the all-players tab. Unread messages are
+    /// counted on the chat button until the chat page is opened.
+    /// </summary>
+    public void addChatMsg(int sID, string sName, int tID, string tName, string msg, bool isRoom)
+    {
+        int myID = DataMgr.gameServer.myPlyData.id;
+
+        if (isRoom)
+        {
+            // The room tab's contacts are the room's other players.
+            mChater2List.clear();
+            foreach (PlayerBase p in DataMgr.gameServer.myPlyData.room.plys.Values)
+            {
+                if (p.id != myID)
+                {
+                    mChater2List.setGrid(mChater2List.addRow(), 0, p.name, onChaterClicked, new GridView.Data(p.id));
+                }
+            }
+        }
+        else
+        {
+            // The contact is the other side of the message: the sender, or the target of a
+            // message this player sent. A target id of 0 or less is everyone.
+            int chaterID = sID == myID ? tID : sID;
+            string chaterName = sID == myID ? tName : sName;
+            if (chaterID > 0 && !mChaterDatas.ContainsKey(chaterID))
+            {
+                GridView.Row chater = mChater1List.addRow();
+                mChater1List.setGrid(chater, 0, chaterName, onChaterClicked, new GridView.Data(chaterID));
+                mChaterDatas.Add(chaterID, chater);
+            }
+        }
+
+        GridView list = isRoom ? mChatMsg2List : mChatMsg1List;
+        GridView.Row row = list.addRow();
+        string text = tID > 0 ? string.Format("[{0}] > [{1}] : {2}", sName, tName, msg) : string.Format("[{0}] : {1}", sName, msg);
+        list.setGrid(row, 0, text, new GridView.Data(sID));
+        list.scrollBottom();
+
+        if (mode != 7)
+        {
+            mUnreadMsgNum++;
+        }
+    }
+
+    void onChaterClicked(GridView.Grid g)
+    {
+        // A second click on the chosen contact goes back to chatting with everyone.
+        if (mChatTarget != null && mChatTarget.id == g.data.iValue)
+        {
+            mChatTarget = null;
+            return;
+        }
+
+        mChatTarget = new ChatTarget();
+        mChatTarget.id = g.data.iValue;
+        mChatTarget.name = g.text;
+    }
+
+    /// <summary>
+    /// Page 7: the message box and send button on the message list's title bar. The message goes
+    /// to the chosen contact, or to everyone in the tab's channel.
+    /// </summary>
+    void drawInputBox()
+    {
+        GUI.skin.textField.alignment = TextAnchor.MiddleLeft;
+        GUI.skin.textField.font = DataMgr.sysFont;
+        GUI.skin.textField.fontSize = Rector.fontSize(20);
+        mChatStr = GUI.TextField(mInputBoxRect, mChatStr, 64);
+
+        string send = mChatTarget == null ? DataMgr.localString("Send") : string.Format("{0} > {1}", DataMgr.localString("Send"), mChatTarget.name);
+        if (GUI.Button(mSendBtnRect, send, DataMgr.smallbtnStyle) && mChatStr.Length > 0)
+        {
+            // The list shows the message when the server sends it back.
+            DataMgr.gameServer.sendChatMsg(mChatTarget == null ? 0 : mChatTarget.id, mChatStr, mChatIndexPage.index == 1);
+            mChatStr = string.Empty;
+        }
+    }
+
+    /// <summary>
+    /// The bottom bar reads name, level, money, mi and ping live; only the country flag is kept.
+    /// </summary>
+    public void refreshGameServerData()
+    {
+        mFlagTex = DataMgr.ctryFlag(DataMgr.gameServer.myPlyData.country);
+
+        if (mode == Mode.SECURY)
+        {
+            refreshSecuryInfo();
+        }
+    }
+
+    /// <summary>
+    /// Rebuilds the security page: nickname, password, e-mail and the bag key, each with its
+    /// action.
+    /// </summary>
+    public void refreshSecuryInfo()
+    {
+        PlayerNetData data = DataMgr.gameServer.myPlyData;
+
+        mSecuList.clear();
+
+        // The nickname itself is shown live in the title bar.
+        GridView.Row row = mSecuList.addRow();
+        mSecuList.setGrid(row, 0, "Nickname", new GridView.Data(0));
+        mSecuList.setGrid(row, 1, string.Empty, new GridView.Data(string.Empty));
+        mSecuList.setGrid(row, 2, "change", onChangeNameClicked, new GridView.Data(0));
+
+        row = mSecuList.addRow();
+        mSecuList.setGrid(row, 0, "Password", new GridView.Data(1));
+        mSecuList.setGrid(row, 1, "******", new GridView.Data(string.Empty));
+        mSecuList.setGrid(row, 2, "change", onChangePassClicked, new GridView.Data(1));
+
+        row = mSecuList.addRow();
+        mSecuList.setGrid(row, 0, "Email", new GridView.Data(2));
+        mSecuList.setGrid(row, 1, string.IsNullOrEmpty(data.mail) ? "N/A" : data.mail, new GridView.Data(data.mail));
+        if (data.verify == 1)
+        {
+            mSecuList.setGrid(row, 2, "verified", new GridView.Data(2));
+        }
+        else
+        {
+            mSecuList.setGrid(row, 2, "verify", onVerifyEmailClicked, new GridView.Data(2));
+        }
+
+        // A locked bag offers unlock and a bag without a key offers lock; an unlocked bag with a
+        // key offers nothing, as on the bag page.
+        row = mSecuList.addRow();
+        mSecuList.setGrid(row, 0, "2ndPassword", new GridView.Data(3));
+        mSecuList.setGrid(row, 1, data.bagLocked ? "locked" : (data.bagPass ? "unlocked" : "N/A"), new GridView.Data(data.bagPass ? 1 : 0));
+        if (data.bagLocked)
+        {
+            mSecuList.setGrid(row, 2, "unlock", onBagKeyClicked, new GridView.Data(3));
+        }
+        else if (!data.bagPass)
+        {
+            mSecuList.setGrid(row, 2, "lock", onBagKeyClicked, new GridView.Data(3));
+        }
+        else
+        {
+            mSecuList.setGrid(row, 2, string.Empty, new GridView.Data(3));
+        }
+    }
+
+    /// <summary>
+    /// Page 11: the account line over the security list.
+    /// </summary>
+    void drawAccountInfo()
+    {
+        if (Event.current.type != EventType.Repaint)
+        {
+            return;
+        }
+
+        PlayerNetData data = DataMgr.gameServer.myPlyData;
+        DataMgr.labelStyle.fontSize = Rector.fontSize(24);
+        DataMgr.labelStyle.alignment = TextAnchor.MiddleLeft;
+        DataMgr.labelStyle.normal.textColor = Color.cyan;
+        GUI.Label(mSecuList.titleRect, string.Format("ID : {0}    {1}    LV.{2}", data.id, data.name, data.level), DataMgr.labelStyle);
+        DataMgr.resetLabelStyle();
+    }
+
+    void onChangeNameClicked(GridView.Grid g)
+    {
+        DataMgr.pop.showInputName(onChangeNameOK, 10, true);
+    }
+
+    void onChangeNameOK(PopFrame.Button btn)
+    {
+        string name = (string)DataMgr.pop.data(0);
+        if (name.Length < 3)
+        {
+            msg.showError("Please Enter More Than 2 Chars");
+            return;
+        }
+
+        DataMgr.pop.showLoading();
+        DataMgr.gameServer.changeName(name);
+    }
+
+    void onChangePassClicked(GridView.Grid g)
+    {
+        DataMgr.pop.showChangePass(onChangePassOK);
+    }
+
+    void onChangePassOK(PopFrame.Button btn)
+    {
+        // Field 0 is the current password, field 1 the new one.
+        string oldPass = (string)DataMgr.pop.data(0);
+        string newPass = (string)DataMgr.pop.data(1);
+        if (newPass.Length < 8)
+        {
+            msg.showError("Password8chars");
+            return;
+        }
+
+        DataMgr.pop.showLoading();
+        DataMgr.gameServer.changePass(oldPass, newPass);
+    }
+
+    void onVerifyEmailClicked(GridView.Grid g)
+    {
+        verifyEmail(null);
+    }
+
+    void onBagKeyClicked(GridView.Grid g)
+    {
+        unlockbag(null);
+    }
+
+    /// <summary>
+    /// Verification is two steps: the server mails a code to the address (USER_VERIFY_MAIL), and
+    /// the code is then sent back over HTTP ("verify"). Without an address it is asked for first.
+    /// </summary>
+    void verifyEmail(PopFrame.Button btn)
+    {
+        if (string.IsNullOrEmpty(DataMgr.gameServer.myPlyData.mail))
+        {
+            DataMgr.pop.showInputMail(string.Empty, onInputMailOK);
+            return;
+        }
+
+        DataMgr.pop.showVerifyEmail(onResendVerifyMail, onVerifyCodeOK);
+    }
+
+    void onResendVerifyMail(PopFrame.Button btn)
+    {
+        DataMgr.pop.showInputMail(DataMgr.gameServer.myPlyData.mail, onInputMailOK);
+    }
+
+    void onInputMailOK(PopFrame.Button btn)
+    {
+        string mail = (string)DataMgr.pop.data(0);
+        if (!Utility.isValidEmail(mail))
+        {
+            msg.showError("InvalidEmail");
+            return;
+        }
+
+        DataMgr.pop.showLoading();
+        DataMgr.gameServer.verifyMail(mail);
+    }
+
+    void onVerifyCodeOK(PopFrame.Button btn)
+    {
+        string code = pinCode();
+        if (code.Length != 6)
+        {
+            return;
+        }
+
+        DataMgr.pop.showLoading();
+        HttpServer.requestHttpsGet("verify", code);
+    }
+
+    /// <summary>
+    /// The six digits of the PIN popup joined; shorter when not all were entered.
+    /// </summary>
+    static string pinCode()
+    {
+        return string.Format("{0}{1}{2}{3}{4}{5}", DataMgr.pop.data(0), DataMgr.pop.data(1), DataMgr.pop.data(2),
+                                                  DataMgr.pop.data(3), DataMgr.pop.data(4), DataMgr.pop.data(5));
+    }
+
+    /// <summary>
+    /// Asks for a new six-digit bag key; "bagpass" with the key sets it and locks the bag. The
+    /// "bagpass" reply is shown only on the bag and security pages (onBagPassChanged), so no
+    /// loading popup waits for it.
+    /// </summary>
+    void setPinCode(PopFrame.Button btn)
+    {
+        DataMgr.pop.showUnlockBag(resetPinCode, onSetPinCodeOK);
+    }
+
+    void onSetPinCodeOK(PopFrame.Button btn)
+    {
+        string code = pinCode();
+        if (code.Length != 6)
+        {
+            return;
+        }
+
+        DataMgr.pop.hide();
+        HttpServer.requestHttpsGet("bagpass", code);
+    }
+
+    /// <summary>
+    /// "forget?": "bagpass" without a key asks the server to mail the key to the player.
+    /// </summary>
+    void resetPinCode(PopFrame.Button btn)
+    {
+        DataMgr.pop.hide();
+        HttpServer.requestHttpsGet("bagpass");
+    }
+
+    /// <summary>
+    /// Page 12: a message to the game's staff, sent as a report with the account's details.
+    /// </summary>
+    void drawMailBox()
+    {
+        Rect rect = Rector.rect(0, -15 * Rector.yscale, Screen.width * 0.9f, Screen.height * 0.66f, GUIAlign.Center);
+        Rect textRect = Rector.rect(0, 10 * Rector.yscale, rect.width - 20 * Rector.xscale, rect.height - 94 * Rector.yscale, rect, GUIAlign.Top);
+        Rect sendRect = Rector.scaleRect(-10, -10, 100, 64, rect, GUIAlign.RightBottom);
+
+        GUI.color = DataMgr.darkGrayAlpha;
+        GUI.Box(rect, string.Empty, DataMgr.boxStyle);
+        GUI.color = Color.white;
+
+        mMailStr = GUI.TextArea(textRect, mMailStr, mMailStyle);
+
+        if (GUI.Button(sendRect, DataMgr.localString("send"), DataMgr.smallbtnStyle) && mMailStr.Trim().Length > 0)
+        {
+            PlayerNetData data = DataMgr.gameServer.myPlyData;
+            onBtnClicked("SubMenu_SendReport", string.Format("ID : {0}\nName : {1}\nEmail : {2}\nMessage :\n{3}", data.id, data.name, data.mail, mMailStr.Trim()));
+            mMailStr = string.Empty;
+        }
+    }
+
+    /// <summary>
+    /// The clan list reply (USER_CLAN_LIST) has filled gameServer.clans.
+    /// </summary>
+    public void showClanList()
+    {
+        DataMgr.pop.showClanList(onShowClanlist, onJoinClanFromClanList);
+    }
+
+    void onJoinClanFromClanList(GridView.Grid g)
+    {
+        // Column 0 of the popup's rows holds the clan name.
+        onBtnClicked("Account_JoinClan", g.parent.grids[0].data.sValue);
+    }
+
+    void onJoinClanFromClanTop10(GridView.Grid g)
+    {
+        onBtnClicked("Account_JoinClan", g.data.sValue);
+    }
+
+    /// <summary>
+    /// Page 10: the room's players in two lists. Boss rooms put the boss on the left and the
+    /// strikers on the right; the other rooms split by team. The host can start once both sides
+    /// have players and everyone else is ready.
+    /// </summary>
+    public void showRoomFirstUI()
+    {
+        mode = Mode.ROOM_FIRSTUI_CLAN;
+
+        Room room = DataMgr.gameServer.myPlyData.room;
+        int myID = DataMgr.gameServer.myPlyData.id;
+
+        mClan1List.clear();
+        mClan2List.clear();
+
+        bool allReady = true;
+        foreach (PlayerBase p in room.plys.Values)
+        {
+            bool left = room.mode == Room.Mode.boss ? p.id == room.boss : p.teamid == 1;
+            GridView list = left ? mClan1List : mClan2List;
+            GridView.Row row = p.id == myID ? list.addRow(DataMgr.selfBlue) : list.addRow();
+
+            GridView.Corner corner = new GridView.Corner();
+            corner.style.normal.background = DataMgr.ctryFlag(p.ctry);
+            list.setGrid(row, 0, p.name, new GridView.Data(p.name)).corner_lt = corner;
+
+            if (p.id == room.host)
+            {
+                list.setGrid(row, 1, "Host", new GridView.Data(2));
+            }
+            else
+            {
+                list.setGrid(row, 1, p.ready ? "Ready" : "Not Ready", new GridView.Data(p.ready ? 1 : 0));
+                allReady = allReady && p.ready;
+            }
+        }
+
+        mCanStartGame = allReady && mClan1List.rowCount > 0 && mClan2List.rowCount > 0;
+
+        if (room.mode == Room.Mode.clan)
+        {
+            mClan1TitleStr = room.clan1.id > 0 ? room.clan1.name : DataMgr.localString("N/A");
+            mClan2TitleStr = room.clan2.id > 0 ? room.clan2.name : DataMgr.localString("N/A");
+        }
+        else if (room.mode == Room.Mode.boss)
+        {
+            mClan1TitleStr = DataMgr.localString("Boss");
+            mClan2TitleStr = DataMgr.localString("Striker");
+        }
+        else
+        {
+            mClan1TitleStr = DataMgr.localString("Team1");
+            mClan2TitleStr = DataMgr.localString("Team2");
+        }
+    }
+
+    /// <summary>
+    /// Sends this player's room state; the USER_UPDATE_ROOM reply redraws the page and closes the
+    /// loading popup.
+    /// </summary>
+    void sendRoomUpdate(int map, bool ready, int boss)
+    {
+        Room room = DataMgr.gameServer.myPlyData.room;
+        PlayerBase me = room.plys[DataMgr.gameServer.myPlyData.id];
+        DataMgr.pop.showLoading();
+        DataMgr.gameServer.updateRoom(room.id, map, me.id, ready, boss, me.mbet, me.sbet);
+    }
+
+    void changeRoomMap(int delta)
+    {
+        Room room = DataMgr.gameServer.myPlyData.room;
+        // The map index wraps at both ends.
+        sendRoomUpdate((room.map + delta + DataMgr.mapCount) % DataMgr.mapCount, room.plys[DataMgr.gameServer.myPlyData.id].ready, room.boss);
+    }
+
+    void changeToBoss()
+    {
+        Room room = DataMgr.gameServer.myPlyData.room;
+        int myID = DataMgr.gameServer.myPlyData.id;
+        if (room.boss == myID)
+        {
+            return;
+        }
+        sendRoomUpdate(room.map, room.plys[myID].ready, myID);
+    }
+
+    void changeToStriker()
+    {
+        Room room = DataMgr.gameServer.myPlyData.room;
+        int myID = DataMgr.gameServer.myPlyData.id;
+        if (room.boss != myID)
+        {
+            return;
+        }
+        sendRoomUpdate(room.map, room.plys[myID].ready, 0);
+    }
+
+    void clanRoomReady(PopFrame.Button btn)
+    {
+        Room room = DataMgr.gameServer.myPlyData.room;
+        sendRoomUpdate(room.map, !room.plys[DataMgr.gameServer.myPlyData.id].ready, room.boss);
     }
 }

@@ -505,7 +505,7 @@ public class Utility
 
 	public static Slot findSlot(int tmpl)
 	{
-		foreach(var slot in DataMgr.gameServer.slots) {
+		foreach(Slot slot in DataMgr.gameServer.slots) {
 			if(slot.tmpl == tmpl) {
 				return slot;
 			}

@@ -223,7 +223,8 @@ public static class DataMgr
 	/// <summary>
 	/// Runs at the start of the main menu, before any UI object exists. The first time it creates
 	/// the persistent "GameServer" object from the "GameServer" prefab (its inspector values point
-	/// the game at its servers) with the settings (ConfigParser), and reads them.
+	/// the game at its servers) with the settings (ConfigParser), reads them, the language and the
+	/// files saved by earlier runs.
 	/// </summary>
 	public static void preConfig()
 	{
@@ -260,104 +261,53 @@ public static class DataMgr
 
 		reloadLanguage();
 		HttpHandler.init();
+		loadSavedFiles();
+		mDataBroken = false;
 	}
 
 	/// <summary>
-	/// Loads fonts, shaders, textures and styles (once), builds the shared popup and tooltip, and
-	/// reads the saved server config, top 10 lists, chat blocks and main host address.
+	/// Loads fonts, shaders, textures and styles, and builds the shared popup and tooltip (their
+	/// constructors read the fonts and textures).
 	/// </summary>
 	public static void loadAllData()
 	{
-		if (sysFont == null)
-		{
-			sysFont = Resources.Load("fonts/sysfont") as Font;
-			enFont = Resources.Load("fonts/enfont") as Font;
-			cnFont = Resources.Load("fonts/cnfont") as Font;
+		sysFont = Resources.Load("fonts/sysfont") as Font;
+		enFont = Resources.Load("fonts/enfont") as Font;
+		cnFont = Resources.Load("fonts/cnfont") as Font;
 
-			charMainShader = Resources.Load("shaders/charmain", typeof(Shader)) as Shader;
-			bossShader = Resources.Load("shaders/boss", typeof(Shader)) as Shader;
-			invincibleShader = Resources.Load("shaders/invincible", typeof(Shader)) as Shader;
-			flag3DShader = Resources.Load("shaders/flag3d", typeof(Shader)) as Shader;
-			flag3DShaderSimple = Resources.Load("shaders/flag3dsimple", typeof(Shader)) as Shader;
+		charMainShader = Resources.Load("shaders/charmain", typeof(Shader)) as Shader;
+		bossShader = Resources.Load("shaders/boss", typeof(Shader)) as Shader;
+		invincibleShader = Resources.Load("shaders/invincible", typeof(Shader)) as Shader;
+		flag3DShader = Resources.Load("shaders/flag3d", typeof(Shader)) as Shader;
+		flag3DShaderSimple = Resources.Load("shaders/flag3dsimple", typeof(Shader)) as Shader;
 
-			blackBack = uiTexture("blackback");
-			chatIcon = uiTexture("chat_icon");
-			flagIcon = uiTexture("flag_icon");
-			gmIcon = uiTexture("gm_icon");
-			headshotTex = uiTexture("headshot");
-			loadingTex = uiTexture("loading");
-			logoTex = uiTexture("logo");
-			miIcon = uiTexture("mi_icon");
-			moneyIcon = uiTexture("money_icon");
-			pingIcon = uiTexture("ping_icon");
-			radarTex = uiTexture("radar");
-			scrollbarback = uiTexture("scrollbar_back");
-			scrollbarfront = uiTexture("scrollbar_front");
-			slotTex = uiTexture("slot");
-			tooltipBack = uiTexture("tooltip_back");
-			vip1Icon = uiTexture("vip1");
-			vip2Icon = uiTexture("vip2");
-			vip3Icon = uiTexture("vip3");
+		blackBack = uiTexture("blackback");
+		chatIcon = uiTexture("chat_icon");
+		flagIcon = uiTexture("flag_icon");
+		gmIcon = uiTexture("gm_icon");
+		headshotTex = uiTexture("headshot");
+		loadingTex = uiTexture("loading");
+		logoTex = uiTexture("logo");
+		miIcon = uiTexture("mi_icon");
+		moneyIcon = uiTexture("money_icon");
+		pingIcon = uiTexture("ping_icon");
+		radarTex = uiTexture("radar");
+		scrollbarback = uiTexture("scrollbar_back");
+		scrollbarfront = uiTexture("scrollbar_front");
+		slotTex = uiTexture("slot");
+		tooltipBack = uiTexture("tooltip_back");
+		vip1Icon = uiTexture("vip1");
+		vip2Icon = uiTexture("vip2");
+		vip3Icon = uiTexture("vip3");
 
-			// The clan flag is composited into this canvas: as wide as the flag shapes and square.
-			Texture2D shape = Resources.Load("flags2/flag_shape_1") as Texture2D;
-			clanFlagTex = new Texture2D(shape.width, shape.width);
-		}
+		// The clan flag is composited into this canvas: as wide as the flag shapes and square.
+		Texture2D shape = Resources.Load("flags2/flag_shape_1") as Texture2D;
+		clanFlagTex = new Texture2D(shape.width, shape.width);
 
 		initStyles();
 
-		if (pop == null)
-		{
-			pop = new PopFrame();
-			tooltip = new ToolTip(ToolTip.Type.tooltip);
-		}
-
-		if (serverConfig == null)
-		{
-			string config = readTextFileOnMobile("config.txt");
-			serverConfig = config.hashtableFromJson();
-			serverConfigMd5 = serverConfig != null ? Utility.md5Encode(config) : string.Empty;
-			if (serverConfig == null)
-			{
-				serverConfig = new Hashtable();
-			}
-		}
-
-		if (top10 == null)
-		{
-			top10 = readTextFileOnMobile("top10.txt").hashtableFromJson();
-			if (top10 == null)
-			{
-				top10 = new Hashtable();
-			}
-			// JSON gives numbers back as double; the load times are compared with longs.
-			foreach (string key in new string[] { "plyTop10LoadTime", "clanTop10LoadTime" })
-			{
-				if (top10.ContainsKey(key))
-				{
-					top10[key] = top10.longValue(key);
-				}
-			}
-		}
-
-		if (mChatBlocks == null)
-		{
-			mChatBlocks = new List<int>();
-			string blocks = readTextFileOnMobile("chatblocks.txt");
-			if (!string.IsNullOrEmpty(blocks))
-			{
-				foreach (string id in blocks.Split(','))
-				{
-					mChatBlocks.Add(int.Parse(id));
-				}
-			}
-		}
-
-		string dns = readTextFileOnMobile("dns.txt");
-		if (!string.IsNullOrEmpty(dns))
-		{
-			mainHostIP = dns;
-		}
+		pop = new PopFrame();
+		tooltip = new ToolTip(ToolTip.Type.tooltip);
 	}
 
 	/// <summary>
@@ -512,6 +462,48 @@ public static class DataMgr
 		cfg.graphicRank = (float)QualitySettings.GetQualityLevel() * 0.2f;
 		graphicRank = cfg.graphicRank;
 		cfg.write();
+	}
+
+	// The server config, top 10 lists, chat blocks and main host address saved by earlier runs.
+	static void loadSavedFiles()
+	{
+		string config = readTextFileOnMobile("config.txt");
+		serverConfig = config.hashtableFromJson();
+		serverConfigMd5 = serverConfig != null ? Utility.md5Encode(config) : string.Empty;
+		if (serverConfig == null)
+		{
+			serverConfig = new Hashtable();
+		}
+
+		top10 = readTextFileOnMobile("top10.txt").hashtableFromJson();
+		if (top10 == null)
+		{
+			top10 = new Hashtable();
+		}
+		// JSON gives numbers back as double; the load times are compared with longs.
+		foreach (string key in new string[] { "plyTop10LoadTime", "clanTop10LoadTime" })
+		{
+			if (top10.ContainsKey(key))
+			{
+				top10[key] = top10.longValue(key);
+			}
+		}
+
+		mChatBlocks = new List<int>();
+		string blocks = readTextFileOnMobile("chatblocks.txt");
+		if (!string.IsNullOrEmpty(blocks))
+		{
+			foreach (string id in blocks.Split(','))
+			{
+				mChatBlocks.Add(int.Parse(id));
+			}
+		}
+
+		string dns = readTextFileOnMobile("dns.txt");
+		if (!string.IsNullOrEmpty(dns))
+		{
+			mainHostIP = dns;
+		}
 	}
 
 	static void initScreen()
@@ -872,14 +864,7 @@ public static class DataMgr
 	/// <summary>The player's bag slot holding tmpl, or null.</summary>
 	public static Slot slot(int tmpl)
 	{
-		foreach (Slot s in gameServer.slots)
-		{
-			if (s.tmpl == tmpl)
-			{
-				return s;
-			}
-		}
-		return null;
+		return Utility.findSlot(tmpl);
 	}
 
 	public static MapDesc map(int index)

@@ -269,7 +269,7 @@ namespace UnityStandIn
 		{
 			if (mb.mGameObject.mAsset) return;
 			sBehaviours.Add(mb);
-			Refresh(mb);
+			if (sBuilt is not null) sBuilt.Add(mb); else Refresh(mb);
 		}
 
 		// Brings a script in line with its object's state: Awake once when first active, then OnEnable/OnDisable.
@@ -445,7 +445,7 @@ namespace UnityStandIn
 
 		static bool Serialized(FieldInfo f)
 		{
-			if (f.IsInitOnly || f.IsNotSerialized) return false;
+			if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false)) return false;
 			if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) return false;
 			return SerializableType(f.FieldType);
 		}
@@ -457,7 +457,7 @@ namespace UnityStandIn
 			if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return SerializableType(t.GetGenericArguments()[0]);
 			if (t.Assembly == typeof(Object).Assembly) return !t.IsInterface;
 			if (t.Assembly == typeof(object).Assembly || typeof(IDictionary).IsAssignableFrom(t)) return false;
-			return t.IsSerializable;
+			return t.IsDefined(typeof(SerializableAttribute), false);
 		}
 
 		// Points the clone's references into the original hierarchy at their clones; copies arrays, lists and serializable class values.
@@ -603,7 +603,8 @@ namespace UnityStandIn
 		// At the end of a frame: LoadScene requests load now; LoadSceneAsync ones one frame later.
 		static void RunSceneLoads()
 		{
-			while (sLoads.Count > 0) {
+			// Requests made while these load wait for the next frame's end.
+			for (int n = sLoads.Count; n > 0 && sLoads.Count > 0; n--) {
 				var r = sLoads[0];
 				if (r.op is not null && r.frame >= Time.frameCount) { r.op.mProgress = 0.9f; break; }
 				sLoads.RemoveAt(0);
@@ -613,7 +614,10 @@ namespace UnityStandIn
 		}
 
 		// Single mode: the old scene's objects are destroyed (DontDestroyOnLoad ones stay), the builder
-		// makes the new one (scripts get Awake/OnEnable as they are added), then sceneLoaded runs.
+		// makes the new one (its scripts get Awake/OnEnable once the builder has set their inspector values, as
+		// a scene file's objects do), then sceneLoaded runs.
+		static List<MonoBehaviour> sBuilt;
+
 		static void DoLoad(string name)
 		{
 			Action build;
@@ -622,11 +626,15 @@ namespace UnityStandIn
 				if (go.mTransform.mParent is null && go.mScene != DontDestroyScene) Destroy(go);
 			Flush();
 			sActive = new Scene(name, ++sSceneCount);
+			sBuilt = new List<MonoBehaviour>();
 			try {
 				build();
 			} catch (Exception e) {
 				Debug.LogException(e);
 			}
+			List<MonoBehaviour> built = sBuilt;
+			sBuilt = null;
+			foreach (MonoBehaviour mb in built) Refresh(mb);
 			Flush();
 			SceneManager.RaiseLoaded(sActive, LoadSceneMode.Single);
 			Flush();

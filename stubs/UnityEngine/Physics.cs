@@ -533,7 +533,6 @@ namespace UnityStandIn
 		static HashSet<(Collider, Collider)> sIgnored = new HashSet<(Collider, Collider)>(Pairs);
 		static HashSet<(Collider, Collider)> sTouching = new HashSet<(Collider, Collider)>(Pairs);
 		static uint[] sLayerIgnored = new uint[32];
-		static Dictionary<(Type, string), MethodInfo> sMessages = new Dictionary<(Type, string), MethodInfo>();
 
 		public static void Reset()
 		{
@@ -645,8 +644,7 @@ namespace UnityStandIn
 				for (int j = i + 1; j < live.Count; ++j) {
 					Collider a = live[i], b = live[j];
 					if (!a.isTrigger && !b.isTrigger) continue;
-					if (!HasBody(a) && !HasBody(b)) continue;
-					if (!CanTouch(a, b) || !Shape.Overlap(shapes[i], shapes[j])) continue;
+					if (!Shape.Overlap(shapes[i], shapes[j]) || (!HasBody(a) && !HasBody(b)) || !CanTouch(a, b)) continue;
 					now.Add((a, b));
 					if (!sTouching.Contains((a, b))) entered.Add((a, b));
 				}
@@ -685,29 +683,9 @@ namespace UnityStandIn
 			if (go == null || !go.activeInHierarchy) return;
 			foreach (MonoBehaviour mb in go.GetComponents<MonoBehaviour>()) {
 				if (mb == null) continue;
-				MethodInfo m = Find(mb.GetType(), message);
-				if (m == null) continue;
-				try {
-					m.Invoke(mb, m.GetParameters().Length == 1 ? new object[] { other } : null);
-				} catch (TargetInvocationException e) {
-					Debug.LogException(e.InnerException ?? e);
-				}
+				MethodInfo m = Engine.FindMethod(mb.GetType(), message, true);
+				if (m != null) Engine.Call(mb, m, m.GetParameters().Length == 1 ? new object[] { other } : null);
 			}
-		}
-
-		static MethodInfo Find(Type type, string name)
-		{
-			MethodInfo found;
-			if (sMessages.TryGetValue((type, name), out found)) return found;
-			for (Type t = type; t != null && found == null; t = t.BaseType) {
-				foreach (MethodInfo m in t.GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly)) {
-					if (m.Name != name) continue;
-					ParameterInfo[] ps = m.GetParameters();
-					if (ps.Length == 0 || (ps.Length == 1 && ps[0].ParameterType == typeof(Collider))) { found = m; break; }
-				}
-			}
-			sMessages[(type, name)] = found;
-			return found;
 		}
 	}
 }

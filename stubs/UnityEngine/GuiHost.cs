@@ -86,6 +86,7 @@ namespace UnityStandIn
 		public static void TouchMove(int finger, float x, float y) => InputState.Queue(InputState.Act.TouchMove, x, y, finger);
 		public static void TouchEnd(int finger, float x, float y) => InputState.Queue(InputState.Act.TouchEnd, x, y, finger);
 
+		/// <summary>Screen size in pixels; Engine.Reset() restores the default 1280x720.</summary>
 		public static void SetScreen(int width, int height) { Screen.SetSize(width, height); }
 
 		/// <summary>Name given by GUI.SetNextControlName to the focused text control, "" if none.</summary>
@@ -121,6 +122,7 @@ namespace UnityStandIn
 		static Rect hotRect;
 		static Rect focusRect;
 		static bool hasFocus, focusClaimed;
+		static EventType passType;
 		static string focusName = "";
 		static int cursor;
 		internal static string NextName;
@@ -147,6 +149,7 @@ namespace UnityStandIn
 		internal static void Begin(UnityEngine.Event e)
 		{
 			UnityEngine.Event.current = e;
+			passType = e.type;
 			GUI.color = new Color(1f, 1f, 1f, 1f);
 			GUI.backgroundColor = new Color(1f, 1f, 1f, 1f);
 			a = d = 1f; b = c = tx = ty = 0f;
@@ -162,8 +165,9 @@ namespace UnityStandIn
 		{
 			if (drawing != null) LastDrawn = drawing;
 			drawing = null;
-			if (e.type == EventType.MouseDown && !focusClaimed) hasFocus = false;
-			if (e.type == EventType.MouseUp) hotKind = null;
+			// A mouse-down that no text control took drops keyboard focus; a mouse-up ends any press.
+			if (passType == EventType.MouseDown && !focusClaimed) hasFocus = false;
+			if (passType == EventType.MouseUp) hotKind = null;
 			UnityEngine.Event.current = new UnityEngine.Event(EventType.Layout);
 		}
 
@@ -177,6 +181,10 @@ namespace UnityStandIn
 			focusName = "";
 			NextName = null;
 			Skin = new GUISkin();
+			Screen.SetSize(1280, 720);
+			Screen.sleepTimeout = -2;
+			Cursor.visible = true;
+			Cursor.lockState = CursorLockMode.None;
 			UnityEngine.Event.current = new UnityEngine.Event(EventType.Layout);
 		}
 

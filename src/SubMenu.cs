@@ -197,12 +197,10 @@ public partial class SubMenu:UIElement {
         addColumns(mChater1List, "Name");
         addColumns(mChater2List, "Name");
         // The input box and send button are drawn over the message lists' title bars.
-        mChatMsg1List.rowHeight = 32 * Rector.yscale;
         mChatMsg1List.titleRenderable = false;
         mChatMsg1List.titleSortEnabled = false;
         mChatMsg1List.autoWidth = true;
         mChatMsg1List.addColumn(string.Empty, TextAnchor.MiddleLeft);
-        mChatMsg2List.rowHeight = 32 * Rector.yscale;
         mChatMsg2List.titleRenderable = false;
         mChatMsg2List.titleSortEnabled = false;
         mChatMsg2List.autoWidth = true;

@@ -37,8 +37,8 @@ public class CachePool
 		}
 		CacheObject co = new CacheObject();
 		co.obj = Object.Instantiate(mPrefab);
-		co.obj.gameObject.SetActive(false);
 		co.rder = co.obj.GetComponentInChildren<Renderer>();
+		co.obj.gameObject.SetActive(false);
 		return co;
 	}
 

@@ -451,8 +451,12 @@ public static class DataMgr
 	{
 		initScreen();
 		initStyles();
-		pop.onResolutionChanged();
-		tooltip.onResolutionChanged();
+		// The first scene's ReloadScene calls this before the main menu has built them.
+		if (pop != null)
+		{
+			pop.onResolutionChanged();
+			tooltip.onResolutionChanged();
+		}
 	}
 
 	/// <summary>Applies the saved graphic rank as the quality level and keeps the level it got.</summary>

@@ -117,6 +117,7 @@ public class GameInfoPanel : UIElement
 		case Room.Mode.personal: drawPersonalGameInfo();  break;
 		case Room.Mode.boss: drawBossGameInfo();  break;
 		}
+		drawGameStatue();
 	}
 
 	void drawBossGameInfo()

@@ -798,7 +798,7 @@ public class GameMaster : MonoBehaviour {
 		}
 		if (singleGame) {
 			// Id 0 means everyone, which receChatMsg gets as a null target.
-			gameUI.receChatMsg(DataMgr.mainPlayer, ct.id == 0 ? null : mPlayers[ct.id], cm);
+			gameUI.receChatMsg(DataMgr.mainPlayer, ct.id <= 0 ? null : mPlayers[ct.id], cm);
 		} else {
 			gameServer.sendChatMsg(ct.id, cm, true);
 		}

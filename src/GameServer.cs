@@ -1036,7 +1036,7 @@ public class GameServer : MonoBehaviour
 		pkt.writeInt32(ply.id);
 		pkt.writeInt16(slotIndex);
 		pkt.writeInt16(tmpl);
-		mConn.send(pkt);
+		sendPacket(pkt);
 	}
 
 	void OnDestroy()

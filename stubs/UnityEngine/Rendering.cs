@@ -100,12 +100,16 @@ namespace UnityEngine
 	{
 		Mesh mMesh;
 
-		// Like Renderer.material: reading gives this filter its own copy of a mesh it does not own yet.
+		// Like Renderer.material: reading gives this filter its own copy of a mesh it does not own yet
+		// (a new empty one when it has none, as Unity does).
 		public Mesh mesh
 		{
 			get
 			{
-				if (mMesh != null && !InstanceOwners.Owns(this, mMesh)) {
+				if (mMesh == null) {
+					mMesh = new Mesh();
+					InstanceOwners.Claim(this, mMesh);
+				} else if (!InstanceOwners.Owns(this, mMesh)) {
 					Mesh m = new Mesh(mMesh);
 					m.name = mMesh.name + " Instance";
 					mMesh = m;

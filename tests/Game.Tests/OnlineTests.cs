@@ -1,0 +1,292 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Sockets;
+using System.Threading;
+using ServerStandIn;
+using UnityEngine;
+using UnityStandIn;
+using Xunit;
+using Recv = NetCode.CMD_RECV;
+using Req = NetCode.CMD_SEND;
+
+// The online jobs, driven through the example's MainMenu scene and the stand-in's input against the server
+// stand-in started here on free loopback ports; a second player, where one is needed, speaks the protocol (Wire).
+public class OnlineTests : IDisposable
+{
+	StandInServer mServer;
+	readonly List<Wire> mWires = new List<Wire>();
+	int mLogs;
+
+	public void Dispose()
+	{
+		foreach (Wire w in mWires) w.Dispose();
+		if (mServer != null) mServer.Stop();
+		Assert.DoesNotContain(Engine.Logs.Skip(mLogs), l => l.Level == LogType.Exception);
+	}
+
+	// The main menu on a fresh engine (or the given persistent folder), pointed at the stand-in (started once).
+	string StartMenu(string dir = null)
+	{
+		dir = Boot.Start(dir);
+		MapScenes.Register();
+		if (mServer == null)
+		{
+			mServer = new StandInServer { TcpPort = 0, HttpPort = 0, DataDir = Engine.StreamingAssetsPath, SecondsPerMinute = 1f };
+			mServer.Start();
+		}
+		DataMgr.gameServer.httpPort = mServer.HttpPort;
+		DataMgr.gameServer.setIPAddress("127.0.0.1");
+		mLogs = Engine.Logs.Count;
+		return dir;
+	}
+
+	// Steps frames (the replies arrive in real time) until done, for at most the given real seconds.
+	static void StepUntil(Func<bool> done, float seconds = 10f)
+	{
+		DateTime end = DateTime.UtcNow.AddSeconds(seconds);
+		while (!done())
+		{
+			Assert.True(DateTime.UtcNow < end, "timed out; screen:\n" + Gui.Describe());
+			Engine.Step();
+			Thread.Sleep(1);
+		}
+	}
+
+	static bool Shows(string text) { return Gui.Find(text) != null; }
+
+	static string Text(string key) { return DataMgr.localString(key); }
+
+	static void Click(string text)
+	{
+		StepUntil(() => Shows(text));
+		Boot.Click(text);
+	}
+
+	// Clicks the n-th drawn control of that kind and types the text into it.
+	static void Fill(string kind, string text, int n = 0)
+	{
+		DrawnControl c = Gui.Drawn.Where(d => d.Kind == kind).ElementAt(n);
+		Gui.ClickAt(c.Rect.center.x, c.Rect.center.y);
+		Engine.Step();
+		Gui.Type(text);
+		Engine.Step(2);
+	}
+
+	static PlayerNetData Me { get { return DataMgr.gameServer.myPlyData; } }
+
+	static bool InSubMenu { get { return Shows(Text("QuickGame")); } }
+
+	Wire NewWire(string name)
+	{
+		Wire w = new Wire(mServer.TcpPort);
+		mWires.Add(w);
+		w.Register(name);
+		return w;
+	}
+
+	// Online Game up to the server list, then Join: the profile frame, or the sub menu when the saved account signs in.
+	void Connect()
+	{
+		Boot.Click(Text("Online Game"));
+		Click("Join");
+		StepUntil(() => Shows(Text("signin")) || InSubMenu);
+	}
+
+	void Register(string name, string pass)
+	{
+		Connect();
+		Fill("TextField", name);
+		Fill("PasswordField", pass);
+		Boot.Click(Text("Register"));
+		StepUntil(() => InSubMenu);
+	}
+
+	[Fact]
+	public void OnlineGamePatchesShowsTheNewsAndTheServersAndANewPlayerRegisters()
+	{
+		string dir = StartMenu();
+		// Every table but weapons.txt is already patched to the server's copy: only that one is downloaded.
+		Dictionary<string, string> md5s = Directory.GetFiles(Engine.StreamingAssetsPath, "*.txt").ToDictionary(Path.GetFileName,
+			f => Convert.ToHexString(System.Security.Cryptography.MD5.HashData(File.ReadAllBytes(f))).ToLowerInvariant());
+		md5s["weapons.txt"] = "stale";
+		File.WriteAllText(Path.Combine(dir, "patch.txt"), MiniJsonExtensions.toJson(new Hashtable(md5s)));
+
+		Boot.Click(Text("Online Game"));
+		StepUntil(() => Shows("Join"));
+		Assert.True(Shows("Local") && Shows("1.6.5"));
+		float ping = UDPPinger.ping("127.0.0.1:" + mServer.TcpPort);
+		Assert.InRange(ping, 0f, 1000f);
+		Assert.Equal(File.ReadAllText(Path.Combine(Engine.StreamingAssetsPath, "weapons.txt")), File.ReadAllText(Path.Combine(dir, "weapons.txt")));
+		Assert.False(File.Exists(Path.Combine(dir, "props.txt")));
+		Assert.NotEqual("stale", ((Hashtable)MiniJsonExtensions.hashtableFromJson(File.ReadAllText(Path.Combine(dir, "patch.txt"))))["weapons.txt"]);
+
+		Boot.Click("Join");
+		StepUntil(() => Shows(Text("signin")));
+		Fill("TextField", "alice");
+		Fill("PasswordField", "secret123");
+		Boot.Click(Text("Register"));
+		StepUntil(() => InSubMenu);
+		Assert.True(Shows("alice") && Shows("10000") && Shows("100"), Gui.Describe());
+		Assert.Contains(Gui.Drawn, d => d.Image == "rank_1");
+		Assert.Contains(Gui.Drawn, d => d.Text != null && d.Text.Contains(mServer.News));
+		Assert.Equal("alice", Boot.Autosave(dir).stringValue("userName"));
+	}
+
+	[Fact]
+	public void TheSavedAccountSignsInByItselfAfterARestart()
+	{
+		string dir = StartMenu();
+		Register("bobby", "secret123");
+		StartMenu(dir);
+		Connect();
+		Assert.True(InSubMenu);
+		Assert.Equal("bobby", Me.name);
+		Assert.True(Shows("bobby"));
+	}
+
+	[Fact]
+	public void AWrongPasswordShowsItsErrorOnTheProfileFrame()
+	{
+		StartMenu();
+		NewWire("carol");
+		Connect();
+		Fill("TextField", "carol");
+		Fill("PasswordField", "wrongpass1");
+		Boot.Click(Text("signin"));
+		StepUntil(() => Shows(Text("ACCT_PASSWORD")));
+		Assert.True(Shows(Text("signin")));
+		Assert.Equal(0, Me.id);
+	}
+
+	[Fact]
+	public void FindPasswordByNameAndByMailAnswers()
+	{
+		StartMenu();
+		NewWire("dave1");
+		Connect();
+		Boot.Click(Text("FindPassword"));
+		Boot.Click(Text("FindPasswordWithName"));
+		Fill("TextField", "dave1");
+		Boot.Click(Text("OK"));
+		StepUntil(() => Shows(Text("passsenttoemail")));
+		Boot.Click(Text("FindPasswordWithMail"));
+		Fill("TextField", "nobody@example.com");
+		Boot.Click(Text("OK"));
+		StepUntil(() => Shows("ACCT_NOT_EXIST"));
+	}
+
+	public void ProbeRooms()
+	{
+		StartMenu();
+		Register("gina1", "secret123");
+		Boot.Click(Text("RoomList"));
+		StepUntil(() => Gui.Drawn.Any(d => d.Image == "editbtn_n"));
+		Boot.ClickOn("editbtn_n");
+		Console.WriteLine(Gui.Describe());
+	}
+
+	[Fact]
+	public void LogoutReturnsToTheProfileFrameAndCancelToTheMainMenu()
+	{
+		StartMenu();
+		Register("erin1", "secret123");
+		Boot.ClickOn("btn_back_n");
+		Assert.True(Shows(Text("logoutnow?")));
+		Boot.Click(Text("OK"));
+		StepUntil(() => Shows(Text("signin")));
+		Assert.Equal(0, Me.id);
+		Boot.Click(Text("Cancel"));
+		Assert.True(Shows(Text("Online Game")));
+		Assert.False(DataMgr.gameServer.online);
+	}
+}
+
+// A second player speaking the game protocol over TCP, as the client writes and reads it.
+sealed class Wire : IDisposable
+{
+	readonly TcpClient mTcp = new TcpClient();
+	readonly List<(Recv cmd, NetCode.CMD_ERR err, Packet body)> mIn = new List<(Recv, NetCode.CMD_ERR, Packet)>();
+	public int Id;
+
+	public Wire(int port)
+	{
+		mTcp.Connect("127.0.0.1", port);
+		new Thread(Read) { IsBackground = true }.Start();
+	}
+
+	void Read()
+	{
+		try
+		{
+			NetworkStream s = mTcp.GetStream();
+			byte[] head = new byte[4];
+			while (s.ReadAtLeast(head, 4, false) == 4)
+			{
+				byte[] buf = new byte[BitConverter.ToInt32(head, 0)];
+				head.CopyTo(buf, 0);
+				s.ReadExactly(buf, 4, buf.Length - 4);
+				Packet p = new Packet(buf, 0, buf.Length);
+				p.readInt32();
+				Recv cmd = (Recv)p.readInt32();
+				NetCode.CMD_ERR err = (NetCode.CMD_ERR)p.readInt32();
+				lock (mIn) mIn.Add((cmd, err, p));
+			}
+		}
+		catch (IOException) { }
+		catch (ObjectDisposedException) { }
+	}
+
+	public void Send(int cmd, Action<Packet> body)
+	{
+		Packet p = new Packet();
+		p.writeInt32(cmd);
+		body(p);
+		p.buildHeader();
+		mTcp.GetStream().Write(p.bytes(), 0, p.pos());
+	}
+
+	public void Send(Req cmd, Action<Packet> body) { Send((int)cmd, body); }
+
+	public bool Has(Recv cmd) { lock (mIn) return mIn.Any(m => m.cmd == cmd); }
+
+	// The first unread message of that kind (its body after the error code), waiting for it while the engine steps.
+	public Packet Next(Recv cmd, NetCode.CMD_ERR err = NetCode.CMD_ERR.NONE)
+	{
+		DateTime end = DateTime.UtcNow.AddSeconds(10);
+		while (!Has(cmd))
+		{
+			Assert.True(DateTime.UtcNow < end, "no " + cmd);
+			Engine.Step();
+			Thread.Sleep(1);
+		}
+		lock (mIn)
+		{
+			var m = mIn.First(x => x.cmd == cmd);
+			mIn.Remove(m);
+			Assert.Equal(err, m.err);
+			return m.body;
+		}
+	}
+
+	public void Register(string name)
+	{
+		Send(Req.USER_MASTER_REGIEST, p => { p.writeString("1.6.5"); p.writeUTF8String(name); p.writeString("secret123"); p.writeString(""); p.writeString("and:x"); });
+		Id = Next(Recv.USER_MASTER_LOGIN).readInt32();
+	}
+
+	public void Dispose() { mTcp.Close(); }
+}
+
+public class OnlineProbe
+{
+	[Fact]
+	public void Probe()
+	{
+		var t = new OnlineTests();
+		t.ProbeRooms();
+		t.Dispose();
+	}
+}

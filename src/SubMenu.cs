@@ -172,13 +172,15 @@ public partial class SubMenu:UIElement {
         // Security rows: item, its state, action. The title bar shows the account instead.
         addColumns(mSecuList, "Item", "Value", string.Empty);
         mSecuList.titleRenderable = false;
-        addColumns(mBankList, "Item", "Description", "Price");
+        // The lists with a title button get fixed column widths that leave the title bar's right end to
+        // the button: a column's title cell over it would take its clicks.
+        addFixedColumns(mBankList, 300f, "Item", "Description", "Price");
         mBankList.titleRBtnVisible = true;
         mBankList.onTitleRBtnClicked += onShowBankRecords;
-        addColumns(mRoom1List, "Map", "RoomName", "Mode", "Players", string.Empty);
+        addFixedColumns(mRoom1List, 200f, "Map", "RoomName", "Mode", "Players", string.Empty);
         mRoom1List.titleRBtnVisible = true;
         mRoom1List.onTitleRBtnClicked += onCreateRoom;
-        addColumns(mRoom2List, "Map", "Mode", "Players", "Clan", string.Empty);
+        addFixedColumns(mRoom2List, 200f, "Map", "Mode", "Players", "Clan", string.Empty);
         mRoom2List.titleRBtnVisible = true;
         mRoom2List.onTitleRBtnClicked += onCreateClanRoom;
         addColumns(mPlyTop10List, "Rank", "Name", "Score", "Kills", "K/D", "HR", string.Empty, string.Empty);
@@ -257,6 +259,14 @@ public partial class SubMenu:UIElement {
     /// <summary>
     /// Columns share the list's width evenly.
     /// </summary>
+    static void addFixedColumns(GridView list, float width, params string[] titles)
+    {
+        foreach (string title in titles)
+        {
+            list.addColumn(title, width);
+        }
+    }
+
     static void addColumns(GridView list, params string[] titles)
     {
         list.autoWidth = true;

@@ -178,14 +178,95 @@ public class OnlineTests : IDisposable
 		StepUntil(() => Shows("ACCT_NOT_EXIST"));
 	}
 
-	public void ProbeRooms()
+	// The create-room popup from the room list: name, password, and the buttons clicked in turn (mode, players, time...).
+	void CreateRoom(string name, string pass, params string[] clicks)
+	{
+		Boot.Click(Text("RoomList"));
+		StepUntil(() => Gui.Drawn.Any(d => d.Image == "editbtn_n") && !DataMgr.pop.isVisible);
+		Boot.ClickOn("editbtn_n");
+		Fill("TextField", new string('\b', 20) + pass, 0);
+		Fill("TextField", new string('\b', 20) + name, 1);
+		foreach (string c in clicks) Boot.Click(c);
+		Boot.Click(Text("ok"));
+	}
+
+	static bool InMatch { get { return GameMaster.Instance != null && DataMgr.mainPlayer != null && Me.room.status == Room.Status.game; } }
+
+	[Fact]
+	public void RoomListShowsTheRoomsWithMapModeAndPlayers()
 	{
 		StartMenu();
+		Wire w = NewWire("frank");
+		w.CreateRoom("FranksRoom", "", 1, 8);
 		Register("gina1", "secret123");
 		Boot.Click(Text("RoomList"));
-		StepUntil(() => Gui.Drawn.Any(d => d.Image == "editbtn_n"));
-		Boot.ClickOn("editbtn_n");
-		Console.WriteLine(Gui.Describe());
+		StepUntil(() => Shows("FranksRoom"));
+		Assert.True(Shows("1/8") && Shows(Text("mapmode_personal")) && Shows("mapsubmode_kills"), Gui.Describe());
+		Assert.Contains(Gui.Drawn, d => d.Image == "map_valley");
+		Assert.True(Shows("Join"));
+	}
+
+	[Fact]
+	public void CreateRoomJoinsItAndLoadsItsMapAndASecondPlayerJoinsGivingItsPassword()
+	{
+		StartMenu();
+		Register("hank1", "secret123");
+		CreateRoom("Hanks", "abc", "8", "6");	// time 8 -> 10 minutes, players 6 -> 8
+		StepUntil(() => InMatch);
+		Assert.Equal("valley", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
+		Assert.Equal(("Hanks", "abc"), (Me.room.name, Me.room.pass));
+		Assert.InRange(Me.room.timeleft, 9f, 10f);	// 10 minutes of a second each
+
+		Wire w = NewWire("ivan1");
+		var row = Assert.Single(w.RoomList());
+		Assert.Equal((Me.room.id, "Hanks", "abc", 8, 1, (int)Room.Mode.team), (row.id, row.name, row.pass, row.max, row.plys, row.mode));
+		w.Join(row.id, "");
+		Assert.Equal(row.id, w.Next(Recv.GAME_JOIN_PLY_NEED_PWD).readInt32());
+		w.Join(row.id, "abd");
+		w.Next(Recv.USER_MASTER_JOIN_ROOM, NetCode.CMD_ERR.ROOM_PASSWORD);
+		w.Join(row.id, "abc");
+		Packet join = w.Next(Recv.USER_MASTER_JOIN_ROOM);
+		Assert.Equal((w.Id, row.id), (join.readInt32(), join.readInt32()));
+	}
+
+	[Fact]
+	public void QuickGameJoinsARoom()
+	{
+		StartMenu();
+		Wire w = NewWire("jack1");
+		int room = w.CreateRoom("", "", 0, 8);
+		Register("kate1", "secret123");
+		Boot.Click(Text("QuickGame"));
+		StepUntil(() => InMatch);
+		Assert.Equal(room, Me.room.id);
+	}
+
+	[Fact]
+	public void ABetsRoomShowsItsFirstScreenWherePlayersReadyAndTheHostChangesTheMapAndStarts()
+	{
+		StartMenu();
+		Register("lena1", "secret123");
+		CreateRoom("Bets", "", Text("mapmode_team"), Text("mapmode_personal"));
+		StepUntil(() => Shows("VS") && Shows("lena1"));
+		Assert.True(Shows(Text("Host")));
+		Assert.True(GameMaster.Instance == null);
+
+		Wire w = NewWire("mike1");
+		w.Join(Me.room.id, "");
+		w.Next(Recv.USER_MASTER_JOIN_ROOM);
+		StepUntil(() => Shows("mike1") && Shows(Text("Not Ready")));
+		w.Send(Req.USER_UPDATE_ROOM, p => { p.writeInt32(w.Id); p.writeInt8(Me.room.id); p.writeInt8(0); p.writeInt32(0); p.writeInt32(w.Id); p.writeInt32(0); p.writeInt32(0); p.writeBool(true); });
+		w.Next(Recv.USER_UPDATE_ROOM);
+		StepUntil(() => Shows(Text("Ready")));
+
+		Boot.Click(">");
+		Packet update = w.Next(Recv.USER_UPDATE_ROOM);
+		Assert.Equal((Me.room.id, 1 % DataMgr.mapCount), (update.readInt8(), update.readInt8()));
+		StepUntil(() => !DataMgr.pop.isVisible);
+		Boot.Click(Text("Game Start"));
+		Packet start = w.Next(Recv.USER_START_GAME);
+		Assert.Equal(Me.room.id, start.readInt8());
+		StepUntil(() => InMatch);
 	}
 
 	[Fact]
@@ -277,16 +358,41 @@ sealed class Wire : IDisposable
 		Id = Next(Recv.USER_MASTER_LOGIN).readInt32();
 	}
 
-	public void Dispose() { mTcp.Close(); }
-}
-
-public class OnlineProbe
-{
-	[Fact]
-	public void Probe()
+	// Creates a room (map 0, 5 minutes) and returns its id.
+	public int CreateRoom(string name, string pass, int mode, int max)
 	{
-		var t = new OnlineTests();
-		t.ProbeRooms();
-		t.Dispose();
+		Send(Req.GAME_CREATE_ROOM, p => { p.writeInt32(Id); p.writeInt32(0); p.writeUTF8String(pass); p.writeUTF8String(name); p.writeInt8(max); p.writeInt8(5); p.writeInt8(mode); p.writeInt8(0); });
+		Packet join = Next(Recv.USER_MASTER_JOIN_ROOM);
+		join.readInt32();
+		return join.readInt32();
 	}
+
+	public void Join(int room, string pass)
+	{
+		Send(Req.USER_MASTER_JOIN_ROOM, p => { p.writeInt32(Id); p.writeInt32(room); p.writeUTF8String("x"); p.writeUTF8String(pass); });
+	}
+
+	// The room list as the client reads its three parts.
+	public List<(int id, int map, int plys, int max, int mode, string pass, string name)> RoomList()
+	{
+		Send(Req.USER_ROOM_LIST, p => { p.writeInt32(Id); p.writeInt32(1); p.writeInt32(150); });
+		var rows = new List<(int id, int map, int plys, int max, int mode, string pass, string name)>();
+		Packet p0 = Next(Recv.USER_ROOM_LIST), p1 = Next(Recv.USER_ROOM_LIST), p2 = Next(Recv.USER_ROOM_LIST);
+		int n = p0.readInt32();
+		Assert.Equal((0, n, 1, n, 2), (p0.readInt8(), p1.readInt32(), p1.readInt8(), p2.readInt32(), p2.readInt8()));
+		for (int i = 0; i < n; i++)
+		{
+			int id = p0.readInt8(), map = p0.readInt8(), plys = p0.readInt8();
+			p0.readInt32();
+			p0.readInt8();
+			int max = p1.readInt8(), mode = p1.readInt8();
+			p1.readInt8();
+			p1.readInt8();
+			p2.readFloat();
+			rows.Add((id, map, plys, max, mode, p2.readUTF8String(), p2.readUTF8String()));
+		}
+		return rows;
+	}
+
+	public void Dispose() { mTcp.Close(); }
 }

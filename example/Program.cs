@@ -56,7 +56,7 @@ static class Program
 			case "key": Gui.PressKey(Enum.Parse<KeyCode>(a[0], true)); break;
 			case "hold":
 				Gui.KeyDown(Enum.Parse<KeyCode>(a[0], true));
-				Engine.StepSeconds(F(a[1]));
+				Pace(F(a[1]));
 				Gui.KeyUp(Enum.Parse<KeyCode>(a[0], true));
 				break;
 			case "touch":
@@ -71,7 +71,7 @@ static class Program
 				Engine.Step();
 				Gui.MouseUp(F(a[2]), F(a[3]));
 				break;
-			case "wait": Engine.StepSeconds(F(a[0])); break;
+			case "wait": Pace(F(a[0])); break;
 			default: return false;
 		}
 		Engine.Step(3);
@@ -79,6 +79,16 @@ static class Program
 	}
 
 	static int sUrls;
+
+	// Runs the frames of that many seconds at the clock's pace, so that network replies (which come in real time) are taken in.
+	static void Pace(float seconds)
+	{
+		for (float t = 0; t < seconds; t += Engine.FrameDelta)
+		{
+			Engine.Step();
+			System.Threading.Thread.Sleep((int)(Engine.FrameDelta * 1000));
+		}
+	}
 
 	// Prints the last drawn screen, then the URLs opened and the warnings and errors logged since the last time.
 	static int Show(int logged)

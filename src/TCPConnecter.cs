@@ -44,6 +44,7 @@ public class TCPConnecter
         mMainThread = mainLoop; 
         // The worker thread loops for the life of the process and is never stopped.
         mWorkThread = new Thread(_work_loop_);
+        mWorkThread.IsBackground = true;
         mWorkThread.Start();
         // Ping packet layout: total length 16 at offset 0, command at 4, send time at 8.
         // sizeof(int) << 2 is 16.

@@ -100,6 +100,7 @@ namespace ServerStandIn
 					Send(c, Msg(Code.USER_ABANDON_ITEMS));
 					SendItems(c);
 					break;
+				case Req.USER_COMBINE_ITEM: Send(c, Msg(Code.USER_COMBINE_ITEM, Err.ITEM_NOT_EXIST)); break;	// no recipes are kept
 				case Req.USER_IPHONE_STORE:
 					Packet store = Msg(Code.USER_IPHONE_STORE);	// no store here: no products
 					store.writeInt32(0);
@@ -129,6 +130,7 @@ namespace ServerStandIn
 				case Req.USER_KICK_ROOM_PLY: Kick(c, p.readInt32()); break;
 				case Req.USER_START_CLAN_GAME: StartGame(c); break;
 				case Req.USER_ENTER_SCENE: EnterScene(c); break;
+				case Req.USER_USE_PROP: UseProp(c, p.readInt16(), p.readInt16()); break;
 				case Req.USER_CREATE_CLAN: CreateClan(c, p.readString()); break;
 				case Req.USER_JOIN_CLAN: JoinClan(c, p.readString()); break;
 				case Req.USER_PASS_CLAN_REQ: p.readInt32(); PassClanRequest(c, p.readInt32(), p.readBool()); break;
@@ -158,17 +160,15 @@ namespace ServerStandIn
 			p.readString();
 			string platform = p.readString(), pname = p.readUTF8String(), pid = p.readString(), mail = p.readString();
 			bool usemail = p.readBool();
-			Account a;
 			if (version != VersionString) { Send(c, Msg(Code.USER_MASTER_LOGIN, Err.VERSION_WRONG)); return; }
-			if (platform == "MI") a = NewAccount("guest" + mNextId, Guid.NewGuid().ToString("N").Substring(0, 10));
-			else if (platform == "GC") a = Account(pname) ?? NewAccount(pname, pid);
-			else
-			{
-				a = usemail ? mAccounts.FirstOrDefault(x => x.Mail.Length > 0 && string.Equals(x.Mail, mail, StringComparison.OrdinalIgnoreCase)) : Account(name);
-				if (a == null) { Send(c, Msg(Code.USER_MASTER_LOGIN, Err.ACCT_NOT_EXIST)); return; }
-			}
-			if (a.Pass != (platform == "GC" ? pid : platform == "MI" ? a.Pass : pass)) { Send(c, Msg(Code.USER_MASTER_LOGIN, Err.ACCT_PASSWORD)); return; }
-			SignIn(c, a);
+			// A guest ("MI") gets a new account; a game-centre player ("GC") signs in by its platform id.
+			if (platform == "MI") { SignIn(c, NewAccount("guest" + (mNextId + 1), Guid.NewGuid().ToString("N").Substring(0, 10))); return; }
+			if (platform == "GC") { name = pname; pass = pid; }
+			Account a = usemail ? mAccounts.FirstOrDefault(x => x.Mail.Length > 0 && string.Equals(x.Mail, mail, StringComparison.OrdinalIgnoreCase))
+				: platform == "GC" ? Account(name) ?? NewAccount(name, pass) : Account(name);
+			if (a == null) Send(c, Msg(Code.USER_MASTER_LOGIN, Err.ACCT_NOT_EXIST));
+			else if (a.Pass != pass) Send(c, Msg(Code.USER_MASTER_LOGIN, Err.ACCT_PASSWORD));
+			else SignIn(c, a);
 		}
 
 		void Register(Client c, Packet p)
@@ -425,7 +425,7 @@ namespace ServerStandIn
 						r.writeInt8(room.MaxNum);
 						r.writeInt8(room.Mode);
 						r.writeInt8(room.Sub);
-						r.writeInt8(room.Weapon);
+						r.writeInt8(0);	// weapons: all
 					}
 					else
 					{
@@ -552,7 +552,7 @@ namespace ServerStandIn
 			WriteJoinHead(r, c);
 			r.writeInt8(room.Mode);
 			r.writeInt8(room.Sub);
-			r.writeInt8(room.Weapon);
+			r.writeInt8(0);	// weapons: all
 			r.writeFloat(room.TimeLeft(DateTime.UtcNow, SecondsPerMinute));
 			r.writeInt8(room.Map);
 			r.writeUTF8String(room.Pass);
@@ -634,6 +634,8 @@ namespace ServerStandIn
 		void LeaveRoom(Client c)
 		{
 			Room room = c.Room;
+			// Back from a match, the menu waits for its counts; they may arrive before it listens, so they come again.
+			if (c.InScene) c.CountsAt = DateTime.UtcNow.AddSeconds(1);
 			room.Plys.Remove(c);
 			c.Room = null;
 			c.InScene = false;
@@ -744,17 +746,17 @@ namespace ServerStandIn
 
 	class Room
 	{
-		public int Id, Map, MaxNum, Minutes, Mode, Sub, Weapon, Host, Boss, Status, Score1, Score2;
+		public int Id, Map, MaxNum, Minutes, Mode, Sub, Host, Boss, Status, Score1, Score2;
 		public string Name = "", Pass = "";
 		public Clan Clan1, Clan2;
 		public List<Client> Plys = new List<Client>();
-		public DateTime EndsAt;
+		public DateTime Started;
 
 		public bool FirstUI { get { return Mode == RoomMode.Bets || Mode == RoomMode.Clan || Mode == RoomMode.Boss; } }
 
 		public float TimeLeft(DateTime now, float secondsPerMinute)
 		{
-			return Status == RoomStatus.Game ? (float)Math.Max(0, (EndsAt - now).TotalSeconds) : Minutes * secondsPerMinute;
+			return (float)Math.Max(0, Minutes * secondsPerMinute - (Status == RoomStatus.Game ? (now - Started).TotalSeconds : 0));
 		}
 	}
 

@@ -10,7 +10,7 @@ namespace ServerStandIn
 {
 	public partial class StandInServer
 	{
-		const float BlastRange = 3f;
+		const float BlastRange = 3f, GrenadeSeconds = 3f;
 
 		IEnumerable<Client> InScene(Room room) { return room.Plys.Where(x => x.InScene); }
 
@@ -22,7 +22,7 @@ namespace ServerStandIn
 			if (room.Status != RoomStatus.Game)
 			{
 				room.Status = RoomStatus.Game;
-				room.EndsAt = now.AddSeconds(room.Minutes * SecondsPerMinute);
+				room.Started = now;
 				room.Score1 = room.Score2 = 0;
 				foreach (Client x in room.Plys) x.Kills = x.Death = x.Point = x.Headshot = 0;
 			}
@@ -129,6 +129,21 @@ namespace ServerStandIn
 			}
 		}
 
+		// An action button's prop: everybody sees it thrown, its slot cools down for the grenade time.
+		void UseProp(Client c, int slot, int tmpl)
+		{
+			if (c.Room == null || !c.InScene || c.Dead) return;
+			foreach (Client x in InScene(c.Room))
+			{
+				Packet r = Msg(Code.USER_THROW_GRENADE);
+				r.writeInt32(c.Acct.Id);
+				r.writeInt16(slot);
+				r.writeInt16(tmpl);
+				r.writeFloat(GrenadeSeconds);
+				Send(x, r);
+			}
+		}
+
 		void Relay(Room room, Client from, Code code, byte[] body, bool toSender)
 		{
 			foreach (Client x in InScene(room).Where(x => toSender || x != from))
@@ -187,9 +202,17 @@ namespace ServerStandIn
 
 		void Update(DateTime now)
 		{
+			foreach (Client c in mClients.Where(x => x.Acct != null && x.CountsAt != default && now >= x.CountsAt))
+			{
+				c.CountsAt = default;
+				Packet r = Msg(Code.USER_SVR_DATA);
+				r.writeInt32(Online().Count());
+				r.writeInt32(mRooms.Count);
+				Send(c, r);
+			}
 			foreach (Room room in mRooms.ToList())
 			{
-				if (room.Status == RoomStatus.Game && now >= room.EndsAt) RoundOver(room);
+				if (room.Status == RoomStatus.Game && room.TimeLeft(now, SecondsPerMinute) <= 0) RoundOver(room);
 				foreach (Client c in InScene(room).Where(x => x.Dead && now >= x.RespawnAt).ToList())
 				{
 					Spawn(c);
@@ -206,11 +229,22 @@ namespace ServerStandIn
 			}
 		}
 
-		// The winners get 100 money and 50 experience, the others 50 and 20, and 10 more of each for every kill.
+		// The winners get 100 money and 50 experience, the others 50 and 20, and 10 more of each for every kill;
+		// a clan match counts for the clans (3 points a win).
 		void RoundOver(Room room)
 		{
 			room.Status = RoomStatus.End;
 			int winner = room.Mode == RoomMode.Personal || room.Score1 == room.Score2 ? 0 : room.Score1 > room.Score2 ? 1 : 2;
+			if (room.Mode == RoomMode.Clan && room.Clan1 != null && room.Clan2 != null)
+			{
+				if (winner == 0) { room.Clan1.Draw++; room.Clan2.Draw++; }
+				else
+				{
+					(winner == 1 ? room.Clan1 : room.Clan2).Win++;
+					(winner == 1 ? room.Clan1 : room.Clan2).Score += 3;
+					(winner == 1 ? room.Clan2 : room.Clan1).Lose++;
+				}
+			}
 			foreach (Client x in room.Plys.Where(x => x.InScene).ToList())
 			{
 				Account a = x.Acct;

@@ -36,7 +36,12 @@ namespace ServerStandIn
 				Console.Error.WriteLine(Usage);
 				return 2;
 			}
-			server.Start();
+			try { server.Start(); }
+			catch (System.Net.Sockets.SocketException e)
+			{
+				Console.Error.WriteLine("cannot listen on 127.0.0.1: " + e.Message);
+				return 1;
+			}
 			Console.WriteLine("Server stand-in on 127.0.0.1: TCP and UDP " + server.TcpPort + ", HTTP " + server.HttpPort + ", data " + server.DataDir);
 			Console.WriteLine("Enter stops it.");
 			Console.ReadLine();

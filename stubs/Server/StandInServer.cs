@@ -27,7 +27,7 @@ namespace ServerStandIn
 		public string DataDir;	// the data tables: offered as the patch; props.txt stocks the shop, maps.txt and maps/*.dat the rooms
 		public string News = "Welcome to the local stand-in server.";
 		public int VerCode = 10605;
-		public float SecondsPerMinute = 60f;	// rooms are created with a time in minutes
+		public float SecondsPerMinute = 60f;	// rooms are created with a time in minutes; a round runs that long
 		public float RespawnSeconds = 5f;
 
 		readonly object mLock = new object();
@@ -60,6 +60,7 @@ namespace ServerStandIn
 		/// <summary>Closes every connection (the clients see the connection lost) and the listeners.</summary>
 		public void Stop()
 		{
+			if (!mRunning) return;
 			mRunning = false;
 			mTcp.Stop();
 			mHttp.Stop();
@@ -106,8 +107,8 @@ namespace ServerStandIn
 					int cmd = p.readInt32();
 					lock (mLock)
 					{
-						Console.WriteLine("DBG recv " + (NetCode.CMD_SEND)cmd); try { Handle(c, cmd, p, len); }
-						catch (ArgumentException e) { Console.Error.WriteLine("bad request " + cmd + ": " + e.Message); }
+						try { Handle(c, cmd, p, len); }
+						catch (Exception e) { Console.Error.WriteLine("request " + cmd + " not answered: " + e.Message); }
 					}
 				}
 			}
@@ -222,7 +223,7 @@ namespace ServerStandIn
 					s.Write(header, 0, header.Length);
 					s.Write(reply, 0, reply.Length);
 				}
-				catch (IOException) { }
+				catch (Exception e) when (!(e is ThreadAbortException)) { Console.Error.WriteLine("HTTP request not answered: " + e.Message); }
 			}
 		}
 
@@ -257,7 +258,11 @@ namespace ServerStandIn
 			while (mRunning)
 			{
 				Thread.Sleep(50);
-				lock (mLock) Update(DateTime.UtcNow);
+				lock (mLock)
+				{
+					try { Update(DateTime.UtcNow); }
+					catch (Exception e) { Console.Error.WriteLine("tick: " + e.Message); }
+				}
 			}
 		}
 	}
@@ -273,6 +278,6 @@ namespace ServerStandIn
 		public float Health;
 		public float[] Pos = new float[3];
 		public float[] Rot = { 0, 0, 0, 1 };
-		public DateTime RespawnAt;
+		public DateTime RespawnAt, CountsAt;
 	}
 }

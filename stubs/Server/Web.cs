@@ -16,6 +16,7 @@ namespace ServerStandIn
 		readonly List<MarketRow> mMarket = new List<MarketRow>();
 		readonly List<string> mReports = new List<string>();
 		int mNextRow = 1;
+		static readonly int[] RoomModes = { RoomMode.Team, RoomMode.Personal, RoomMode.Bets, RoomMode.Clan, RoomMode.Boss };	// the client's roomValidModes
 
 		string Config
 		{
@@ -106,7 +107,7 @@ namespace ServerStandIn
 					foreach (Account f in a.Relations.Keys.Select(Account))
 						friends[f.Name] = new Dictionary<string, object> { { "id", f.Id }, { "relation", a.Relations[f.Id] }, { "online", f.Client != null },
 							{ "name", f.Name }, { "room", f.Client != null && f.Client.Room != null ? f.Client.Room.Id : 0 },
-							{ "mode", f.Client != null && f.Client.Room != null ? Array.IndexOf(DataMgr.roomValidModes, (global::Room.Mode)f.Client.Room.Mode) : 0 }, { "server", "Local" } };
+							{ "mode", f.Client != null && f.Client.Room != null ? Array.IndexOf(RoomModes, f.Client.Room.Mode) : 0 }, { "server", "Local" } };
 					r["relations"] = friends;
 					return Json(r);
 				case "clanmems":

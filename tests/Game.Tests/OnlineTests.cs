@@ -24,7 +24,8 @@ public class OnlineTests : IDisposable
 	{
 		foreach (Wire w in mWires) w.Dispose();
 		if (mServer != null) mServer.Stop();
-		Assert.DoesNotContain(Engine.Logs.Skip(mLogs), l => l.Level == LogType.Exception);
+		string thrown = string.Join("\n", Engine.Logs.Skip(mLogs).Where(l => l.Level == LogType.Exception));
+		Assert.True(thrown.Length == 0, thrown);
 	}
 
 	// The main menu on a fresh engine (or the given persistent folder), pointed at the stand-in (started once).
@@ -34,7 +35,7 @@ public class OnlineTests : IDisposable
 		MapScenes.Register();
 		if (mServer == null)
 		{
-			mServer = new StandInServer { TcpPort = 0, HttpPort = 0, DataDir = Engine.StreamingAssetsPath, SecondsPerMinute = 1f };
+			mServer = new StandInServer { TcpPort = 0, HttpPort = 0, DataDir = Engine.StreamingAssetsPath };
 			mServer.Start();
 		}
 		DataMgr.gameServer.httpPort = mServer.HttpPort;
@@ -201,9 +202,9 @@ public class OnlineTests : IDisposable
 		Register("gina1", "secret123");
 		Boot.Click(Text("RoomList"));
 		StepUntil(() => Shows("FranksRoom"));
-		Assert.True(Shows("1/8") && Shows(Text("mapmode_personal")) && Shows("mapsubmode_kills"), Gui.Describe());
+		Assert.True(Shows("1/8") && Shows(Text("mapmode_personal")) && Shows(Text("mapsubmode_kills")), Gui.Describe());
 		Assert.Contains(Gui.Drawn, d => d.Image == "map_valley");
-		Assert.True(Shows("Join"));
+		Assert.Contains(Gui.Drawn, d => d.Kind == "Button" && d.Text == Text("Join"));
 	}
 
 	[Fact]
@@ -215,7 +216,7 @@ public class OnlineTests : IDisposable
 		StepUntil(() => InMatch);
 		Assert.Equal("valley", UnityEngine.SceneManagement.SceneManager.GetActiveScene().name);
 		Assert.Equal(("Hanks", "abc"), (Me.room.name, Me.room.pass));
-		Assert.InRange(Me.room.timeleft, 9f, 10f);	// 10 minutes of a second each
+		Assert.InRange(Me.room.timeleft, 590f, 600f);	// 10 minutes
 
 		Wire w = NewWire("ivan1");
 		var row = Assert.Single(w.RoomList());
@@ -267,6 +268,235 @@ public class OnlineTests : IDisposable
 		Packet start = w.Next(Recv.USER_START_GAME);
 		Assert.Equal(Me.room.id, start.readInt8());
 		StepUntil(() => InMatch);
+	}
+
+	// The client in a team room's match with a second player (the wire) already in its scene.
+	Wire StartMatch()
+	{
+		StartMenu();
+		Wire w = NewWire("rival");
+		w.CreateRoom("Duel", "", 0, 8);
+		w.Send(Req.USER_ENTER_SCENE, p => p.writeInt32(w.Id));
+		w.Spawn = w.EnterScene();
+		w.Next(Recv.USER_ROUND_START);
+		Register("nina1", "secret123");
+		Boot.Click(Text("QuickGame"));
+		StepUntil(() => InMatch && DataMgr.players.Count == 2 && !DataMgr.pop.isVisible);
+		return w;
+	}
+
+	static Player Other(Wire w) { return DataMgr.players.First(p => p.id == w.Id); }
+
+	// A shell in flight (pooled shells are inactive between shots) fired by that player.
+	static bool ShellOf(Player ply)
+	{
+		GameObject go = GameObject.Find("tank_missile(Clone)");
+		return go != null && go.GetComponent<Grenade>().thrower == ply;
+	}
+
+	static bool Booms { get { return GameObject.Find("boomefx_ground(Clone)") != null || GameObject.Find("boomefx_air(Clone)") != null; } }
+
+	static float Angle(Quaternion a, Quaternion b) { return 2f * (float)Math.Acos(Math.Min(1f, Math.Abs(Quaternion.Dot(a, b)))) * 57.29578f; }
+
+	static Vector2 Centre(string image) { return Gui.Drawn.Last(c => c.Image == image).Rect.center; }
+
+	static void Touch(string image)
+	{
+		Vector2 p = Centre(image);
+		Gui.TouchBegin(0, p.x, p.y);
+		Engine.Step();
+		Gui.TouchEnd(0, p.x, p.y);
+		Engine.Step(2);
+	}
+
+	[Fact]
+	public void BothPlayersEnterTheMatchAndTheRoundStartsWithEveryPlayer()
+	{
+		Wire w = StartMatch();
+		Packet enter = w.Next(Recv.USER_ENTER_SCENE);
+		Assert.Equal(Me.id, enter.readInt32());
+		Assert.Equal(new[] { Me.id, w.Id }.OrderBy(i => i), DataMgr.players.Select(p => p.id).OrderBy(i => i));
+		Assert.NotEqual(Me.team, Other(w).teamid);
+		Assert.True((Other(w).ts.position - w.Spawn).magnitude < 0.01f);
+		Assert.False(DataMgr.pop.isVisible);
+	}
+
+	[Fact]
+	public void EachSeesTheOthersTankMoveTurnAndAim()
+	{
+		Wire w = StartMatch();
+		Player other = Other(w);
+		// Driven 2 east and facing east with the turret to the north (off screen a tank takes the pose sent), then aimed.
+		Quaternion east = Quaternion.Euler(0f, 90f, 0f), aim = Quaternion.Euler(0f, 45f, 0f);
+		Vector3 to = w.Spawn + new Vector3(2f, 0f, 0f);
+		for (int i = 0; i < 2; i++)	// as the client sends them, every syncMoveInter ms
+		{
+			w.Send(4157, p => { p.writeInt32(w.Id); p.writeFloat(4f); p.writeVector3(to.x, to.y, to.z); p.writeVector4(east.x, east.y, east.z, east.w);
+				p.writeVector3(0f, 0f, 1f); p.writeVector3(0f, 0f, 1f); });
+			Engine.Step(3);
+			Thread.Sleep(20);
+		}
+		StepUntil(() => Angle(other.ts.rotation, east) < 1f && (other.ts.position - to).magnitude < 0.01f
+			&& Vector3.Angle(other.fc.mainWeaponTransform.forward, Vector3.forward) < 5f, 3f);
+		w.Send(4109, p => { p.writeInt32(w.Id); p.writeVector4(aim.x, aim.y, aim.z, aim.w); });
+		StepUntil(() => Angle(other.fc.firePoint.rotation, aim) < 2f, 3f);
+
+		Vector3 start = DataMgr.mainPlayer.ts.position;
+		Gui.KeyDown(KeyCode.UpArrow);
+		Engine.StepSeconds(1);
+		Gui.KeyUp(KeyCode.UpArrow);
+		Vector3 seen = start;
+		while ((seen - start).magnitude < 1f)
+		{
+			Packet move = w.Next(Recv.USER_SYNC_MOVEMENT);
+			Assert.Equal(Me.id, move.readInt32());
+			move.readFloat();
+			seen = new Vector3(move.readFloat(), move.readFloat(), move.readFloat());
+		}
+	}
+
+	[Fact]
+	public void ShotsAndExplosionsShowOnBothSides()
+	{
+		Wire w = StartMatch();
+		int cannon = Other(w).fc.currWeapon.tmpl;
+		w.Send(4112, p => { p.writeInt32(w.Id); p.writeInt16(cannon); p.writeVector3(0f, 0f, 1f); p.writeVector3(0f, 0f, 1f); });
+		StepUntil(() => ShellOf(Other(w)));
+		Assert.False(Booms);
+		w.Send(4113, p => { p.writeInt32(w.Id); p.writeInt16(cannon); p.writeVector3(w.Spawn.x, 0f, w.Spawn.z + 5f); });
+		StepUntil(() => Booms);
+
+		Touch("btn_fire_n");
+		w.NextFrom(Recv.USER_ONE_SHOOT, Me.id);
+		w.NextFrom(Recv.GAME_BOOM_EXPLODE, Me.id);
+	}
+
+	[Fact]
+	public void BlastsBringTheTankDownAndItRespawns()
+	{
+		Wire w = StartMatch();
+		mServer.RespawnSeconds = 0.5f;
+		GameData me = DataMgr.mainPlayer.gd;
+		Vector3 at = DataMgr.mainPlayer.ts.position;
+		int cannon = Other(w).fc.currWeapon.tmpl;
+		for (int i = 0; i < 4; i++)	// 100 health, 25 a blast
+			w.Send(4113, p => { p.writeInt32(w.Id); p.writeInt16(cannon); p.writeVector3(at.x, at.y, at.z); });
+		StepUntil(() => me.dead);
+		Packet death = w.Next(Recv.USER_PLY_DEATH);
+		death.readInt8();
+		death.readInt32();
+		death.readBool();
+		Assert.Equal(w.Id, death.readInt32());
+		StepUntil(() => !me.dead);
+		Assert.Equal(100f, me.template.health);
+		Assert.Equal(Me.id, w.Next(Recv.USER_PLY_RESPAWN).readInt32());
+	}
+
+	[Fact]
+	public void ChatInTheMatchReachesTheOtherPlayer()
+	{
+		Wire w = StartMatch();
+		w.Send(Req.USER_CHAT_MSG, p => { p.writeInt32(w.Id); p.writeInt32(0); p.writeUTF8String("hello there"); p.writeBool(true); });
+		StepUntil(() => Gui.Drawn.Any(d => d.Text != null && d.Text.Contains("hello there")));
+
+		Touch("btn_chat_n");
+		Fill("TextField", "hi back");
+		Boot.Click(Text("Send"));
+		Packet chat = w.NextFrom(Recv.USER_CHAT_MSG, Me.id);
+		Assert.Equal(0, chat.readInt32());
+		Assert.Equal("hi back", chat.readUTF8String());
+	}
+
+	[Fact]
+	public void TheRoundEndsWithTheGameOverPopupAndItsRewardsAndPlayAgainRejoins()
+	{
+		Wire w = StartMatch();
+		int room = Me.room.id;
+		mServer.SecondsPerMinute = 0f;	// the round's time is up
+		StepUntil(() => DataMgr.pop.isVisible && DataMgr.pop.type == PopFrame.Type.gameover);
+		mServer.SecondsPerMinute = 60f;
+		Assert.Equal(Room.Status.end, Me.room.status);
+		Assert.True(Shows(Text("DRAW")));
+		Assert.Equal((10050, 20), (Me.money, Me.exp));	// a draw: 50 money and 20 experience
+		Packet over = w.Next(Recv.USER_ROUND_OVER);
+		Assert.Equal((0, 50, 20), (over.readInt32(), over.readInt32(), over.readInt32()));
+
+		GameMaster ended = GameMaster.Instance;
+		Boot.Click(Text("playagain"));
+		StepUntil(() => InMatch && !ReferenceEquals(GameMaster.Instance, ended));
+		Assert.Equal(room, Me.room.id);
+	}
+
+	[Fact]
+	public void ExitReturnsToTheSubMenu()
+	{
+		Wire w = StartMatch();
+		Touch("btn_pause_n");
+		Boot.Click(Text("Exit"));
+		Boot.Click(Text("OK"));
+		StepUntil(() => InSubMenu && !DataMgr.pop.isVisible);
+		Assert.Equal(0, Me.room.id);
+		Assert.Equal(Me.id, w.Next(Recv.USER_EXIT_ROOM).readInt32());
+	}
+
+	[Fact]
+	public void StoppingTheServerShowsTheConnectionLostInTheMenu()
+	{
+		StartMenu();
+		Register("olga1", "secret123");
+		mServer.Stop();
+		StepUntil(() => Shows(Text("connectionlost")));
+		Assert.True(Shows(Text("Online Game")));
+		Assert.False(DataMgr.gameServer.online);
+	}
+
+	[Fact]
+	public void StoppingTheServerShowsTheConnectionLostInAMatch()
+	{
+		StartMatch();
+		mServer.Stop();
+		StepUntil(() => Shows(Text("connectionlostreconnect?")));
+		Assert.False(DataMgr.gameServer.online);
+	}
+
+	[Fact]
+	public void AServerOfAnotherVersionIsListedWithoutJoin()
+	{
+		StartMenu();
+		mServer.VerCode = 10700;
+		Boot.Click(Text("Online Game"));
+		StepUntil(() => Shows("1.7.0"));
+		Assert.True(Shows("Local"));
+		Assert.DoesNotContain(Gui.Drawn, d => d.Kind == "Button" && d.Text == Text("Join"));	// only the column's title
+	}
+
+	[Fact]
+	public void ATakenNameCannotBeRegisteredAgain()
+	{
+		StartMenu();
+		NewWire("paul1");
+		Connect();
+		Fill("TextField", "paul1");
+		Fill("PasswordField", "another12");
+		Boot.Click(Text("Register"));
+		StepUntil(() => Shows(Text("ACCT_EXIST")));
+		Assert.True(Shows(Text("signin")));
+	}
+
+	[Fact]
+	public void AFullRoomRefusesTheJoin()
+	{
+		StartMenu();
+		Wire a = NewWire("quinn"), b = NewWire("rosa1");
+		int room = a.CreateRoom("Pair", "", 0, 2);
+		b.Join(room, "");
+		b.Next(Recv.USER_MASTER_JOIN_ROOM);
+		Register("sam12", "secret123");
+		Boot.Click(Text("RoomList"));
+		StepUntil(() => Shows("2/2"));
+		Boot.Click("Join");
+		StepUntil(() => Shows(Text("ROOM_FULL")));
+		Assert.Equal(0, Me.room.id);
 	}
 
 	[Fact]
@@ -352,10 +582,33 @@ sealed class Wire : IDisposable
 		}
 	}
 
+	// The next message of that kind about that player (its first field), after the player's id.
+	public Packet NextFrom(Recv cmd, int id)
+	{
+		Packet p;
+		do p = Next(cmd); while (p.readInt32() != id);
+		return p;
+	}
+
 	public void Register(string name)
 	{
 		Send(Req.USER_MASTER_REGIEST, p => { p.writeString("1.6.5"); p.writeUTF8String(name); p.writeString("secret123"); p.writeString(""); p.writeString("and:x"); });
 		Id = Next(Recv.USER_MASTER_LOGIN).readInt32();
+	}
+
+	public Vector3 Spawn;
+
+	// The player's own USER_ENTER_SCENE: its position.
+	public Vector3 EnterScene()
+	{
+		Packet p = NextFrom(Recv.USER_ENTER_SCENE, Id);
+		p.readInt8();
+		p.readUTF8String();
+		p.readString();
+		for (int i = 0; i < 5; i++) p.readInt8();
+		p.readInt32();
+		p.readString();
+		return new Vector3(p.readFloat(), p.readFloat(), p.readFloat());
 	}
 
 	// Creates a room (map 0, 5 minutes) and returns its id.

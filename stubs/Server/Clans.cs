@@ -14,7 +14,7 @@ namespace ServerStandIn
 		{
 			Account a = c.Acct;
 			Err err = a.Clan != null ? Err.CLAN_EXIST : name.Trim().Length < 3 || mClans.Any(x => x.Name == name) ? Err.CLAN_EXIST
-				: a.Verify != 1 ? Err.ACCT_NO_VERIFIED : a.Money < NewClanMoney ? Err.ACCT_MONEY_LEAK : Err.NONE;
+				: a.Verify != 1 ? Err.ACCT_NO_VERIFIED : a.Level < NewClanLevel ? Err.PLAYER_LEVEL : a.Money < NewClanMoney ? Err.ACCT_MONEY_LEAK : Err.NONE;
 			if (err != Err.NONE) { Send(c, Msg(Code.USER_UPDATE_CLAN, err)); return; }
 			a.Money -= NewClanMoney;
 			Clan clan = new Clan { Id = mNextClan++, Name = name, Leader = a };

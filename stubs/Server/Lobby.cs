@@ -112,6 +112,7 @@ namespace ServerStandIn
 				case Req.USER_CHANGE_PASS: ChangePass(c, p.readString(), p.readString()); break;
 				case Req.USER_VERIFY_MAIL: VerifyMail(c, p.readString()); break;
 				case Req.USER_CHAT_MSG: Chat(c, p.readInt32(), p.readUTF8String(), p.readBool()); break;
+				case Req.GAME_JOIN_EXIT_CHAT: JoinChat(c, p.readBool()); break;
 				case Req.USER_ROOM_LIST: SendRoomList(c); break;
 				case Req.GAME_CREATE_ROOM: CreateRoom(c, p); break;
 				case Req.USER_MASTER_JOIN_ROOM:
@@ -184,7 +185,7 @@ namespace ServerStandIn
 
 		Account NewAccount(string name, string pass)
 		{
-			Account a = new Account { Id = ++mNextId, Name = name, Pass = pass };
+			Account a = new Account { Id = ++mNextId, Name = name, Pass = pass, Level = StartLevel };
 			// The first prop of each kind the tank is built from, owned for good and equipped.
 			foreach (string kind in new[] { "mesh", "skin", "weapon", "lacquer", "decal" })
 			{
@@ -264,8 +265,9 @@ namespace ServerStandIn
 			bool valid = mail.Contains('@') && !taken;
 			if (valid)
 			{
-				c.Acct.Mail = mail;	// no mail leaves this machine: the address counts as verified at once
-				c.Acct.Verify = 1;
+				c.Acct.Mail = mail;
+				c.Acct.Verify = 0;
+				MailVerifyCode(c.Acct);
 			}
 			Packet r = Msg(Code.USER_VERIFY_MAIL, valid ? Err.NONE : Err.EMAIL_INVALID);
 			r.writeInt32(c.Acct.Id);

@@ -237,6 +237,7 @@ namespace ServerStandIn
 			int winner = room.Mode == RoomMode.Personal || room.Score1 == room.Score2 ? 0 : room.Score1 > room.Score2 ? 1 : 2;
 			if (room.Mode == RoomMode.Clan && room.Clan1 != null && room.Clan2 != null)
 			{
+				RecordClanMatch(room, winner);
 				if (winner == 0) { room.Clan1.Draw++; room.Clan2.Draw++; }
 				else
 				{

@@ -138,7 +138,8 @@ namespace ServerStandIn
 					r["flag"] = flag;
 					return Json(r);
 				case "clanhistory":
-					r["history"] = new Dictionary<string, object>();	// no clan matches are recorded
+					if (a.Clan == null) return Error(r, "CLAN_NOT_EXIST");
+					r["history"] = ClanHistory(a.Clan);
 					return Json(r);
 				case "detail":
 					r["type"] = q.GetValueOrDefault("type");
@@ -146,6 +147,7 @@ namespace ServerStandIn
 					Account who = Account(t);
 					r["detail"] = who != null ? string.Join(";", Parts(who)) : "";
 					return Json(r);
+				case "verify": return VerifyCode(r, a, data);
 				case "marketlist": return Market(r, a);
 				case "marketsale": return Sale(r, a, args);
 				case "marketbuy": return MarketBuy(r, a, args);

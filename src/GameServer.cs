@@ -2170,6 +2170,9 @@ public class GameServer : MonoBehaviour
 				(DataMgr.currentUI as MenuUI).onRecChatMsg(fromID, fromName, targetID, targetName, msg, isRoomMsg);
 			}
 			break;
+		case NetCode.CMD_RECV.GAME_JOIN_EXIT_CHAT:
+			if (pkt.readBool()) (DataMgr.currentUI as MenuUI).onJoinChatRoom();
+			break;
 		case NetCode.CMD_RECV.GAME_CREATE_BBOX:
 			{
 				if (GameMaster.Instance == null) break;

@@ -1502,6 +1502,12 @@ public class MenuUI : UIBase
         mSubMenu.addChatMsg(sID, sName, tID, tName, msg, isRoom);
     }
 
+    public void onJoinChatRoom()
+    {
+        hideAll();
+        mSubMenu.visible = true;
+    }
+
     private void backToMainmenu()
     {
         hideAll();

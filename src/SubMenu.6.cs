@@ -36,6 +36,7 @@ public partial class SubMenu : UIElement
             if (clan.leader == DataMgr.gameServer.myPlyData.id)
             {
                 mItemView.setButton1("Disband", disbandClan);
+                mItemView.setButton3("addclanmember", addClanMember);
             }
             else
             {

@@ -208,6 +208,7 @@ public partial class SubMenu:UIElement {
         mChatMsg2List.autoWidth = true;
         mChatMsg2List.addColumn(string.Empty, TextAnchor.MiddleLeft);
 
+        mChatIndexPage.resize(2);
         mChatIndexPage.setPage(0, "allplayers");
         mChatIndexPage.setPage(1, "Room");
 

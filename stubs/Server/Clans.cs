@@ -17,6 +17,7 @@ namespace ServerStandIn
 				: a.Verify != 1 ? Err.ACCT_NO_VERIFIED : a.Level < NewClanLevel ? Err.PLAYER_LEVEL : a.Money < NewClanMoney ? Err.ACCT_MONEY_LEAK : Err.NONE;
 			if (err != Err.NONE) { Send(c, Msg(Code.USER_UPDATE_CLAN, err)); return; }
 			a.Money -= NewClanMoney;
+			SendSvrInfo(c);
 			Clan clan = new Clan { Id = mNextClan++, Name = name, Leader = a };
 			mClans.Add(clan);
 			JoinClan(clan, a, 2);

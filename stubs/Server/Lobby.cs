@@ -36,6 +36,7 @@ namespace ServerStandIn
 				string dat = Path.Combine(DataDir, "maps", e.Value.GetProperty("name").GetString() + ".dat");
 				mMaps.Add(File.Exists(dat) ? GameMap.fromBytes(File.ReadAllBytes(dat)) : null);
 			}
+			LoadShop();
 		}
 
 		IEnumerable<JsonProperty> Table(string name)
@@ -78,17 +79,7 @@ namespace ServerStandIn
 					a.Client = null;
 					c.Acct = null;
 					break;
-				case Req.USER_SVR_INFO:
-					Packet info = Msg(Code.USER_SVR_INFO);
-					info.writeUTF8String(a.Name);
-					info.writeInt32(mRooms.Count);
-					info.writeInt32(Online().Count());
-					info.writeInt8(a.Verify);
-					info.writeString(a.Country);
-					info.writeInt32(a.Money);
-					info.writeInt32(a.Mi);
-					Send(c, info);
-					break;
+				case Req.USER_SVR_INFO: SendSvrInfo(c); break;
 				case Req.USER_MY_ITEMS: SendItems(c); break;
 				case Req.USER_SHOP: SendShop(c); break;
 				case Req.USER_SHOP_BUY: Buy(c, p.readInt32(), p.readBool(), p.readBool()); break;
@@ -97,17 +88,13 @@ namespace ServerStandIn
 					int tmpl = p.readInt32();
 					a.Items.RemoveAll(s => s.Tmpl == tmpl);
 					a.Used.Remove(tmpl);
+					mMarket.RemoveAll(x => x.Saler == a && x.Tmpl == tmpl && x.Buyer == null);	// what was on sale goes too
 					Send(c, Msg(Code.USER_ABANDON_ITEMS));
 					SendItems(c);
 					break;
-				case Req.USER_COMBINE_ITEM: Send(c, Msg(Code.USER_COMBINE_ITEM, Err.ITEM_NOT_EXIST)); break;	// no recipes are kept
-				case Req.USER_IPHONE_STORE:
-					Packet store = Msg(Code.USER_IPHONE_STORE);	// no store here: no products
-					store.writeInt32(0);
-					store.writeInt32(0);
-					Send(c, store);
-					break;
-				case Req.USER_BUY_GAMECOIN: Send(c, Msg(Code.USER_BUY_GAMECOIN, Err.STORE_UNAVAILABLE)); break;
+				case Req.USER_COMBINE_ITEM: Combine(c, p.readInt32(), p.readInt32()); break;
+				case Req.USER_IPHONE_STORE: SendStore(c); break;
+				case Req.USER_BUY_GAMECOIN: BuyCoins(c, p.readInt32(), p.readInt32()); break;
 				case Req.USER_CHANGE_NAME: ChangeName(c, p.readUTF8String()); break;
 				case Req.USER_CHANGE_PASS: ChangePass(c, p.readString(), p.readString()); break;
 				case Req.USER_VERIFY_MAIL: VerifyMail(c, p.readString()); break;
@@ -222,7 +209,7 @@ namespace ServerStandIn
 			r.writeInt8(a.Level);
 			r.writeInt32(a.Exp);
 			r.writeInt32(a.MaxExp);
-			r.writeBool(false);
+			r.writeBool(BagLocked(a));
 			r.writeInt64(DateTime.Now.ToBinary());
 			Send(c, r);
 			SendItems(c);
@@ -303,19 +290,20 @@ namespace ServerStandIn
 		void SendItems(Client c)
 		{
 			Account a = c.Acct;
+			Expire(a);
 			PlayerStats s = Stats(a);
 			Packet r = Msg(Code.USER_MY_ITEMS);
 			r.writeInt32(a.Exp);
-			r.writeInt8(0);
+			r.writeInt8(Vip(a));
 			r.writeInt8(a.BagCapacity);
 			r.writeInt8(a.Items.Count);
 			foreach (Slot slot in a.Items)
 			{
 				r.writeInt32(slot.Tmpl);
 				r.writeInt32(slot.Num);
-				r.writeFloat(-1f);
+				r.writeFloat(Life(slot));
 				r.writeInt32(a.Used.Contains(slot.Tmpl) ? 1 : 0);
-				r.writeInt32(0);
+				r.writeInt32(Saled(a, slot.Tmpl));
 			}
 			r.writeInt8(a.Used.Count);
 			foreach (int t in a.Used) r.writeInt32(t);
@@ -331,13 +319,14 @@ namespace ServerStandIn
 		void SendShop(Client c)
 		{
 			Packet r = Msg(Code.USER_SHOP);
-			r.writeInt32(mProps.Count);
-			foreach (Prop p in mProps)
+			List<Prop> props = ShopProps();
+			r.writeInt32(props.Count);
+			foreach (Prop p in props)
 			{
 				r.writeInt32(p.Tmpl);
 				r.writeInt32(p.Tmpl);
 				r.writeInt32(1);
-				r.writeFloat(-1f);
+				r.writeFloat(ShopDays(p.Tmpl));
 				r.writeInt32(p.Money);
 				r.writeInt32(p.Mi);
 				r.writeInt8(1);
@@ -349,27 +338,26 @@ namespace ServerStandIn
 		void Buy(Client c, int id, bool withMoney, bool unlimited)
 		{
 			Account a = c.Acct;
-			Prop p = mProps.FirstOrDefault(x => x.Tmpl == id);
+			Prop p = ShopProps().FirstOrDefault(x => x.Tmpl == id);
 			if (p == null) { Send(c, Msg(Code.USER_SHOP_BUY, Err.ITEM_NOT_EXIST)); return; }
 			if (withMoney ? a.Money < p.Money : a.Mi < p.Mi) { Send(c, Msg(Code.USER_SHOP_BUY, withMoney ? Err.ACCT_MONEY_LEAK : Err.ACCT_GOLD_LEAK)); return; }
-			if (a.Items.Count >= a.BagCapacity) { Send(c, Msg(Code.USER_SHOP_BUY, Err.BAG_FULL)); return; }
+			if (p.Type != "vip" && !a.Items.Any(x => x.Tmpl == id) && a.Items.Count >= a.BagCapacity) { Send(c, Msg(Code.USER_SHOP_BUY, Err.BAG_FULL)); return; }
 			if (withMoney) a.Money -= p.Money; else a.Mi -= p.Mi;
-			Slot owned = a.Items.FirstOrDefault(x => x.Tmpl == id);
-			if (owned != null) owned.Num++; else a.Items.Add(new Slot { Tmpl = id });
+			Stock(a, p);
+			SendItems(c);	// first: the bag's update closes the popups, then the result opens its own
 			Packet r = Msg(Code.USER_SHOP_BUY);
 			r.writeInt32(a.Money);
 			r.writeInt32(a.Mi);
 			r.writeInt32(id);
 			Send(c, r);
-			SendItems(c);
 		}
 
 		// Equipping a part takes the place of the part of the same kind.
 		void Equip(Account a, int on, int off)
 		{
-			a.Used.Remove(off);
+			Unequip(a, off);
 			Prop p = mProps.FirstOrDefault(x => x.Tmpl == on);
-			if (p == null || !a.Items.Any(x => x.Tmpl == on)) return;
+			if (p == null || !Owns(a, on)) return;
 			string kind = p.Type.Split('_')[0];
 			a.Used.RemoveAll(t => mProps.Any(x => x.Tmpl == t && x.Type.Split('_')[0] == kind));
 			a.Used.Add(on);

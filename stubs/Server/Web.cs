@@ -25,7 +25,8 @@ namespace ServerStandIn
 				return JsonSerializer.Serialize(new Dictionary<string, string> {
 					{ "patchUrl", "" }, { "andAllUpdateUrl", "" }, { "newClanMoney", NewClanMoney.ToString() },
 					{ "clanUpgradeMi", ClanUpgradeMi.ToString() }, { "bagUpgradeMi", BagUpgradeMi.ToString() }, { "maxSaleDay", "3" },
-					{ "marketmfactor", "0.05" }, { "marketsfactor", "0.05" }, { "respawnTime", RespawnSeconds.ToString(System.Globalization.CultureInfo.InvariantCulture) } });
+					{ "marketmfactor", "0.05" }, { "marketsfactor", "0.05" }, { "respawnTime", RespawnSeconds.ToString(System.Globalization.CultureInfo.InvariantCulture) },
+					{ "secondToDayFactor", (1 / SecondsPerDay).ToString(System.Globalization.CultureInfo.InvariantCulture) } });
 			}
 		}
 
@@ -61,8 +62,8 @@ namespace ServerStandIn
 					r["config"] = Config;
 					r["patch"] = JsonSerializer.Serialize(PatchFiles());
 					r["newsMd5"] = Md5(News);
-					r["plyTop10LoadTime"] = mAccounts.Count;
-					r["clanTop10LoadTime"] = mClans.Count;
+					r["plyTop10LoadTime"] = Stamp(ref mPlyTop10, PlyTop10());
+					r["clanTop10LoadTime"] = Stamp(ref mClanTop10, ClanTop10());
 					return Json(r);
 				case "patch":
 					string file = q.GetValueOrDefault("file") ?? "";
@@ -80,18 +81,14 @@ namespace ServerStandIn
 					mReports.Add(data);
 					return Json(r);
 				case "plytop10":
-					r["plyTop10LoadTime"] = mAccounts.Count;
+					r["plyTop10"] = PlyTop10();
+					r["plyTop10LoadTime"] = Stamp(ref mPlyTop10, r["plyTop10"]);
 					r["plyTop10LoadAt"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm");
-					r["plyTop10"] = Keyed(mAccounts.OrderByDescending(x => x.Level * 1000000 + x.Exp).Take(10).Select((x, i) => (object)new Dictionary<string, object> {
-						{ "id", x.Id }, { "vip", 0 }, { "rank", i + 1 }, { "score", x.Exp }, { "kills", 0 }, { "death", 0 }, { "headshot", 0 },
-						{ "name", x.Name }, { "country", x.Country }, { "clanname", x.Clan == null ? "" : x.Clan.Name } }));
 					return Json(r);
 				case "clantop10":
-					r["clanTop10LoadTime"] = mClans.Count;
+					r["clanTop10"] = ClanTop10();
+					r["clanTop10LoadTime"] = Stamp(ref mClanTop10, r["clanTop10"]);
 					r["clanTop10LoadAt"] = DateTime.Now.ToString("yyyy-MM-dd HH:mm");
-					r["clanTop10"] = Keyed(mClans.OrderByDescending(x => x.Score).Take(10).Select((x, i) => (object)new Dictionary<string, object> {
-						{ "id", x.Id }, { "rank", i + 1 }, { "score", x.Score }, { "win", x.Win }, { "draw", x.Draw }, { "lose", x.Lose },
-						{ "name", x.Name }, { "memCount", x.Members.Count }, { "capacity", x.Capacity } }));
 					return Json(r);
 			}
 			if (a == null) return Error(r, "ACCT_PASSWORD");
@@ -118,7 +115,7 @@ namespace ServerStandIn
 				case "upgradebag":
 					if (a.Mi < BagUpgradeMi) return Error(r, "ACCT_GOLD_LEAK");
 					a.Mi -= BagUpgradeMi;
-					a.BagCapacity += 10;
+					a.BagCapacity += 5;
 					r["mi"] = a.Mi;
 					r["bagCapacity"] = a.BagCapacity;
 					return Json(r);
@@ -151,6 +148,8 @@ namespace ServerStandIn
 				case "marketlist": return Market(r, a);
 				case "marketsale": return Sale(r, a, args);
 				case "marketbuy": return MarketBuy(r, a, args);
+				case "bagpass": return BagPass(r, a, data);
+				case "bagunlock": return BagUnlock(r, a, data);
 			}
 			return Error(r, "UNKNOWN_ACTION");
 		}
@@ -172,52 +171,52 @@ namespace ServerStandIn
 
 		string Market(Dictionary<string, object> r, Account a)
 		{
-			r["marketlist"] = mMarket.ToDictionary(x => x.Id.ToString(), x => (object)new Dictionary<string, object> {
+			r["marketlist"] = mMarket.Where(x => x.Buyer == null || x.Buyer == a || x.Saler == a).ToDictionary(x => x.Id.ToString(), x => (object)new Dictionary<string, object> {
 				{ "id", x.Id }, { "tmpl", x.Tmpl }, { "num", x.Num }, { "mprice", x.MPrice }, { "sprice", x.SPrice }, { "saler", x.Saler.Id },
 				{ "buyer", x.Buyer == null ? 0 : x.Buyer.Id }, { "msold", x.MSold ? 1 : 0 }, { "ssold", x.Buyer != null && !x.MSold ? 1 : 0 },
-				{ "name0", x.Saler.Name }, { "time0", x.Time.ToBinary() }, { "time1", 0 } });
+				{ "name0", x.Saler.Name }, { "time0", x.Time.ToBinary() }, { "time1", x.Sold.ToBinary() } });
 			return Json(r);
 		}
 
-		// "sale;tmpl;num;mprice;sprice" puts owned items on the market, "unsale;rowId;tmpl;num" takes them back.
+		// "sale;tmpl;num;mprice;sprice" puts owned items on the market (they stay in the bag, on sale), "unsale;rowId;tmpl;num"
+		// takes them back; mprice is in mi, sprice in silver coins.
 		string Sale(Dictionary<string, object> r, Account a, string[] args)
 		{
 			int[] n = args.Skip(1).Select(s => int.TryParse(s, out int v) ? v : -1).ToArray();
 			if (args[0] == "sale" && n.Length >= 4)
 			{
 				Slot slot = a.Items.FirstOrDefault(x => x.Tmpl == n[0]);
-				if (slot == null || n[1] < 1 || n[1] > slot.Num || a.Used.Contains(n[0])) return Error(r, "ITEM_NOT_EXIST");
-				slot.Num -= n[1];
-				if (slot.Num == 0) a.Items.Remove(slot);
+				if (slot == null || n[1] < 1 || n[1] > slot.Num - Saled(a, n[0]) - (a.Used.Contains(n[0]) ? 1 : 0)) return Error(r, "ITEM_NOT_EXIST");
 				mMarket.Add(new MarketRow { Id = mNextRow++, Tmpl = n[0], Num = n[1], MPrice = n[2], SPrice = n[3], Saler = a, Time = DateTime.Now });
 				r["sale"] = n[0];
-				r["num"] = n[1];
+				r["num"] = Saled(a, n[0]);
 			}
 			else if (args[0] == "unsale" && n.Length >= 1)
 			{
 				MarketRow row = mMarket.FirstOrDefault(x => x.Id == n[0] && x.Saler == a && x.Buyer == null);
 				if (row == null) return Error(r, "ITEM_NOT_EXIST");
 				mMarket.Remove(row);
-				Give(a, row.Tmpl, row.Num);
 				r["unsale"] = row.Tmpl;
-				r["num"] = 0;
+				r["num"] = Saled(a, row.Tmpl);
 			}
 			else return Error(r, "ITEM_NOT_EXIST");
-			if (a.Client != null) SendItems(a.Client);
-			return Market(r, a);
+			return Market(r, a);	// the reply updates the bag (a USER_MY_ITEMS push would close the reply's popup)
 		}
 
-		// "mbuy;rowId" pays in money, "sbuy;rowId" in mi; the seller is paid.
+		// "sbuy;rowId" pays the silver price, "mbuy;rowId" the mi price; the seller is paid less the market's fee.
 		string MarketBuy(Dictionary<string, object> r, Account a, string[] args)
 		{
 			MarketRow row = args.Length > 1 && int.TryParse(args[1], out int rid) ? mMarket.FirstOrDefault(x => x.Id == rid && x.Buyer == null) : null;
 			if (row == null || row.Saler == a) return Error(r, "ITEM_NOT_EXIST");
-			bool money = args[0] == "mbuy";
-			if (money ? a.Money < row.MPrice : a.Mi < row.SPrice) return Error(r, money ? "ACCT_MONEY_LEAK" : "ACCT_GOLD_LEAK");
-			if (money) { a.Money -= row.MPrice; row.Saler.Money += row.MPrice; } else { a.Mi -= row.SPrice; row.Saler.Mi += row.SPrice; }
+			bool money = args[0] == "sbuy";
+			if (money ? row.SPrice < 0 || a.Money < row.SPrice : row.MPrice < 0 || a.Mi < row.MPrice) return Error(r, money ? "ACCT_MONEY_LEAK" : "ACCT_GOLD_LEAK");
+			if (money) { a.Money -= row.SPrice; row.Saler.Money += row.SPrice - (int)(row.SPrice * 0.05f); }
+			else { a.Mi -= row.MPrice; row.Saler.Mi += row.MPrice - (int)(row.MPrice * 0.05f); }
 			row.Buyer = a;
-			row.MSold = money;
-			mMarket.Remove(row);
+			row.MSold = !money;
+			row.Sold = DateTime.Now;
+			Take(row.Saler, row.Tmpl, row.Num);
+			if (row.Saler.Client != null) SendItems(row.Saler.Client);
 			Slot slot = Give(a, row.Tmpl, row.Num);
 			r["money"] = a.Money;
 			r["mi"] = a.Mi;
@@ -243,6 +242,6 @@ namespace ServerStandIn
 		public int Id, Tmpl, Num, MPrice, SPrice;
 		public bool MSold;
 		public Account Saler, Buyer;
-		public DateTime Time;
+		public DateTime Time, Sold;
 	}
 }

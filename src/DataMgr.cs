@@ -768,9 +768,7 @@ public static class DataMgr
 
 	public static PropData prop(int tmpl)
 	{
-		PropData p;
-		mProps.TryGetValue(tmpl, out p);
-		return p;
+		return find(mProps, tmpl);
 	}
 
 	/// <summary>The PropData of the main player's ten template slots, null where a slot is empty.</summary>
@@ -816,39 +814,36 @@ public static class DataMgr
 		return mDefaultProps.Contains(tmpl);
 	}
 
+	static T find<T>(SortedDictionary<int, T> table, int tmpl)
+	{
+		T v;
+		table.TryGetValue(tmpl, out v);
+		return v;
+	}
+
 	public static Weapon weapon(int tmpl)
 	{
-		Weapon w;
-		mWeapons.TryGetValue(tmpl, out w);
-		return w;
+		return find(mWeapons, tmpl);
 	}
 
 	public static Bullet bullet(int tmpl)
 	{
-		Bullet b;
-		mBullets.TryGetValue(tmpl, out b);
-		return b;
+		return find(mBullets, tmpl);
 	}
 
 	public static Card card(int tmpl)
 	{
-		Card c;
-		mCards.TryGetValue(tmpl, out c);
-		return c;
+		return find(mCards, tmpl);
 	}
 
 	public static Gem gem(int tmpl)
 	{
-		Gem g;
-		mGems.TryGetValue(tmpl, out g);
-		return g;
+		return find(mGems, tmpl);
 	}
 
 	public static Combine combine(int tmpl)
 	{
-		Combine c;
-		mCombines.TryGetValue(tmpl, out c);
-		return c;
+		return find(mCombines, tmpl);
 	}
 
 	/// <summary>True when the recipe prop tmpl has a recipe with a product.</summary>
@@ -860,9 +855,7 @@ public static class DataMgr
 
 	public static AuraData aura(int tmpl)
 	{
-		AuraData a;
-		mAuras.TryGetValue(tmpl, out a);
-		return a;
+		return find(mAuras, tmpl);
 	}
 
 	/// <summary>The player's bag slot holding tmpl, or null.</summary>

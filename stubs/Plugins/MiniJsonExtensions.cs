@@ -62,13 +62,7 @@ public static class MiniJsonExtensions
 
 	public static int intValue(this Hashtable t, string key)
 	{
-		object v = t[key];
-		if (v is string)
-		{
-			double d;
-			return double.TryParse((string)v, NumberStyles.Float, CultureInfo.InvariantCulture, out d) ? (int)d : 0;
-		}
-		return v is IConvertible ? Convert.ToInt32(v, CultureInfo.InvariantCulture) : 0;
+		return (int)t.longValue(key);
 	}
 
 	public static long longValue(this Hashtable t, string key)

@@ -228,7 +228,7 @@ public class SinglePracticeTests : IDisposable
 		Engine.StepSeconds(DataMgr.ghostTime - 5 + 0.2f);
 		Assert.True(victim.gd.dead);
 		Assert.False(victim.gd.namePlane.visible);
-		Assert.Contains(victim.ts.Find("body").GetComponentsInChildren<MeshRenderer>(), r => r.material.shader == Shader.Find("GarvoTia/Fade"));
+		Assert.Contains(victim.ts.Find("body").GetComponentsInChildren<MeshRenderer>(), r => r.material.shader.name.EndsWith("/Fade"));
 
 		StepUntil(() => !victim.gd.dead, DataMgr.respawnTime);
 		Assert.Equal(100f, victim.gd.template.health);

@@ -44,8 +44,8 @@ namespace ServerStandIn
 				return 1;
 			}
 			Console.WriteLine("Server stand-in on 127.0.0.1: TCP and UDP " + server.TcpPort + ", HTTP " + server.HttpPort + ", data " + server.DataDir);
-			Console.WriteLine("Enter stops it.");
-			Console.ReadLine();
+			Console.WriteLine("Enter stops it (with no input it runs until killed).");
+			if (Console.ReadLine() == null) System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
 			server.Stop();
 			return 0;
 		}

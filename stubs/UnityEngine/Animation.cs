@@ -73,13 +73,6 @@ namespace UnityEngine
 			}
 		}
 
-		// Unity's serialized clip list: each clip becomes a state of the clip's name. Prefabs set it
-		// ("animations": ["anims/idle", ...]).
-		internal AnimationClip[] animations
-		{
-			set { foreach (AnimationClip c in value) if (c != null) AddClip(c, c.name); }
-		}
-
 		// null (false) when there is no state of that name.
 		public AnimationState this[string name]
 		{

@@ -18,7 +18,6 @@ namespace UnityEngine
 		static string Text(object message) { return message is null ? "Null" : message.ToString(); }
 
 		public static void Log(object message) { Engine.AddLog(LogType.Log, Text(message)); }
-		public static void Log(object message, Object context) { Log(message); }
 		public static void LogFormat(string format, params object[] args) { Log(string.Format(format, args)); }
 		public static void LogWarning(object message) { Engine.AddLog(LogType.Warning, Text(message)); }
 		public static void LogError(object message) { Engine.AddLog(LogType.Error, Text(message)); }
@@ -26,7 +25,6 @@ namespace UnityEngine
 
 		// Nothing is drawn.
 		public static void DrawLine(Vector3 start, Vector3 end) { }
-		public static void DrawLine(Vector3 start, Vector3 end, Color color) { }
 	}
 
 	public class YieldInstruction

@@ -39,7 +39,6 @@ namespace UnityEngine
 			set => GuiPass.SetMatrix(value);
 		}
 
-		public static void Label(Rect position, string text) => Label(position, text, skin.label);
 		public static void Label(Rect position, string text, GUIStyle style) => GuiPass.Draw("Label", position, text, style);
 
 		public static void Box(Rect position, string text) => Box(position, text, skin.box);

@@ -89,9 +89,6 @@ namespace UnityStandIn
 		/// <summary>Screen size in pixels; Engine.Reset() restores the default 1280x720.</summary>
 		public static void SetScreen(int width, int height) { Screen.SetSize(width, height); }
 
-		/// <summary>Name given by GUI.SetNextControlName to the focused text control, "" if none.</summary>
-		public static string FocusedControlName => GuiPass.FocusedName;
-
 		/// <summary>One line per drawn control: kind, text, image, value, rect.</summary>
 		public static string Describe()
 		{

@@ -117,10 +117,6 @@ namespace UnityEngine
 		public GUIStyle button { get; set; } = new GUIStyle { alignment = TextAnchor.MiddleCenter };
 		public GUIStyle label { get; set; } = new GUIStyle { wordWrap = true };
 		public GUIStyle textField { get; set; } = new GUIStyle();
-		public GUIStyle textArea { get; set; } = new GUIStyle { wordWrap = true };
-		public GUIStyle toggle { get; set; } = new GUIStyle();
-		public GUIStyle horizontalSlider { get; set; } = new GUIStyle();
-		public GUIStyle horizontalSliderThumb { get; set; } = new GUIStyle();
 		public GUIStyle[] customStyles { get; set; }
 
 		public GUISkin()

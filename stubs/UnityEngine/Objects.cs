@@ -93,10 +93,8 @@ namespace UnityEngine
 
 		public bool CompareTag(string tag) { return mGameObject.CompareTag(tag); }
 		public T GetComponent<T>() { return mGameObject.GetComponent<T>(); }
-		public T[] GetComponents<T>() { return mGameObject.GetComponents<T>(); }
 		public T GetComponentInChildren<T>() { return mGameObject.GetComponentInChildren<T>(); }
 		public T[] GetComponentsInChildren<T>() { return mGameObject.GetComponentsInChildren<T>(false); }
-		public T[] GetComponentsInChildren<T>(bool includeInactive) { return mGameObject.GetComponentsInChildren<T>(includeInactive); }
 
 		// Calls the method (any visibility, no parameter or one) on every MonoBehaviour of this object and its ancestors.
 		public void SendMessageUpwards(string methodName, object value, SendMessageOptions options)
@@ -132,8 +130,6 @@ namespace UnityEngine
 				if (mb is not null) Engine.Refresh(mb);
 			}
 		}
-
-		public bool isActiveAndEnabled { get { return mEnabled && mGameObject is not null && mGameObject.activeInHierarchy; } }
 	}
 
 	public class MonoBehaviour : Behaviour
@@ -155,7 +151,6 @@ namespace UnityEngine
 		public void InvokeRepeating(string methodName, float time, float repeatRate) { Engine.AddInvoke(this, methodName, time, repeatRate); }
 		public void CancelInvoke() { mInvokes?.Clear(); }
 		public void CancelInvoke(string methodName) { mInvokes?.RemoveAll(e => e.Method == methodName); }
-		public bool IsInvoking(string methodName) { return mInvokes is not null && mInvokes.Exists(e => e.Method == methodName); }
 	}
 
 	public sealed class GameObject : Object
@@ -185,7 +180,6 @@ namespace UnityEngine
 		}
 
 		public Transform transform { get { return mTransform; } }
-		public GameObject gameObject { get { return this; } }
 		public int layer { get { return mLayer; } set { mLayer = value; } }
 		public string tag { get { return mTag; } set { mTag = value ?? "Untagged"; } }
 		public bool isStatic { get { return mStatic; } set { mStatic = value; } }

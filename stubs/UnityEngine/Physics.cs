@@ -19,8 +19,6 @@ namespace UnityEngine
 
 		public Vector3 point { get { return mPoint; } }
 		public Vector3 normal { get { return mNormal; } }
-		public float distance { get { return mDistance; } }
-		public Collider collider { get { return mCollider; } }
 		public Transform transform { get { return mCollider != null ? mCollider.transform : null; } }
 	}
 
@@ -423,9 +421,6 @@ namespace UnityEngine
 		Vector3 mCenter = Vector3.zero;
 		bool mGrounded;
 
-		public float radius { get { return mRadius; } set { mRadius = value; } }
-		public float height { get { return mHeight; } set { mHeight = value; } }
-		public Vector3 center { get { return mCenter; } set { mCenter = value; } }
 		public bool isGrounded { get { return mGrounded; } }
 
 		// Moves in small steps; after each, pushes the capsule out of every solid collider it touches

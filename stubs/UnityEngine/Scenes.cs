@@ -18,7 +18,6 @@ namespace UnityEngine
 		internal AsyncOperation() { }
 
 		public bool isDone { get { return mDone; } }
-		public float progress { get { return mProgress; } }
 	}
 }
 
@@ -34,8 +33,6 @@ namespace UnityEngine.SceneManagement
 		internal Scene(string name, int handle) { mName = name; mHandle = handle; }
 
 		public string name { get { return mName; } }
-		public int handle { get { return mHandle; } }
-		public bool isLoaded { get { return mHandle == Engine.ActiveScene.mHandle; } }
 
 		public static bool operator ==(Scene a, Scene b) { return a.mHandle == b.mHandle; }
 		public static bool operator !=(Scene a, Scene b) { return a.mHandle != b.mHandle; }

@@ -23,17 +23,6 @@ namespace UnityEngine
 			}
 		}
 
-		// heights[y, x] in 0..1, as Unity takes them.
-		public void SetHeights(int xBase, int yBase, float[,] heights)
-		{
-			for (int y = 0; y < heights.GetLength(0); ++y) {
-				for (int x = 0; x < heights.GetLength(1); ++x) {
-					int ty = yBase + y, tx = xBase + x;
-					if (ty >= 0 && ty < mResolution && tx >= 0 && tx < mResolution) mHeights[ty, tx] = heights[y, x];
-				}
-			}
-		}
-
 		// Height in world units above the terrain's position at normalized coordinates (0..1 across x and z), bilinear.
 		public float GetInterpolatedHeight(float x, float y)
 		{

@@ -13,12 +13,8 @@ namespace UnityEngine
 
 		public static float time { get { return (float)Now; } }
 		public static float deltaTime { get { return sInFixed ? sFixedDelta : sDelta; } }
-		public static float fixedTime { get { return (float)sFixedTime; } }
 		public static float fixedDeltaTime { get { return sFixedDelta; } set { sFixedDelta = value > 0f ? value : 0.02f; } }
-		public static float unscaledTime { get { return (float)sUnscaledTime; } }
-		public static float unscaledDeltaTime { get { return sUnscaledDelta; } }
 		public static float realtimeSinceStartup { get { return (float)sUnscaledTime; } }
-		public static float timeScale { get { return sScale; } set { sScale = value < 0f ? 0f : value; } }
 		public static int frameCount { get { return sFrame; } }
 
 		internal static void BeginFrame(float unscaledDelta)

@@ -74,8 +74,6 @@ namespace UnityEngine
 			return false;
 		}
 
-		public void SetParent(Transform p) { SetParent(p, true); }
-
 		public void SetParent(Transform p, bool worldPositionStays)
 		{
 			if (ReferenceEquals(p, mParent)) return;
@@ -113,12 +111,6 @@ namespace UnityEngine
 			return new Vector3(Div(v.x, mLocalScale.x), Div(v.y, mLocalScale.y), Div(v.z, mLocalScale.z));
 		}
 
-		public Vector3 TransformVector(Vector3 v)
-		{
-			Vector3 r = mLocalRotation * Vector3.Scale(mLocalScale, v);
-			return mParent is null ? r : mParent.TransformVector(r);
-		}
-
 		public Vector3 InverseTransformVector(Vector3 v)
 		{
 			Vector3 r = Quaternion.Inverse(mLocalRotation) * (mParent is null ? v : mParent.InverseTransformVector(v));
@@ -152,7 +144,6 @@ namespace UnityEngine
 			position += relativeTo == Space.Self ? TransformDirection(translation) : translation;
 		}
 
-		public void LookAt(Transform target) { LookAt(target.position, Vector3.up); }
 		public void LookAt(Vector3 worldPosition) { LookAt(worldPosition, Vector3.up); }
 
 		public void LookAt(Vector3 worldPosition, Vector3 worldUp)

@@ -152,8 +152,13 @@ public class ShopBagTests : OnlineSession
 		Register("renter", "secret123");
 		Buy(10007);
 		Assert.InRange(Bag(10007).life, 6f, 7f);
+		// The client counts a day by frame time, the server by the clock: let the server's 1.4 s pass first, so the
+		// refresh the client asks for at its own zero answers expired too, and let that answer land before Renew.
+		System.Threading.Thread.Sleep(1500);
 		OpenBag();
 		StepUntil(() => Shows(Text("Expired")) && Shows(Text("Renew")), 5);
+		DateTime settled = DateTime.UtcNow.AddSeconds(0.3);
+		StepUntil(() => DateTime.UtcNow > settled);
 		Boot.Click(Text("Renew"));
 		ClickLast("500");	// 500 silver for 7 more days
 		StepUntil(() => Shows(Text("purchaseok")));

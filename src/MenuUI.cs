@@ -587,9 +587,7 @@ public class MenuUI : UIBase
 			}
 			
 			DataMgr.pop.showLoading();
-			// Reaching this line requires plyID to parse as an int. An empty or non-numeric ID
-			// throws a FormatException.
-			DataMgr.gameServer.addClanMember(mem, int.Parse(plyID));
+			DataMgr.gameServer.addClanMember(mem, int.TryParse(plyID, out int id) ? id : 0);
 		}
         else if (btnName == "MyItems_Back")
         {
@@ -920,15 +918,15 @@ public class MenuUI : UIBase
 	{
 		if (!mSubMenu.visible) return;
 		
-		// An empty error and "EMAIL_SENDING" both mean the mail is on its way. Other errors apart
-		// from "EMAIL_SENT_ALREADY" get no feedback.
+		// An empty error and "EMAIL_SENDING" both mean the mail is on its way. Any other error,
+		// such as "EMAIL_SENT_ALREADY" or "EMAIL_INVALID", is shown as its text.
 		if (error == string.Empty || error == "EMAIL_SENDING")
 		{
 			DataMgr.pop.showOK();
             DataMgr.pop.contentText = DataMgr.localString("EMAIL_SENDING");
 			mSubMenu.refreshSecuryInfo();
 		}
-		else if(error=="EMAIL_SENT_ALREADY")
+		else
 		{
 			DataMgr.pop.showOK();
             DataMgr.pop.contentText = DataMgr.localString(error);
@@ -1484,7 +1482,7 @@ public class MenuUI : UIBase
     void onFindPassEnd(string msg)
     {
         hideAll();
-        mProfileFrame.msg.text = string.IsNullOrEmpty(msg) ? DataMgr.localString("passsenttoemail") : msg;
+        mProfileFrame.msg.text = string.IsNullOrEmpty(msg) ? DataMgr.localString("passsenttoemail") : DataMgr.localString(msg);
         mProfileFrame.mode = ProfileFrame.Mode.FIND_PWD;
         mProfileFrame.visible = true;
     }

@@ -87,7 +87,7 @@ public class OnlineTests : OnlineSession
 		Boot.Click(Text("FindPasswordWithMail"));
 		Fill("TextField", "nobody@example.com");
 		Boot.Click(Text("OK"));
-		StepUntil(() => Shows("ACCT_NOT_EXIST"));
+		StepUntil(() => Shows(Text("ACCT_NOT_EXIST")));
 	}
 
 	// The create-room popup from the room list: name, password, and the buttons clicked in turn (mode, players, time...).

@@ -200,6 +200,14 @@ public class SocialTests : OnlineSession
 		ClosePopup();
 		Assert.Equal("newsecret9", Boot.Autosave(dir).stringValue("userPass"));
 
+		Wire other = NewWire("other");
+		other.Send(Req.USER_VERIFY_MAIL, p => { p.writeInt32(other.Id); p.writeString("taken@example.com"); });
+		other.Next(Recv.USER_VERIFY_MAIL);
+		PressInRow(Text("Email"), Text("verify"));
+		Fill("TextField", "taken@example.com");
+		Press(Text("ok"));
+		StepUntil(() => Shows(Text("EMAIL_INVALID")));
+		ClosePopup();
 		PressInRow(Text("Email"), Text("verify"));
 		Fill("TextField", "safer@example.com");
 		Press(Text("ok"));
@@ -290,7 +298,7 @@ public class SocialTests : OnlineSession
 	{
 		StartMenu();
 		mServer.StartLevel = 5;
-		Wire asker = NewWire("asker"), denied = NewWire("denied"), added = NewWire("added");
+		Wire asker = NewWire("asker"), denied = NewWire("denied"), added = NewWire("added"), named = NewWire("named");
 		Register("leader", "secret123");
 		VerifyMe();
 		CreateClan("Lions");
@@ -332,6 +340,11 @@ public class SocialTests : OnlineSession
 		StepUntil(() => Me.clan.num == 2 && !Shows("asker"));
 		Packet kicked;
 		do kicked = asker.NextFrom(Recv.USER_UPDATE_CLAN, asker.Id); while (kicked.readInt32() != 0);
+
+		Press(Text("addclanmember"));
+		Fill("TextField", "named", 1);	// a name and no ID
+		Press(Text("ok"));
+		StepUntil(() => Me.clan.num == 3 && Shows("named") && !DataMgr.pop.isVisible);
 	}
 
 	// Two clans' leaders play a clan match on the wire that ends at once in a draw.

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityStandIn;
 using Xunit;
@@ -89,6 +90,26 @@ public class DataMgrTests : IDisposable
         DataMgr.cfg.lanIndex = 9;
         DataMgr.reloadLanguage();
         Assert.Equal("Tank=War", DataMgr.localString("Title"));
+    }
+
+    // The shipped files hold a line for each key the screens ask for (kill streaks 3-10, ranks up to maxRankLevel), in each language.
+    [Fact]
+    public void ShippedLanguageFiles_HoldTheKeysTheScreensShow()
+    {
+        Engine.StreamingAssetsPath = mPaths[1];
+        var keys = new[] { "newpass", "clanname", "Emailempty", "Passwordempty", "Passwordsarenotsame", "Youget{0}countitem{1}",
+            "equip:{0}%chancecriticaldamage{1}", "equip:{0}%chancevempirehp{1}", "equip:{0}%chancepenetration{1}", "equip:{0}%chanceaura{1}",
+            "capturedtheflag", "caughttheflag", "droppedtheflag", "returnedtheflag", "CongratulationsLevelup", "ReleaseToShoot",
+            "gamewillrestartin{0}seconds", "havenewversionupdate", "laterupdate", "shareupdate", "storeUpdate", "gamecenterloginfailed",
+            "You have try too many times." }.Concat(Enumerable.Range(3, 8).Select(n => "serialkill" + n))
+            .Concat(Enumerable.Range(2, DataMgr.maxRankLevel - 1).Select(n => "level" + n + "name"));
+        for (int lan = 0; lan < 4; lan++)
+        {
+            DataMgr.cfg.lanIndex = lan;
+            DataMgr.reloadLanguage();
+            foreach (string key in keys)
+                Assert.True(DataMgr.localString(key) != key && string.Format(DataMgr.localString(key), 1, 2, 3, 4).Length > 0, DataMgr.lanName + ": " + key);
+        }
     }
 
     [Fact]

@@ -206,15 +206,15 @@ public class AboutFrame : UIElement
 				// If no report URL is set yet, the game server IP is tried first and then the main
 				// host, both on port 52009. With neither one available the send is abandoned with
 				// an error popup.
-				if (string.IsNullOrEmpty(HttpServer.patchUrl))
+				if (string.IsNullOrEmpty(HttpServer.url))
 				{
 					if (!string.IsNullOrEmpty(DataMgr.gameServer.ip))
 					{
-						HttpServer.patchUrl = $"http://{DataMgr.gameServer.ip}:52009";
+						HttpServer.url = $"http://{DataMgr.gameServer.ip}:52009";
 					}
 					else if (!string.IsNullOrEmpty(DataMgr.mainHostIP))
 					{
-						HttpServer.patchUrl = $"http://{DataMgr.mainHostIP}:52009";
+						HttpServer.url = $"http://{DataMgr.mainHostIP}:52009";
 					}
 					else if (string.IsNullOrEmpty(DataMgr.mainHostIP))
 					{

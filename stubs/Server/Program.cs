@@ -8,7 +8,7 @@ namespace ServerStandIn
 {
 	static class Program
 	{
-		const string Usage = "usage: Server [--tcp PORT] [--http PORT] [--key HTTPKEY] [--iv B,B,B,B,B,B,B,B] [--data DIR] [--minute SECONDS] [--level N]";
+		const string Usage = "usage: Server [--tcp PORT] [--http PORT] [--report PORT] [--key HTTPKEY] [--iv B,B,B,B,B,B,B,B] [--data DIR] [--minute SECONDS] [--level N]";
 
 		static int Main(string[] args)
 		{
@@ -22,6 +22,7 @@ namespace ServerStandIn
 					{
 						case "--tcp": server.TcpPort = int.Parse(v); break;
 						case "--http": server.HttpPort = int.Parse(v); break;
+						case "--report": server.ReportPort = int.Parse(v); break;
 						case "--key": server.HttpKey = v; break;
 						case "--iv": server.HttpIV = v.Split(',').Select(byte.Parse).ToArray(); break;
 						case "--data": server.DataDir = v; break;
@@ -43,7 +44,7 @@ namespace ServerStandIn
 				Console.Error.WriteLine("cannot listen on 127.0.0.1: " + e.Message);
 				return 1;
 			}
-			Console.WriteLine("Server stand-in on 127.0.0.1: TCP and UDP " + server.TcpPort + ", HTTP " + server.HttpPort + ", data " + server.DataDir);
+			Console.WriteLine("Server stand-in on 127.0.0.1: TCP and UDP " + server.TcpPort + ", HTTP " + server.HttpPort + " and " + server.ReportPort + " (reports), data " + server.DataDir);
 			Console.WriteLine("Enter stops it (with no input it runs until killed).");
 			if (Console.ReadLine() == null) System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
 			server.Stop();

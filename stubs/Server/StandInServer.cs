@@ -16,12 +16,13 @@ namespace ServerStandIn
 	{
 		// The defaults match the game's settings: the GameServer prefab (ip 127.0.0.1, httpPort) and DataCenter's
 		// httpCrpKey and encryptBytes in the example's MainMenu scene.
-		public const int DefaultTcpPort = 9000, DefaultHttpPort = 9001;
+		public const int DefaultTcpPort = 9000, DefaultHttpPort = 9001, DefaultReportPort = 52009;
 		public const string DefaultKey = "tankhttpkey";
 		public static readonly byte[] DefaultIV = { 1, 2, 3, 4, 5, 6, 7, 8 };
 
 		public int TcpPort = DefaultTcpPort;	// 0: a free port. UDP pings are answered on the same number.
 		public int HttpPort = DefaultHttpPort;	// 0: a free port
+		public int ReportPort = DefaultReportPort;	// HTTP too: About's report before going online (the game's fixed 52009); 0: a free port
 		public string HttpKey = DefaultKey;
 		public byte[] HttpIV = DefaultIV;
 		public string DataDir;	// the data tables: offered as the patch; props.txt stocks the shop, maps.txt and maps/*.dat the rooms
@@ -32,7 +33,7 @@ namespace ServerStandIn
 
 		readonly object mLock = new object();
 		readonly List<Client> mClients = new List<Client>();
-		TcpListener mTcp, mHttp;
+		TcpListener mTcp, mHttp, mReport;
 		UdpClient mUdp;
 		volatile bool mRunning;
 
@@ -50,9 +51,13 @@ namespace ServerStandIn
 			mHttp = new TcpListener(IPAddress.Loopback, HttpPort);
 			mHttp.Start();
 			HttpPort = ((IPEndPoint)mHttp.LocalEndpoint).Port;
+			mReport = new TcpListener(IPAddress.Loopback, ReportPort);
+			mReport.Start();
+			ReportPort = ((IPEndPoint)mReport.LocalEndpoint).Port;
 			mRunning = true;
 			Run(AcceptGame);
-			Run(AcceptHttp);
+			Run(() => AcceptHttp(mHttp));
+			Run(() => AcceptHttp(mReport));
 			Run(ServeUdp);
 			Run(Tick);
 		}
@@ -64,6 +69,7 @@ namespace ServerStandIn
 			mRunning = false;
 			mTcp.Stop();
 			mHttp.Stop();
+			mReport.Stop();
 			mUdp.Close();
 			lock (mLock)
 			{
@@ -180,12 +186,12 @@ namespace ServerStandIn
 		}
 
 		// HTTP: one request a connection, "GET /?actions=..&des=True" or the report's POST form; the reply is JSON.
-		void AcceptHttp()
+		void AcceptHttp(TcpListener listener)
 		{
 			while (mRunning)
 			{
 				TcpClient tcp;
-				try { tcp = mHttp.AcceptTcpClient(); } catch (Exception) { return; }
+				try { tcp = listener.AcceptTcpClient(); } catch (Exception) { return; }
 				Run(() => ServeHttp(tcp));
 			}
 		}

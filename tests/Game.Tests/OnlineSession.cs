@@ -35,7 +35,7 @@ public abstract class OnlineSession : IDisposable
 		MapScenes.Register();
 		if (mServer == null)
 		{
-			mServer = new StandInServer { TcpPort = 0, HttpPort = 0, DataDir = Engine.StreamingAssetsPath };
+			mServer = new StandInServer { TcpPort = 0, HttpPort = 0, ReportPort = 0, DataDir = Engine.StreamingAssetsPath };
 			mServer.Start();
 		}
 		DataMgr.gameServer.httpPort = mServer.HttpPort;

@@ -264,6 +264,24 @@ public class SocialTests : OnlineSession
 		Assert.Contains(mServer.Reports, r => r.Contains("a bug report"));
 	}
 
+	[Fact]
+	public void AboutsBugReportBeforeOnlineGameReachesTheServerOnTheGamesReportPort()
+	{
+		mServer = new StandInServer { TcpPort = 0, HttpPort = 0, DataDir = Engine.StreamingAssetsPath };	// reports also on the game's 52009
+		mServer.Start();
+		StartMenu();
+		HttpServer.url = string.Empty;	// as the game starts: no Online Game yet
+		HttpHandler.lastReportSendTime = DateTime.MinValue;
+		Click(Text("About"));
+		Click(Text("BugSuggestions"));
+		Fill("TextField", new string('\b', 40) + "me@example.com", 0);
+		Fill("TextField", "an offline report " + new string('x', 90), 1);
+		Press(Text("send"));
+		Engine.StepSeconds(3);
+		StepUntil(() => Shows(Text("sendsuccessfully")));
+		Assert.Contains(mServer.Reports, r => r.Contains("an offline report"));
+	}
+
 	// Creates the clan on the clan page (this player verified, level 5).
 	void CreateClan(string name)
 	{

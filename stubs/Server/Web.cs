@@ -110,7 +110,7 @@ namespace ServerStandIn
 				case "clanmems":
 					if (a.Clan == null) return Error(r, "CLAN_NOT_EXIST");
 					r["clanmems"] = Keyed(a.Clan.Members.Keys.Select(m => (object)new Dictionary<string, object> { { "id", m.Id }, { "online", m.Client != null },
-						{ "room", m.Client != null && m.Client.Room != null ? m.Client.Room.Id : 0 }, { "mode", m.Client != null && m.Client.Room != null ? m.Client.Room.Mode : 0 }, { "server", "Local" } }));
+						{ "room", m.Client != null && m.Client.Room != null ? m.Client.Room.Id : 0 }, { "mode", m.Client != null && m.Client.Room != null ? Array.IndexOf(RoomModes, m.Client.Room.Mode) : 0 }, { "server", "Local" } }));
 					return Json(r);
 				case "upgradebag":
 					if (a.Mi < BagUpgradeMi) return Error(r, "ACCT_GOLD_LEAK");
@@ -179,7 +179,7 @@ namespace ServerStandIn
 		}
 
 		// "sale;tmpl;num;mprice;sprice" puts owned items on the market (they stay in the bag, on sale), "unsale;rowId;tmpl;num"
-		// takes them back; mprice is in mi, sprice in silver coins.
+		// takes them back; mprice is in mi, sprice in silver coins, and a price the seller cleared (0) is not offered (-1).
 		string Sale(Dictionary<string, object> r, Account a, string[] args)
 		{
 			int[] n = args.Skip(1).Select(s => int.TryParse(s, out int v) ? v : -1).ToArray();
@@ -187,7 +187,7 @@ namespace ServerStandIn
 			{
 				Slot slot = a.Items.FirstOrDefault(x => x.Tmpl == n[0]);
 				if (slot == null || n[1] < 1 || n[1] > slot.Num - Saled(a, n[0]) - (a.Used.Contains(n[0]) ? 1 : 0)) return Error(r, "ITEM_NOT_EXIST");
-				mMarket.Add(new MarketRow { Id = mNextRow++, Tmpl = n[0], Num = n[1], MPrice = n[2], SPrice = n[3], Saler = a, Time = DateTime.Now });
+				mMarket.Add(new MarketRow { Id = mNextRow++, Tmpl = n[0], Num = n[1], MPrice = n[2] > 0 ? n[2] : -1, SPrice = n[3] > 0 ? n[3] : -1, Saler = a, Time = DateTime.Now });
 				r["sale"] = n[0];
 				r["num"] = Saled(a, n[0]);
 			}

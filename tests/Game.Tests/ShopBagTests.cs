@@ -246,12 +246,15 @@ public class ShopBagTests : OnlineSession
 		OpenBag();
 		ClickInRow(Text("Iron"), Text("Preview"));
 		Click(Text("Sale"));
-		Boot.Click(Text("ok"));	// one iron for 1 mi or 100 silver
+		Boot.Click("×");	// the mi price cleared: not offered
+		Boot.Click(Text("ok"));	// one iron for 100 silver
 		StepUntil(() => Bag(8000).saled == 1 && Shows(Text("OK")));
 		Boot.Click(Text("OK"));
 		Boot.ClickOn("btn_back_n");
 		Boot.Click(Text("Market"));
 		StepUntil(() => Shows(Text("History")));
+		StepUntil(() => Shows(Text("Iron")) && !DataMgr.pop.isVisible);
+		Assert.False(Shows(Text("free")), Gui.Describe());	// the cleared price, not a price of 0
 		ClickInRow(Text("Iron"), Text("Unsale"));
 		StepUntil(() => Bag(8000).saled == 0 && !Shows(Text("Iron")) && !DataMgr.pop.isVisible);
 		Assert.Equal(1, Bag(8000).num);

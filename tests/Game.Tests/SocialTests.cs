@@ -332,6 +332,11 @@ public class SocialTests : OnlineSession
 		StepUntil(() => Me.clan.num == 2 && !Shows("asker"));
 		Packet kicked;
 		do kicked = asker.NextFrom(Recv.USER_UPDATE_CLAN, asker.Id); while (kicked.readInt32() != 0);
+
+		added.CreateRoom("Lair", "", 5, 8);	// a member in a Boss room: its mode on the member's row
+		Click(Text("Requests"));
+		Click(Text("Members"));
+		StepUntil(() => Shows(Text("mapmode_boss")) && Shows(Text("Room") + 1));
 	}
 
 	// Two clans' leaders play a clan match on the wire that ends at once in a draw.

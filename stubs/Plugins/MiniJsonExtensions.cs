@@ -1,4 +1,4 @@
-// Stand-in for the MiniJSON extensions: JSON text to and from Hashtable/ArrayList (numbers as double), and typed value readers.
+// Stand-in for the MiniJSON extensions: JSON text to and from Hashtable/ArrayList (whole numbers as long, others as double), and typed value readers.
 using System;
 using System.Collections;
 using System.Globalization;
@@ -10,8 +10,8 @@ public static class MiniJsonExtensions
 	static readonly JsonSerializerOptions sWriteOptions = new JsonSerializerOptions { Encoder = JavaScriptEncoder.UnsafeRelaxedJsonEscaping };
 
 	/// <summary>
-	/// The JSON object in json as a Hashtable (objects as Hashtable, arrays as ArrayList, numbers
-	/// as double); null when the text is not a JSON object.
+	/// The JSON object in json as a Hashtable (objects as Hashtable, arrays as ArrayList, whole
+	/// numbers as long, other numbers as double); null when the text is not a JSON object.
 	/// </summary>
 	public static Hashtable hashtableFromJson(this string json)
 	{
@@ -45,7 +45,7 @@ public static class MiniJsonExtensions
 			case JsonValueKind.String:
 				return e.GetString();
 			case JsonValueKind.Number:
-				return e.GetDouble();
+				return e.TryGetInt64(out long l) ? (object)l : e.GetDouble();
 			case JsonValueKind.True:
 				return true;
 			case JsonValueKind.False:

@@ -19,7 +19,7 @@ namespace ServerStandIn
 		(string Rows, long At) mPlyTop10, mClanTop10;
 
 		// A ranking's load time (a UTC DateTime as binary, as the client shows it): the second its rows last changed.
-		// Whole seconds apart, as the client reads the number through a double.
+		// Whole seconds apart.
 		static long Stamp(ref (string Rows, long At) last, object rows)
 		{
 			string now = Json(new Dictionary<string, object> { { "rows", rows } });

@@ -23,21 +23,21 @@ public class MiniJsonTests : IDisposable
     }
 
     [Fact]
-    public void RoundTrip_KeepsTextAndShapes_NumbersComeBackAsDouble()
+    public void RoundTrip_KeepsTextAndShapes_WholeNumbersComeBackExact()
     {
         string name = "坦克 \"ace\" \\ a/b\nline";
         Hashtable t = new Hashtable {
-            { "name", name }, { "uin", 12345 }, { "loadTime", 1700000000123L }, { "rank", 0.6f }, { "ok", true },
+            { "name", name }, { "uin", 12345 }, { "flag", 0x0FEDCBA987654321L }, { "rank", 0.6f }, { "ok", true },
             { "list", new ArrayList { 1, "a" } }, { "patch", new Hashtable { { "props.txt", "md5" }, { "n", 2 } } } };
 
         Hashtable back = t.toJson().hashtableFromJson();
 
         Assert.Equal(name, back["name"]);
-        Assert.Equal(12345.0, back["uin"]);
-        Assert.Equal(1700000000123L, back.longValue("loadTime"));
+        Assert.Equal(12345L, back["uin"]);
+        Assert.Equal(0x0FEDCBA987654321L, back.longValue("flag"));	// a clan flag: 60 bits, past a double's 53
         Assert.Equal(0.6f, back.floatValue("rank"));
         Assert.Equal(true, back["ok"]);
-        Assert.Equal(new ArrayList { 1.0, "a" }, (ArrayList)back["list"]);
+        Assert.Equal(new ArrayList { 1L, "a" }, (ArrayList)back["list"]);
         // HttpHandler reads a nested object as text and parses it again.
         Hashtable patch = back.stringValue("patch").hashtableFromJson();
         Assert.Equal("md5", patch.stringValue("props.txt"));

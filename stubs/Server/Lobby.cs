@@ -220,10 +220,10 @@ namespace ServerStandIn
 		void FindPass(Client c, Packet p)
 		{
 			string name = p.readUTF8String(), mail = p.readUTF8String();
-			bool known = name.Length > 0 ? Account(name) != null
-				: mail.Length > 0 && mAccounts.Any(x => string.Equals(x.Mail, mail, StringComparison.OrdinalIgnoreCase));
-			// A real server mails the password; the stand-in only says whether it would.
-			Send(c, Msg(Code.USER_FINDPASS, known ? Err.NONE : Err.ACCT_NOT_EXIST));
+			Account a = name.Length > 0 ? Account(name)
+				: mail.Length > 0 ? mAccounts.FirstOrDefault(x => string.Equals(x.Mail, mail, StringComparison.OrdinalIgnoreCase)) : null;
+			if (a != null) Mail(a, "password " + a.Pass);
+			Send(c, Msg(Code.USER_FINDPASS, a != null ? Err.NONE : Err.ACCT_NOT_EXIST));
 		}
 
 		void ChangeName(Client c, string name)

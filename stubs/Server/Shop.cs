@@ -146,11 +146,12 @@ namespace ServerStandIn
 		// A bag with a key is locked at every sign-in.
 		bool BagLocked(Account a) { return mBagPins.ContainsKey(a); }
 
-		// "bagpass" with six characters sets the bag's key (and locks it); without, the key would be mailed to the player.
+		// "bagpass" with six characters sets the bag's key (and locks it); without, the key is mailed to the player.
 		string BagPass(Dictionary<string, object> r, Account a, string pin)
 		{
 			if (pin.Length > 0 && (pin.Length != 6 || mBagPins.ContainsKey(a))) return Error(r, "opfailed");
 			if (pin.Length > 0) mBagPins[a] = pin;
+			else if (mBagPins.ContainsKey(a)) Mail(a, "bag key " + mBagPins[a]);
 			r["bagpass"] = mBagPins.ContainsKey(a);
 			return Json(r);
 		}

@@ -79,6 +79,7 @@ namespace ServerStandIn
 					return Json(r);
 				case "report":
 					mReports.Add(data);
+					Console.WriteLine("report: " + data);
 					return Json(r);
 				case "plytop10":
 					r["plyTop10"] = PlyTop10();

@@ -84,6 +84,7 @@ public class OnlineTests : OnlineSession
 		Fill("TextField", "dave1");
 		Boot.Click(Text("OK"));
 		StepUntil(() => Shows(Text("passsenttoemail")));
+		Assert.Equal("password secret123", mServer.Outbox.Last().Text);	// printed by the server, as mailed
 		Boot.Click(Text("FindPasswordWithMail"));
 		Fill("TextField", "nobody@example.com");
 		Boot.Click(Text("OK"));

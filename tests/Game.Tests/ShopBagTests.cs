@@ -217,6 +217,10 @@ public class ShopBagTests : OnlineSession
 		Assert.True(Me.bagLocked);
 		Boot.ClickOn("btn_close_n");	// the preview; the bag's own buttons again
 		Click(Text("unlock"));
+		Boot.Click(Text("forget?"));	// the key is mailed (printed by the server)
+		StepUntil(() => Shows(Text("EMAIL_SENT_ALREADY")) && mServer.Outbox.Any(m => m.Text == "bag key 123456"));
+		Boot.Click(Text("OK"));
+		Click(Text("unlock"));
 		Pin("123456");
 		Boot.Click(Text("unlock"));
 		StepUntil(() => !Me.bagLocked && Shows(Text("OK")));

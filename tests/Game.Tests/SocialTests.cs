@@ -233,10 +233,18 @@ public class SocialTests : OnlineSession
 		HttpHandler.lastReportSendTime = DateTime.MinValue;	// one report per 10 minutes, counted in this process
 		Boot.ClickOn("btn_mail_n");
 		Fill("TextArea", "the map is great");
-		Press(Text("send"));
-		Engine.StepSeconds(3);
-		StepUntil(() => Shows(Text("sendsuccessfully")));
+		System.IO.TextWriter console = Console.Out;
+		System.IO.StringWriter printed = new System.IO.StringWriter();
+		Console.SetOut(System.IO.TextWriter.Synchronized(printed));	// the server prints the report it gets
+		try
+		{
+			Press(Text("send"));
+			Engine.StepSeconds(3);
+			StepUntil(() => Shows(Text("sendsuccessfully")));
+		}
+		finally { Console.SetOut(console); }
 		Assert.Contains(mServer.Reports, r => r.Contains("Name : mailer") && r.Contains("the map is great"));
+		Assert.Contains("the map is great", printed.ToString());
 	}
 
 	[Fact]

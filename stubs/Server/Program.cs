@@ -8,7 +8,7 @@ namespace ServerStandIn
 {
 	static class Program
 	{
-		const string Usage = "usage: Server [--tcp PORT] [--http PORT] [--key HTTPKEY] [--iv B,B,B,B,B,B,B,B] [--data DIR] [--minute SECONDS] [--level N]";
+		const string Usage = "usage: Server [--tcp PORT] [--http PORT] [--key HTTPKEY] [--iv B,B,B,B,B,B,B,B] [--data DIR] [--minute SECONDS] [--day SECONDS] [--level N]";
 
 		static int Main(string[] args)
 		{
@@ -26,6 +26,7 @@ namespace ServerStandIn
 						case "--iv": server.HttpIV = v.Split(',').Select(byte.Parse).ToArray(); break;
 						case "--data": server.DataDir = v; break;
 						case "--minute": server.SecondsPerMinute = float.Parse(v, System.Globalization.CultureInfo.InvariantCulture); break;
+						case "--day": server.SecondsPerDay = float.Parse(v, System.Globalization.CultureInfo.InvariantCulture); break;
 						case "--level": server.StartLevel = int.Parse(v); break;
 						default: throw new FormatException();
 					}

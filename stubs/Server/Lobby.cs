@@ -315,7 +315,8 @@ namespace ServerStandIn
 			Send(c, r);
 		}
 
-		// Every prop is on sale: the shop row's id is the prop's template, prices by level.
+		// Every prop is on sale: the shop row's id is the prop's template, prices by level; its count -1 is one item (the
+		// client shows it as 1, and buys a rental's Unlimited option only from a row counted below 1).
 		void SendShop(Client c)
 		{
 			Packet r = Msg(Code.USER_SHOP);
@@ -325,7 +326,7 @@ namespace ServerStandIn
 			{
 				r.writeInt32(p.Tmpl);
 				r.writeInt32(p.Tmpl);
-				r.writeInt32(1);
+				r.writeInt32(-1);
 				r.writeFloat(ShopDays(p.Tmpl));
 				r.writeInt32(p.Money);
 				r.writeInt32(p.Mi);
@@ -343,7 +344,7 @@ namespace ServerStandIn
 			if (withMoney ? a.Money < p.Money : a.Mi < p.Mi) { Send(c, Msg(Code.USER_SHOP_BUY, withMoney ? Err.ACCT_MONEY_LEAK : Err.ACCT_GOLD_LEAK)); return; }
 			if (p.Type != "vip" && !a.Items.Any(x => x.Tmpl == id) && a.Items.Count >= a.BagCapacity) { Send(c, Msg(Code.USER_SHOP_BUY, Err.BAG_FULL)); return; }
 			if (withMoney) a.Money -= p.Money; else a.Mi -= p.Mi;
-			Stock(a, p);
+			Stock(a, p, unlimited);
 			SendItems(c);	// first: the bag's update closes the popups, then the result opens its own
 			Packet r = Msg(Code.USER_SHOP_BUY);
 			r.writeInt32(a.Money);

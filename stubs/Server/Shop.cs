@@ -74,14 +74,16 @@ namespace ServerStandIn
 			foreach (int t in a.Used.Where(t => !Owns(a, t)).ToList()) Unequip(a, t);
 		}
 
-		// A bought item: a VIP card raises the VIP level, a rental gets (more) days, anything else one more in the bag.
-		void Stock(Account a, Prop p)
+		// A bought item: a VIP card raises the VIP level, a rental gets (more) days or, bought unlimited, is kept for good,
+		// anything else one more in the bag.
+		void Stock(Account a, Prop p, bool unlimited)
 		{
 			if (p.Type == "vip") { mVip[a] = Math.Max(Vip(a), p.Tmpl - 100); return; }
 			Slot s = a.Items.FirstOrDefault(x => x.Tmpl == p.Tmpl);
 			if (s == null) a.Items.Add(s = new Slot { Num = 0, Tmpl = p.Tmpl });
 			if (!mRentDays.TryGetValue(p.Tmpl, out float days)) { s.Num++; return; }
 			s.Num = 1;
+			if (unlimited) { mExpires.Remove(s); return; }
 			DateTime from = mExpires.TryGetValue(s, out DateTime end) && end > DateTime.UtcNow ? end : DateTime.UtcNow;
 			mExpires[s] = from.AddSeconds(days * SecondsPerDay);
 		}

@@ -167,6 +167,27 @@ public class ShopBagTests : OnlineSession
 	}
 
 	[Fact]
+	public void ARentalBoughtWithItsUnlimitedOptionIsKeptForGood()
+	{
+		StartMenu();
+		Register("keeper", "secret123");
+		Boot.Click(Text("Shop"));
+		Boot.Click(Text("Lacquer"));
+		Boot.Click(Text("Lifetime"));	// sorted by it: the rental on top
+		StepUntil(() => Shows(Utility.timeToString(7f)));
+		DrawnControl days = Gui.Find(Utility.timeToString(7f));	// the rental's 7 days switch to Unlimited
+		Gui.ClickAt(days.Rect.center.x, days.Rect.center.y);
+		Engine.Step(3);
+		Assert.Equal(Text("Unlimited"), Gui.Drawn.Last(d => d.Rect.Contains(days.Rect.center)).Text);
+		DrawnControl buy = Gui.Drawn.Last(d => d.Text == Text("Buy") && Math.Abs(d.Rect.center.y - days.Rect.center.y) < 1f);
+		Gui.ClickAt(buy.Rect.center.x, buy.Rect.center.y);
+		Engine.Step(3);
+		ClickLast("500");
+		StepUntil(() => Bag(10007) != null && DataMgr.pop.isVisible);
+		Assert.Equal(-1f, Bag(10007).life);
+	}
+
+	[Fact]
 	public void TheVipTabOffersTheVipCardBelowItsLevelAndEquipsItsPropOnceBought()
 	{
 		StartMenu();

@@ -632,8 +632,9 @@ namespace ServerStandIn
 			c.InScene = false;
 			if (room.Plys.Count == 0)
 			{
-				mRooms.Remove(room);
-				RoomChanged(room, 0);
+				// A room whose round has ended waits for its players' Play Again (Update removes it after RejoinSeconds).
+				if (room.Status != RoomStatus.End) mRooms.Remove(room);
+				RoomChanged(room, room.Status != RoomStatus.End ? 0 : 1);
 				return;
 			}
 			if (room.Host == c.Acct.Id) room.Host = room.Plys[0].Acct.Id;
@@ -741,7 +742,7 @@ namespace ServerStandIn
 		public string Name = "", Pass = "";
 		public Clan Clan1, Clan2;
 		public List<Client> Plys = new List<Client>();
-		public DateTime Started;
+		public DateTime Started, Ended;
 
 		public bool FirstUI { get { return Mode == RoomMode.Bets || Mode == RoomMode.Clan || Mode == RoomMode.Boss; } }
 

@@ -10,7 +10,7 @@ namespace ServerStandIn
 {
 	public partial class StandInServer
 	{
-		const float BlastRange = 3f, GrenadeSeconds = 3f;
+		const float BlastRange = 3f, GrenadeSeconds = 3f, RejoinSeconds = 30f;
 
 		IEnumerable<Client> InScene(Room room) { return room.Plys.Where(x => x.InScene); }
 
@@ -213,6 +213,11 @@ namespace ServerStandIn
 			foreach (Room room in mRooms.ToList())
 			{
 				if (room.Status == RoomStatus.Game && room.TimeLeft(now, SecondsPerMinute) <= 0) RoundOver(room);
+				if (room.Plys.Count == 0 && now >= room.Ended.AddSeconds(RejoinSeconds))
+				{
+					mRooms.Remove(room);
+					RoomChanged(room, 0);
+				}
 				foreach (Client c in InScene(room).Where(x => x.Dead && now >= x.RespawnAt).ToList())
 				{
 					Spawn(c);
@@ -234,6 +239,7 @@ namespace ServerStandIn
 		void RoundOver(Room room)
 		{
 			room.Status = RoomStatus.End;
+			room.Ended = DateTime.UtcNow;
 			int winner = room.Mode == RoomMode.Personal || room.Score1 == room.Score2 ? 0 : room.Score1 > room.Score2 ? 1 : 2;
 			if (room.Mode == RoomMode.Clan && room.Clan1 != null && room.Clan2 != null)
 			{

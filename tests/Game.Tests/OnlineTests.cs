@@ -332,6 +332,8 @@ public class OnlineTests : OnlineSession
 		Assert.Equal((10050, 20), (Me.money, Me.exp));	// a draw: 50 money and 20 experience
 		Packet over = w.Next(Recv.USER_ROUND_OVER);
 		Assert.Equal((0, 50, 20), (over.readInt32(), over.readInt32(), over.readInt32()));
+		w.Send(Req.USER_EXIT_ROOM, p => p.writeInt32(w.Id));	// the other goes: Play Again leaves the room empty a moment
+		StepUntil(() => DataMgr.players.Count == 1);
 
 		GameMaster ended = GameMaster.Instance;
 		Boot.Click(Text("playagain"));

@@ -754,7 +754,7 @@ namespace ServerStandIn
 
 	class Account
 	{
-		public int Id, Money = 10000, Mi = 100, Level = 1, Exp, Verify, BagCapacity = 40;
+		public int Id, Money = 10000, Mi = 100, Level = 1, Exp, Verify, BagCapacity = 40, Kills, Death, Headshot;	// the last three over all matches
 		public string Name, Pass, Mail = "", Country = "us";
 		public List<Slot> Items = new List<Slot>();
 		public List<int> Used = new List<int>();

@@ -168,10 +168,12 @@ namespace ServerStandIn
 			{
 				target.Dead = true;
 				target.Death++;
+				target.Acct.Death++;
 				target.RespawnAt = DateTime.UtcNow.AddSeconds(RespawnSeconds);
 				attacker.Kills++;
+				attacker.Acct.Kills++;
 				attacker.Point++;
-				if (headshot) attacker.Headshot++;
+				if (headshot) { attacker.Headshot++; attacker.Acct.Headshot++; }
 				if (attacker.Team == 2) room.Score2++; else room.Score1++;
 				foreach (Client x in InScene(room))
 				{
@@ -235,7 +237,7 @@ namespace ServerStandIn
 		}
 
 		// The winners get 100 money and 50 experience, the others 50 and 20, and 10 more of each for every kill;
-		// a clan match counts for the clans (3 points a win).
+		// a clan match counts for the clans (3 points a win), in their history with the points each got, and their members see it.
 		void RoundOver(Room room)
 		{
 			room.Status = RoomStatus.End;
@@ -243,7 +245,7 @@ namespace ServerStandIn
 			int winner = room.Mode == RoomMode.Personal || room.Score1 == room.Score2 ? 0 : room.Score1 > room.Score2 ? 1 : 2;
 			if (room.Mode == RoomMode.Clan && room.Clan1 != null && room.Clan2 != null)
 			{
-				RecordClanMatch(room, winner);
+				int score1 = room.Clan1.Score, score2 = room.Clan2.Score;
 				if (winner == 0) { room.Clan1.Draw++; room.Clan2.Draw++; }
 				else
 				{
@@ -251,6 +253,8 @@ namespace ServerStandIn
 					(winner == 1 ? room.Clan1 : room.Clan2).Score += 3;
 					(winner == 1 ? room.Clan2 : room.Clan1).Lose++;
 				}
+				RecordClanMatch(room, winner, room.Clan1.Score - score1, room.Clan2.Score - score2);
+				foreach (Account m in room.Clan1.Members.Keys.Concat(room.Clan2.Members.Keys)) SendClan(m);
 			}
 			foreach (Client x in room.Plys.Where(x => x.InScene).ToList())
 			{

@@ -32,7 +32,7 @@ namespace ServerStandIn
 		object PlyTop10()
 		{
 			return Keyed(mAccounts.OrderByDescending(x => x.Level * 1000000 + x.Exp).Take(10).Select((x, i) => (object)new Dictionary<string, object> {
-				{ "id", x.Id }, { "vip", 0 }, { "rank", i + 1 }, { "score", x.Exp }, { "kills", 0 }, { "death", 0 }, { "headshot", 0 },
+				{ "id", x.Id }, { "vip", Vip(x) }, { "rank", i + 1 }, { "score", x.Exp }, { "kills", x.Kills }, { "death", x.Death }, { "headshot", x.Headshot },
 				{ "name", x.Name }, { "country", x.Country }, { "clanname", x.Clan == null ? "" : x.Clan.Name } }));
 		}
 
@@ -88,18 +88,18 @@ namespace ServerStandIn
 			Send(c, r);
 		}
 
-		// A clan match's result as both clans' history keeps it.
-		void RecordClanMatch(Room room, int winner)
+		// A clan match's result as both clans' history keeps it, with the points each clan got for it.
+		void RecordClanMatch(Room room, int winner, int points1, int points2)
 		{
 			mClanMatches.Add(new ClanMatch { Clan1 = room.Clan1, Clan2 = room.Clan2, Winner = winner == 0 ? -1 : winner,
-				Score1 = room.Score1, Score2 = room.Score2, Time = DateTime.Now });
+				Score1 = room.Score1, Score2 = room.Score2, Points1 = points1, Points2 = points2, Time = DateTime.Now });
 		}
 
 		object ClanHistory(Clan clan)
 		{
 			return Keyed(mClanMatches.Where(m => m.Clan1 == clan || m.Clan2 == clan).Select(m => (object)new Dictionary<string, object> {
 				{ "id1", m.Clan1.Id }, { "time", (int)(DateTime.Now - m.Time).TotalMinutes }, { "winner", m.Winner },
-				{ "s1", m.Winner == 1 ? 3 : 0 }, { "s2", m.Winner == 2 ? 3 : 0 }, { "score1", m.Score1 }, { "score2", m.Score2 },
+				{ "s1", m.Points1 }, { "s2", m.Points2 }, { "score1", m.Score1 }, { "score2", m.Score2 },
 				{ "name1", m.Clan1.Name }, { "name2", m.Clan2.Name } }));
 		}
 	}
@@ -107,7 +107,7 @@ namespace ServerStandIn
 	class ClanMatch
 	{
 		public Clan Clan1, Clan2;
-		public int Winner, Score1, Score2;
+		public int Winner, Score1, Score2, Points1, Points2;
 		public DateTime Time;
 	}
 }

@@ -125,12 +125,14 @@ namespace ServerStandIn
 					if (a.Mi < ClanUpgradeMi) return Error(r, "ACCT_GOLD_LEAK");
 					a.Mi -= ClanUpgradeMi;
 					a.Clan.Capacity += 5;
+					foreach (Account m in a.Clan.Members.Keys.Where(m => m != a)) SendClan(m);	// the reply updates this one's page
 					r["mi"] = a.Mi;
 					r["capacity"] = a.Clan.Capacity;
 					return Json(r);
 				case "clanflag":
 					if (a.Clan == null || a.Clan.Members[a] < 2 || !long.TryParse(data, out long flag)) return Error(r, "CLAN_NOT_EXIST");
 					a.Clan.Flag = flag;
+					foreach (Account m in a.Clan.Members.Keys.Where(m => m != a)) SendClan(m);
 					r["mi"] = a.Mi;
 					r["money"] = a.Money;
 					r["flag"] = flag;

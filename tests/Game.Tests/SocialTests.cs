@@ -91,6 +91,29 @@ public class SocialTests : OnlineSession
 	}
 
 	[Fact]
+	public void Top10CountsThePlayersKillsDeathsHeadshotsAndVip()
+	{
+		StartMenu();
+		Wire a = NewWire("shooter"), b = NewWire("target");
+		a.Send(Req.USER_SHOP_BUY, p => { p.writeInt32(a.Id); p.writeInt32(101); p.writeBool(true); p.writeBool(false); });	// a VIP card
+		a.Next(Recv.USER_SHOP_BUY);
+		b.Join(a.CreateRoom("Range", "", 0, 8), "");
+		b.Next(Recv.USER_MASTER_JOIN_ROOM);
+		foreach (Wire w in new[] { a, b })
+		{
+			w.Send(Req.USER_ENTER_SCENE, p => p.writeInt32(w.Id));
+			w.EnterScene();
+		}
+		for (int i = 0; i < 2; i++)	// two headshots of 2 x 25 bring the 100 health down
+			a.Send(Req.USER_ONE_SHOOT, p => { p.writeInt32(a.Id); p.writeInt32(b.Id); p.writeBinary(new byte[52]); p.writeBool(true); });
+		b.Next(Recv.USER_PLY_DEATH);
+		Register("counter", "secret123");
+		Click(Text("TOP10"));
+		StepUntil(() => Shows("VIP1") && Gui.Drawn.Count(d => d.Text == "1.00") == 2);	// the shooter's K/D and headshot rate
+		Assert.Equal(1, ((System.Collections.Hashtable)DataMgr.top10["plyTop10"]).Values.Cast<System.Collections.Hashtable>().Single(r => r.intValue("id") == b.Id).intValue("death"));
+	}
+
+	[Fact]
 	public void Top10IsCachedUntilTheServersLoadTimeChanges()
 	{
 		string dir = StartMenu();
@@ -372,7 +395,6 @@ public class SocialTests : OnlineSession
 	{
 		StartMenu();
 		Wire boss = ClanLeader("bossy", "Wolves"), rival = ClanLeader("rival", "Bears");
-		ClanMatch(boss, rival);
 		Register("joiner", "secret123");
 		OpenAccountTab("Clan");
 		Press(Text("Join"));
@@ -386,6 +408,10 @@ public class SocialTests : OnlineSession
 		int clan = request.readInt32();
 		boss.Send(Req.USER_PASS_CLAN_REQ, p => { p.writeInt32(boss.Id); p.writeInt32(clan); p.writeInt32(Me.id); p.writeBool(true); });
 		StepUntil(() => Me.clan.id == clan && Shows("Wolves") && Shows(Text("Quit")));
+		Http(boss, "upgradeclan", "");	// the leader's upgrade, flag and match reach the member's page
+		Http(boss, "clanflag", "1234567");
+		ClanMatch(boss, rival);
+		StepUntil(() => Shows("2/15") && Me.clan.flag == 1234567 && Me.clan.draw == 1);
 
 		Click(Text("History"));
 		StepUntil(() => Shows(Text("Draw")) && Shows("Bears\n(0)"));

@@ -220,10 +220,10 @@ namespace ServerStandIn
 		void FindPass(Client c, Packet p)
 		{
 			string name = p.readUTF8String(), mail = p.readUTF8String();
-			bool known = name.Length > 0 ? Account(name) != null
-				: mail.Length > 0 && mAccounts.Any(x => string.Equals(x.Mail, mail, StringComparison.OrdinalIgnoreCase));
-			// A real server mails the password; the stand-in only says whether it would.
-			Send(c, Msg(Code.USER_FINDPASS, known ? Err.NONE : Err.ACCT_NOT_EXIST));
+			Account a = name.Length > 0 ? Account(name)
+				: mail.Length > 0 ? mAccounts.FirstOrDefault(x => string.Equals(x.Mail, mail, StringComparison.OrdinalIgnoreCase)) : null;
+			if (a != null) Mail(a, "password " + a.Pass);
+			Send(c, Msg(Code.USER_FINDPASS, a != null ? Err.NONE : Err.ACCT_NOT_EXIST));
 		}
 
 		void ChangeName(Client c, string name)
@@ -315,7 +315,8 @@ namespace ServerStandIn
 			Send(c, r);
 		}
 
-		// Every prop is on sale: the shop row's id is the prop's template, prices by level.
+		// Every prop is on sale: the shop row's id is the prop's template, prices by level; its count -1 is one item (the
+		// client shows it as 1, and buys a rental's Unlimited option only from a row counted below 1).
 		void SendShop(Client c)
 		{
 			Packet r = Msg(Code.USER_SHOP);
@@ -325,7 +326,7 @@ namespace ServerStandIn
 			{
 				r.writeInt32(p.Tmpl);
 				r.writeInt32(p.Tmpl);
-				r.writeInt32(1);
+				r.writeInt32(-1);
 				r.writeFloat(ShopDays(p.Tmpl));
 				r.writeInt32(p.Money);
 				r.writeInt32(p.Mi);
@@ -343,7 +344,7 @@ namespace ServerStandIn
 			if (withMoney ? a.Money < p.Money : a.Mi < p.Mi) { Send(c, Msg(Code.USER_SHOP_BUY, withMoney ? Err.ACCT_MONEY_LEAK : Err.ACCT_GOLD_LEAK)); return; }
 			if (p.Type != "vip" && !a.Items.Any(x => x.Tmpl == id) && a.Items.Count >= a.BagCapacity) { Send(c, Msg(Code.USER_SHOP_BUY, Err.BAG_FULL)); return; }
 			if (withMoney) a.Money -= p.Money; else a.Mi -= p.Mi;
-			Stock(a, p);
+			Stock(a, p, unlimited);
 			SendItems(c);	// first: the bag's update closes the popups, then the result opens its own
 			Packet r = Msg(Code.USER_SHOP_BUY);
 			r.writeInt32(a.Money);
@@ -631,8 +632,9 @@ namespace ServerStandIn
 			c.InScene = false;
 			if (room.Plys.Count == 0)
 			{
-				mRooms.Remove(room);
-				RoomChanged(room, 0);
+				// A room whose round has ended waits for its players' Play Again (Update removes it after RejoinSeconds).
+				if (room.Status != RoomStatus.End) mRooms.Remove(room);
+				RoomChanged(room, room.Status != RoomStatus.End ? 0 : 1);
 				return;
 			}
 			if (room.Host == c.Acct.Id) room.Host = room.Plys[0].Acct.Id;
@@ -740,7 +742,7 @@ namespace ServerStandIn
 		public string Name = "", Pass = "";
 		public Clan Clan1, Clan2;
 		public List<Client> Plys = new List<Client>();
-		public DateTime Started;
+		public DateTime Started, Ended;
 
 		public bool FirstUI { get { return Mode == RoomMode.Bets || Mode == RoomMode.Clan || Mode == RoomMode.Boss; } }
 
@@ -752,7 +754,7 @@ namespace ServerStandIn
 
 	class Account
 	{
-		public int Id, Money = 10000, Mi = 100, Level = 1, Exp, Verify, BagCapacity = 40;
+		public int Id, Money = 10000, Mi = 100, Level = 1, Exp, Verify, BagCapacity = 40, Kills, Death, Headshot;	// the last three over all matches
 		public string Name, Pass, Mail = "", Country = "us";
 		public List<Slot> Items = new List<Slot>();
 		public List<int> Used = new List<int>();

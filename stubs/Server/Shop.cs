@@ -74,14 +74,16 @@ namespace ServerStandIn
 			foreach (int t in a.Used.Where(t => !Owns(a, t)).ToList()) Unequip(a, t);
 		}
 
-		// A bought item: a VIP card raises the VIP level, a rental gets (more) days, anything else one more in the bag.
-		void Stock(Account a, Prop p)
+		// A bought item: a VIP card raises the VIP level, a rental gets (more) days or, bought unlimited, is kept for good,
+		// anything else one more in the bag.
+		void Stock(Account a, Prop p, bool unlimited)
 		{
 			if (p.Type == "vip") { mVip[a] = Math.Max(Vip(a), p.Tmpl - 100); return; }
 			Slot s = a.Items.FirstOrDefault(x => x.Tmpl == p.Tmpl);
 			if (s == null) a.Items.Add(s = new Slot { Num = 0, Tmpl = p.Tmpl });
 			if (!mRentDays.TryGetValue(p.Tmpl, out float days)) { s.Num++; return; }
 			s.Num = 1;
+			if (unlimited) { mExpires.Remove(s); return; }
 			DateTime from = mExpires.TryGetValue(s, out DateTime end) && end > DateTime.UtcNow ? end : DateTime.UtcNow;
 			mExpires[s] = from.AddSeconds(days * SecondsPerDay);
 		}
@@ -146,11 +148,12 @@ namespace ServerStandIn
 		// A bag with a key is locked at every sign-in.
 		bool BagLocked(Account a) { return mBagPins.ContainsKey(a); }
 
-		// "bagpass" with six characters sets the bag's key (and locks it); without, the key would be mailed to the player.
+		// "bagpass" with six characters sets the bag's key (and locks it); without, the key is mailed to the player.
 		string BagPass(Dictionary<string, object> r, Account a, string pin)
 		{
 			if (pin.Length > 0 && (pin.Length != 6 || mBagPins.ContainsKey(a))) return Error(r, "opfailed");
 			if (pin.Length > 0) mBagPins[a] = pin;
+			else if (mBagPins.ContainsKey(a)) Mail(a, "bag key " + mBagPins[a]);
 			r["bagpass"] = mBagPins.ContainsKey(a);
 			return Json(r);
 		}

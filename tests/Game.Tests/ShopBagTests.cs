@@ -167,6 +167,27 @@ public class ShopBagTests : OnlineSession
 	}
 
 	[Fact]
+	public void ARentalBoughtWithItsUnlimitedOptionIsKeptForGood()
+	{
+		StartMenu();
+		Register("keeper", "secret123");
+		Boot.Click(Text("Shop"));
+		Boot.Click(Text("Lacquer"));
+		Boot.Click(Text("Lifetime"));	// sorted by it: the rental on top
+		StepUntil(() => Shows(Utility.timeToString(7f)));
+		DrawnControl days = Gui.Find(Utility.timeToString(7f));	// the rental's 7 days switch to Unlimited
+		Gui.ClickAt(days.Rect.center.x, days.Rect.center.y);
+		Engine.Step(3);
+		Assert.Equal(Text("Unlimited"), Gui.Drawn.Last(d => d.Rect.Contains(days.Rect.center)).Text);
+		DrawnControl buy = Gui.Drawn.Last(d => d.Text == Text("Buy") && Math.Abs(d.Rect.center.y - days.Rect.center.y) < 1f);
+		Gui.ClickAt(buy.Rect.center.x, buy.Rect.center.y);
+		Engine.Step(3);
+		ClickLast("500");
+		StepUntil(() => Bag(10007) != null && DataMgr.pop.isVisible);
+		Assert.Equal(-1f, Bag(10007).life);
+	}
+
+	[Fact]
 	public void TheVipTabOffersTheVipCardBelowItsLevelAndEquipsItsPropOnceBought()
 	{
 		StartMenu();
@@ -217,6 +238,10 @@ public class ShopBagTests : OnlineSession
 		Assert.True(Me.bagLocked);
 		Boot.ClickOn("btn_close_n");	// the preview; the bag's own buttons again
 		Click(Text("unlock"));
+		Boot.Click(Text("forget?"));	// the key is mailed (printed by the server)
+		StepUntil(() => Shows(Text("EMAIL_SENT_ALREADY")) && mServer.Outbox.Any(m => m.Text == "bag key 123456"));
+		Boot.Click(Text("OK"));
+		Click(Text("unlock"));
 		Pin("123456");
 		Boot.Click(Text("unlock"));
 		StepUntil(() => !Me.bagLocked && Shows(Text("OK")));
@@ -246,12 +271,15 @@ public class ShopBagTests : OnlineSession
 		OpenBag();
 		ClickInRow(Text("Iron"), Text("Preview"));
 		Click(Text("Sale"));
-		Boot.Click(Text("ok"));	// one iron for 1 mi or 100 silver
+		Boot.Click("×");	// the mi price cleared: not offered
+		Boot.Click(Text("ok"));	// one iron for 100 silver
 		StepUntil(() => Bag(8000).saled == 1 && Shows(Text("OK")));
 		Boot.Click(Text("OK"));
 		Boot.ClickOn("btn_back_n");
 		Boot.Click(Text("Market"));
 		StepUntil(() => Shows(Text("History")));
+		StepUntil(() => Shows(Text("Iron")) && !DataMgr.pop.isVisible);
+		Assert.False(Shows(Text("free")), Gui.Describe());	// the cleared price, not a price of 0
 		ClickInRow(Text("Iron"), Text("Unsale"));
 		StepUntil(() => Bag(8000).saled == 0 && !Shows(Text("Iron")) && !DataMgr.pop.isVisible);
 		Assert.Equal(1, Bag(8000).num);

@@ -91,6 +91,29 @@ public class SocialTests : OnlineSession
 	}
 
 	[Fact]
+	public void Top10CountsThePlayersKillsDeathsHeadshotsAndVip()
+	{
+		StartMenu();
+		Wire a = NewWire("shooter"), b = NewWire("target");
+		a.Send(Req.USER_SHOP_BUY, p => { p.writeInt32(a.Id); p.writeInt32(101); p.writeBool(true); p.writeBool(false); });	// a VIP card
+		a.Next(Recv.USER_SHOP_BUY);
+		b.Join(a.CreateRoom("Range", "", 0, 8), "");
+		b.Next(Recv.USER_MASTER_JOIN_ROOM);
+		foreach (Wire w in new[] { a, b })
+		{
+			w.Send(Req.USER_ENTER_SCENE, p => p.writeInt32(w.Id));
+			w.EnterScene();
+		}
+		for (int i = 0; i < 2; i++)	// two headshots of 2 x 25 bring the 100 health down
+			a.Send(Req.USER_ONE_SHOOT, p => { p.writeInt32(a.Id); p.writeInt32(b.Id); p.writeBinary(new byte[52]); p.writeBool(true); });
+		b.Next(Recv.USER_PLY_DEATH);
+		Register("counter", "secret123");
+		Click(Text("TOP10"));
+		StepUntil(() => Shows("VIP1") && Gui.Drawn.Count(d => d.Text == "1.00") == 2);	// the shooter's K/D and headshot rate
+		Assert.Equal(1, ((System.Collections.Hashtable)DataMgr.top10["plyTop10"]).Values.Cast<System.Collections.Hashtable>().Single(r => r.intValue("id") == b.Id).intValue("death"));
+	}
+
+	[Fact]
 	public void Top10IsCachedUntilTheServersLoadTimeChanges()
 	{
 		string dir = StartMenu();
@@ -241,10 +264,18 @@ public class SocialTests : OnlineSession
 		HttpHandler.lastReportSendTime = DateTime.MinValue;	// one report per 10 minutes, counted in this process
 		Boot.ClickOn("btn_mail_n");
 		Fill("TextArea", "the map is great");
-		Press(Text("send"));
-		Engine.StepSeconds(3);
-		StepUntil(() => Shows(Text("sendsuccessfully")));
+		System.IO.TextWriter console = Console.Out;
+		System.IO.StringWriter printed = new System.IO.StringWriter();
+		Console.SetOut(System.IO.TextWriter.Synchronized(printed));	// the server prints the report it gets
+		try
+		{
+			Press(Text("send"));
+			Engine.StepSeconds(3);
+			StepUntil(() => Shows(Text("sendsuccessfully")));
+		}
+		finally { Console.SetOut(console); }
 		Assert.Contains(mServer.Reports, r => r.Contains("Name : mailer") && r.Contains("the map is great"));
+		Assert.Contains("the map is great", printed.ToString());
 	}
 
 	[Fact]
@@ -359,6 +390,11 @@ public class SocialTests : OnlineSession
 		Packet kicked;
 		do kicked = asker.NextFrom(Recv.USER_UPDATE_CLAN, asker.Id); while (kicked.readInt32() != 0);
 
+		added.CreateRoom("Lair", "", 5, 8);	// a member in a Boss room: its mode on the member's row
+		Click(Text("Requests"));
+		Click(Text("Members"));
+		StepUntil(() => Shows(Text("mapmode_boss")) && Shows(Text("Room") + 1));
+
 		Press(Text("addclanmember"));
 		Fill("TextField", "named", 1);	// a name and no ID
 		Press(Text("ok"));
@@ -390,7 +426,6 @@ public class SocialTests : OnlineSession
 	{
 		StartMenu();
 		Wire boss = ClanLeader("bossy", "Wolves"), rival = ClanLeader("rival", "Bears");
-		ClanMatch(boss, rival);
 		Register("joiner", "secret123");
 		OpenAccountTab("Clan");
 		Press(Text("Join"));
@@ -404,6 +439,10 @@ public class SocialTests : OnlineSession
 		int clan = request.readInt32();
 		boss.Send(Req.USER_PASS_CLAN_REQ, p => { p.writeInt32(boss.Id); p.writeInt32(clan); p.writeInt32(Me.id); p.writeBool(true); });
 		StepUntil(() => Me.clan.id == clan && Shows("Wolves") && Shows(Text("Quit")));
+		Http(boss, "upgradeclan", "");	// the leader's upgrade, flag and match reach the member's page
+		Http(boss, "clanflag", "1234567");
+		ClanMatch(boss, rival);
+		StepUntil(() => Shows("2/15") && Me.clan.flag == 1234567 && Me.clan.draw == 1);
 
 		Click(Text("History"));
 		StepUntil(() => Shows(Text("Draw")) && Shows("Bears\n(0)"));

@@ -1074,6 +1074,8 @@ public class MenuUI : UIBase
         // checked.
         mSubMenu.refreshGameServerData();
         DataMgr.gameServer.checkPurchaseStatus();
+        // The bag's Take back finds its market row in this list.
+        HttpServer.requestHttpsGet("marketlist");
     }
 
     private void updateFromStore(PopFrame.Button btn)

@@ -78,7 +78,7 @@ public partial class SubMenu : UIElement {
             int skin = prop.tmpl;
             Texture2D tex = Resources.Load("patterns/pattern_" + skin) as Texture2D;
             this.mItemView.addData("Name", prop.localName);
-            this.mItemView.addData("Count", slot.num.ToString());
+            if (slot != null) this.mItemView.addData("Count", slot.num.ToString());
             // Skins, lacquers and decals recolour the model already shown in the item view. Only
             // renderers named body, turret or cannon receive skin and lacquer.
             MeshRenderer[] array = this.mItemView.child.GetComponentsInChildren<MeshRenderer>();
@@ -90,7 +90,7 @@ public partial class SubMenu : UIElement {
         } else if (prop.type.Equals("lacquer")) {
             int color = prop.tmpl;
             this.mItemView.addData("Name", prop.localName);
-            this.mItemView.addData("Count", slot.num.ToString());
+            if (slot != null) this.mItemView.addData("Count", slot.num.ToString());
             MeshRenderer[] array2 = this.mItemView.child.GetComponentsInChildren<MeshRenderer>();
             foreach (MeshRenderer mr in array2) {
                 if (mr.gameObject.name.Contains("body") || mr.gameObject.name.Contains("turret") || mr.gameObject.name.Contains("cannon")) {
@@ -101,7 +101,7 @@ public partial class SubMenu : UIElement {
             int decal = prop.tmpl;
             Texture2D tex = Resources.Load("decals/decal_" + decal) as Texture2D;
             this.mItemView.addData("Name", prop.localName);
-            this.mItemView.addData("Count", slot.num.ToString());
+            if (slot != null) this.mItemView.addData("Count", slot.num.ToString());
             MeshRenderer[] array3 = this.mItemView.child.GetComponentsInChildren<MeshRenderer>();
             foreach (MeshRenderer mr in array3) {
                 if (mr.gameObject.name.Contains("decal")) {

@@ -165,6 +165,8 @@ public partial class SubMenu : UIElement
                 propGrid.corner_rt.style.fontSize = Rector.fontSize(12);
                 propGrid.corner_rt.style.alignment = TextAnchor.MiddleCenter;
             }
+            else
+                propGrid.corner_rt = null;
             // Life is a float, so Approximately is used instead of == 0. A life of exactly zero
             // means expired and offers Renew in the next column.
             if (Mathf.Approximately(entry.life, 0f))

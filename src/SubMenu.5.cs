@@ -220,6 +220,7 @@ public partial class SubMenu : UIElement
 			}
 		}
 
+		mItemView.addChild(t);
 		PlayerNetData pnd = DataMgr.gameServer.myPlyData;
 
 		// Template entries 5 to 9 fill the five equipment slots. An empty slot shows no icon and
@@ -287,6 +288,7 @@ public partial class SubMenu : UIElement
 			}
 		}
 
+		mItemView.addChild(t);
 		PlayerNetData pnd = DataMgr.gameServer.myPlyData;
 
 		PropData p1 = DataMgr.prop(pnd.tmpl.props[5]);

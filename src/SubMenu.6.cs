@@ -331,6 +331,7 @@ public partial class SubMenu : UIElement
 	public void showMarketList()
 	{
 		mode = 13;
+		mItemView.visible = false;
 		mItemView.clearBottomButtons();
 		mIndexPage.resize(2);
 		// Anchors the page tabs to the right top of the shop list.

@@ -40,6 +40,7 @@ public abstract class OnlineSession : IDisposable
 		}
 		DataMgr.gameServer.httpPort = mServer.HttpPort;
 		DataMgr.gameServer.setIPAddress("127.0.0.1");
+		DataMgr.marketlist = null;	// as a new start holds it
 		mLogs = Engine.Logs.Count;
 		return dir;
 	}
@@ -102,7 +103,7 @@ public abstract class OnlineSession : IDisposable
 		Fill("TextField", name);
 		Fill("PasswordField", pass);
 		Boot.Click(Text("Register"));
-		StepUntil(() => InSubMenu);
+		StepUntil(() => InSubMenu && DataMgr.marketlist != null);	// the sign-in's market list in, before a page opens
 	}
 }
 

@@ -105,6 +105,7 @@ public class ShopBagTests : OnlineSession
 		Buy(8000);
 		OpenBag();
 		Assert.True(Shows(Text("Iron")) && Shows("7/40"), Gui.Describe());	// a tank part of each kind, the new tank, iron
+		Assert.True(Shows(Text("Equipped")) && !Shows(Text("Unequip")));	// the starting tank stays on
 		ClickInRow("tank", Text("Preview"));
 		StepUntil(() => Shows(Text("Damage")) && Shows("25") && Shows(Text("Abandon")));	// the tank's details
 
@@ -174,6 +175,8 @@ public class ShopBagTests : OnlineSession
 		OpenBag();
 		Boot.Click(Text("VIP"));
 		Assert.True(Shows("VIP.1"));
+		Click(Text("Preview"));
+		StepUntil(() => Shows(Text("GoldLacquer")));
 		Click(Text("Equip"));
 		StepUntil(() => Shows(string.Format(Text("needavipcard[{0}]wanttobuyonenow?"), Text("VIPCard"))));
 		ClickLast("500");
@@ -191,6 +194,7 @@ public class ShopBagTests : OnlineSession
 	{
 		StartMenu();
 		Register("locker", "secret123");
+		Buy(8000);
 		OpenBag();
 		Click(Text("Upgrade"));
 		ClickLast("10");	// 10 mi
@@ -207,7 +211,7 @@ public class ShopBagTests : OnlineSession
 		Boot.Click(Text("OK"));
 
 		// Locked, the bag asks for its key before an item goes.
-		ClickInRow("tank", Text("Preview"));
+		ClickInRow(Text("Iron"), Text("Preview"));
 		Click(Text("Abandon"));
 		Assert.True(Shows(Text("forget?")));
 		Pin("654321");
@@ -220,13 +224,13 @@ public class ShopBagTests : OnlineSession
 		Pin("123456");
 		Boot.Click(Text("unlock"));
 		StepUntil(() => !Me.bagLocked && Shows(Text("OK")));
-		Assert.Equal(5, DataMgr.gameServer.slots.Count);
+		Assert.Equal(6, DataMgr.gameServer.slots.Count);
 	}
 
 	[Fact]
 	public void TheMarketBuysAnothersRowShowsItInTheHistoryAndSellsAndTakesBackAnItem()
 	{
-		StartMenu();
+		string dir = StartMenu();
 		Wire w = NewWire("seller");
 		w.Send(Req.USER_SHOP_BUY, p => { p.writeInt32(w.Id); p.writeInt32(8001); p.writeBool(true); p.writeBool(false); });
 		w.Next(Recv.USER_SHOP_BUY);
@@ -249,9 +253,27 @@ public class ShopBagTests : OnlineSession
 		Boot.Click(Text("ok"));	// one iron for 1 mi or 100 silver
 		StepUntil(() => Bag(8000).saled == 1 && Shows(Text("OK")));
 		Boot.Click(Text("OK"));
+
+		StartMenu(dir);	// a new start, the Market not opened: the bag takes it back
+		Connect();
+		StepUntil(() => DataMgr.marketlist != null);
+		OpenBag();
+		ClickInRow(Text("Iron"), Text("Preview"));
+		Assert.True(Shows("-1"));
+		Click(Text("Unsale"));
+		StepUntil(() => Bag(8000).saled == 0 && Shows(Text("OK")));
+		Boot.Click(Text("OK"));
+		StepUntil(() => !DataMgr.pop.isVisible && !Shows("-1"));
+
+		ClickInRow(Text("Iron"), Text("Preview"));
+		Click(Text("Sale"));
+		Boot.Click(Text("ok"));
+		StepUntil(() => Bag(8000).saled == 1 && Shows(Text("OK")));
+		Boot.Click(Text("OK"));
 		Boot.ClickOn("btn_back_n");
 		Boot.Click(Text("Market"));
 		StepUntil(() => Shows(Text("History")));
+		Assert.False(Gui.Drawn.Any(d => d.Image == "slot"));	// no bag's tank over the market
 		ClickInRow(Text("Iron"), Text("Unsale"));
 		StepUntil(() => Bag(8000).saled == 0 && !Shows(Text("Iron")) && !DataMgr.pop.isVisible);
 		Assert.Equal(1, Bag(8000).num);

@@ -85,7 +85,7 @@ public class SocialTests : OnlineSession
 		Click(Text("TOP10"));
 		StepUntil(() => Shows("ranker") && Shows("topme"));
 		PressInRow("ranker", Text("view"));
-		StepUntil(() => GameObject.Find("body") != null && !DataMgr.pop.isVisible);
+		StepUntil(() => Gui.Drawn.Any(d => d.Image == "slot") && !DataMgr.pop.isVisible);	// the tank in the view, its slots over it
 		Click(Text("Clan"));
 		StepUntil(() => Shows("Hawks") && Shows("1/10"));
 	}
@@ -318,7 +318,7 @@ public class SocialTests : OnlineSession
 
 		ClanMember Asker() { return Me.clan.members.First(m => m.id == asker.Id); }
 		PressInRow("asker", Text("View"));
-		StepUntil(() => GameObject.Find("body") != null && !DataMgr.pop.isVisible);
+		StepUntil(() => Gui.Drawn.Any(d => d.Image == "slot") && !DataMgr.pop.isVisible);
 		Press(Text("promotion"));
 		StepUntil(() => Asker().memRank == 1 && !DataMgr.pop.isVisible);
 		PressInRow("asker", Text("View"));
@@ -332,6 +332,9 @@ public class SocialTests : OnlineSession
 		StepUntil(() => Me.clan.num == 2 && !Shows("asker"));
 		Packet kicked;
 		do kicked = asker.NextFrom(Recv.USER_UPDATE_CLAN, asker.Id); while (kicked.readInt32() != 0);
+		Click(Text("Flags"));	// the flag editor after a member's view
+		Boot.ClickOn("Slider", 0, 0.01f);
+		Press(Text("Apply"));
 	}
 
 	// Two clans' leaders play a clan match on the wire that ends at once in a draw.

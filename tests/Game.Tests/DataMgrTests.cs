@@ -96,7 +96,7 @@ public class DataMgrTests : IDisposable
     [Fact]
     public void ShippedLanguageFiles_HoldTheKeysTheScreensShow()
     {
-        Engine.StreamingAssetsPath = mPaths[1];
+        Scenes.Setup(mSaved);	// the shipped files
         var keys = new[] { "newpass", "clanname", "Emailempty", "Passwordempty", "Passwordsarenotsame", "Youget{0}countitem{1}",
             "equip:{0}%chancecriticaldamage{1}", "equip:{0}%chancevempirehp{1}", "equip:{0}%chancepenetration{1}", "equip:{0}%chanceaura{1}",
             "capturedtheflag", "caughttheflag", "droppedtheflag", "returnedtheflag", "CongratulationsLevelup", "ReleaseToShoot",

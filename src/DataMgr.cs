@@ -484,7 +484,7 @@ public static class DataMgr
 		{
 			top10 = new Hashtable();
 		}
-		// JSON gives numbers back as double; the load times are compared with longs.
+		// The load times are compared with longs, whatever number type the JSON reader gives back.
 		foreach (string key in new string[] { "plyTop10LoadTime", "clanTop10LoadTime" })
 		{
 			if (top10.ContainsKey(key))

@@ -285,13 +285,7 @@ public class SocialTests : OnlineSession
 		HttpHandler.lastReportSendTime = DateTime.MinValue;
 		Connect();
 		Boot.Click(Text("Cancel"));
-		Click(Text("About"));
-		Click(Text("BugSuggestions"));
-		Fill("TextField", new string('\b', 40) + "me@example.com", 0);
-		Fill("TextField", "a bug report " + new string('x', 90), 1);
-		Press(Text("send"));
-		Engine.StepSeconds(3);
-		StepUntil(() => Shows(Text("sendsuccessfully")));
+		SendAboutReport("a bug report");
 		Assert.Contains(mServer.Reports, r => r.Contains("a bug report"));
 	}
 
@@ -303,14 +297,20 @@ public class SocialTests : OnlineSession
 		StartMenu();
 		HttpServer.url = string.Empty;	// as the game starts: no Online Game yet
 		HttpHandler.lastReportSendTime = DateTime.MinValue;
+		SendAboutReport("an offline report");
+		Assert.Contains(mServer.Reports, r => r.Contains("an offline report"));
+	}
+
+	// About's Bugs & Suggestions form, filled and sent, until it says it was sent.
+	static void SendAboutReport(string text)
+	{
 		Click(Text("About"));
 		Click(Text("BugSuggestions"));
 		Fill("TextField", new string('\b', 40) + "me@example.com", 0);
-		Fill("TextField", "an offline report " + new string('x', 90), 1);
+		Fill("TextField", text + " " + new string('x', 90), 1);
 		Press(Text("send"));
 		Engine.StepSeconds(3);
 		StepUntil(() => Shows(Text("sendsuccessfully")));
-		Assert.Contains(mServer.Reports, r => r.Contains("an offline report"));
 	}
 
 	// Creates the clan on the clan page (this player verified, level 5).

@@ -797,7 +797,7 @@ public class GameMaster : MonoBehaviour {
 			return;
 		}
 		if (singleGame) {
-			// Id 0 means everyone, which receChatMsg gets as a null target.
+			// Id 0 means everyone and -1 the allies; both reach receChatMsg as a null target.
 			gameUI.receChatMsg(DataMgr.mainPlayer, ct.id <= 0 ? null : mPlayers[ct.id], cm);
 		} else {
 			gameServer.sendChatMsg(ct.id, cm, true);

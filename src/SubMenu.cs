@@ -258,7 +258,7 @@ public partial class SubMenu:UIElement {
     }
 
     /// <summary>
-    /// Columns share the list's width evenly.
+    /// Columns of the same fixed width.
     /// </summary>
     static void addFixedColumns(GridView list, float width, params string[] titles)
     {
@@ -268,6 +268,9 @@ public partial class SubMenu:UIElement {
         }
     }
 
+    /// <summary>
+    /// Columns share the list's width evenly.
+    /// </summary>
     static void addColumns(GridView list, params string[] titles)
     {
         list.autoWidth = true;

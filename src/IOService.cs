@@ -115,7 +115,13 @@ public class IOService
      * */
     public void stop()
     {
-        foreach (Job j in job_q_)
+        Job[] jobs;
+        lock (sync_obj_)
+        {
+            jobs = job_q_.ToArray();
+            job_q_.Clear();
+        }
+        foreach (Job j in jobs)
         {
             try
             {

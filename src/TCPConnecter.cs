@@ -60,6 +60,7 @@ public class TCPConnecter
         mIPAddress = string.Empty;
         mPort = 0;
         mConnected = false;
+        if (mConnecter != null) mConnecter.Close();
         mConnecter = null;
         mStartConnect = false;
         mRecvBuffer.Clear();
@@ -126,7 +127,7 @@ public class TCPConnecter
         }
         _try_send_a_ping_();
         // Poll takes microseconds, so 500 is half a millisecond.
-        if (mConnecter.Client.Poll(500, SelectMode.SelectRead)) //don't wait more than 0.5 ms.
+        if (mConnected && mConnecter.Client.Poll(500, SelectMode.SelectRead)) //don't wait more than 0.5 ms.
         {
             _recv_data_();
         }
@@ -154,19 +155,18 @@ public class TCPConnecter
 
     public void stopConnecting()
     {
-        if (mStopped || !mConnected)
+        if (mStopped)
         {
             return;
         }
         mStopped = true;
-        mConnecter.Close();
         resetAll();
     }
 
     private void _work_loop_()
     {
         // Connect blocks this thread, not the main thread; both success and failure are reported
-        // through _on_connection_end_.
+        // through _on_connection_end_, unless stopConnecting stopped the attempt.
         while (true)
         {
             try
@@ -272,7 +272,15 @@ public class TCPConnecter
             return;
         }
         System.Buffer.BlockCopy(BitConverter.GetBytes(DateTime.Now.ToBinary()), 0, mPingBuffer, 8, 8);
-        mConnecter.GetStream().Write(mPingBuffer, 0, mPingBuffer.Length);
+        try
+        {
+            mConnecter.GetStream().Write(mPingBuffer, 0, mPingBuffer.Length);
+        }
+        catch (Exception ex)
+        {
+            _on_connection_lost_("[send_ping] connection lost : " + ex.Message);
+            return;
+        }
         mLastPingTime = DateTime.Now;
     }
 
@@ -281,6 +289,10 @@ public class TCPConnecter
     /// </summary>
     private void _on_connection_end_()
     {
+        if (mStopped)
+        {
+            return;
+        }
         if (mConnected)
         {
             mMainThread.post(new Job(onConnectOK));

@@ -5,7 +5,8 @@ using System.Net.Sockets;
 using System.Threading;
 using Xunit;
 
-// The TCP framing of TCPConnecter and Packet over a loopback socket.
+// TCPConnecter and Packet over a loopback socket: the framing, a stopped connect, a lost connection; and the
+// IOService the callbacks are posted to.
 public class PacketFramingTests
 {
     static byte[] frame(int cmd, int err, Action<Packet> body)
@@ -97,5 +98,45 @@ public class PacketFramingTests
         conn.disconnect();
         Assert.False(conn.connected);
         listener.Stop();
+    }
+
+    [Fact]
+    public void AFailedPingReportsTheLoss_AStoppedConnectReportsNothing_AndStopRunsEachJobOnce()
+    {
+        TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        IOService io = new IOService();
+        TCPConnecter conn = new TCPConnecter(io);
+        bool connected = false, lost = false;
+        conn.onConnectOKEvent = () => connected = true;
+        conn.onConnectLostEvent = () => lost = true;
+        conn.connect("127.0.0.1", port);
+        TcpClient server = listener.AcceptTcpClient();
+        waitFor(() => connected, () => io.poll());
+
+        // The server resets the connection while the game is away; the next ping's write fails.
+        server.Client.LingerState = new LingerOption(true, 0);
+        server.Close();
+        Thread.Sleep(2100);
+        conn.loop();
+        Assert.True(lost);
+        Assert.False(conn.connected);
+
+        // A connect stopped at once reports nothing.
+        connected = false;
+        conn.connect("127.0.0.1", port);
+        conn.stopConnecting();
+        Thread.Sleep(200);
+        io.poll();
+        Assert.False(connected);
+        listener.Stop();
+
+        // stop runs each queued job once; a job it runs may post, and a later poll runs just that one.
+        int runs = 0;
+        io.post(new Job(() => { runs++; io.post(new Job(() => runs += 10)); }));
+        io.stop();
+        io.poll();
+        Assert.Equal(11, runs);
     }
 }

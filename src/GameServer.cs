@@ -422,7 +422,8 @@ public class GameServer : MonoBehaviour
 		mConn.connect(s, p);
 		
 		// If no connect callback has arrived after 16 seconds, checkOnline stops the attempt and
-		// reports failure.
+		// reports failure; an earlier attempt's check is dropped.
+		CancelInvoke("checkOnline");
 		Invoke("checkOnline", 16.0f);
 	}
 	
@@ -452,6 +453,7 @@ public class GameServer : MonoBehaviour
 	private void onConnectFailed()
 	{
 		Debug.Log("onConnectFailed");
+		CancelInvoke("checkOnline");
 		DataMgr.pop.hide();
 		DataMgr.currentUI.onGameServerConnectFailed(DataMgr.localString("connectionfailed"));
 	}
@@ -569,9 +571,7 @@ public class GameServer : MonoBehaviour
 	{
 		if (string.IsNullOrEmpty(mIPAddress))
 		{
-			// The fallback IP is stored, but mHttpUrl is not rebuilt, so the URL still comes from
-			// the last setIPAddress call.
-			mIPAddress = ips[0];
+			setIPAddress(ips[0]);
 		}
 
 		Debug.Log(mHttpUrl);
@@ -2062,9 +2062,7 @@ public class GameServer : MonoBehaviour
 				// Only the buyer's message contains a money field. For any other player the packet
 				// ends after the id.
 				if (id == myPlyData.id) myPlyData.money = pkt.readInt32();
-				// There is no null check on GameMaster.Instance here, unlike the other in-game
-				// commands.
-				GameMaster.Instance.onPlayerBuyRelive(id);
+				if (GameMaster.Instance != null) GameMaster.Instance.onPlayerBuyRelive(id);
 			}
 			break;
 		case NetCode.CMD_RECV.USER_SHOP:

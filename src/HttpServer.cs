@@ -99,7 +99,7 @@ public class HttpServer
         requestString = Utility.EncryptDES(requestString, DataMgr.httpCrpKey);
 
         string fullUrl = string.Format("{0}?actions={1}&des={2}",
-                                url,
+                                patchUrl,
                                 Utility.urlEncode(requestString),
                                 true);
 
@@ -126,7 +126,7 @@ public class HttpServer
                                 Utility.urlEncode(requestString),
                                 true);
 
-        DataMgr.gameServer.StartCoroutine(requestHttpGetImpl("patch", fullUrl));
+        DataMgr.gameServer.StartCoroutine(requestHttpGetImpl("detail", fullUrl));
     }
     public static void requestHttpPost(string action, string data)
     {

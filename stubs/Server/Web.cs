@@ -13,6 +13,7 @@ namespace ServerStandIn
 	public partial class StandInServer
 	{
 		public int BagUpgradeMi = 10, ClanUpgradeMi = 10;
+		public string PatchUrl = "";	// the config's patchUrl: where the client fetches patch files (empty: this server)
 		readonly List<MarketRow> mMarket = new List<MarketRow>();
 		readonly List<string> mReports = new List<string>();
 		int mNextRow = 1;
@@ -23,7 +24,7 @@ namespace ServerStandIn
 			get
 			{
 				return JsonSerializer.Serialize(new Dictionary<string, string> {
-					{ "patchUrl", "" }, { "andAllUpdateUrl", "" }, { "newClanMoney", NewClanMoney.ToString() },
+					{ "patchUrl", PatchUrl }, { "andAllUpdateUrl", "" }, { "newClanMoney", NewClanMoney.ToString() },
 					{ "clanUpgradeMi", ClanUpgradeMi.ToString() }, { "bagUpgradeMi", BagUpgradeMi.ToString() }, { "maxSaleDay", "3" },
 					{ "marketmfactor", "0.05" }, { "marketsfactor", "0.05" }, { "respawnTime", RespawnSeconds.ToString(System.Globalization.CultureInfo.InvariantCulture) },
 					{ "secondToDayFactor", (1 / SecondsPerDay).ToString(System.Globalization.CultureInfo.InvariantCulture) } });

@@ -20,6 +20,16 @@ public class OnlineTests : OnlineSession
 	public void OnlineGamePatchesShowsTheNewsAndTheServersAndANewPlayerRegisters()
 	{
 		string dir = StartMenu();
+		// No address set yet: Online Game takes the first fallback address.
+		DataMgr.gameServer.setIPAddress("");
+		DataMgr.gameServer.ips = new[] { "127.0.0.1" };
+		// The config names a patch server of its own, whose weapons.txt has one more line.
+		string patchDir = Directory.CreateTempSubdirectory("tank-patch-").FullName;
+		string weapons = File.ReadAllText(Path.Combine(Engine.StreamingAssetsPath, "weapons.txt")) + "\n";
+		File.WriteAllText(Path.Combine(patchDir, "weapons.txt"), weapons);
+		StandInServer patchServer = new StandInServer { TcpPort = 0, HttpPort = 0, ReportPort = 0, DataDir = patchDir };
+		patchServer.Start();
+		mServer.PatchUrl = "http://127.0.0.1:" + patchServer.HttpPort;
 		// Every table but weapons.txt is already patched to the server's copy: only that one is downloaded.
 		Dictionary<string, string> md5s = Directory.GetFiles(Engine.StreamingAssetsPath, "*.txt").ToDictionary(Path.GetFileName,
 			f => Convert.ToHexString(System.Security.Cryptography.MD5.HashData(File.ReadAllBytes(f))).ToLowerInvariant());
@@ -31,7 +41,8 @@ public class OnlineTests : OnlineSession
 		Assert.True(Shows("Local") && Shows("1.6.5"));
 		float ping = UDPPinger.ping("127.0.0.1:" + mServer.TcpPort);
 		Assert.InRange(ping, 0f, 1000f);
-		Assert.Equal(File.ReadAllText(Path.Combine(Engine.StreamingAssetsPath, "weapons.txt")), File.ReadAllText(Path.Combine(dir, "weapons.txt")));
+		Assert.Equal(weapons, File.ReadAllText(Path.Combine(dir, "weapons.txt")));
+		patchServer.Stop();
 		Assert.False(File.Exists(Path.Combine(dir, "props.txt")));
 		Assert.NotEqual("stale", ((Hashtable)MiniJsonExtensions.hashtableFromJson(File.ReadAllText(Path.Combine(dir, "patch.txt"))))["weapons.txt"]);
 
@@ -371,6 +382,20 @@ public class OnlineTests : OnlineSession
 		mServer.Stop();
 		StepUntil(() => Shows(Text("connectionlostreconnect?")));
 		Assert.False(DataMgr.gameServer.online);
+	}
+
+	[Fact]
+	public void AConnectThatFailsIsReportedOnceAndItsTimeoutLeavesTheNextScreenAlone()
+	{
+		StartMenu();
+		Boot.Click(Text("Online Game"));
+		StepUntil(() => Shows("Join"));
+		mServer.Stop();
+		Boot.Click("Join");
+		StepUntil(() => Shows(Text("connectionfailed")));
+		Boot.Click(Text("Option"));
+		Engine.StepSeconds(17f);
+		Assert.True(Shows("Volume"), Gui.Describe());
 	}
 
 	[Fact]

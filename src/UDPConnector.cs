@@ -105,7 +105,15 @@ public class UDPConnector
     private void recv()
     {
         IPEndPoint sender = new IPEndPoint(IPAddress.Any, 0);
-        byte[] buffer = mServer.Receive(ref sender);
+        byte[] buffer;
+        try
+        {
+            buffer = mServer.Receive(ref sender);
+        }
+        catch (SocketException)
+        {
+            return;
+        }
         if (buffer == null || buffer.Length < 4)
         {
             return;

@@ -160,14 +160,14 @@ public class UDPPinger
     }
 
     /// <summary>
-    /// Resolves the name asynchronously; the probe starts from the DNS callback thread, not the
-    /// main thread.
+    /// Resolves the name asynchronously; the DNS callback is posted to ioService, so the probe
+    /// starts on the thread that polls it (the main thread).
     /// </summary>
     public static void start(string host, int port, Action<UDPPing> cb, float costTime)
     {
         mCallback = cb;
         mTestTime = costTime;
-        Dns.BeginGetHostAddresses(host, new AsyncCallback(_ipAddressGot), port);
+        Dns.BeginGetHostAddresses(host, ar => ioService.post(new Job(() => _ipAddressGot(ar))), port);
     }
 
     private static void _ipAddressGot(IAsyncResult ar)
@@ -219,7 +219,12 @@ public class UDPPinger
 
     public static void clear()
     {
+        foreach (UDPPing up in mConns.Values)
+        {
+            up.con.stop();
+        }
         mConns.Clear();
+        mStarted = false;
     }
 
     /// <summary>

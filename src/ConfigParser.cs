@@ -142,7 +142,7 @@ public class ConfigParser : MonoBehaviour
 		}
 		else if (SystemInfo.systemMemorySize <= 1024 && SystemInfo.systemMemorySize > 768)
 		{
-			this.graphicRank = 0.4f;
+			this.graphicRank = 0.6f;
 		}
 		else if (SystemInfo.systemMemorySize <= 2048 && SystemInfo.systemMemorySize > 1024)
 		{

@@ -559,7 +559,7 @@ public class Utility
 	public static bool inCamera(Camera ca, Vector3 pos, float offsetx, float offsety)
 	{
 		Vector3 sp = ca.WorldToScreenPoint (pos);
-		if (sp.x < -offsetx || sp.y < -offsety || sp.x > Screen.width + offsetx || sp.y > Screen.height + offsety) {
+		if (sp.z < 0 || sp.x < -offsetx || sp.y < -offsety || sp.x > Screen.width + offsetx || sp.y > Screen.height + offsety) {
 			return false;
 		}
 		return true;
@@ -568,7 +568,7 @@ public class Utility
 	public static bool inCamera(Camera ca, Vector3 pos, out Vector3 sp)
 	{
 		sp = ca.WorldToScreenPoint (pos);
-		if (sp.x < 0 || sp.y < 0 || sp.x > Screen.width || sp.y > Screen.height) {
+		if (sp.z < 0 || sp.x < 0 || sp.y < 0 || sp.x > Screen.width || sp.y > Screen.height) {
 			return false;
 		}
 		return true;
@@ -742,9 +742,9 @@ public class Utility
 				if(r.height >= t.height){
 					r.height = t.height * r.width / t.width;
 				}else{
-					if(r.height >= r.width){
+					if(r.height * t.width >= r.width * t.height){
 						r.height = t.height * r.width / t.width;
-					}else if(r.height < r.width){
+					}else{
 						r.width = t.width * r.height / t.height;
 					}
 				}
@@ -764,14 +764,14 @@ public class Utility
 				if(r.height >= t.height){
 					r.height = t.height * r.width / t.width;
 				}else{
-					if(r.height >= r.width){
+					if(r.height * t.width >= r.width * t.height){
 						r.height = t.height * r.width / t.width;
-					}else if(r.height < r.width){
+					}else{
 						r.width = t.width * r.height / t.height;
 					}
 				}
 			}
-			v.x = r.x;
+			v.x = r.x + r.width / 2;
 			r.center = v;
 		}break;
 		}
@@ -931,7 +931,7 @@ public class Utility
 		StringBuilder sb = new StringBuilder ();
 		byte[] bs = System.Text.Encoding.UTF8.GetBytes (str);
 		for (int i = 0; i < bs.Length; i++) {
-			sb.Append("%" + System.Convert.ToString(bs[i], 16));
+			sb.Append("%" + bs[i].ToString("x2"));
 		}
 		return sb.ToString();
 	}
@@ -1258,8 +1258,10 @@ public class Utility
 		for(int i=0; i<cs.Length; i++) {
 			int num = int.Parse(cs[i], System.Globalization.NumberStyles.HexNumber);
 
-			if(num < 0x0000 || num > 0x10FFFF || (num >= 0xD800 && num <= 0xDFFF)) {
+			if(num < 0x0000 || num > 0x10FFFF) {
 				sb.Append("?");
+			}else if(num <= 0xFFFF) {
+				sb.Append((char)num);
 			}else{
 				sb.Append(char.ConvertFromUtf32(num));
 			}

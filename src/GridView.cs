@@ -380,7 +380,7 @@ public class GridView {
 			} else {
 				// Despite its name, allSame becomes true as soon as any row differs from the
 				// first. When all values are equal, sorting and relayout are skipped.
-				allSame = allSame || (first.compare (r.data) != 0);
+				allSame = allSame || (r.data != null && first.compare (r.data) != 0);
 			}
 		}
 		

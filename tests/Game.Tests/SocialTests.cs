@@ -84,6 +84,10 @@ public class SocialTests : OnlineSession
 		Register("topme", "secret123");
 		Click(Text("TOP10"));
 		StepUntil(() => Shows("ranker") && Shows("topme"));
+		Click(Text("Name"));
+		Click(Text("Name"));	// ascending: this player's row, with no data under View, below ranker's
+		Gui.ClickAt(Gui.Find(Text("view")).Rect.center.x, Gui.Find(Text("Name")).Rect.center.y);	// the untitled column over View sorts
+		Engine.Step(3);
 		PressInRow("ranker", Text("view"));
 		StepUntil(() => Gui.Drawn.Any(d => d.Image == "slot") && !DataMgr.pop.isVisible);	// the tank in the view, its slots over it
 		Click(Text("Clan"));

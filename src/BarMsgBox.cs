@@ -111,7 +111,7 @@ public class BarMsgBox
 
 	private bool isMouseInRect(Vector3 p)
 	{
-		if (!mRect.Contains(p))
+		if (!mRect.Contains(new Vector2(p.x, Screen.height - p.y)))
 		{
 			return false;
 		}

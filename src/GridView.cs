@@ -704,7 +704,7 @@ public class GridView {
 	}
 
 	private bool isMouseInGrids(Vector3 p) {
-		if(!mGridsRect.Contains(p)) {
+		if(!mGridsRect.Contains(new Vector2(p.x, Screen.height - p.y))) {
 			return false;
 		}
 	

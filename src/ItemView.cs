@@ -441,7 +441,7 @@ public class ItemView
 
 	private bool isMouseInItemRect(Vector3 p)
 	{
-		if(!mItemRect.Contains(p))
+		if(!mItemRect.Contains(new Vector2(p.x, Screen.height - p.y)))
 		{
 			return false;
 		}

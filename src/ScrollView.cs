@@ -244,7 +244,7 @@ public class ScrollView
             {
                 // Only the first touch that begins inside the list is tracked. Later fingers are
                 // ignored until it is released.
-                if (-1 == mLastPressedFinger && finger.phase == TouchPhase.Began && mListRect.Contains(finger.position))
+                if (-1 == mLastPressedFinger && finger.phase == TouchPhase.Began && mListRect.Contains(new Vector2(finger.position.x, Screen.height - finger.position.y)))
                 {
                     mMoveStarted = true;
                     mLastPressedFinger = finger.fingerId;
@@ -272,7 +272,7 @@ public class ScrollView
             {
                 if (ch.fingerId == mLastPressedFinger && ch.phase == TouchPhase.Moved)
                 {
-                    if (mListRect.Contains(ch.position))
+                    if (mListRect.Contains(new Vector2(ch.position.x, Screen.height - ch.position.y)))
                     {
                         // Any move of half a pixel or more scrolls one item and moves the
                         // reference point, so the speed follows the number of drag events.
@@ -347,7 +347,7 @@ public class ScrollView
             {
                 if (ch.fingerId == mLastPressedFinger)
                 {
-                    if (mListRect.Contains(ch.position))
+                    if (mListRect.Contains(new Vector2(ch.position.x, Screen.height - ch.position.y)))
                     {
                         float sqrDis = (ch.position - mPressedPos).sqrMagnitude;
                         // A tap needs the finger within about 17 px of the press point (300

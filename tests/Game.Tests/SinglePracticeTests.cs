@@ -259,6 +259,15 @@ public class SinglePracticeTests : IDisposable
 		Engine.Step();
 		Assert.All(DataMgr.players, p => Assert.NotNull(Gui.Find(p.name)));
 		Assert.True(Shows("S") && Shows("D") && Shows("H"));
+		// A finger dragged up from the list's half-shown last row scrolls the list.
+		DrawnControl last = Gui.Drawn.Where(c => DataMgr.players.Any(p => p.name == c.Text)).OrderBy(c => c.Rect.y).Last();
+		Gui.TouchBegin(0, last.Rect.center.x, last.Rect.y + 8);
+		Engine.Step();
+		Gui.TouchMove(0, last.Rect.center.x, last.Rect.y - 12);
+		Engine.Step();
+		Assert.Equal(last.Rect.y - 20, Gui.Find(last.Text).Rect.y, 1);
+		Gui.TouchEnd(0, last.Rect.center.x, last.Rect.y - 12);
+		Engine.Step();
 		Gui.ClickAt(Centre("btn_close_n").x, Centre("btn_close_n").y);
 		Engine.Step();
 		Assert.False(Shows("PlayerList"));

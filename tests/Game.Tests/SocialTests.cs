@@ -90,6 +90,16 @@ public class SocialTests : OnlineSession
 		Engine.Step(3);
 		PressInRow("ranker", Text("view"));
 		StepUntil(() => Gui.Drawn.Any(d => d.Image == "slot") && !DataMgr.pop.isVisible);	// the tank in the view, its slots over it
+		Transform shown = ((MenuUI)DataMgr.currentUI).showObject;
+		Quaternion was = shown.rotation;
+		Vector2 at = Gui.Drawn.Where(d => d.Image == "slot").OrderBy(d => d.Rect.y).First().Rect.center + new Vector2(100, 0);
+		Gui.TouchBegin(0, at.x, at.y);	// a finger dragged across the view's top turns the tank
+		Engine.Step();
+		Gui.TouchMove(0, at.x + 50, at.y);
+		Engine.Step();
+		Gui.TouchEnd(0, at.x + 50, at.y);
+		Engine.Step();
+		Assert.NotEqual(was, shown.rotation);
 		Click(Text("Clan"));
 		StepUntil(() => Shows("Hawks") && Shows("1/10"));
 	}

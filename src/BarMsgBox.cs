@@ -82,6 +82,7 @@ public class BarMsgBox
 	public void scrollTop()
 	{
 		mGridsRectOffset = Vector2.zero;
+		mContentRect.y = 0f;
 		scrollTo(Vector2.zero);
 	}
 
@@ -89,6 +90,7 @@ public class BarMsgBox
 	{
 		// Scrolling to the bottom currently behaves the same as scrolling to the top.
 		mGridsRectOffset = Vector2.zero;
+		mContentRect.y = 0f;
 		scrollTo(Vector2.zero);
 	}
 

@@ -611,9 +611,7 @@ public class GridView {
 			t.rect.x = x;
 			x += t.rect.width + gridPads.x;
 			t.rect.x += mRect.x;
-			// y is accumulated rather than assigned, so calling setLayout again shifts the titles
-			// down by mRect.y each time.
-			t.rect.y += mRect.y;
+			t.rect.y = mRect.y;
 		}
 	}
 

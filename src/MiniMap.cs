@@ -152,7 +152,7 @@ public class MiniMap
                 continue;
             }
             mOtherRect.center = mSelfRect.center + new Vector2(pos.x, -pos.z);
-            DataMgr.labelStyle.normal.textColor = (r.isTeamMatch() && (ply.teamid != DataMgr.mainPlayer.teamid) )? Color.green : Color.red;
+            DataMgr.labelStyle.normal.textColor = (r.isTeamMatch() && (ply.teamid == DataMgr.mainPlayer.teamid) )? Color.green : Color.red;
             if (ply.gd.dead)
             {
                 DataMgr.labelStyle.normal.textColor = GUI.color* Color.gray;

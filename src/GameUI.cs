@@ -638,7 +638,7 @@ public class GameUI : UIBase
 		
 		ki.type = ht;
 		ki.headshot = hs;
-		ki.weapon = pk.meshID;
+		ki.weapon = wp;
 		// The kill-streak count is capped at 10.
 		ki.serialkill = Mathf.Min(10, serialkill);
 		ki.kcolor = playerTeamTextColor(pt_killer);

@@ -356,9 +356,9 @@ public class ItemView
         {
             return;
         }
-        // The child turns one degree every third frame, so its spin speed depends on frame rate:
-        // at 60 frames per second that is 20 degrees per second.
-        if(Time.frameCount % 3 != 0) return;
+        // The child turns one degree every third frame, on its repaint, so its spin speed depends
+        // on frame rate: at 60 frames per second that is 20 degrees per second.
+        if(Time.frameCount % 3 != 0 || Event.current.type != EventType.Repaint) return;
         mChild.Rotate(0, 1, 0);
 	} 
 	//show the UI elements

@@ -64,6 +64,7 @@ public class MessageFrame: UIElement
     public void addMessage(string str, Message.Type t)
     {
         Message msg = new Message();
+        msg.type = t;
         msg.text = str;
         msg.empty = false;
         msg.color = messageColor(t);

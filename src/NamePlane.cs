@@ -59,7 +59,7 @@ public class NamePlane : MonoBehaviour
 	public HPPlane addHPPlane(string planename, Vector3 c, Vector4 uv)
 	{
 		if(mPlanes.ContainsKey(planename)) {
-			Debug.Log(string.Format("addHPPlane failed due to duplicated plane name "+planename,new object[]{}));
+			Debug.Log(string.Format("addHPPlane failed due to duplicated plane name {0}",planename));
 			return null;
 		}
 
@@ -415,7 +415,7 @@ public class NamePlane : MonoBehaviour
 				e.ci = ch.ci;
 				e.xOffset = x;
 				// Lines glyphs up against the tallest one using each glyph's maxY.
-				e.yoffset = gsize.y-(ch.ci.maxY+3)*Rector.xscale;
+				e.yoffset = gsize.y-(ch.ci.maxY+3)*Rector.yscale;
 				e.leftTop = leftTop;
 				elements.Add(e);
 				x += ch.ci.glyphWidth*Rector.xscale + xpad;

@@ -171,8 +171,8 @@ public class RichMsgFrame : UIElement
 	public RichMsgFrame.Message addMessage(int priority)
 	{
 		// The new message bubbles down through the slots. It takes the first slot whose priority
-		// is no higher than its own, and the displaced messages shift down. The last one drops off
-		// the end.
+		// is no higher than its own, and the displaced messages shift down into the first empty
+		// slot; with none, the last one drops off the end.
 		RichMsgFrame.Message message = new RichMsgFrame.Message();
 		message.empty = false;
 		message.priority = priority;
@@ -187,6 +187,10 @@ public class RichMsgFrame : UIElement
 				RichMsgFrame.Message message3 = this.mMsgs[i];
 				this.mMsgs[i] = message2;
 				message2 = message3;
+				if (message2.empty)
+				{
+					break;
+				}
 			}
 		}
 		return message;

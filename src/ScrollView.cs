@@ -172,7 +172,7 @@ public class ScrollView
         }
         // Auto-scroll stops at either end without clearing its state, so it stays pending until
         // the next press resets it.
-        if (mShowIndex <= 0 || mShowIndex >= mScrollItems.Count - pageSize)
+        if (mShowIndex + mAutoMoveDirection < 0 || mShowIndex + mAutoMoveDirection > mScrollItems.Count - pageSize)
         {
             return;
         }

@@ -45,12 +45,14 @@ public class TimerBar : UIElement
 			return;
 		}
 		mTimer -= Time.deltaTime;
-		// With no onTimeEnd subscriber, the timer goes below zero and the bar stays visible.
-		if (mTimer <= 0f && onTimeEnd != null)
+		if (mTimer <= 0f)
 		{
 			mTimer = 0f;
 			visible = false;
-			onTimeEnd(this);
+			if (onTimeEnd != null)
+			{
+				onTimeEnd(this);
+			}
 		}
 	}
 

@@ -215,7 +215,7 @@ public class SinglePracticeTests : IDisposable
 		Assert.Equal(1, killer.teamid == 1 ? Room.score1 : Room.score2);
 		Assert.NotNull(Gui.Find(killer.name));
 		Assert.NotNull(Gui.Find(victim.name));
-		Assert.Contains(Gui.Drawn, c => c.Image == "tank");
+		Assert.Contains(Gui.Drawn, c => c.Image == "cannon");
 		Vector2 score = Centre(killer.teamid == 1 ? "frame_green" : "frame_red");
 		Assert.Contains(Gui.Drawn, c => c.Text == "1" && (c.Rect.center - score).magnitude < 2f);
 	}

@@ -61,7 +61,7 @@ public class KillsInfoFrame: UIElement
             {
                 mRects[i] = new Rect(0, 0, 0, 0);
             }
-            Vector2 sz=Vector2.zero, maxsz=new Vector2(0, 32 * Rector.yscale);
+            Vector2 sz=Vector2.zero, maxsz=Vector2.zero;
             // Serial-kill text only appears from three kills in a row; the key is built as
             // "serialkill" plus the count.
             if (info.serialkill > 2)

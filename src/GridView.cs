@@ -380,7 +380,7 @@ public class GridView {
 			} else {
 				// Despite its name, allSame becomes true as soon as any row differs from the
 				// first. When all values are equal, sorting and relayout are skipped.
-				allSame = allSame || (first.compare (r.data) != 0);
+				allSame = allSame || (r.data != null && first.compare (r.data) != 0);
 			}
 		}
 		
@@ -611,9 +611,7 @@ public class GridView {
 			t.rect.x = x;
 			x += t.rect.width + gridPads.x;
 			t.rect.x += mRect.x;
-			// y is accumulated rather than assigned, so calling setLayout again shifts the titles
-			// down by mRect.y each time.
-			t.rect.y += mRect.y;
+			t.rect.y = mRect.y;
 		}
 	}
 
@@ -704,7 +702,7 @@ public class GridView {
 	}
 
 	private bool isMouseInGrids(Vector3 p) {
-		if(!mGridsRect.Contains(p)) {
+		if(!mGridsRect.Contains(new Vector2(p.x, Screen.height - p.y))) {
 			return false;
 		}
 	

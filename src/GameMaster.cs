@@ -1763,16 +1763,17 @@ public class GameMaster : MonoBehaviour {
 			}
 			gameUI.addKillInfo(mPlayers[first], mPlayers[second], ht, weaponID, headshot, serialkill);
 		}
-		GameData ad = att.GetComponent<GameData>();
+		// Online the killer may have left already; then att is null and the death has no killer.
+		GameData ad = att != null ? att.GetComponent<GameData>() : null;
 		BotAI tb = ts.GetComponent<BotAI>();
-		tb.onDead(ad.ply);
+		tb.onDead(ad != null ? ad.ply : null);
 		GameData td = ts.GetComponent<GameData>();
 		// A dead tank's name and health plane drop 1.2 units, which matches the offset
 		// onPlayerMove uses for the dead.
 		td.namePlane.center = td.charName.position + Vector3.down * 1.2f;
 		td.hpPlane.center = td.namePlane.center;
         onColliderRemoved(DataMgr.mainPlayer, ts.GetComponent<Collider>());
-		playDeathEffect(td.ply, (ts.position - att.position).normalized);
+		playDeathEffect(td.ply, att != null ? (ts.position - att.position).normalized : Vector3.zero);
 		if (headshot) {
 			td.ply.anim.setDeath1();
 		} else {

@@ -302,6 +302,12 @@ public class OnlineTests : OnlineSession
 		StepUntil(() => !me.dead);
 		Assert.Equal(100f, me.template.health);
 		Assert.Equal(Me.id, w.Next(Recv.USER_PLY_RESPAWN).readInt32());
+
+		// A death whose killer has left the match by the time it arrives still brings the tank down.
+		w.Send(Req.USER_EXIT_ROOM, p => p.writeInt32(w.Id));
+		StepUntil(() => DataMgr.players.Count == 1);
+		GameMaster.Instance.onPlayerDead(w.Id, Me.id, HurtType.Grenade, cannon, false, 1);
+		Assert.True(me.dead);
 	}
 
 	[Fact]

@@ -379,7 +379,7 @@ public class FireCtrl : MonoBehaviour
 		mFiring = false;
 		
 		//投掷状态恢复
-		mThrowing = false;
+		if (mThrowing) onThrowGrenadeEnd();
 		
 		//冷却状态恢复
 		mCDing = false;

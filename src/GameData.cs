@@ -234,12 +234,14 @@ public class GameData : MonoBehaviour
 		this.dead = true;
 		// Health goes to zero through onHealthChanged, so stats and the HP bar refresh.
 		this.onHealthChanged( 0 );
-		// The visuals and aura list are cleared before the timers are zeroed here.
+		// The visuals and aura list are cleared before the timers are zeroed here; each running
+		// aura's effect is undone as its timer is zeroed.
 		this.resetAuraEffect( );
 
 		if ( this.mAuras == null ) return;
 		foreach( GameAura aus in this.mAuras )
 		{
+			if ( aus.remain > 0 ) this.onAuraDead( aus );
 			aus.remain = 0;
 			aus.caster = null;
 		}

@@ -240,6 +240,15 @@ public class SinglePracticeTests : IDisposable
 		victim.gd.onDamaged(enemy.ts, 50, HurtType.Grenade, enemy.wepnID);
 		Assert.Equal(100f, victim.gd.template.health);
 
+		// Killed in the middle of a grenade throw and of that invincibility: the death ends both.
+		Renderer turret = victim.fc.mainWeaponTransform.GetComponent<Renderer>();
+		victim.fc.onThrowGrenade(5006);
+		Assert.False(turret.enabled);
+		victim.gd.onDamaged(enemy.ts, 500, HurtType.Grenade, enemy.wepnID);
+		Assert.True(victim.gd.dead);
+		StepUntil(() => !victim.gd.dead, DataMgr.respawnTime + 1);
+		Assert.True(turret.enabled);
+
 		Engine.StepSeconds(4.1f);
 		Assert.False(victim.gd.hasAura(GameAura.Type.Invincible));
 		float health = victim.gd.template.health;

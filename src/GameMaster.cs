@@ -790,9 +790,9 @@ public class GameMaster : MonoBehaviour {
 	}
 	
 	public void sendChatMessage(ChatTarget ct, string cm) {
-		// Ids 0 and -1 are the broadcast targets. Only ids below -1 that are missing from mPlayers
-		// are reported as lost.
-		if (ct.id < -1 && !mPlayers.ContainsKey(ct.id)) {
+		// Ids 0 and -1 are the broadcast targets. Only player ids (above 0) that are missing from
+		// mPlayers are reported as lost.
+		if (ct.id > 0 && !mPlayers.ContainsKey(ct.id)) {
 			gameUI.onChatTarMiss(ct);
 			return;
 		}

@@ -261,9 +261,9 @@ public class BotAI : MonoBehaviour
 			RaycastHit info;
 			Ray ray = new Ray(selfPos, dir.normalized);
 			// A 0.5 sphere from 1.5 above the feet, against Default plus the bot's own layer. Any
-			// hit counts as blocked.
+			// hit but the target itself counts as blocked.
 			if (Physics.SphereCast(ray, 0.5f, out info, dir.magnitude,
-				1 | (1 << ply.ts.gameObject.layer)))
+				1 | (1 << ply.ts.gameObject.layer)) && info.transform != p.Value.ts)
 				continue;
 			if (len <= 225)
 			{

@@ -66,7 +66,8 @@ public class LodChecker : MonoBehaviour
 
     private void setActive(bool active)
     {
-        active = active && mWillRender;
+        // A disabled renderer gets no visibility callbacks, so the flag counts only while it is on.
+        active = active && (mWillRender || !mActive);
         if (active == mActive) return;
         mActive = active;
         if (GetComponent<Renderer>()) GetComponent<Renderer>().enabled = mActive;

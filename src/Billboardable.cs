@@ -30,10 +30,12 @@ public class Billboardable : MonoBehaviour {
 			// Scale grows with distance beyond depth and never drops below 1. Example: depth 12 at
 			// distance 24 gives scale 2.
 			float scaleFactor = Mathf.Max(1.0f, screenPos.z / depth);
+			// Children move by the change from last frame's scale, so their offsets do not compound.
+			float change = scaleFactor / transform.localScale.x;
 			transform.localScale = new Vector3(scaleFactor, scaleFactor, 0);
 			for (int i = 0; i < transform.childCount; ++i)
 			{
-				transform.GetChild(i).transform.localPosition *= scaleFactor;
+				transform.GetChild(i).transform.localPosition *= change;
 			}
 		}
 	}

@@ -114,6 +114,8 @@ public class MotionTail
 
         for (var i = 0; i < mVertexs.Count - 2; i += 2)
         {
+            // This quad's first vertex in the shared list, past earlier quads and segments.
+            var b = vs.Count;
             vs.Add(mVertexs[i].v);
             vs.Add(mVertexs[i + 1].v);
             vs.Add(mVertexs[i + 2].v);
@@ -134,12 +136,12 @@ public class MotionTail
             cs.Add(mVertexs[i + 2].c);
             cs.Add(mVertexs[i + 3].c);
 
-            ts.Add(1 + i);
-            ts.Add(i);
-            ts.Add(3 + i);
-            ts.Add(i);
-            ts.Add(2 + i);
-            ts.Add(3 + i);
+            ts.Add(1 + b);
+            ts.Add(b);
+            ts.Add(3 + b);
+            ts.Add(b);
+            ts.Add(2 + b);
+            ts.Add(3 + b);
         }
     }
 }

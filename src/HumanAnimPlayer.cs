@@ -46,6 +46,7 @@ public class HumanAnimPlayer : AnimationPlayer
 
         if (!mAnimation["run"]) mAnimation.AddClip(mAnimation["idle"].clip, "run");
         if (!mAnimation["jump"]) mAnimation.AddClip(mAnimation["idle"].clip, "jump");
+        if (!mAnimation["throw"]) mAnimation.AddClip(mAnimation["idle"].clip, "throw");
 
         if (mAnimation["throw"])
         {
@@ -111,7 +112,7 @@ public class HumanAnimPlayer : AnimationPlayer
             mAnimation["kidle_up"].layer = 1;
         }
 
-        if (mAnimation["kidle"])
+        if (mAnimation["kidle"] && !mAnimation["kaim_up"])
         {
             mAnimation.AddClip(mAnimation["kidle"].clip, "kaim_up");
             mAnimation["kaim_up"].AddMixingTransform(upTransform);

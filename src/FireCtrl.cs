@@ -199,11 +199,13 @@ public class FireCtrl : MonoBehaviour
                 fv = mCanRotationAngle;
                 mCanRotationAngle = 0;
                 mCannon.Rotate(Vector3.left * fv);
+                mCannonRotLen += fv;
             }
             else
             {
                 mCanRotationAngle = mCanRotationAngle - fv;
                 mCannon.Rotate(Vector3.left * fv);
+                mCannonRotLen += fv;
             }
 
         }

@@ -59,7 +59,7 @@ public class Decal {
     {
         mIndex = ind;
         mLayer = lay;
-        mLayerOffset = mIndex * 0.01f;
+        mLayerOffset = mIndex * 0.001f;
 
         mWith = decalWidth;
         mLength = decalLength;

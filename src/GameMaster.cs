@@ -775,7 +775,7 @@ public class GameMaster : MonoBehaviour {
 				canRelive = true;
 				for (int i = 0; i < mPlayerList.Count; ++i) {
 					Player p = mPlayerList[i];
-					if ((g.p.v3 - p.ts.position).sqrMagnitude < range * range) {
+					if ((g.p.v3 - p.ts.position).sqrMagnitude < range * range && ply != p) {
 						canRelive = false;
 						break;
 					}
@@ -2301,6 +2301,11 @@ public class GameMaster : MonoBehaviour {
 		// The fade starts 5 s before the ghost time ends. The pooled effect is returned 3 s after
 		// that.
 		yield return new WaitForSeconds(DataMgr.ghostTime - 5);
+		// A player who left meanwhile has no tank to fade; the effect still goes back to the pool.
+		if (!ply.ts) {
+			mDeathFireEfxs.free(co);
+			yield break;
+		}
 		setPlayerDecalVisible(ply, false);
 		Renderer[] rs = ply.ts.GetComponentsInChildren<Renderer>();
 		for (int i = 0, imax = rs.Length; i < imax; ++i) {

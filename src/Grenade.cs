@@ -64,7 +64,7 @@ public class Grenade : MonoBehaviour
 
 		// Check lifetime
 		lifeTime += Time.deltaTime;
-		if (lifeTime >= this.maxLifeTime)
+		if (alive && lifeTime >= this.maxLifeTime)
 		{
 			this.onExplode();
 		}

@@ -76,7 +76,7 @@ public class ShaderEffect : MonoBehaviour
 		// The main texture is set again after the shader is swapped, so the new shader uses the
 		// same texture.
 		mMaterial.mainTexture = mMainTexture;
-		mMaterial.SetColor("_FadeColor",mColor);
+		mMaterial.SetColor("_FadeColor",mFadeColor);
 	}
 
 	/// <summary>

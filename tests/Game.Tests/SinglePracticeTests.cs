@@ -246,7 +246,7 @@ public class SinglePracticeTests : IDisposable
 		Assert.False(turret.enabled);
 		victim.gd.onDamaged(enemy.ts, 500, HurtType.Grenade, enemy.wepnID);
 		Assert.True(victim.gd.dead);
-		StepUntil(() => !victim.gd.dead, DataMgr.respawnTime + 1);
+		StepUntil(() => !victim.gd.dead, Math.Max(DataMgr.ghostTime, DataMgr.respawnTime) + 1);
 		Assert.True(turret.enabled);
 
 		Engine.StepSeconds(4.1f);

@@ -199,11 +199,13 @@ public class FireCtrl : MonoBehaviour
                 fv = mCanRotationAngle;
                 mCanRotationAngle = 0;
                 mCannon.Rotate(Vector3.left * fv);
+                mCannonRotLen += fv;
             }
             else
             {
                 mCanRotationAngle = mCanRotationAngle - fv;
                 mCannon.Rotate(Vector3.left * fv);
+                mCannonRotLen += fv;
             }
 
         }
@@ -379,7 +381,7 @@ public class FireCtrl : MonoBehaviour
 		mFiring = false;
 		
 		//投掷状态恢复
-		mThrowing = false;
+		if (mThrowing) onThrowGrenadeEnd();
 		
 		//冷却状态恢复
 		mCDing = false;

@@ -775,7 +775,7 @@ public class GameMaster : MonoBehaviour {
 				canRelive = true;
 				for (int i = 0; i < mPlayerList.Count; ++i) {
 					Player p = mPlayerList[i];
-					if ((g.p.v3 - p.ts.position).sqrMagnitude < range * range) {
+					if ((g.p.v3 - p.ts.position).sqrMagnitude < range * range && ply != p) {
 						canRelive = false;
 						break;
 					}
@@ -790,9 +790,9 @@ public class GameMaster : MonoBehaviour {
 	}
 	
 	public void sendChatMessage(ChatTarget ct, string cm) {
-		// Ids 0 and -1 are the broadcast targets. Only ids below -1 that are missing from mPlayers
-		// are reported as lost.
-		if (ct.id < -1 && !mPlayers.ContainsKey(ct.id)) {
+		// Ids 0 and -1 are the broadcast targets. Only player ids (above 0) that are missing from
+		// mPlayers are reported as lost.
+		if (ct.id > 0 && !mPlayers.ContainsKey(ct.id)) {
 			gameUI.onChatTarMiss(ct);
 			return;
 		}
@@ -1763,16 +1763,17 @@ public class GameMaster : MonoBehaviour {
 			}
 			gameUI.addKillInfo(mPlayers[first], mPlayers[second], ht, weaponID, headshot, serialkill);
 		}
-		GameData ad = att.GetComponent<GameData>();
+		// Online the killer may have left already; then att is null and the death has no killer.
+		GameData ad = att != null ? att.GetComponent<GameData>() : null;
 		BotAI tb = ts.GetComponent<BotAI>();
-		tb.onDead(ad.ply);
+		tb.onDead(ad != null ? ad.ply : null);
 		GameData td = ts.GetComponent<GameData>();
 		// A dead tank's name and health plane drop 1.2 units, which matches the offset
 		// onPlayerMove uses for the dead.
 		td.namePlane.center = td.charName.position + Vector3.down * 1.2f;
 		td.hpPlane.center = td.namePlane.center;
         onColliderRemoved(DataMgr.mainPlayer, ts.GetComponent<Collider>());
-		playDeathEffect(td.ply, (ts.position - att.position).normalized);
+		playDeathEffect(td.ply, att != null ? (ts.position - att.position).normalized : Vector3.zero);
 		if (headshot) {
 			td.ply.anim.setDeath1();
 		} else {
@@ -2300,6 +2301,11 @@ public class GameMaster : MonoBehaviour {
 		// The fade starts 5 s before the ghost time ends. The pooled effect is returned 3 s after
 		// that.
 		yield return new WaitForSeconds(DataMgr.ghostTime - 5);
+		// A player who left meanwhile has no tank to fade; the effect still goes back to the pool.
+		if (!ply.ts) {
+			mDeathFireEfxs.free(co);
+			yield break;
+		}
 		setPlayerDecalVisible(ply, false);
 		Renderer[] rs = ply.ts.GetComponentsInChildren<Renderer>();
 		for (int i = 0, imax = rs.Length; i < imax; ++i) {

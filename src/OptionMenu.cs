@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.Text.RegularExpressions;
 using UnityEngine;
 
@@ -206,7 +207,7 @@ public class OptionMenu
 		// The field is rebuilt from the current value every frame, so stripping all but digits and
 		// dots before parsing keeps typed letters out; if parsing fails the value becomes 0 and
 		// the clamp below raises it to 0.1.
-		float.TryParse(Regex.Replace(GUI.TextField(rect4, DataMgr.sensitivity.ToString("f2"), 6), "[^.0-9]", string.Empty), out DataMgr.sensitivity);
+		float.TryParse(Regex.Replace(GUI.TextField(rect4, DataMgr.sensitivity.ToString("f2", CultureInfo.InvariantCulture), 6), "[^.0-9]", string.Empty), NumberStyles.Float, CultureInfo.InvariantCulture, out DataMgr.sensitivity);
 		// Clamps to the slider's range of 0.1 to 10, so the text field and slider never disagree.
 		DataMgr.sensitivity = Mathf.Max(0.1f, DataMgr.sensitivity);
 		DataMgr.sensitivity = Mathf.Min(10f, DataMgr.sensitivity);

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections;
+using System.Globalization;
 using System.Text;
 using System.Text.RegularExpressions;
 
@@ -987,10 +988,10 @@ public class PopFrame
         mUserDatas.Add(max);//count
         mUserDatas.Add(sale.mprice * max);
         mUserDatas.Add(sale.sprice * max);
-        // The fee factors are parsed from server config strings with the current culture.
-        // float.Parse throws if the config key holds no valid number.
-        mUserDatas.Add(float.Parse(DataMgr.serverConfig.stringValue("marketmfactor")));
-        mUserDatas.Add(float.Parse(DataMgr.serverConfig.stringValue("marketsfactor")));
+        // The fee factors are parsed from server config strings, dot-decimal whatever the
+        // device's culture. float.Parse throws if the config key holds no valid number.
+        mUserDatas.Add(float.Parse(DataMgr.serverConfig.stringValue("marketmfactor"), CultureInfo.InvariantCulture));
+        mUserDatas.Add(float.Parse(DataMgr.serverConfig.stringValue("marketsfactor"), CultureInfo.InvariantCulture));
     }
 
     public void showBetCoins(Action<Button> handler, int minMBet, int minSBet, int maxMBet, int maxSBet)
@@ -1008,8 +1009,8 @@ public class PopFrame
         mUserDatas.Add(minSBet);
         mUserDatas.Add(maxMBet);
         mUserDatas.Add(maxSBet);
-        mUserDatas.Add(float.Parse(DataMgr.serverConfig.stringValue("marketmfactor")));
-        mUserDatas.Add(float.Parse(DataMgr.serverConfig.stringValue("marketsfactor")));
+        mUserDatas.Add(float.Parse(DataMgr.serverConfig.stringValue("marketmfactor"), CultureInfo.InvariantCulture));
+        mUserDatas.Add(float.Parse(DataMgr.serverConfig.stringValue("marketsfactor"), CultureInfo.InvariantCulture));
         mUserDatas.Add(minMBet);
         mUserDatas.Add(minSBet);
     }

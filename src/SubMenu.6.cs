@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using UnityEngine;
 
 public partial class SubMenu : UIElement
@@ -409,8 +410,8 @@ public partial class SubMenu : UIElement
 		// These config values are parsed before the null check, so a missing or malformed value
 		// throws even when there is no list.
 		int maxSaleDay = int.Parse(DataMgr.serverConfig.stringValue("maxSaleDay"));
-		float feeRateForBuy = float.Parse(DataMgr.serverConfig.stringValue("marketmfactor"));
-		float feeRateForSale = float.Parse(DataMgr.serverConfig.stringValue("marketsfactor"));
+		float feeRateForBuy = float.Parse(DataMgr.serverConfig.stringValue("marketmfactor"), CultureInfo.InvariantCulture);
+		float feeRateForSale = float.Parse(DataMgr.serverConfig.stringValue("marketsfactor"), CultureInfo.InvariantCulture);
 		if (DataMgr.marketlist == null)
 		{
 			return;

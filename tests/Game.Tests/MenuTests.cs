@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -40,6 +41,21 @@ static class Boot
 
 	public static bool Shows(string text) { return Gui.Drawn.Any(d => d.Text == text); }
 
+	// Runs the frames under a culture (e.g. "de-DE", comma decimals) until disposed.
+	public static IDisposable Culture(string name)
+	{
+		CultureInfo was = CultureInfo.CurrentCulture;
+		CultureInfo.CurrentCulture = new CultureInfo(name);
+		return new Restore(() => CultureInfo.CurrentCulture = was);
+	}
+
+	sealed class Restore : IDisposable
+	{
+		readonly Action mUndo;
+		public Restore(Action undo) { mUndo = undo; }
+		public void Dispose() { mUndo(); }
+	}
+
 	public static Hashtable Autosave(string persistent)
 	{
 		return File.ReadAllText(Path.Combine(persistent, "autosave")).hashtableFromJson();
@@ -62,16 +78,20 @@ public class MenuTests
 	public void OptionSetsTheSettingsSavesThemAndTheyComeBack()
 	{
 		string dir = Boot.Start();
-		Boot.Click("Option");
-		Assert.True(Boot.Shows("Volume") && Boot.Shows("Sensitivity") && Boot.Shows("English"));
-		Boot.ClickOn("Slider", 0, 0.25f);                 // volume
-		Assert.Equal(0.25f, AudioListener.volume, 2);
-		Boot.ClickOn("TextField");                        // sensitivity typed: "1.00" -> "1.500"
-		Gui.PressKey(KeyCode.LeftArrow);
-		Gui.PressKey(KeyCode.LeftArrow);
-		Gui.Type("5");
-		Engine.Step(6);
-		Assert.Equal(1.5f, DataMgr.sensitivity, 3);
+		using (Boot.Culture("de-DE"))	// comma decimals: the field still reads and writes dot decimals
+		{
+			Boot.Click("Option");
+			Assert.True(Boot.Shows("Volume") && Boot.Shows("Sensitivity") && Boot.Shows("English"));
+			Assert.Equal(1f, DataMgr.sensitivity);
+			Boot.ClickOn("Slider", 0, 0.25f);                 // volume
+			Assert.Equal(0.25f, AudioListener.volume, 2);
+			Boot.ClickOn("TextField");                        // sensitivity typed: "1.00" -> "1.500"
+			Gui.PressKey(KeyCode.LeftArrow);
+			Gui.PressKey(KeyCode.LeftArrow);
+			Gui.Type("5");
+			Engine.Step(6);
+			Assert.Equal(1.5f, DataMgr.sensitivity, 3);
+		}
 		Boot.ClickOn("Slider", 1, 0.5f);                  // sensitivity slider: 0.1..10
 		Assert.Equal(5.05f, DataMgr.sensitivity, 2);
 		Boot.ClickOn("Slider", 2, 0.4f);                  // graphics level

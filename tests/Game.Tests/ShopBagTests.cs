@@ -274,7 +274,9 @@ public class ShopBagTests : OnlineSession
 		Boot.ClickOn("btn_back_n");
 		OpenBag();
 		ClickInRow(Text("Iron"), Text("Preview"));
-		Click(Text("Sale"));
+		using (Boot.Culture("de-DE"))	// comma decimals: the server's fee factor 0.05 still reads as 0.05
+			Click(Text("Sale"));
+		Assert.True(Shows(Text("Fee") + ": 0") && Shows(Text("Fee") + ": 5"), Gui.Describe());	// of 1 mi and 100 silver
 		Boot.Click("×");	// the mi price cleared: not offered
 		Boot.Click(Text("ok"));	// one iron for 100 silver
 		StepUntil(() => Bag(8000).saled == 1 && Shows(Text("OK")));

@@ -342,17 +342,15 @@ public class ScoreFrame : UIElement
     {
         foreach (var item in mDatas)
         {
-            // The id passed on here is read from column 1's data.
-            GridView.Grid fracs = item.Value.grids[1];
             // The local player never gets a follow button, and neither does a player who is
-            // already a friend.
+            // already a friend. The row's key is the player's id, as addScoreItem sets column 5.
             if (item.Key != DataMgr.mainPlayer.id && !DataMgr.gameServer.myPlyData.isFriend(item.Key))
             {
-                mScoreView.setGrid(item.Value, 5, "+", onFollowClicked, new GridView.Data(fracs.data.iValue));
+                mScoreView.setGrid(item.Value, 5, "+", onFollowClicked, new GridView.Data(item.Key));
             }
             else
             {
-                mScoreView.setGrid(item.Value, 5, string.Empty, null, new GridView.Data(fracs.data.iValue));
+                mScoreView.setGrid(item.Value, 5, string.Empty, null, new GridView.Data(item.Key));
             }
         }
     }

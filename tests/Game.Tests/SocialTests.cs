@@ -162,19 +162,26 @@ public class SocialTests : OnlineSession
 	public void APlayerIsAddedAsFriendFromTheScoreFrame()
 	{
 		StartMenu();
-		Wire w = NewWire("scorer");
-		w.CreateRoom("Duel", "", 0, 8);
-		w.Send(Req.USER_ENTER_SCENE, p => p.writeInt32(w.Id));
-		w.EnterScene();
+		Wire w = NewWire("scorer"), w2 = NewWire("runner");
+		int room = w.CreateRoom("Duel", "", 0, 8);
+		w2.Join(room, "");
+		w2.Next(Recv.USER_MASTER_JOIN_ROOM);
+		foreach (Wire x in new[] { w, w2 })
+		{
+			x.Send(Req.USER_ENTER_SCENE, p => p.writeInt32(x.Id));
+			x.EnterScene();
+		}
 		Register("scoreme", "secret123");
 		Boot.Click(Text("QuickGame"));
-		StepUntil(() => GameMaster.Instance != null && DataMgr.players.Count == 2 && !DataMgr.pop.isVisible);
+		StepUntil(() => GameMaster.Instance != null && DataMgr.players.Count == 3 && !DataMgr.pop.isVisible);
 		mServer.SecondsPerMinute = 0f;
 		StepUntil(() => DataMgr.pop.isVisible && DataMgr.pop.type == PopFrame.Type.gameover);
 		mServer.SecondsPerMinute = 60f;
 		Press("Show Score");
 		PressInRow("scorer", "+");
 		StepUntil(() => Me.isFriend(w.Id));
+		PressInRow("runner", "+");	// its button set again when the friends changed
+		StepUntil(() => Me.isFriend(w2.Id));
 	}
 
 	[Fact]

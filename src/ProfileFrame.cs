@@ -163,7 +163,6 @@ public class ProfileFrame : UIElement
 				// least 8 characters.
 				if (!this.isValidUserName(this.userName))
 				{
-					this._setErrorMessage(DataMgr.localString("Please Enter More Than 2 Chars."));
 					return;
 				}
 				if (this.password == null || this.password.Length < 8)
@@ -264,19 +263,10 @@ public class ProfileFrame : UIElement
 		}
 		if (GUI.Button(this.submitRect, DataMgr.localString("Register"), DataMgr.smallbtnStyle))
 		{
-			// mailSign is left over from the login screen, so registering can demand a valid
-			// e-mail even though this screen shows no e-mail field.
-			if (this.mailSign)
+			// This screen shows only the nickname, whatever mailSign the login screen left, so the
+			// nickname is checked as the login screen's Register checks it.
+			if (!this.isValidUserName(this.userName))
 			{
-				if (!Utility.isValidEmail(this.userMail))
-				{
-					this._setErrorMessage(DataMgr.localString("InvalidEmail"));
-					return;
-				}
-			}
-			else if (string.IsNullOrEmpty(this.userName))
-			{
-				this._setErrorMessage(DataMgr.localString("Please Enter More Than 2 Chars."));
 				return;
 			}
 			if (string.IsNullOrEmpty(this.password))

@@ -225,6 +225,7 @@ public class MenuUI : UIBase
         server.onSvrMsgRec -= onSvrMsgRec;
         server.onIStoreChanged -= onIStoreChanged;
         server.onIStoreBuy -= onIStoreBuy;
+        server.onFindPassEnd -= onFindPassEnd;
         server.onGameCoinBuyEnd -= onGameCoinBuyEnd;
         StopAllCoroutines();
     }

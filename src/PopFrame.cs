@@ -1195,7 +1195,7 @@ public class PopFrame
             foreach (Button b in mButtons)
                 b.draw();
         }
-        catch { }
+        catch (InvalidOperationException) { }
     }
 
     void drawLoading()

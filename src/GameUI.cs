@@ -486,9 +486,9 @@ public class GameUI : UIBase
 		rm.addStrSector("]", txtcol);
 		rm.addStrSector(DataMgr.localString("leftgame"), Color.white);
 
-		// If the leaving player was the whisper target, the chat target drops to id 0.
+		// If the leaving player was the whisper target, the chat target drops to all players (id 0).
 		if(mRichMsgFrame.chatTarget.id == ply.id)
-			mRichMsgFrame.chatTarget.id = 0;
+			mRichMsgFrame.chatTarget = new ChatTarget();
     }
     
     public void		receChatMsg(Player ply, Player tar, string msg)

@@ -334,6 +334,15 @@ public class OnlineTests : OnlineSession
 		Packet chat = w.NextFrom(Recv.USER_CHAT_MSG, Me.id);
 		Assert.Equal(0, chat.readInt32());
 		Assert.Equal("hi back", chat.readUTF8String());
+
+		// The other player picked as the target leaves: the name button goes back to all players.
+		Touch("btn_chat_n");
+		Boot.Click(Text("allplayers"));
+		Boot.Click(Text("allallies"));
+		Assert.True(Gui.Drawn.Any(d => d.Kind == "Button" && d.Text == "rival"), Gui.Describe());
+		w.Send(Req.USER_EXIT_ROOM, p => p.writeInt32(w.Id));
+		StepUntil(() => DataMgr.players.Count == 1);
+		Assert.True(Shows(Text("allplayers")) && !Gui.Drawn.Any(d => d.Kind == "Button" && d.Text == "rival"), Gui.Describe());
 	}
 
 	[Fact]

@@ -97,7 +97,7 @@ public static class DataMgr
 	public static int maxRankLevel = 30;
 	public static float warningPing = 300f;
 	public static float worstPing = 500f;
-	public static float notificationTextApla = 1f;
+	public static float notificationTextAlpha = 1f;
 	public static float sensitivity = 1f;
 	public static float graphicRank = 1f;
 	public static Vector2 healthbarSize;

@@ -15,7 +15,7 @@ public class Notification
             // Text must not be null; an empty text hides the notice right away.
             if (mText.Length > 0)
             {
-                alpha= DataMgr.notificationTextApla;
+                alpha= DataMgr.notificationTextAlpha;
             }
             else
             {
@@ -31,7 +31,7 @@ public class Notification
 	/// <summary>
 	/// Alpha above 1 keeps the notice opaque for a while, then it fades at 0.6 per second.
 	/// </summary>
-	public float alpha = DataMgr.notificationTextApla;
+	public float alpha = DataMgr.notificationTextAlpha;
 	public Color msgColor= Color.red;
 
     /// <summary>
@@ -75,14 +75,14 @@ public class Notification
         // The show methods set the text directly and translate it first; the text setter does
         // neither.
         mText = DataMgr.localString(t);
-        alpha = DataMgr.notificationTextApla;
+        alpha = DataMgr.notificationTextAlpha;
         msgColor = Color.red;
         mFadeOut = true;
     }
     public void showOK(string t)
     {
         mText = DataMgr.localString(t);
-        alpha = DataMgr.notificationTextApla;
+        alpha = DataMgr.notificationTextAlpha;
         msgColor = Color.green;
         mFadeOut =true;
     }
@@ -90,14 +90,14 @@ public class Notification
     public void show(string t, Color col)
     {
         mText = DataMgr.localString(t);
-        alpha = DataMgr.notificationTextApla;
+        alpha = DataMgr.notificationTextAlpha;
         msgColor = col;
         mFadeOut = true;
     }
     public void show(string t, Color col, bool fade)
     {
         mText = DataMgr.localString(t);
-        alpha = DataMgr.notificationTextApla;
+        alpha = DataMgr.notificationTextAlpha;
         msgColor = col;
         fadeOut = fade;
         mFadeOut = fade;

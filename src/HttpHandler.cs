@@ -67,7 +67,7 @@ public static class HttpHandler
 	/// The raw reason is kept in errorMessage and logged, while the UI only ever sees the localized
 	/// connection failure text; actions without a UI callback fall back to a generic retry popup.
 	/// </summary>
-	public static void handlHttpError(string action, string reason)
+	public static void handleHttpError(string action, string reason)
 	{
 		Debug.Log(action + " : " + reason);
 		errorMessage = reason;

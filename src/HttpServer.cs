@@ -157,7 +157,7 @@ public class HttpServer
         yield return www;
         if (www.error != null)
         {
-            HttpHandler.handlHttpError(action, www.error);
+            HttpHandler.handleHttpError(action, www.error);
             Debug.Log("[requestHttpGetImpl] error: " + www.error);
 
             yield break;
@@ -172,7 +172,7 @@ public class HttpServer
         yield return www;
         if (www.error != null)
         {
-            HttpHandler.handlHttpError(action, www.error);
+            HttpHandler.handleHttpError(action, www.error);
             Debug.Log("[requestHttpPostImpl] error: " + www.error);
 
             yield break;

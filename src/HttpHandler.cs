@@ -188,7 +188,7 @@ public static class HttpHandler
 		}
 		else if (! newsMd5Server.Equals(newsMd5))
 		{
-			DataMgr.pop.hintText = string.Format("News Downloading...", new object[] { });
+			DataMgr.pop.hintText = "News Downloading...";
 			// begin to download the news.
 			HttpServer.requestHttpsGet("news");
 		}
@@ -218,7 +218,7 @@ public static class HttpHandler
 		return true;
 	}
 
-	// received server config from receiveHttpMessage function
+	// received server config from handleHttpMessage function
 	static void _http_server_config(Hashtable table)
 	{
 		string error = table.stringValue("error");
@@ -287,7 +287,7 @@ public static class HttpHandler
 		}
 		else if (! newsMd5Server.Equals(newsMd5))
 		{
-			DataMgr.pop.hintText = string.Format("News Downloading...", new object[] { });
+			DataMgr.pop.hintText = "News Downloading...";
 			// begin to download the news.
 			HttpServer.requestHttpsGet("news");
 		}
@@ -322,12 +322,12 @@ public static class HttpHandler
 			return;
 		}
 
-        Hashtable array = MiniJsonExtensions.hashtableFromJson(table.stringValue("servers"));
-        Debug.Log(MiniJsonExtensions.toJson(array));
+        Hashtable serverTable = MiniJsonExtensions.hashtableFromJson(table.stringValue("servers"));
+        Debug.Log(MiniJsonExtensions.toJson(serverTable));
 
 		int i = 0;
-		string[] serverKeys = new string[array.Count];
-		foreach (Hashtable item in array.Values)
+		string[] serverKeys = new string[serverTable.Count];
+		foreach (Hashtable item in serverTable.Values)
 		{
 			GameSvr svr = new GameSvr();
 			svr.ip = item.stringValue("ip");

@@ -54,7 +54,7 @@ public class HttpServer
         DataMgr.gameServer.StartCoroutine(requestHttpGetImpl(action, fullUrl));
     }
 
-    private static bool ServerCertificateValidationCallback(System.Object obj, System.Security.Cryptography.X509Certificates.X509Certificate cer, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors err)
+    private static bool ServerCertificateValidationCallback(System.Object sender, System.Security.Cryptography.X509Certificates.X509Certificate cer, System.Security.Cryptography.X509Certificates.X509Chain chain, System.Net.Security.SslPolicyErrors err)
     {
         Debug.Log("ServerCertificateValidationCallback : " + err.ToString());
         return err == System.Net.Security.SslPolicyErrors.None;

@@ -55,7 +55,7 @@ public partial class SubMenu : UIElement {
             Combine comb = DataMgr.combine(prop_id);
             this.mItemView.setDetail(Utility.buildCombineDetails(prop, comb));
         } else if (prop.type.Equals("prop")) {
-            this.mItemView.setDetail(Utility.buidPropDetails(prop));
+            this.mItemView.setDetail(Utility.buildPropDetails(prop));
         } else if (prop.type.Equals("material")) {
             this.mItemView.addData("Name", prop.localName);
         } else if (prop.type.Equals("vip")) {

@@ -1044,7 +1044,7 @@ public class Utility
 		return sb.ToString();
 	}
 	
-	public static string buidPropDetails(PropData p)
+	public static string buildPropDetails(PropData p)
 	{
 		StringBuilder sb = new StringBuilder ();
 		sb.AppendLine (string.Format ("<color=white><size={0}>{1}</size></color>", Rector.fontSize (22), p.localName));

@@ -54,11 +54,11 @@ public class Utility
 	}
 
 	// 材质染色
-	public static Texture2D createTexture(Texture2D originalTexutre, Color col)
+	public static Texture2D createTexture(Texture2D originalTexture, Color col)
 	{
-		Texture2D ret = new Texture2D(originalTexutre.width, originalTexutre.height);
+		Texture2D ret = new Texture2D(originalTexture.width, originalTexture.height);
 
-		Color32[] originalPixels = originalTexutre.GetPixels32();
+		Color32[] originalPixels = originalTexture.GetPixels32();
 		Color32[] pixels = ret.GetPixels32();
 		for(int x=0; x<ret.width; x++) {
 			for(int y=0; y<ret.height; y++) {
@@ -73,11 +73,11 @@ public class Utility
 		return ret;
 	}
 
-	public static Texture2D createTexture(Texture2D originalTexutre, Texture2D sourceTexture)
+	public static Texture2D createTexture(Texture2D originalTexture, Texture2D sourceTexture)
 	{
-		Texture2D ret = new Texture2D(originalTexutre.width, originalTexutre.height);
+		Texture2D ret = new Texture2D(originalTexture.width, originalTexture.height);
 
-		Color32[] originalPixels = originalTexutre.GetPixels32();
+		Color32[] originalPixels = originalTexture.GetPixels32();
 		Color32[] sourcePixels = sourceTexture.GetPixels32();
 		Color32[] pixels = ret.GetPixels32();
 		for(int x=0; x<ret.width; x++) {
@@ -94,11 +94,11 @@ public class Utility
 		return ret;
 	}
 
-	public static Texture2D createTexture(Texture2D originalTexutre, Texture2D sourceTexture, Color col)
+	public static Texture2D createTexture(Texture2D originalTexture, Texture2D sourceTexture, Color col)
 	{
-		Texture2D ret = new Texture2D(originalTexutre.width, originalTexutre.height);
+		Texture2D ret = new Texture2D(originalTexture.width, originalTexture.height);
 
-		Color32[] originalPixels = originalTexutre.GetPixels32();
+		Color32[] originalPixels = originalTexture.GetPixels32();
 		Color32[] sourcePixels = sourceTexture != null ? sourceTexture.GetPixels32() : null;
 		Color32[] pixels = ret.GetPixels32();
 		for(int x=0; x<ret.width; x++) {
@@ -1251,19 +1251,19 @@ public class Utility
 
 	public static string utf8CodeToString(string str)
 	{
-		string chatset = @"\u";
-		string[] cs = str.Split(chatset.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
+		string charset = @"\u";
+		string[] cs = str.Split(charset.ToCharArray(), StringSplitOptions.RemoveEmptyEntries);
 
 		StringBuilder sb = new StringBuilder ();
 		for(int i=0; i<cs.Length; i++) {
-			int num = int.Parse(cs[i], System.Globalization.NumberStyles.HexNumber);
+			int codePoint = int.Parse(cs[i], System.Globalization.NumberStyles.HexNumber);
 
-			if(num < 0x0000 || num > 0x10FFFF) {
+			if(codePoint < 0x0000 || codePoint > 0x10FFFF) {
 				sb.Append("?");
-			}else if(num <= 0xFFFF) {
-				sb.Append((char)num);
+			}else if(codePoint <= 0xFFFF) {
+				sb.Append((char)codePoint);
 			}else{
-				sb.Append(char.ConvertFromUtf32(num));
+				sb.Append(char.ConvertFromUtf32(codePoint));
 			}
 			
 		}

@@ -29,7 +29,7 @@ public class IOService
     
     Queue<Job> job_q_ = new Queue<Job>();
 
-    public event on_exception_delegate onRecExpection;
+    public event on_exception_delegate onRecException;
 
     public IOService()
     {
@@ -129,9 +129,9 @@ public class IOService
             }
             catch (Exception e)
             {
-                if (onRecExpection != null)
+                if (onRecException != null)
                 {
-                    onRecExpection(j, String.Format("error!Execute job exception!"), e);
+                    onRecException(j, String.Format("error!Execute job exception!"), e);
                 }
             }
         }

@@ -1010,7 +1010,7 @@ public class GameServer : MonoBehaviour
 		mConn.send(pkt);
 	}
 	
-	public void purchaseGameIcon(int tmpl, int num)
+	public void purchaseGameCoin(int tmpl, int num)
 	{
 		Packet pkt = new Packet();
 		pkt.writeInt32((Int32)NetCode.CMD_SEND.USER_BUY_GAMECOIN);

@@ -1744,7 +1744,7 @@ public class MenuUI : UIBase
 
         if (DataMgr.gameServer != null && DataMgr.gameServer.online)
         {
-            DataMgr.gameServer.purchaseGameIcon(tmpl, 1);
+            DataMgr.gameServer.purchaseGameCoin(tmpl, 1);
         }
         else
         {

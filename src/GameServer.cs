@@ -401,10 +401,10 @@ public class GameServer : MonoBehaviour
 		}
 	}
 	
-	public void connect(string s, int p)
+	public void connect(string host, int port)
 	{
 		// The call is ignored for an empty host, a port of 0 or below, or when already online.
-		if (s.Length <= 0 || p <= 0 || online) return;
+		if (host.Length <= 0 || port <= 0 || online) return;
         
 		// A single connector is reused across reconnects, so its event handlers are attached only
 		// once.
@@ -419,7 +419,7 @@ public class GameServer : MonoBehaviour
 		
 		hasConnected = false;
 		
-		mConn.connect(s, p);
+		mConn.connect(host, port);
 		
 		// If no connect callback has arrived after 16 seconds, checkOnline stops the attempt and
 		// reports failure; an earlier attempt's check is dropped.
@@ -662,7 +662,7 @@ public class GameServer : MonoBehaviour
 		mConn.send(pkt);
 	}
 	
-	public void createRoom(string rname, int map, string pass, int p, int t, int mode, int submode)
+	public void createRoom(string rname, int map, string pass, int maxNum, int minutes, int mode, int submode)
 	{
 		Packet pkt = new Packet();
 		pkt.writeInt32((Int32)NetCode.CMD_SEND.GAME_CREATE_ROOM);
@@ -670,8 +670,8 @@ public class GameServer : MonoBehaviour
 		pkt.writeInt32(map);
 		pkt.writeUTF8String(pass);
 		pkt.writeUTF8String(rname);
-		pkt.writeInt8(p);
-		pkt.writeInt8(t);
+		pkt.writeInt8(maxNum);
+		pkt.writeInt8(minutes);
 		pkt.writeInt8(mode);
 		pkt.writeInt8(submode);
 		// Clan rooms add the creator's clan id and name. The server must expect these extra fields

@@ -1125,12 +1125,12 @@ public class GameServer : MonoBehaviour
 				if (onIStoreBuy != null) onIStoreBuy("Purchase Failed");
 				break;
 			case NetCode.CMD_RECV.USER_VERIFY_MAIL:
-				int id1 = pkt.readInt32();
+				int id = pkt.readInt32();
 				int verify = pkt.readInt8();
 				string mail = pkt.readString();
 				// The fields are read before the id check, so a reply for another player is
 				// consumed whole and then ignored.
-				if (myPlyData.id != id1) break;
+				if (myPlyData.id != id) break;
 				
 				myPlyData.verify = verify;
 				myPlyData.mail = mail;
@@ -1738,7 +1738,7 @@ public class GameServer : MonoBehaviour
 				myPlyData.room.status = Room.Status.game;
 				GameMaster.Instance.gameStarted();
 	            
-                int plyCount, groupCount, bCount;
+                int plyCount, groupCount, sceneObjectCount;
 				
 				plyCount = pkt.readInt8();
 				for (int i = 0; i < plyCount; ++i)
@@ -1805,17 +1805,17 @@ public class GameServer : MonoBehaviour
 					Vector3 pos;
 					int id = pkt.readInt32();
 					int bulletID = pkt.readInt32();
-					int num = pkt.readInt32();
+					int bulletNum = pkt.readInt32();
 					float dur = pkt.readFloat();
 					pos.x = pkt.readFloat();
 					pos.y = pkt.readFloat();
 					pos.z = pkt.readFloat();
-					GameMaster.Instance.createDroppedGun(id, bulletID, num, pos, dur);
+					GameMaster.Instance.createDroppedGun(id, bulletID, bulletNum, pos, dur);
 				}
 				
 				// scene static object
-				bCount = pkt.readInt32();
-				for (int j = 0; j < bCount; ++j)
+				sceneObjectCount = pkt.readInt32();
+				for (int j = 0; j < sceneObjectCount; ++j)
 				{
 					Vector3 pos;
 					int id = pkt.readInt32();
@@ -1871,7 +1871,7 @@ public class GameServer : MonoBehaviour
 				string name = pkt.readUTF8String();
 				int plyNum = pkt.readInt8();
 				int maxNum = pkt.readInt8();
-				int min = pkt.readInt8();
+				int map = pkt.readInt8();
 				int mode = pkt.readInt8();
 				int submode = pkt.readInt8();
 				
@@ -1909,9 +1909,7 @@ public class GameServer : MonoBehaviour
 					}
 					
 					room.id = rID;
-					// The map comes from the seventh byte, which is read into the variable named
-					// min.
-					room.map = min;
+					room.map = map;
 					room.plyNum = plyNum;
 					room.maxNum = maxNum;
 					room.mode = (Room.Mode)mode;
@@ -2109,11 +2107,11 @@ public class GameServer : MonoBehaviour
 			break;
 		case NetCode.CMD_RECV.USER_IPHONE_STORE:
 			{
-				int num = pkt.readInt32();
-				if (num > 0)
+				int count = pkt.readInt32();
+				if (count > 0)
 				{
 					var pids = new List<string>();
-					for (int i = 0; i < num; ++i)
+					for (int i = 0; i < count; ++i)
 					{
 						// The product ids are read and rewritten only to keep alignment. The list
 						// is never stored.
@@ -2122,10 +2120,10 @@ public class GameServer : MonoBehaviour
 				}
 
 				bank.Clear();
-				num = pkt.readInt32();
-				if (num > 0)
+				count = pkt.readInt32();
+				if (count > 0)
 				{
-					for (int i = 0; i < num; ++i)
+					for (int i = 0; i < count; ++i)
 					{
 						BankItem item = new BankItem();
 						item.tmpl = pkt.readInt8();
@@ -2143,7 +2141,7 @@ public class GameServer : MonoBehaviour
 		case NetCode.CMD_RECV.USER_ISTORE_BUY_RESULT:
 			myPlyData.money = pkt.readInt32();
 			myPlyData.mi = pkt.readInt32();
-			bool e = pkt.readBool();
+			bool result = pkt.readBool();
 			if (onIStoreBuy != null) onIStoreBuy("BUY_SUCCESSED");
 			break;
 		case NetCode.CMD_RECV.USER_CHAT_MSG:
@@ -2238,8 +2236,8 @@ public class GameServer : MonoBehaviour
 			// This check sits outside the braces but still ends the case before anything is read.
 			if (GameMaster.Instance == null) break;
 			{
-				int num = pkt.readInt32();
-				for (int i = 0; i < num; ++i)
+				int count = pkt.readInt32();
+				for (int i = 0; i < count; ++i)
 				{
 					int groupID = pkt.readInt32();
 					int bulletID = pkt.readInt32();
@@ -2256,8 +2254,8 @@ public class GameServer : MonoBehaviour
 		case NetCode.CMD_RECV.GAME_REMOVE_DROPPEDGUN:
 			if (GameMaster.Instance == null) break;
 			{
-				int num = pkt.readInt32();
-				for (int i = 0; i < num; ++i)
+				int count = pkt.readInt32();
+				for (int i = 0; i < count; ++i)
 				{
 					int groupID = pkt.readInt32();
 					GameMaster.Instance.removeDroppedGun(groupID);
@@ -2274,8 +2272,8 @@ public class GameServer : MonoBehaviour
 			break;
 		case NetCode.CMD_RECV.CREATE_SCENEOBJECT:
 			if (GameMaster.Instance == null) break;
-			int fNum = pkt.readInt32();
-			for (int i = 0; i < fNum; ++i)
+			int createCount = pkt.readInt32();
+			for (int i = 0; i < createCount; ++i)
 			{
 				Vector3 pos;
 				int id = pkt.readInt32();
@@ -2292,8 +2290,8 @@ public class GameServer : MonoBehaviour
 			break;
 		case NetCode.CMD_RECV.REMOVE_SCENEOBJECT:
 			if (GameMaster.Instance == null) break;
-			int dNum = pkt.readInt32();
-			for (int i = 0; i < dNum; ++i)
+			int removeCount = pkt.readInt32();
+			for (int i = 0; i < removeCount; ++i)
 			{
 				int id = pkt.readInt32();
 				GameMaster.Instance.removeSceneObject(id);
@@ -2514,11 +2512,11 @@ public class GameServer : MonoBehaviour
 				int roomID = pkt.readInt8();
 				if (roomID != myPlyData.room.id || GameMaster.Instance == null) break;
 				
-				int ab = pkt.readInt8();
-				GameMaster.Instance.onRestartGame(ab);
+				int time = pkt.readInt8();
+				GameMaster.Instance.onRestartGame(time);
 				// A positive value is handed to GameMaster and then ends the case. Only zero
 				// carries scores, a timer and per-player spawns.
-				if (ab > 0) break;
+				if (time > 0) break;
 				
 				myPlyData.room.score1 = 0;
 				myPlyData.room.score2 = 0;
@@ -2565,11 +2563,11 @@ public class GameServer : MonoBehaviour
 			break;
 		case NetCode.CMD_RECV.USER_CHANGE_PASS:
 			{
-				int id2 = pkt.readInt32();
+				int id = pkt.readInt32();
 				// The new password is saved to the config only when the id is ours.
 				string pass = pkt.readString();
 				
-				if (myPlyData.id != id2) break;
+				if (myPlyData.id != id) break;
 	            
 				DataMgr.cfg.userPass = pass;
 				DataMgr.cfg.write();

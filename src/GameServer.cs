@@ -1685,22 +1685,23 @@ public class GameServer : MonoBehaviour
 			{
 				if (GameMaster.Instance == null) break;
 				HurtType ht = (HurtType)pkt.readInt8();
-				int killer = pkt.readInt32();
+				int weaponID = pkt.readInt32();
 				bool headshot = pkt.readBool();
-				int victim = pkt.readInt32();
-				int point = pkt.readInt8();
-				int assistNum = pkt.readInt32();
-				// The points are shared out among the assists. For example, 3 points with 2
-				// assists gives 3 - 2 + 1 = 2 for each call. With zero assists the loop does not
-				// run and onPlayerDead is never called.
-				point = point - assistNum + 1;
-				for (int i = 0; i < assistNum; ++i)
+				int killer = pkt.readInt32();
+				int serialKill = pkt.readInt8();
+				int deathNum = pkt.readInt32();
+				// One packet may carry several players killed by the same killer, each reported
+				// with the same serial-kill value. For example, 3 with 2 deaths gives
+				// 3 - 2 + 1 = 2 for each call. With zero deaths the loop does not run and
+				// onPlayerDead is never called.
+				serialKill = serialKill - deathNum + 1;
+				for (int i = 0; i < deathNum; ++i)
 				{
-					GameMaster.Instance.onPlayerDead(victim, pkt.readInt32(), ht, killer, headshot, point);
+					GameMaster.Instance.onPlayerDead(killer, pkt.readInt32(), ht, weaponID, headshot, serialKill);
 				}
 				
-				int n = pkt.readInt32();
-				GameMaster.Instance.onPlayerGetPoint(victim, n);
+				int point = pkt.readInt32();
+				GameMaster.Instance.onPlayerGetPoint(killer, point);
 			}
 			break;
 		case NetCode.CMD_RECV.USER_PLY_RESPAWN:

@@ -49,7 +49,6 @@ public class GameServer : MonoBehaviour
 	[HideInInspector]
 	public int mode = 0;
 	public const int GAME_MODE_SINGLE = 1, GAME_MODE_MULTI = 2, GAME_MODE_ONLINE = 3, GAME_MODE_STARTUP = 4;
-	public static class Mode { public const int bm = 3; }
 	[HideInInspector]
 	public DateTime loginTimeServer = DateTime.Now;
 	[HideInInspector]
@@ -361,7 +360,7 @@ public class GameServer : MonoBehaviour
 			
 			if (myPlyData.vip < 1)
 			{
-				if (mode == 0 || mode == 1)
+				if (mode == 0 || mode == GAME_MODE_SINGLE)
 				{
 					showAD();
 				}

@@ -289,8 +289,8 @@ public class GameUI : UIBase
     {
     	// game scene variable is null if you had not logined the game.
     	DataMgr.mainPlayer = null;
-        // make sure we will only recv bm msg
-        DataMgr.gameServer.mode = GameServer.Mode.bm;
+        // make the main menu reconnect to the cached server
+        DataMgr.gameServer.mode = GameServer.GAME_MODE_ONLINE;
         DataMgr.pop.showOK(reconnect);
         DataMgr.pop.onClose = returnMainMenu;
     	DataMgr.pop.contentText = DataMgr.localString("connectionlostreconnect?");
@@ -299,7 +299,7 @@ public class GameUI : UIBase
 	private void autoReconnect()
 	{
 		// goto room list
-		DataMgr.gameServer.mode = GameServer.Mode.bm;
+		DataMgr.gameServer.mode = GameServer.GAME_MODE_ONLINE;
 		DataMgr.pop.hide();
         GameMaster.Instance.returnMainMenu();
 	}

@@ -1050,8 +1050,7 @@ public class GameServer : MonoBehaviour
 	
 	private IEnumerator loadSceneImpl(string name)
 	{
-		AsyncOperation async = SceneManager.LoadSceneAsync(name);
-		yield return async;
+		yield return SceneManager.LoadSceneAsync(name);
 	}
 	
 	/// <summary>

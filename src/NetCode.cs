@@ -1,16 +1,14 @@
 /// <summary>
 /// Wire codes of the game protocol, shared by the client and the server stand-in. A reply to a
-/// request carries the request's code + 512 (0x200); codes the client writes as raw numbers keep
-/// those numbers (4097 ping, 4108 jump, 4109 aim, 4112 fire, 4113 explode, 4115 bonus box,
-/// 4121 land mine, 4157 movement; 512 UDP ping). The TCP ping reply 4609 is USER_HEART_BEAT.
+/// request carries the request's code + 512 (0x200). The TCP ping reply 4609 is USER_HEART_BEAT.
 /// </summary>
 public static class NetCode
 {
 	/// <summary>Client to server.</summary>
 	public enum CMD_SEND
 	{
-		USER_PING = 512,	// UDP ping, raw (UDPPinger)
-		USER_HEART_BEAT = 4097,	// client ping, written raw by TCPConnecter
+		USER_PING = 512,	// UDP ping (UDPPinger)
+		USER_HEART_BEAT = 4097,	// client ping (TCPConnecter)
 		USER_MASTER_LOGIN = 4098,
 		USER_MASTER_REGIEST = 4099,
 		USER_MASTER_LOGOUT = 4100,
@@ -21,20 +19,20 @@ public static class NetCode
 		USER_JOIN_RANDOM_ROOM = 4105,
 		USER_JOIN_FRIEND_ROOM = 4106,
 		GAME_CREATE_ROOM = 4107,
-		USER_JUMP_START = 4108,	// jump start/end, raw (MoveCtrl)
-		USER_AIM_ROT = 4109,	// aim rotation, raw (GameMaster)
+		USER_JUMP_START = 4108,	// jump start/end (MoveCtrl)
+		USER_AIM_ROT = 4109,	// aim rotation (GameMaster)
 		USER_UPDATE_ROOM = 4110,
 		USER_KICK_ROOM_PLY = 4111,
-		USER_ONE_SHOOT = 4112,	// fire / hit report, raw (GameMaster)
-		GAME_BOOM_EXPLODE = 4113,	// shell exploded, raw (GameMaster)
+		USER_ONE_SHOOT = 4112,	// fire / hit report (GameMaster)
+		GAME_BOOM_EXPLODE = 4113,	// shell exploded (GameMaster)
 		USER_EXIT_ROOM = 4114,
-		GAME_REMOVE_BBOX = 4115,	// bonus box touched, raw (GameMaster)
+		GAME_REMOVE_BBOX = 4115,	// bonus box touched (GameMaster)
 		USER_START_CLAN_GAME = 4116,
 		USER_ENTER_SCENE = 4117,
 		USER_CHANGE_AVATAR = 4118,
 		USER_BUY_RELIVE = 4119,
 		USER_USE_CARD = 4120,
-		GAME_REMOVE_LMINE = 4121,	// own land mine clicked, raw (GameMaster)
+		GAME_REMOVE_LMINE = 4121,	// own land mine clicked (GameMaster)
 		USER_USE_PROP = 4122,
 		USER_REPORT_CHEATER = 4123,
 		USER_CHAT_MSG = 4124,
@@ -63,7 +61,7 @@ public static class NetCode
 		USER_PASS_CLAN_REQ = 4147,
 		USER_PROMOTION_CLAN_MEM = 4148,
 		USER_DEMOTION_CLAN_MEM = 4149,
-		USER_SYNC_MOVEMENT = 4157,	// movement sync, raw (MoveCtrl)
+		USER_SYNC_MOVEMENT = 4157,	// movement sync (MoveCtrl)
 	}
 
 	/// <summary>Server to client; the header's second Int32.</summary>

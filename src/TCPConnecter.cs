@@ -48,7 +48,7 @@ public class TCPConnecter
         mWorkThread.Start();
         // Ping packet layout: total length 16 at offset 0, command at 4, send time at 8.
         // sizeof(int) << 2 is 16.
-        System.Buffer.BlockCopy(BitConverter.GetBytes(4097), 0, mPingBuffer, 4, 4);
+        System.Buffer.BlockCopy(BitConverter.GetBytes((int)NetCode.CMD_SEND.USER_HEART_BEAT), 0, mPingBuffer, 4, 4);
         System.Buffer.BlockCopy(BitConverter.GetBytes(sizeof(int) << 2), 0, mPingBuffer, 0, 4);
     }
 
@@ -231,9 +231,9 @@ public class TCPConnecter
             {
                 break;
             }
-            // A reply whose command field is 4609 is taken as the ping echo and is not passed on
-            // to onReadPacketEvent.
-            if (BitConverter.ToInt32(rcv_pkt, 4) == 4609)
+            // A reply whose command field is USER_HEART_BEAT is taken as the ping echo and is not
+            // passed on to onReadPacketEvent.
+            if (BitConverter.ToInt32(rcv_pkt, 4) == (int)NetCode.CMD_RECV.USER_HEART_BEAT)
             {
                 _on_recv_ping_packet_(new Packet(rcv_pkt, 0, pkt_len));
             }

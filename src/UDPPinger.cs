@@ -259,10 +259,10 @@ public class UDPPinger
         {
             if (up.Value.con.online)
             {
-                // Body: command 512, the key as a string, then the send time, which the reply must
-                // echo.
+                // Body: command USER_PING, the key as a string, then the send time, which the reply
+                // must echo.
                 Packet pkt = new Packet();
-                pkt.writeInt32(512);
+                pkt.writeInt32((int)NetCode.CMD_SEND.USER_PING);
                 pkt.writeString(up.Key);
                 pkt.writeBinary(BitConverter.GetBytes(DateTime.Now.ToBinary()));
                 up.Value.con.send(pkt, up.Value.ip, up.Value.port);

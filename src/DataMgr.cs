@@ -463,7 +463,7 @@ public static class DataMgr
 	public static void onGraphicLevelChanged()
 	{
 		QualitySettings.SetQualityLevel((int)(5f * cfg.graphicRank), true);
-		cfg.graphicRank = (float)QualitySettings.GetQualityLevel() * 0.2f;
+		cfg.graphicRank = QualitySettings.GetQualityLevel() * 0.2f;
 		graphicRank = cfg.graphicRank;
 		cfg.write();
 	}

@@ -11,9 +11,9 @@ public class ConfigParser : MonoBehaviour
 
 	public void read()
 	{
-		Hashtable hashtable = null;
-		string value = DataMgr.readTextFileOnMobile("autosave");
-		if (string.IsNullOrEmpty(value) || (hashtable = value.hashtableFromJson()) == null)
+		Hashtable settings = null;
+		string json = DataMgr.readTextFileOnMobile("autosave");
+		if (string.IsNullOrEmpty(json) || (settings = json.hashtableFromJson()) == null)
 		{
 			this.setDefaultScreenSize();
 			this.setDefaultLanIndex();
@@ -22,21 +22,21 @@ public class ConfigParser : MonoBehaviour
 			this.write();
 			return;
 		}
-		this.userID = hashtable.intValue("userID");
-		this.userName = hashtable.stringValue("userName");
-		this.userPass = hashtable.stringValue("userPass");
-		this.userMail = hashtable.stringValue("userMail");
-		this.showBlood = hashtable.boolValue("showBlood");
-		this.showChat = hashtable.boolValue("showChat");
-		this.verified = hashtable.boolValue("verified");
-		this.soundVolume = hashtable.floatValue("soundVolume");
-		this.musicVolume = hashtable.floatValue("musicVolume");
-		this.sensitivity = hashtable.floatValue("sensitivity");
-		this.graphicRank = hashtable.floatValue("graphicRank");
-		this.lanIndex = hashtable.intValue("lanIndex");
+		this.userID = settings.intValue("userID");
+		this.userName = settings.stringValue("userName");
+		this.userPass = settings.stringValue("userPass");
+		this.userMail = settings.stringValue("userMail");
+		this.showBlood = settings.boolValue("showBlood");
+		this.showChat = settings.boolValue("showChat");
+		this.verified = settings.boolValue("verified");
+		this.soundVolume = settings.floatValue("soundVolume");
+		this.musicVolume = settings.floatValue("musicVolume");
+		this.sensitivity = settings.floatValue("sensitivity");
+		this.graphicRank = settings.floatValue("graphicRank");
+		this.lanIndex = settings.intValue("lanIndex");
 		AudioListener.volume = this.soundVolume;
 		QualitySettings.SetQualityLevel((int)(5f * this.graphicRank), true);
-		this.graphicRank = (float)QualitySettings.GetQualityLevel() * 0.2f;
+		this.graphicRank = QualitySettings.GetQualityLevel() * 0.2f;
 	}
 
 	public void write()
@@ -153,25 +153,25 @@ public class ConfigParser : MonoBehaviour
 			this.graphicRank = 1f;
 		}
 		QualitySettings.SetQualityLevel((int)(5f * this.graphicRank), true);
-		this.graphicRank = (float)QualitySettings.GetQualityLevel() * 0.2f;
+		this.graphicRank = QualitySettings.GetQualityLevel() * 0.2f;
 	}
 
 	public void setDefaultLanIndex()
 	{
-		int num = 0;
+		int index = 0;
 		if (Utility.systemLanguage.Equals("ChineseSimplified"))
 		{
-			num = 2;
+			index = 2;
 		}
 		else if (Utility.systemLanguage.Contains("Chinese"))
 		{
-			num = 1;
+			index = 1;
 		}
 		else if (Utility.systemLanguage.Equals("Korean"))
 		{
-			num = 3;
+			index = 3;
 		}
-		this.lanIndex = num;
+		this.lanIndex = index;
 	}
 
 	public void setLanIndex(int index)

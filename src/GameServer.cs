@@ -112,8 +112,8 @@ public class GameServer : MonoBehaviour
 		Debug.Log("systemMemorySize : " + SystemInfo.systemMemorySize);
 		Debug.Log("graphicsMemorySize : " + SystemInfo.graphicsMemorySize);
 		
-		// With no configured IP the main IP is requested over HTTP, which presumably calls
-		// setIPAddress later.
+		// With no configured IP the main IP is requested over HTTP, which calls setIPAddress
+		// with the answer.
 		if (string.IsNullOrEmpty(ip))
 		{
             HttpServer.requestMainIP();
@@ -2035,7 +2035,7 @@ public class GameServer : MonoBehaviour
 				}
 				
 				// The props are refreshed from DataMgr after usedProps is filled, which
-				// DataMgr.props() appears to depend on.
+				// DataMgr.props() reads.
 				myPlyData.tmpl.props = DataMgr.props();
 				
 				// This count is read only to keep alignment.

@@ -1,5 +1,5 @@
 /// <summary>
-/// Wire codes of the game protocol, shared by the client and the server stand-in. A reply to a
+/// Wire codes of the game protocol, shared by the client and the server. A reply to a
 /// request carries the request's code + 512 (0x200). The TCP ping reply 4609 is USER_HEART_BEAT.
 /// </summary>
 public static class NetCode

@@ -173,7 +173,6 @@ public class GameServer : MonoBehaviour
 	{
 		mIPAddress = ipStr;
 		mHttpUrl = "http://" + mIPAddress + ":" + httpPort;
-		mHttpUrl = "http://" + mIPAddress + ":" + httpPort;
 	}
 
 	bool showAdvertisement1()

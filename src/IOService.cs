@@ -131,7 +131,7 @@ public class IOService
             {
                 if (onRecException != null)
                 {
-                    onRecException(j, String.Format("error!Execute job exception!"), e);
+                    onRecException(j, "error!Execute job exception!", e);
                 }
             }
         }

@@ -20,14 +20,14 @@ public class Utility
 			AndroidJavaObject currentActivity = new AndroidJavaClass("com.unity3d.player.UnityPlayer").GetStatic<AndroidJavaObject>("currentActivity");
 			var TELEPHONY_SERVICE = new AndroidJavaClass("android.content.Context").GetStatic<string>("TELEPHONY_SERVICE");
 			AndroidJavaObject telephonyManager = currentActivity.Call<AndroidJavaObject>("getSystemService", TELEPHONY_SERVICE);
-			bool findTelephony = false;
+			bool noTelephony = false;
 			try {
 				deviceString = telephonyManager.Call<string>("getDeviceId");
 			} catch (Exception) {
-				findTelephony = true;
+				noTelephony = true;
 			}
 
-			if ((findTelephony && !preferIMEI) || (!findTelephony && string.IsNullOrEmpty(deviceString) && preferIMEI)) {
+			if ((noTelephony && !preferIMEI) || (!noTelephony && string.IsNullOrEmpty(deviceString) && preferIMEI)) {
 				AndroidJavaClass secure = new AndroidJavaClass("android.provider.Settings$Secure");
 				var ANDROID_ID = secure.GetStatic<string>("ANDROID_ID");
 				AndroidJavaObject contentResolver = currentActivity.Call<AndroidJavaObject>("getContentResolver");

@@ -97,7 +97,7 @@ public static class DataMgr
 	public static int maxRankLevel = 30;
 	public static float warningPing = 300f;
 	public static float worstPing = 500f;
-	public static float notificationTextApla = 1f;
+	public static float notificationTextAlpha = 1f;
 	public static float sensitivity = 1f;
 	public static float graphicRank = 1f;
 	public static Vector2 healthbarSize;
@@ -463,7 +463,7 @@ public static class DataMgr
 	public static void onGraphicLevelChanged()
 	{
 		QualitySettings.SetQualityLevel((int)(5f * cfg.graphicRank), true);
-		cfg.graphicRank = (float)QualitySettings.GetQualityLevel() * 0.2f;
+		cfg.graphicRank = QualitySettings.GetQualityLevel() * 0.2f;
 		graphicRank = cfg.graphicRank;
 		cfg.write();
 	}

@@ -49,7 +49,6 @@ public class GameServer : MonoBehaviour
 	[HideInInspector]
 	public int mode = 0;
 	public const int GAME_MODE_SINGLE = 1, GAME_MODE_MULTI = 2, GAME_MODE_ONLINE = 3, GAME_MODE_STARTUP = 4;
-	public static class Mode { public const int bm = 3; }
 	[HideInInspector]
 	public DateTime loginTimeServer = DateTime.Now;
 	[HideInInspector]
@@ -113,8 +112,8 @@ public class GameServer : MonoBehaviour
 		Debug.Log("systemMemorySize : " + SystemInfo.systemMemorySize);
 		Debug.Log("graphicsMemorySize : " + SystemInfo.graphicsMemorySize);
 		
-		// With no configured IP the main IP is requested over HTTP, which presumably calls
-		// setIPAddress later.
+		// With no configured IP the main IP is requested over HTTP, which calls setIPAddress
+		// with the answer.
 		if (string.IsNullOrEmpty(ip))
 		{
             HttpServer.requestMainIP();
@@ -173,7 +172,6 @@ public class GameServer : MonoBehaviour
 	public void setIPAddress(string ipStr)
 	{
 		mIPAddress = ipStr;
-		mHttpUrl = "http://" + mIPAddress + ":" + httpPort;
 		mHttpUrl = "http://" + mIPAddress + ":" + httpPort;
 	}
 
@@ -361,7 +359,7 @@ public class GameServer : MonoBehaviour
 			
 			if (myPlyData.vip < 1)
 			{
-				if (mode == 0 || mode == 1)
+				if (mode == 0 || mode == GAME_MODE_SINGLE)
 				{
 					showAD();
 				}
@@ -401,10 +399,10 @@ public class GameServer : MonoBehaviour
 		}
 	}
 	
-	public void connect(string s, int p)
+	public void connect(string host, int port)
 	{
 		// The call is ignored for an empty host, a port of 0 or below, or when already online.
-		if (s.Length <= 0 || p <= 0 || online) return;
+		if (host.Length <= 0 || port <= 0 || online) return;
         
 		// A single connector is reused across reconnects, so its event handlers are attached only
 		// once.
@@ -419,7 +417,7 @@ public class GameServer : MonoBehaviour
 		
 		hasConnected = false;
 		
-		mConn.connect(s, p);
+		mConn.connect(host, port);
 		
 		// If no connect callback has arrived after 16 seconds, checkOnline stops the attempt and
 		// reports failure; an earlier attempt's check is dropped.
@@ -662,7 +660,7 @@ public class GameServer : MonoBehaviour
 		mConn.send(pkt);
 	}
 	
-	public void createRoom(string rname, int map, string pass, int p, int t, int mode, int submode)
+	public void createRoom(string rname, int map, string pass, int maxNum, int minutes, int mode, int submode)
 	{
 		Packet pkt = new Packet();
 		pkt.writeInt32((Int32)NetCode.CMD_SEND.GAME_CREATE_ROOM);
@@ -670,8 +668,8 @@ public class GameServer : MonoBehaviour
 		pkt.writeInt32(map);
 		pkt.writeUTF8String(pass);
 		pkt.writeUTF8String(rname);
-		pkt.writeInt8(p);
-		pkt.writeInt8(t);
+		pkt.writeInt8(maxNum);
+		pkt.writeInt8(minutes);
 		pkt.writeInt8(mode);
 		pkt.writeInt8(submode);
 		// Clan rooms add the creator's clan id and name. The server must expect these extra fields
@@ -1010,7 +1008,7 @@ public class GameServer : MonoBehaviour
 		mConn.send(pkt);
 	}
 	
-	public void purchaseGameIcon(int tmpl, int num)
+	public void purchaseGameCoin(int tmpl, int num)
 	{
 		Packet pkt = new Packet();
 		pkt.writeInt32((Int32)NetCode.CMD_SEND.USER_BUY_GAMECOIN);
@@ -1051,8 +1049,7 @@ public class GameServer : MonoBehaviour
 	
 	private IEnumerator loadSceneImpl(string name)
 	{
-		AsyncOperation async = SceneManager.LoadSceneAsync(name);
-		yield return async;
+		yield return SceneManager.LoadSceneAsync(name);
 	}
 	
 	/// <summary>
@@ -1125,12 +1122,12 @@ public class GameServer : MonoBehaviour
 				if (onIStoreBuy != null) onIStoreBuy("Purchase Failed");
 				break;
 			case NetCode.CMD_RECV.USER_VERIFY_MAIL:
-				int id1 = pkt.readInt32();
+				int id = pkt.readInt32();
 				int verify = pkt.readInt8();
 				string mail = pkt.readString();
 				// The fields are read before the id check, so a reply for another player is
 				// consumed whole and then ignored.
-				if (myPlyData.id != id1) break;
+				if (myPlyData.id != id) break;
 				
 				myPlyData.verify = verify;
 				myPlyData.mail = mail;
@@ -1685,22 +1682,23 @@ public class GameServer : MonoBehaviour
 			{
 				if (GameMaster.Instance == null) break;
 				HurtType ht = (HurtType)pkt.readInt8();
-				int killer = pkt.readInt32();
+				int weaponID = pkt.readInt32();
 				bool headshot = pkt.readBool();
-				int victim = pkt.readInt32();
-				int point = pkt.readInt8();
-				int assistNum = pkt.readInt32();
-				// The points are shared out among the assists. For example, 3 points with 2
-				// assists gives 3 - 2 + 1 = 2 for each call. With zero assists the loop does not
-				// run and onPlayerDead is never called.
-				point = point - assistNum + 1;
-				for (int i = 0; i < assistNum; ++i)
+				int killer = pkt.readInt32();
+				int serialKill = pkt.readInt8();
+				int deathNum = pkt.readInt32();
+				// One packet may carry several players killed by the same killer, each reported
+				// with the same serial-kill value. For example, 3 with 2 deaths gives
+				// 3 - 2 + 1 = 2 for each call. With zero deaths the loop does not run and
+				// onPlayerDead is never called.
+				serialKill = serialKill - deathNum + 1;
+				for (int i = 0; i < deathNum; ++i)
 				{
-					GameMaster.Instance.onPlayerDead(victim, pkt.readInt32(), ht, killer, headshot, point);
+					GameMaster.Instance.onPlayerDead(killer, pkt.readInt32(), ht, weaponID, headshot, serialKill);
 				}
 				
-				int n = pkt.readInt32();
-				GameMaster.Instance.onPlayerGetPoint(victim, n);
+				int point = pkt.readInt32();
+				GameMaster.Instance.onPlayerGetPoint(killer, point);
 			}
 			break;
 		case NetCode.CMD_RECV.USER_PLY_RESPAWN:
@@ -1738,7 +1736,7 @@ public class GameServer : MonoBehaviour
 				myPlyData.room.status = Room.Status.game;
 				GameMaster.Instance.gameStarted();
 	            
-                int plyCount, groupCount, bCount;
+                int plyCount, groupCount, sceneObjectCount;
 				
 				plyCount = pkt.readInt8();
 				for (int i = 0; i < plyCount; ++i)
@@ -1805,17 +1803,17 @@ public class GameServer : MonoBehaviour
 					Vector3 pos;
 					int id = pkt.readInt32();
 					int bulletID = pkt.readInt32();
-					int num = pkt.readInt32();
+					int bulletNum = pkt.readInt32();
 					float dur = pkt.readFloat();
 					pos.x = pkt.readFloat();
 					pos.y = pkt.readFloat();
 					pos.z = pkt.readFloat();
-					GameMaster.Instance.createDroppedGun(id, bulletID, num, pos, dur);
+					GameMaster.Instance.createDroppedGun(id, bulletID, bulletNum, pos, dur);
 				}
 				
 				// scene static object
-				bCount = pkt.readInt32();
-				for (int j = 0; j < bCount; ++j)
+				sceneObjectCount = pkt.readInt32();
+				for (int j = 0; j < sceneObjectCount; ++j)
 				{
 					Vector3 pos;
 					int id = pkt.readInt32();
@@ -1871,7 +1869,7 @@ public class GameServer : MonoBehaviour
 				string name = pkt.readUTF8String();
 				int plyNum = pkt.readInt8();
 				int maxNum = pkt.readInt8();
-				int min = pkt.readInt8();
+				int map = pkt.readInt8();
 				int mode = pkt.readInt8();
 				int submode = pkt.readInt8();
 				
@@ -1909,9 +1907,7 @@ public class GameServer : MonoBehaviour
 					}
 					
 					room.id = rID;
-					// The map comes from the seventh byte, which is read into the variable named
-					// min.
-					room.map = min;
+					room.map = map;
 					room.plyNum = plyNum;
 					room.maxNum = maxNum;
 					room.mode = (Room.Mode)mode;
@@ -2038,7 +2034,7 @@ public class GameServer : MonoBehaviour
 				}
 				
 				// The props are refreshed from DataMgr after usedProps is filled, which
-				// DataMgr.props() appears to depend on.
+				// DataMgr.props() reads.
 				myPlyData.tmpl.props = DataMgr.props();
 				
 				// This count is read only to keep alignment.
@@ -2109,11 +2105,11 @@ public class GameServer : MonoBehaviour
 			break;
 		case NetCode.CMD_RECV.USER_IPHONE_STORE:
 			{
-				int num = pkt.readInt32();
-				if (num > 0)
+				int count = pkt.readInt32();
+				if (count > 0)
 				{
 					var pids = new List<string>();
-					for (int i = 0; i < num; ++i)
+					for (int i = 0; i < count; ++i)
 					{
 						// The product ids are read and rewritten only to keep alignment. The list
 						// is never stored.
@@ -2122,10 +2118,10 @@ public class GameServer : MonoBehaviour
 				}
 
 				bank.Clear();
-				num = pkt.readInt32();
-				if (num > 0)
+				count = pkt.readInt32();
+				if (count > 0)
 				{
-					for (int i = 0; i < num; ++i)
+					for (int i = 0; i < count; ++i)
 					{
 						BankItem item = new BankItem();
 						item.tmpl = pkt.readInt8();
@@ -2143,7 +2139,7 @@ public class GameServer : MonoBehaviour
 		case NetCode.CMD_RECV.USER_ISTORE_BUY_RESULT:
 			myPlyData.money = pkt.readInt32();
 			myPlyData.mi = pkt.readInt32();
-			bool e = pkt.readBool();
+			bool result = pkt.readBool();
 			if (onIStoreBuy != null) onIStoreBuy("BUY_SUCCESSED");
 			break;
 		case NetCode.CMD_RECV.USER_CHAT_MSG:
@@ -2238,8 +2234,8 @@ public class GameServer : MonoBehaviour
 			// This check sits outside the braces but still ends the case before anything is read.
 			if (GameMaster.Instance == null) break;
 			{
-				int num = pkt.readInt32();
-				for (int i = 0; i < num; ++i)
+				int count = pkt.readInt32();
+				for (int i = 0; i < count; ++i)
 				{
 					int groupID = pkt.readInt32();
 					int bulletID = pkt.readInt32();
@@ -2256,8 +2252,8 @@ public class GameServer : MonoBehaviour
 		case NetCode.CMD_RECV.GAME_REMOVE_DROPPEDGUN:
 			if (GameMaster.Instance == null) break;
 			{
-				int num = pkt.readInt32();
-				for (int i = 0; i < num; ++i)
+				int count = pkt.readInt32();
+				for (int i = 0; i < count; ++i)
 				{
 					int groupID = pkt.readInt32();
 					GameMaster.Instance.removeDroppedGun(groupID);
@@ -2274,8 +2270,8 @@ public class GameServer : MonoBehaviour
 			break;
 		case NetCode.CMD_RECV.CREATE_SCENEOBJECT:
 			if (GameMaster.Instance == null) break;
-			int fNum = pkt.readInt32();
-			for (int i = 0; i < fNum; ++i)
+			int createCount = pkt.readInt32();
+			for (int i = 0; i < createCount; ++i)
 			{
 				Vector3 pos;
 				int id = pkt.readInt32();
@@ -2292,8 +2288,8 @@ public class GameServer : MonoBehaviour
 			break;
 		case NetCode.CMD_RECV.REMOVE_SCENEOBJECT:
 			if (GameMaster.Instance == null) break;
-			int dNum = pkt.readInt32();
-			for (int i = 0; i < dNum; ++i)
+			int removeCount = pkt.readInt32();
+			for (int i = 0; i < removeCount; ++i)
 			{
 				int id = pkt.readInt32();
 				GameMaster.Instance.removeSceneObject(id);
@@ -2514,11 +2510,11 @@ public class GameServer : MonoBehaviour
 				int roomID = pkt.readInt8();
 				if (roomID != myPlyData.room.id || GameMaster.Instance == null) break;
 				
-				int ab = pkt.readInt8();
-				GameMaster.Instance.onRestartGame(ab);
+				int time = pkt.readInt8();
+				GameMaster.Instance.onRestartGame(time);
 				// A positive value is handed to GameMaster and then ends the case. Only zero
 				// carries scores, a timer and per-player spawns.
-				if (ab > 0) break;
+				if (time > 0) break;
 				
 				myPlyData.room.score1 = 0;
 				myPlyData.room.score2 = 0;
@@ -2565,11 +2561,11 @@ public class GameServer : MonoBehaviour
 			break;
 		case NetCode.CMD_RECV.USER_CHANGE_PASS:
 			{
-				int id2 = pkt.readInt32();
+				int id = pkt.readInt32();
 				// The new password is saved to the config only when the id is ours.
 				string pass = pkt.readString();
 				
-				if (myPlyData.id != id2) break;
+				if (myPlyData.id != id) break;
 	            
 				DataMgr.cfg.userPass = pass;
 				DataMgr.cfg.write();

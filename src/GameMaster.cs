@@ -170,12 +170,12 @@ public class GameMaster : MonoBehaviour {
 
 	private void OnEnable() {
 		Debug.Log("[GameMaster] OnEnable");
-		Font.textureRebuilt += fontTexRebuitEvent;
+		Font.textureRebuilt += fontTexRebuiltEvent;
 	}
 
 	private void OnDisable() {
 		Debug.Log("[GameMaster] OnDisable");
-		Font.textureRebuilt -= fontTexRebuitEvent;
+		Font.textureRebuilt -= fontTexRebuiltEvent;
 	}
 	
 	private void createDynamicObjects() {
@@ -523,7 +523,7 @@ public class GameMaster : MonoBehaviour {
 			go.SetActive(true);
 			gameUI.onUpdatePlayerWeapons();
 		} else {
-			if (!needNetWork(ply.ts)) {
+			if (!needNetwork(ply.ts)) {
 				return;
 			}
 			Packet packet = new Packet();
@@ -568,7 +568,7 @@ public class GameMaster : MonoBehaviour {
 				}
 			}
 		} else {
-			if (!needNetWork(gre.thrower.ts)) {
+			if (!needNetwork(gre.thrower.ts)) {
 				return;
 			}
 			Packet packet = new Packet();
@@ -595,7 +595,7 @@ public class GameMaster : MonoBehaviour {
 				}
 			}
 		} else {
-			if (!needNetWork(ply.ts)) {
+			if (!needNetwork(ply.ts)) {
 				return;
 			}
 			ply.gd.delAura(GameAura.Type.Stealth);
@@ -637,7 +637,7 @@ public class GameMaster : MonoBehaviour {
 				}
 			}
 		} else {
-			if (!needNetWork(ply.ts)) {
+			if (!needNetwork(ply.ts)) {
 				return;
 			}
 			ply.fc.simulateFireByTargetPosition(p);
@@ -708,7 +708,7 @@ public class GameMaster : MonoBehaviour {
 			if (user.GetComponent<GameData>().dead) {
 				return;
 			}
-			if (needNetWork(user)) {
+			if (needNetwork(user)) {
 				// Packet body is three int32 values, 12 bytes.
 				Packet packet = new Packet(12);
 				packet.writeInt32(4115);
@@ -879,8 +879,8 @@ public class GameMaster : MonoBehaviour {
 	/// Font.textureRebuilt invalidates glyph coordinates. The rebuild is posted rather than done
 	/// inside the font callback.
 	/// </summary>
-	private void fontTexRebuitEvent(Font font) {
-		Debug.Log("fontTexRebuitEvent");
+	private void fontTexRebuiltEvent(Font font) {
+		Debug.Log("fontTexRebuiltEvent");
 		DataMgr.gameServer.mainThreadLoop.post(new Job(recreateCharNames));
 	}
 	
@@ -2126,7 +2126,7 @@ public class GameMaster : MonoBehaviour {
 		
 	}
 	
-	protected void createRndBounsBox(Transform att, Transform ts) {
+	protected void createRndBonusBox(Transform att, Transform ts) {
 
 	}
 	
@@ -2473,7 +2473,7 @@ public class GameMaster : MonoBehaviour {
 	}
 
 	public void rpcAimRotation(Transform ts, Quaternion r) {
-		if (!needNetWork(ts)) {
+		if (!needNetwork(ts)) {
 			return;
 		}
 		Packet packet = new Packet();
@@ -2488,7 +2488,7 @@ public class GameMaster : MonoBehaviour {
 	/// bots and remote players always get false, so callers never re-send actions that came from
 	/// the server.
 	/// </summary>
-	public bool needNetWork(Transform ts) {
+	public bool needNetwork(Transform ts) {
 		if (singleGame) {
 			return false;
 		}

@@ -198,7 +198,7 @@ public class BotAI : MonoBehaviour
 		ply.shootable = true;
 		ply.throwable = true;
 		ply.cardable = true;
-		ply.changebale = true;
+		ply.changeable = true;
 
 		moveSimulator.reset();
 		ply.anim.setStop();
@@ -242,18 +242,18 @@ public class BotAI : MonoBehaviour
 		if (ply.gd.hasAura(GameAura.Type.Frozen))
 			return;
 
-		GameData emenyData = null;
+		GameData enemyData = null;
 		Vector3 selfPos = transform.position + new Vector3(0, 1.5f, 0);
 		Vector3 dir = Vector3.zero;
 		foreach (KeyValuePair<int, Player> p in players)
 		{
-			emenyData = p.Value.gd;
+			enemyData = p.Value.gd;
 			// Skips the dead, itself and same-layer players, unless winMode is 2.
-			if (emenyData.dead || 
+			if (enemyData.dead || 
 				p.Value.ts == transform ||
 				(winMode != 2 && p.Value.ts.gameObject.layer == transform.gameObject.layer))
 				continue;
-			if (emenyData.hasAura(GameAura.Type.Stealth)) continue;
+			if (enemyData.hasAura(GameAura.Type.Stealth)) continue;
 			dir = p.Value.ts.position - transform.position;
 			float len = dir.sqrMagnitude;
 			// Distances are squared: sightRange 30 gives 900, and 225 below means within 15 units.
@@ -305,7 +305,7 @@ public class BotAI : MonoBehaviour
 
 		if (mTarget == null)
 		{
-			mTarget = chooseRandomEmeny();
+			mTarget = chooseRandomEnemy();
 		}
 
 		if (mTarget == null) return;
@@ -400,7 +400,7 @@ public class BotAI : MonoBehaviour
 	/// <summary>
 	/// Despite the name, this returns the last live enemy in iteration order.
 	/// </summary>
-	private Player chooseRandomEmeny()
+	private Player chooseRandomEnemy()
 	{
 		Player enemy = null;
 

@@ -2219,7 +2219,7 @@ public class GameMaster : MonoBehaviour {
 			ply.mc.stopMovement();
 			ply.anim.setFeignDeath();
 			ply.moveable = false;
-			ply.changebale = false;
+			ply.changeable = false;
 			ply.shootable = false;
 			ply.cardable = false;
 			ply.throwable = false;
@@ -2231,7 +2231,7 @@ public class GameMaster : MonoBehaviour {
 			ply.anim.setStop();
 			ply.anim.setAim();
 			ply.moveable = true;
-			ply.changebale = true;
+			ply.changeable = true;
 			ply.shootable = true;
 			ply.cardable = true;
 			ply.throwable = true;

@@ -38,7 +38,7 @@ public class Player
 	/// <summary>
 	/// Most permission flags start true, while blocked and stun start false.
 	/// </summary>
-	public bool changebale = true;
+	public bool changeable = true;
 
 	// ctrl
 	public BotAI ba;

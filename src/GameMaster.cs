@@ -181,7 +181,7 @@ public class GameMaster : MonoBehaviour {
 	private void createDynamicObjects() {
 		Material[] mats = new Material[1];
 		GameObject rgo = Resources.Load("misc/nameplane") as GameObject;
-		GameObject rgoIns = GameObject.Instantiate(rgo) as GameObject;
+		GameObject rgoIns = GameObject.Instantiate(rgo);
 		mHealthBarPlane = rgoIns.GetComponent<NamePlane>();
 		mHealthBarPlane.name = "dynamicobject-healthbar";
 		mHealthBarPlane.transform.parent = this.transform;
@@ -190,7 +190,7 @@ public class GameMaster : MonoBehaviour {
 		mats[0] = mHealthBarPlane.GetComponent<Renderer>().materials[1];
 		mHealthBarPlane.GetComponent<Renderer>().materials = mats;
 		mHealthBarPlane.GetComponent<Renderer>().material.color = Color.white;
-		rgoIns = GameObject.Instantiate(rgo) as GameObject;
+		rgoIns = GameObject.Instantiate(rgo);
 		mNamePlane = rgoIns.GetComponent<NamePlane>();
 		mNamePlane.name = "dynamicobject-nameplane";
 		mNamePlane.transform.parent = this.transform;
@@ -804,7 +804,7 @@ public class GameMaster : MonoBehaviour {
 		}
 	}
 	
-	public void onKillingReward(int plyid, int tmpl, int num, int day) {
+	public void onKillingReward(int plyid, int tmpl, int count, int day) {
 		Player pl = null;
 		if (!mPlayers.TryGetValue(plyid, out pl)) {
 			return;
@@ -818,7 +818,7 @@ public class GameMaster : MonoBehaviour {
 			pl.name,
 			pd.localName,
 			Utility.numToStars(pd.level),
-			num);
+			count);
 		if (day > 0) {
 			str = string.Format("{0} [{1}]", str, Utility.timeToString(day));
 		}
@@ -1063,7 +1063,7 @@ public class GameMaster : MonoBehaviour {
 			ply.burnefx = null;
 		}
 		if (show) {
-			ply.burnefx = (Instantiate(mGrenadeEfxs["aura9"]) as GameObject).transform;
+			ply.burnefx = Instantiate(mGrenadeEfxs["aura9"]).transform;
 			ply.burnefx.gameObject.SetActive(true);
 			ply.burnefx.GetComponent<Renderer>().enabled = show;
 			ply.burnefx.parent = ply.neck;
@@ -1098,7 +1098,7 @@ public class GameMaster : MonoBehaviour {
 		Texture2D charPtn = Resources.Load("patterns/pattern_" + ply.skinID) as Texture2D;
 		Texture2D charDecal = Resources.Load("decals/decal_" + ply.gd.template.props[4]) as Texture2D;
 
-		pbody = Instantiate(charpre.transform, Vector3.zero, Quaternion.identity) as Transform;
+		pbody = Instantiate(charpre.transform, Vector3.zero, Quaternion.identity);
 		// setPlayerDecalVisible finds the model by the name "body", so this name must not change.
 		pbody.name = "body";
 		pbody.parent = ply.ts;
@@ -1159,7 +1159,7 @@ public class GameMaster : MonoBehaviour {
 			return;
 		}
 		GameObject charo = Resources.Load("misc/character2") as GameObject;
-		mMainPlayer = Instantiate(charo.transform, p, q) as Transform;
+		mMainPlayer = Instantiate(charo.transform, p, q);
 		mMainPlayer.gameObject.name = ply.name;
 		ply.ts = mMainPlayer;
 		ply.gd = mMainPlayer.GetComponent<GameData>();
@@ -1370,7 +1370,7 @@ public class GameMaster : MonoBehaviour {
 		}
 		//create player
 		GameObject charo = Resources.Load("misc/character2") as GameObject;
-		ply.ts = Instantiate(charo.transform, p, q) as Transform;
+		ply.ts = Instantiate(charo.transform, p, q);
 		ply.ts.gameObject.name = ply.name;
 		ply.gd = ply.ts.GetComponent<GameData>();
 		ply.ba = ply.ts.GetComponent<BotAI>();
@@ -1445,7 +1445,7 @@ public class GameMaster : MonoBehaviour {
 		}
 		//create player
 		GameObject charo = Resources.Load("misc/character2") as GameObject;
-		ply.ts = Instantiate(charo.transform, p, q) as Transform;
+		ply.ts = Instantiate(charo.transform, p, q);
 		ply.ts.gameObject.name = ply.name;
 		ply.gd = ply.ts.GetComponent<GameData>();
 		ply.ba = ply.ts.GetComponent<BotAI>();
@@ -1621,20 +1621,20 @@ public class GameMaster : MonoBehaviour {
 			StartCoroutine(hideCharInvincible(ply, 0.2f));
 			Vector3 dir = (pos - ply.ts.position).normalized;
 			CacheObject co = mMissilePool.fetch();
-			Grenade ts = co.obj.gameObject.GetComponent<Grenade>();
-			ts.cacheObj = co;
-			ts.thrower = ply;
-			ts.tmpl = tmpl;
-			ts.maxLifeTime = 30.0f;
-			ts.layer = ply.ts.gameObject.layer;
-			ts.gameObject.layer = ply.ts.gameObject.layer + 2;
-			ts.transform.parent = null;
+			Grenade gre = co.obj.gameObject.GetComponent<Grenade>();
+			gre.cacheObj = co;
+			gre.thrower = ply;
+			gre.tmpl = tmpl;
+			gre.maxLifeTime = 30.0f;
+			gre.layer = ply.ts.gameObject.layer;
+			gre.gameObject.layer = ply.ts.gameObject.layer + 2;
+			gre.transform.parent = null;
 			// Server-driven shots start 1 unit above the tank's pivot and fly at 25, slower than
 			// the 30 used elsewhere.
-			ts.transform.position = ply.ts.position + Vector3.up * 1.0f;
-			ts.transform.forward = dir;
-			ts.shoot(ts.transform.forward * 25.0f);
-			ts.gameObject.SetActive(true);
+			gre.transform.position = ply.ts.position + Vector3.up * 1.0f;
+			gre.transform.forward = dir;
+			gre.shoot(gre.transform.forward * 25.0f);
+			gre.gameObject.SetActive(true);
 		}
 	}
 	
@@ -2184,7 +2184,7 @@ public class GameMaster : MonoBehaviour {
 		if (show) {
 			gameUI.onFlagStatusChanged(ply, 1, 0);
 			Room r = DataMgr.gameServer.myPlyData.room;
-			GameObject g = Instantiate(Resources.Load("misc/aura20_flag") as GameObject, Vector3.zero, Quaternion.identity) as GameObject;
+			GameObject g = Instantiate(Resources.Load("misc/aura20_flag") as GameObject, Vector3.zero, Quaternion.identity);
 			g.name = "charflag";
 			g.transform.parent = ply.ts;
 			// The carried flag sits 1.6 units behind the tank's pivot.
@@ -2238,7 +2238,7 @@ public class GameMaster : MonoBehaviour {
 		}
 	}
 	
-	public void playMultiKillEffect(Transform ts, int num) {
+	public void playMultiKillEffect(Transform ts, int count) {
 		bool mainply = ts != mMainPlayer;
 	}
 	
@@ -2253,7 +2253,7 @@ public class GameMaster : MonoBehaviour {
 		tm.parent = wc;
 		tm.localPosition = Vector3.zero;
 		tm.localRotation = Quaternion.identity;
-		tm.Rotate(0, 0, (float)Random.Range(0, 360));
+		tm.Rotate(0, 0, Random.Range(0, 360));
 		StartCoroutine(clearShootFireEffect(ply, co));
 	}
 	
@@ -2274,13 +2274,13 @@ public class GameMaster : MonoBehaviour {
 	public void playDeathEffect(Player ply, Vector3 dir) {
 		CacheObject co = mDeathFireEfxs.fetch();
 		Transform wp = ply.fc.mainWeaponTransform;
-		Transform wp2 = ply.fc.cannonTransform;
+		Transform cannon = ply.fc.cannonTransform;
 		Transform tm = co.obj;
 		tm.position = ply.ts.position;
 		tm.gameObject.SetActive(true);
 		// The throw direction is lifted by 2 up units so the turret flies upward.
 		dir = dir + Vector3.up * 2f;
-		wp2.forward = wp.forward;
+		cannon.forward = wp.forward;
 		// The turret is thrown off with physics only when on screen. Layer 2 is the built-in
 		// ignore-raycast layer, and the turret ignores its own tank's collider.
 		bool inCamera = Utility.inCamera(Camera.main, wp.position);
@@ -2346,7 +2346,7 @@ public class GameMaster : MonoBehaviour {
 		if (!mGrenadeEfxs.TryGetValue(name, out go)) {
 			return;
 		}
-		GameObject be = Instantiate(mGrenadeEfxs[name]) as GameObject;
+		GameObject be = Instantiate(mGrenadeEfxs[name]);
 		be.SetActive(true);
 		AudioSource audio = be.GetComponent<AudioSource>();
 		if (audio != null) {

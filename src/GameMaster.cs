@@ -527,7 +527,7 @@ public class GameMaster : MonoBehaviour {
 				return;
 			}
 			Packet packet = new Packet();
-			packet.writeInt32(4112);
+			packet.writeInt32((int)NetCode.CMD_SEND.USER_ONE_SHOOT);
 			packet.writeInt32(ply.id);
 			packet.writeInt16(tsl);
 			packet.writeVector3(ply.fc.mainWeaponTransform.forward.x, ply.fc.mainWeaponTransform.forward.y, ply.fc.mainWeaponTransform.forward.z);
@@ -572,7 +572,7 @@ public class GameMaster : MonoBehaviour {
 				return;
 			}
 			Packet packet = new Packet();
-			packet.writeInt32(4113);
+			packet.writeInt32((int)NetCode.CMD_SEND.GAME_BOOM_EXPLODE);
 			packet.writeInt32(gre.thrower.id);
 			packet.writeInt16(gre.tmpl);
 			packet.writeVector3(gre.transform.position.x, gre.transform.position.y, gre.transform.position.z);
@@ -650,7 +650,7 @@ public class GameMaster : MonoBehaviour {
 			if (hit.transform.CompareTag("hitbox")) {
 				Player hp = hit.transform.parent.GetComponent<BotAI>().ply;
 				Packet packet = new Packet();
-				packet.writeInt32(4112);
+				packet.writeInt32((int)NetCode.CMD_SEND.USER_ONE_SHOOT);
 				packet.writeInt32(ply.id);
 				packet.writeInt32(hp.id);
 				packet.writeVector3(ply.ts.position.x, ply.ts.position.y, ply.ts.position.z);
@@ -662,7 +662,7 @@ public class GameMaster : MonoBehaviour {
 			} else if (hit.transform.CompareTag("Player")) {
 				Player hp = hit.transform.GetComponent<BotAI>().ply;
 				Packet packet = new Packet();
-				packet.writeInt32(4112);
+				packet.writeInt32((int)NetCode.CMD_SEND.USER_ONE_SHOOT);
 				packet.writeInt32(ply.id);
 				packet.writeInt32(hp.id);
 				packet.writeVector3(ply.ts.position.x, ply.ts.position.y, ply.ts.position.z);
@@ -711,7 +711,7 @@ public class GameMaster : MonoBehaviour {
 			if (needNetwork(user)) {
 				// Packet body is three int32 values, 12 bytes.
 				Packet packet = new Packet(12);
-				packet.writeInt32(4115);
+				packet.writeInt32((int)NetCode.CMD_SEND.GAME_REMOVE_BBOX);
 				packet.writeInt32(user.GetComponent<GameData>().ply.id);
 				packet.writeInt32(box.GetComponent<BonusBox>().id);
 				gameServer.sendPacket(packet);
@@ -1938,7 +1938,7 @@ public class GameMaster : MonoBehaviour {
 			// its position.
 			if (DataMgr.mainPlayer != null && so.tmpl == 6 && so.owner == DataMgr.mainPlayer.id) {
 				Packet pk = new Packet();
-				pk.writeInt32(4113);
+				pk.writeInt32((int)NetCode.CMD_SEND.GAME_BOOM_EXPLODE);
 				pk.writeInt32(so.owner);
 				pk.writeInt16(5007);
 				pk.writeVector3(so.ts.position.x, so.ts.position.y, so.ts.position.z);
@@ -2465,7 +2465,7 @@ public class GameMaster : MonoBehaviour {
 		} else {
 			// Packet body is three int32 values, 12 bytes.
 			Packet packet = new Packet(12);
-			packet.writeInt32(4121);
+			packet.writeInt32((int)NetCode.CMD_SEND.GAME_REMOVE_LMINE);
 			packet.writeInt32(ply.id);
 			packet.writeInt32(bmm.id);
 			Instance.gameServer.sendPacket(packet);
@@ -2477,7 +2477,7 @@ public class GameMaster : MonoBehaviour {
 			return;
 		}
 		Packet packet = new Packet();
-		packet.writeInt32(4109);
+		packet.writeInt32((int)NetCode.CMD_SEND.USER_AIM_ROT);
 		packet.writeInt32(ts.GetComponent<GameData>().ply.id);
 		packet.writeVector4(r.x, r.y, r.z, r.w);
 		gameServer.sendPacket(packet);

@@ -293,7 +293,7 @@ public class MoveCtrl : MonoBehaviour
 	private void sendJumpStart()
 	{
 		Packet packet = new Packet(37);
-		packet.writeInt32(4108);
+		packet.writeInt32((int)NetCode.CMD_SEND.USER_JUMP_START);
 		packet.writeInt32(GameMaster.Instance.gameServer.myPlyData.id);
 		packet.writeVector3(base.transform.position.x, base.transform.position.y, base.transform.position.z);
 		packet.writeVector4(base.transform.rotation.x, base.transform.rotation.y, base.transform.rotation.z, base.transform.rotation.w);
@@ -305,7 +305,7 @@ public class MoveCtrl : MonoBehaviour
 	private void sendJumpEnd()
 	{
 		Packet packet = new Packet(37);
-		packet.writeInt32(4108);
+		packet.writeInt32((int)NetCode.CMD_SEND.USER_JUMP_START);
 		packet.writeInt32(GameMaster.Instance.gameServer.myPlyData.id);
 		packet.writeVector3(base.transform.position.x, base.transform.position.y, base.transform.position.z);
 		packet.writeVector4(base.transform.rotation.x, base.transform.rotation.y, base.transform.rotation.z, base.transform.rotation.w);
@@ -321,7 +321,7 @@ public class MoveCtrl : MonoBehaviour
 			return;
 		}
 		Packet packet = new Packet(64);
-		packet.writeInt32(4157);
+		packet.writeInt32((int)NetCode.CMD_SEND.USER_SYNC_MOVEMENT);
 		packet.writeInt32(DataMgr.gameServer.myPlyData.id);
 		// Speed is sent negative when the move direction's local z is not positive, so the
 		// receiver can tell reverse from forward.

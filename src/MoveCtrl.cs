@@ -39,18 +39,18 @@ public class MoveCtrl : MonoBehaviour
 	private void updateMovement_3rdPerson()
 	{
 		float fixedDeltaTime = Time.fixedDeltaTime;
-		float num = 0f;
+		float horizontal = 0f;
 		// The touch stick's y axis is subtracted, so pushing it up counts as forward like the
 		// keyboard axis.
-		float num2 = Input.GetAxis("Vertical") - GameMaster.Instance.gameUI.LeftStickPosition().y;
+		float vertical = Input.GetAxis("Vertical") - GameMaster.Instance.gameUI.LeftStickPosition().y;
 		if (ply.stun || !ply.moveable || ply.gd.dead)
 		{
-			num = (num2 = 0f);
+			horizontal = (vertical = 0f);
 		}
 		// Zero input picks forward, so the direction is never zero here and the speed alone
 		// decides movement.
-		mCurMoveDir = ((num2 >= 0f) ? Vector3.forward : Vector3.back);
-		mCurMoveSpd = ((num != 0f || num2 != 0f) ? ply.gd.template.speed : 0f);
+		mCurMoveDir = ((vertical >= 0f) ? Vector3.forward : Vector3.back);
+		mCurMoveSpd = ((horizontal != 0f || vertical != 0f) ? ply.gd.template.speed : 0f);
 		if (mCurMoveDir.sqrMagnitude == 0f)
 		{
 			mCurMoveSpd = 0f;
@@ -75,42 +75,41 @@ public class MoveCtrl : MonoBehaviour
 		}
 		// Collision slots 0 and 1 block forward driving, and slots 2 and 3 block reversing; the
 		// other way stays open so the tank can back off.
-		if ((ply.collisions[0] + ply.collisions[1] > 0) && num2 > 0f)
+		if ((ply.collisions[0] + ply.collisions[1] > 0) && vertical > 0f)
 		{
 			mCurMoveSpd = 0f;
 		}
-		else if ((ply.collisions[2] + ply.collisions[3] > 0) && num2 < 0f)
+		else if ((ply.collisions[2] + ply.collisions[3] > 0) && vertical < 0f)
 		{
 			mCurMoveSpd = 0f;
 		}
 		// The animator sign follows the input direction, matching the negated speed used for
 		// remote tanks.
-		ply.anim.setMoveSpeed((num2 >= 0f) ? (-mCurMoveSpd) : mCurMoveSpd);
+		ply.anim.setMoveSpeed((vertical >= 0f) ? (-mCurMoveSpd) : mCurMoveSpd);
 		if (mCurMoveSpd == 0f)
 		{
 			return;
 		}
-		Vector3 vector = mCurMoveSpd * mCurMoveDir * fixedDeltaTime;
-		ply.ts.Translate(vector);
+		ply.ts.Translate(mCurMoveSpd * mCurMoveDir * fixedDeltaTime);
 	}
 
 	private void updateMovement_1stPerson()
 	{
 		float deltaTime = Time.deltaTime;
-		float num = Input.GetAxis("Horizontal") + GameMaster.Instance.gameUI.LeftStickPosition().x;
-		float num2 = Input.GetAxis("Vertical") - GameMaster.Instance.gameUI.LeftStickPosition().y;
+		float horizontal = Input.GetAxis("Horizontal") + GameMaster.Instance.gameUI.LeftStickPosition().x;
+		float vertical = Input.GetAxis("Vertical") - GameMaster.Instance.gameUI.LeftStickPosition().y;
 		if (ply.stun || !ply.moveable || ply.gd.dead)
 		{
-			num = (num2 = 0f);
+			horizontal = (vertical = 0f);
 		}
-		Vector3 vector = base.transform.forward;
-		vector.y = 0f;
-		Vector3 vector2 = base.transform.right;
-		vector2.y = 0f;
-		vector *= ((num2 == 0f) ? 0f : ((num2 > 0f) ? 1f : -1f));
-		vector2 *= ((num == 0f) ? 0f : ((num > 0f) ? 1f : -1f));
-		mCurMoveDir = vector + vector2;
-		mCurMoveSpd = ((num != 0f || num2 != 0f) ? ply.gd.template.speed : 0f);
+		Vector3 forward = base.transform.forward;
+		forward.y = 0f;
+		Vector3 right = base.transform.right;
+		right.y = 0f;
+		forward *= ((vertical == 0f) ? 0f : ((vertical > 0f) ? 1f : -1f));
+		right *= ((horizontal == 0f) ? 0f : ((horizontal > 0f) ? 1f : -1f));
+		mCurMoveDir = forward + right;
+		mCurMoveSpd = ((horizontal != 0f || vertical != 0f) ? ply.gd.template.speed : 0f);
 		if (mCurMoveDir.sqrMagnitude == 0f)
 		{
 			mCurMoveSpd = 0f;
@@ -121,13 +120,13 @@ public class MoveCtrl : MonoBehaviour
 			mCurMoveDir = mSpecialDir;
 		}
 		Vector3 position = base.transform.position;
-		Vector3 vector3 = mCurDropSpd * Vector3.down * deltaTime;
-		Vector3 vector4 = mCurMoveSpd * mCurMoveDir * deltaTime;
-		mCharCtrler.Move(vector4 + vector3);
+		Vector3 dropStep = mCurDropSpd * Vector3.down * deltaTime;
+		Vector3 moveStep = mCurMoveSpd * mCurMoveDir * deltaTime;
+		mCharCtrler.Move(moveStep + dropStep);
 		bool isGrounded = mCharCtrler.isGrounded;
-		float num3 = base.transform.position.y - position.y;
+		float heightChange = base.transform.position.y - position.y;
 		// Counts as landed only when grounded and the height changed by at most 0.01 this step.
-		mLanded = (isGrounded && num3 * num3 <= 0.0001f);
+		mLanded = (isGrounded && heightChange * heightChange <= 0.0001f);
 		// A small downward speed of 0.1 keeps the controller pressed to the ground while landed.
 		mCurDropSpd = (mLanded ? 0.1f : (mCurDropSpd + DataMgr.baseGravity * deltaTime));
 		if (ply.gd.dead)

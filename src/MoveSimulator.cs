@@ -48,7 +48,7 @@ public class MoveSimulator : MonoBehaviour
 	/// </summary>
 	private void checkConnection()
 	{
-		if (!DataMgr.gameServer.online || (object)DataMgr.mainPlayer == (object)ply)
+		if (!DataMgr.gameServer.online || DataMgr.mainPlayer == ply)
 		{
 			return;
 		}

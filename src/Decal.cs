@@ -26,11 +26,11 @@ public class Decal {
     private float mLayerOffset = 0.001f;
     private Color32 mColor = Color.white;
     private Vector3 mPosition = Vector3.zero;
-    private float mWith = 1.0f;
+    private float mWidth = 1.0f;
     private float mLength = 1.0f;
     private int mSegNumX = 1;
     private int mSegNumZ = 1;
-    private float mRectWith = 1.0f;
+    private float mRectWidth = 1.0f;
     private float mRectLength = 1.0f;
     private int mIndex = -1;
 
@@ -61,13 +61,13 @@ public class Decal {
         mLayer = lay;
         mLayerOffset = mIndex * 0.001f;
 
-        mWith = decalWidth;
+        mWidth = decalWidth;
         mLength = decalLength;
 
         mSegNumX = decalXSegNum;
         mSegNumZ = decalZSegNum;
 
-        mRectWith = mWith / mSegNumX;
+        mRectWidth = mWidth / mSegNumX;
         mRectLength = mLength / mSegNumZ;
 
         mPosition = p;
@@ -91,7 +91,7 @@ public class Decal {
 
         // The grid is centred on mPosition. For example, a width of 2 at x = 10 makes the cells
         // run from x = 9 to x = 11.
-        float start_x = mPosition.x - mWith * 0.5f;
+        float start_x = mPosition.x - mWidth * 0.5f;
         float start_z = mPosition.z - mLength * 0.5f;
 
         // Terrain.GetInterpolatedHeight takes normalized 0..1 coordinates, so world x and z are
@@ -111,17 +111,17 @@ public class Decal {
             for (int i_x = 0; i_x < mSegNumX; i_x++)
             {
                 Vector3 start_v = new Vector3();
-                start_v.x = start_x + i_x * mRectWith;
+                start_v.x = start_x + i_x * mRectWidth;
                 start_v.z = start_z + i_z * mRectLength;
 
                 //左上顶点
                 Vector3 left_top = new Vector3(start_v.x, 0, start_v.z + mRectLength);
                 //右上顶点
-                Vector3 right_top = new Vector3(start_v.x + mRectWith, 0, start_v.z + mRectLength);
+                Vector3 right_top = new Vector3(start_v.x + mRectWidth, 0, start_v.z + mRectLength);
                 //左下顶点
                 Vector3 left_bottom = new Vector3(start_v.x, 0, start_v.z);
                 //右下顶点
-                Vector3 right_bottom = new Vector3(start_v.x + mRectWith, 0, start_v.z);
+                Vector3 right_bottom = new Vector3(start_v.x + mRectWidth, 0, start_v.z);
 
                 left_top.y     = DecalObjectManager.terrain.terrainData.GetInterpolatedHeight(left_top.x * td_sx, left_top.z * td_sz);
                 right_top.y    = DecalObjectManager.terrain.terrainData.GetInterpolatedHeight(right_top.x * td_sx, right_top.z * td_sz);
@@ -184,7 +184,7 @@ public class Decal {
         {
             mPosition = value;
 
-            float start_x = mPosition.x - mWith * 0.5f;
+            float start_x = mPosition.x - mWidth * 0.5f;
             float start_z = mPosition.z - mLength * 0.5f;
 
             float td_sx = 1.0f / DecalObjectManager.terrain.terrainData.size.x;
@@ -197,17 +197,17 @@ public class Decal {
                 for (int i_x = 0; i_x < mSegNumX; i_x++)
                 {
                     Vector3 start_v = new Vector3();
-                    start_v.x = start_x + i_x * mRectWith;
+                    start_v.x = start_x + i_x * mRectWidth;
                     start_v.z = start_z + i_z * mRectLength;
 
                     //左上顶点
                     Vector3 left_top = new Vector3(start_v.x, 0, start_v.z + mRectLength);
                     //右上顶点
-                    Vector3 right_top = new Vector3(start_v.x + mRectWith, 0, start_v.z + mRectLength);
+                    Vector3 right_top = new Vector3(start_v.x + mRectWidth, 0, start_v.z + mRectLength);
                     //左下顶点
                     Vector3 left_bottom = new Vector3(start_v.x, 0, start_v.z);
                     //右下顶点
-                    Vector3 right_bottom = new Vector3(start_v.x + mRectWith, 0, start_v.z);
+                    Vector3 right_bottom = new Vector3(start_v.x + mRectWidth, 0, start_v.z);
 
                     left_top.y = DecalObjectManager.terrain.terrainData.GetInterpolatedHeight(left_top.x * td_sx, left_top.z * td_sz);
                     right_top.y = DecalObjectManager.terrain.terrainData.GetInterpolatedHeight(right_top.x * td_sx, right_top.z * td_sz);

@@ -14,7 +14,7 @@ public class DecalObject : MonoBehaviour {
 	private MeshRenderer mMeshRenderer;
 
 	private float mRenderLayer = 0.001f;
-	private float mDecalWith = 1.0f;
+	private float mDecalWidth = 1.0f;
 	private float mDecalLength = 1.0f;
 	private int mDecalSegNumX = 1;
     private int mDecalSegNumZ = 1;
@@ -84,7 +84,7 @@ public class DecalObject : MonoBehaviour {
                       int capacity)
     {
         mRenderLayer = rlayer;
-        mDecalWith = decalWidth;
+        mDecalWidth = decalWidth;
         mDecalLength = decalLength;
         mDecalSegNumX = decalXSegNum;
         mDecalSegNumZ = decalZSegNum;
@@ -134,7 +134,7 @@ public class DecalObject : MonoBehaviour {
 		// lists.
 		Decal _decal = new Decal(mDecals.Count,
                                  mRenderLayer, 
-                                mDecalWith, 
+                                mDecalWidth, 
                                 mDecalLength, 
                                 mDecalSegNumX, 
                                 mDecalSegNumZ, 

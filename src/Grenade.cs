@@ -147,11 +147,11 @@ public class Grenade : MonoBehaviour
 				// The angle between normal and reversed velocity runs 0..180 degrees, so the
 				// factor runs 0..1.98; a head-on hit (0 degrees) stops the projectile, and a
 				// factor under 0.11 (about 10 degrees) detonates it.
-				float dot = Vector3.Angle(hit.normal, unmirroredVelocity) * 0.011f;
+				float factor = Vector3.Angle(hit.normal, unmirroredVelocity) * 0.011f;
 				
-				mCurVelocity *= dot;
+				mCurVelocity *= factor;
 				transform.position = hit.point + hit.normal * 0.1f;
-				if (dot < 0.11f)
+				if (factor < 0.11f)
 				{
 					this.hitDetails = hit;
 					

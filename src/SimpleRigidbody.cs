@@ -133,11 +133,11 @@ public class SimpleRigidbody : MonoBehaviour
 				Vector3 unmirroredVelocity = mCurVelocity * -1;
 				
 				// Angle in degrees times 0.011 scales speed; a factor under 0.11 ends the flight.
-				float dot = Vector3.Angle(hit.normal, unmirroredVelocity) * 0.011f;
+				float factor = Vector3.Angle(hit.normal, unmirroredVelocity) * 0.011f;
 				
-				mCurVelocity *= dot;
+				mCurVelocity *= factor;
 				transform.position = hit.point + hit.normal * 0.1f;
-				if (dot < 0.11f)
+				if (factor < 0.11f)
 				{
 
 					this.onDead();

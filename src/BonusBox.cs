@@ -117,7 +117,7 @@ public class BonusBox : MonoBehaviour
 		mAura.type = auraType;
 		mAura.caster = transform;
 		Debug.Log("createAura type is " + auraType + "; tmpl is " + propTmpl);
-		var tmpl = DataMgr.prop(propTmpl);
+		var prop = DataMgr.prop(propTmpl);
 		switch (auraType)
 		{
 		// Restore gets zero remaining time. MySilver and MyGold keep whatever remain already
@@ -152,7 +152,7 @@ public class BonusBox : MonoBehaviour
 			Color c = r.material.GetColor("_BlendColor");
 			c.a = curAlpha;
 			r.material.SetColor("_BlendColor", c);
-			r.material.SetTexture("_MainTex", tmpl.icon1);
+			r.material.SetTexture("_MainTex", prop.icon1);
 		}
 	}
 

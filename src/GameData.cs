@@ -271,6 +271,6 @@ public class GameData : MonoBehaviour
 		this.gameAuras.Clear( );
 	}
 
-	public void resetTransform( Transform t1, Transform t2 ) {}
+	public void resetTransform( Transform body, Transform mainWeapon ) {}
 
 }

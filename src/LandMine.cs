@@ -56,9 +56,9 @@ public class LandMine : MonoBehaviour
         }
     }
 
-    public void setVisible(bool flag)
+    public void setVisible(bool visible)
     {
-        lodChecker.visible = flag;
+        lodChecker.visible = visible;
     }
 
     public bool isVisible()

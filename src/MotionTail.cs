@@ -76,12 +76,12 @@ public class MotionTail
         public Vector2 u;
         public Color32 c;
 
-        public Vertex(Vector3 v1, Vector3 v2, Vector2 v3, Color32 v4)
+        public Vertex(Vector3 pos, Vector3 normal, Vector2 uv, Color32 color)
         {
-            v = v1;
-            n = v2;
-            u = v3;
-            c = v4;
+            v = pos;
+            n = normal;
+            u = uv;
+            c = color;
         }
     }
 

@@ -28,7 +28,7 @@ public class CollisionDetector : MonoBehaviour
 		int[] v;
 		if (!ply.colliders.TryGetValue(col, out v))
 		{
-			ply.colliders[col] = v = new int[8];
+			ply.colliders[col] = v = new int[(int)WallCollision.Max];
 		}
 		v[index] = 1;
 	}

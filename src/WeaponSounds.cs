@@ -12,7 +12,7 @@ public class WeaponSounds : UnityEngine.MonoBehaviour {
 	{
 		// Unity's bool conversion is false for null and for destroyed AudioSources, so a missing
 		// clip is silently skipped.
-		if (!(bool)au) {
+		if (!au) {
 			return;
 		}
 		au.Play();
@@ -20,7 +20,7 @@ public class WeaponSounds : UnityEngine.MonoBehaviour {
 
 	public void playWhenNotPlaying(ref UnityEngine.AudioSource au)
 	{
-		if (!(bool)au) {
+		if (!au) {
 			return;
 		}
 

@@ -11,8 +11,8 @@ public class WheelAnimation : UnityEngine.MonoBehaviour
 	void LateUpdate()
 	{
 
-		UnityEngine.Vector3 tmp = this.transform.position - UnityEngine.Camera.main.transform.position;
-		if (tmp.sqrMagnitude > UnityEngine.Mathf.Pow(distance, 2f)) {//优化属性，当动画物体和摄像机距离超过一定距离，强制不进行uv动画。
+		UnityEngine.Vector3 fromCamera = this.transform.position - UnityEngine.Camera.main.transform.position;
+		if (fromCamera.sqrMagnitude > UnityEngine.Mathf.Pow(distance, 2f)) {//优化属性，当动画物体和摄像机距离超过一定距离，强制不进行uv动画。
 			return;
 		}
 		if (this.GetComponent<UnityEngine.Renderer> ().enabled == false) {
@@ -25,10 +25,10 @@ public class WheelAnimation : UnityEngine.MonoBehaviour
 		// value.
 		uvOffset += (uvAnimationRate * UnityEngine.Time.deltaTime);
 
-		if (UnityEngine.Mathf.Abs (uvOffset.x) >= (float)1) {
+		if (UnityEngine.Mathf.Abs (uvOffset.x) >= 1) {
 			uvOffset.x = 0;
 		}
-		if (UnityEngine.Mathf.Abs (uvOffset.y) >= (float)1) {
+		if (UnityEngine.Mathf.Abs (uvOffset.y) >= 1) {
 			uvOffset.y = 0;
 		}
 		this.GetComponent<UnityEngine.Renderer>().materials[materialIndex].SetTextureOffset(textureName, uvOffset);

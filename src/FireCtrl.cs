@@ -176,36 +176,36 @@ public class FireCtrl : MonoBehaviour
             // Eases the turret toward the target by a fixed step each frame. When the remaining
             // angle is no larger than the step, it snaps to the remainder and stops. Comparing
             // squares makes the check ignore the sign.
-            float fv = mAimRotationAngleDelta;
-            if (mAimRotationAngle * mAimRotationAngle <= fv * fv)
+            float step = mAimRotationAngleDelta;
+            if (mAimRotationAngle * mAimRotationAngle <= step * step)
             {
-                fv = mAimRotationAngle;
+                step = mAimRotationAngle;
                 mAimRotationAngle = 0;
-                mMainWeapon.Rotate(Vector3.up * fv);
+                mMainWeapon.Rotate(Vector3.up * step);
             }
             else
             {
-                mAimRotationAngle = mAimRotationAngle - fv;
-                mMainWeapon.Rotate(Vector3.up * fv);
+                mAimRotationAngle = mAimRotationAngle - step;
+                mMainWeapon.Rotate(Vector3.up * step);
             }
 
         }
 
         if (mCanRotationAngle != 0)
         {
-            float fv = mCanRotationAngleDelta;
-            if (mCanRotationAngle * mCanRotationAngle <= fv * fv)
+            float step = mCanRotationAngleDelta;
+            if (mCanRotationAngle * mCanRotationAngle <= step * step)
             {
-                fv = mCanRotationAngle;
+                step = mCanRotationAngle;
                 mCanRotationAngle = 0;
-                mCannon.Rotate(Vector3.left * fv);
-                mCannonRotLen += fv;
+                mCannon.Rotate(Vector3.left * step);
+                mCannonRotLen += step;
             }
             else
             {
-                mCanRotationAngle = mCanRotationAngle - fv;
-                mCannon.Rotate(Vector3.left * fv);
-                mCannonRotLen += fv;
+                mCanRotationAngle = mCanRotationAngle - step;
+                mCannon.Rotate(Vector3.left * step);
+                mCannonRotLen += step;
             }
 
         }

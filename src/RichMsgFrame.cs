@@ -13,7 +13,6 @@ public class ChatTarget
 	public string name = DataMgr.localString("allplayers");
 }
 
-// Token: 0x02000053 RID: 83
 public class MsgSector
 {
 	public MsgSector()
@@ -48,29 +47,21 @@ public class MsgSector
 		}
 	}
 
-	// Token: 0x040000E0 RID: 224
 	public Texture tex;
 
-	// Token: 0x040000E1 RID: 225
 	public float width;
 
-	// Token: 0x040000E2 RID: 226
 	public float height;
 
-	// Token: 0x040000E3 RID: 227
 	public string str = string.Empty;
 
-	// Token: 0x040000E4 RID: 228
 	public Color col = Color.white;
 
-	// Token: 0x040000E5 RID: 229
 	public GUIStyle style = new GUIStyle();
 }
 
-// Token: 0x02000056 RID: 86
 public class RichMsgFrame : UIElement
 {
-	// Token: 0x06000166 RID: 358 RVA: 0x000090AC File Offset: 0x000072AC
 	public RichMsgFrame()
 	{
 		// The line count is fixed at construction. Changing maxLine afterwards does not resize the
@@ -82,12 +73,10 @@ public class RichMsgFrame : UIElement
 		}
 	}
 
-	// Token: 0x06000167 RID: 359 RVA: 0x00009120 File Offset: 0x00007320
 	public void update()
 	{
 	}
 
-	// Token: 0x06000168 RID: 360 RVA: 0x00009124 File Offset: 0x00007324
 	public override void setLayout(float x, float y, float w, float h, UIElement parent, GUIAlign al, GUIAlign alp)
 	{
 		base.setLayout(x, y, w, h, parent, al, alp);
@@ -96,7 +85,6 @@ public class RichMsgFrame : UIElement
 		this.chatNameRect = Rector.scaleRect(-5f, 0f, 128f, 36f, this.inputRect, GUIAlign.Right, GUIAlign.Left);
 	}
 
-	// Token: 0x06000169 RID: 361 RVA: 0x000091B4 File Offset: 0x000073B4
 	public void onGUI()
 	{
 		if (!this.visible)
@@ -127,7 +115,6 @@ public class RichMsgFrame : UIElement
 		}
 	}
 
-	// Token: 0x0600016A RID: 362 RVA: 0x000092B8 File Offset: 0x000074B8
 	private void drawChatBox()
 	{
 		if (!this.chatShow)
@@ -161,13 +148,11 @@ public class RichMsgFrame : UIElement
 		}
 	}
 
-	// Token: 0x0600016B RID: 363 RVA: 0x000093E0 File Offset: 0x000075E0
 	public RichMsgFrame.Message addMessage()
 	{
 		return this.addMessage(0);
 	}
 
-	// Token: 0x0600016C RID: 364 RVA: 0x000093EC File Offset: 0x000075EC
 	public RichMsgFrame.Message addMessage(int priority)
 	{
 		// The new message bubbles down through the slots. It takes the first slot whose priority
@@ -196,39 +181,28 @@ public class RichMsgFrame : UIElement
 		return message;
 	}
 
-	// Token: 0x04000236 RID: 566
 	protected RichMsgFrame.Message[] mMsgs;
 
 	public event RichMsgFrame.OnBtnClicked onBtnClicked;
 
-	// Token: 0x04000237 RID: 567
 	public int maxLine = 5;
 
-	// Token: 0x04000238 RID: 568
 	public float lineHeight = 22f * Rector.yscale;
 
-	// Token: 0x04000239 RID: 569
 	protected Rect inputRect;
 
-	// Token: 0x0400023A RID: 570
 	protected Rect chatSendRect;
 
-	// Token: 0x0400023B RID: 571
 	protected Rect chatNameRect;
 
-	// Token: 0x0400023C RID: 572
 	public ChatTarget chatTarget = new ChatTarget();
 
-	// Token: 0x0400023D RID: 573
 	public bool chatShow;
 
-	// Token: 0x0400023E RID: 574
 	public string chatMsg = string.Empty;
 
-	// Token: 0x02000058 RID: 88
 	public class Message
 	{
-		// Token: 0x06000172 RID: 370 RVA: 0x000094BB File Offset: 0x000076BB
 		public void clear()
 		{
 			this.priority = 0;
@@ -236,13 +210,11 @@ public class RichMsgFrame : UIElement
 			this.mss.Clear();
 		}
 
-		// Token: 0x06000173 RID: 371 RVA: 0x000094D8 File Offset: 0x000076D8
 		public void addStrSector(string str)
 		{
 			this.addStrSector(str, Color.white);
 		}
 
-		// Token: 0x06000174 RID: 372 RVA: 0x000094E8 File Offset: 0x000076E8
 		public void addStrSector(string str, Color col)
 		{
 			MsgSector msgSector = new MsgSector();
@@ -255,13 +227,11 @@ public class RichMsgFrame : UIElement
 			this.mss.Add(msgSector);
 		}
 
-		// Token: 0x06000175 RID: 373 RVA: 0x00009557 File Offset: 0x00007757
 		public void addTexSector(Texture tex)
 		{
 			this.addTexSector(tex, Color.white);
 		}
 
-		// Token: 0x06000176 RID: 374 RVA: 0x00009568 File Offset: 0x00007768
 		public void addTexSector(Texture tex, Color col)
 		{
 			if (tex == null)
@@ -286,13 +256,11 @@ public class RichMsgFrame : UIElement
 			this.mss.Add(msgSector);
 		}
 
-		// Token: 0x06000177 RID: 375 RVA: 0x00009600 File Offset: 0x00007800
 		public void addTexSector(string texName)
 		{
 			this.addTexSector(Resources.Load("ui/" + texName) as Texture);
 		}
 
-		// Token: 0x06000178 RID: 376 RVA: 0x00009620 File Offset: 0x00007820
 		public void draw(Rect rect)
 		{
 			for (int i = 0; i < this.mss.Count; i++)
@@ -304,23 +272,16 @@ public class RichMsgFrame : UIElement
 			}
 		}
 
-		// Token: 0x040000E8 RID: 232
 		public bool empty = true;
 
-		// Token: 0x040000E9 RID: 233
 		public int priority;
 
-		// Token: 0x040000EA RID: 234
 		public Color color = Color.white;
 
-		// Token: 0x040000EB RID: 235
 		public ArrayList mss = new ArrayList();
 
-		// Token: 0x040000EC RID: 236
 		public float height = 32f * Rector.yscale;
 	}
 
-	// Token: 0x02000059 RID: 89
-	// (Invoke) Token: 0x0600017A RID: 378
 	public delegate void OnBtnClicked(string btnName, params object[] objs);
 }

@@ -102,11 +102,10 @@ public class RichMsgFrame : UIElement
 		{
 			if (!this.mMsgs[i].empty)
 			{
-				this.mMsgs[i].draw(new Rect(this.rect.x, this.rect.y + this.lineHeight * (float)i, this.rect.width, this.lineHeight));
-				RichMsgFrame.Message message = this.mMsgs[i];
+				this.mMsgs[i].draw(new Rect(this.rect.x, this.rect.y + this.lineHeight * i, this.rect.width, this.lineHeight));
 				// Fades by 0.001 per repaint, so a fully opaque line clears after about 1000
 				// repaints, which depends on frame rate.
-				message.color.a = message.color.a - 0.001f;
+				this.mMsgs[i].color.a -= 0.001f;
 				if (this.mMsgs[i].color.a <= 0f)
 				{
 					this.mMsgs[i].clear();
@@ -124,18 +123,18 @@ public class RichMsgFrame : UIElement
 		GUI.skin.textField.alignment = TextAnchor.MiddleLeft;
 		GUI.skin.textField.font = DataMgr.sysFont;
 		GUI.skin.textField.fontSize = Rector.fontSize(20);
-		string text = GUI.TextField(this.inputRect, this.chatMsg);
+		string edited = GUI.TextField(this.inputRect, this.chatMsg);
 		// An edit is rejected if its rendered width exceeds 120% of the field, which caps message
 		// length by pixel width.
-		if (text != this.chatMsg && GUI.skin.textField.CalcSize(new GUIContent(text)).x <= this.inputRect.width * 1.2f)
+		if (edited != this.chatMsg && GUI.skin.textField.CalcSize(new GUIContent(edited)).x <= this.inputRect.width * 1.2f)
 		{
-			this.chatMsg = text;
+			this.chatMsg = edited;
 		}
 		if (GUI.Button(this.chatSendRect, DataMgr.localString("Send"), DataMgr.smallbtnStyle))
 		{
 			if (this.onBtnClicked != null)
 			{
-				this.onBtnClicked("ChatBox_Send", new object[0]);
+				this.onBtnClicked("ChatBox_Send");
 			}
 			// The message is cleared after the event fires, so the listener must read chatMsg
 			// synchronously.
@@ -144,7 +143,7 @@ public class RichMsgFrame : UIElement
 		}
 		if (GUI.Button(this.chatNameRect, this.chatTarget.name, DataMgr.smallbtnStyle) && this.onBtnClicked != null)
 		{
-			this.onBtnClicked("ChatBox_Next", new object[0]);
+			this.onBtnClicked("ChatBox_Next");
 		}
 	}
 
@@ -162,17 +161,17 @@ public class RichMsgFrame : UIElement
 		message.empty = false;
 		message.priority = priority;
 		message.height = this.lineHeight;
-		RichMsgFrame.Message message2 = message;
+		RichMsgFrame.Message carried = message;
 		for (int i = 0; i < this.mMsgs.Length; i++)
 		{
 			// >= puts a new message above older ones of equal priority. Empty slots have priority
 			// 0, so they are always taken.
-			if (message2.priority >= this.mMsgs[i].priority)
+			if (carried.priority >= this.mMsgs[i].priority)
 			{
-				RichMsgFrame.Message message3 = this.mMsgs[i];
-				this.mMsgs[i] = message2;
-				message2 = message3;
-				if (message2.empty)
+				RichMsgFrame.Message displaced = this.mMsgs[i];
+				this.mMsgs[i] = carried;
+				carried = displaced;
+				if (carried.empty)
 				{
 					break;
 				}
@@ -238,20 +237,20 @@ public class RichMsgFrame : UIElement
 			{
 				return;
 			}
-			float num = (float)tex.width;
-			float num2 = (float)tex.height;
+			float width = tex.width;
+			float height = tex.height;
 			// Icons taller than the line are scaled down with their aspect ratio kept. For
 			// example, 64x32 at a height of 22 becomes about 44x22. Smaller icons keep their size.
-			if ((float)tex.height > this.height)
+			if (tex.height > this.height)
 			{
-				num = this.height * (float)tex.width / (float)tex.height;
-				num2 = this.height;
+				width = this.height * tex.width / tex.height;
+				height = this.height;
 			}
 			MsgSector msgSector = new MsgSector();
 			msgSector.str = string.Empty;
 			msgSector.tex = tex;
-			msgSector.width = num;
-			msgSector.height = num2;
+			msgSector.width = width;
+			msgSector.height = height;
 			msgSector.col = col;
 			this.mss.Add(msgSector);
 		}

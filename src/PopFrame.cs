@@ -1260,16 +1260,16 @@ public class PopFrame
 
         Rect rect;
 
-        int v1 = (int)mUserDatas[0];
-        MapDesc md = DataMgr.map(v1);
+        int mapIndex = (int)mUserDatas[0];
+        MapDesc md = DataMgr.map(mapIndex);
         Rect maprect = Rector.scaleRect(0f, 0f, 128f, 128f, mContentRect, GUIAlign.LeftTop);
         DataMgr.labelStyle.normal.background = md.image128;
         if(GUI.Button(maprect, string.Empty, DataMgr.labelStyle))
         {
-            v1++;
+            mapIndex++;
             // Tapping the map image moves to the next map and wraps back to the first after the
             // last one.
-            mUserDatas[0] = (v1 >= DataMgr.mapCount ? 0 : v1);
+            mUserDatas[0] = (mapIndex >= DataMgr.mapCount ? 0 : mapIndex);
         }
         
         DataMgr.labelStyle.font = DataMgr.sysFont;
@@ -1300,7 +1300,7 @@ public class PopFrame
         roomName = Regex.Replace(roomName, @"[^a-zA-Z0-9 ]", string.Empty);
         mUserDatas[6] = roomName;
 
-        int v2 = (int)mUserDatas[4];//mode
+        int modeIndex = (int)mUserDatas[4];//mode
         int subMode = (int)mUserDatas[7];//sub-mode
         bool clanmatch = (bool)mUserDatas[5];
         Rect rect1 = Rector.scaleRect(0f, 0f, 128f, 40f, maprect, GUIAlign.LeftTop, GUIAlign.LeftBottom);
@@ -1311,19 +1311,19 @@ public class PopFrame
         // fixed index is written back so the handler reads the same mode.
         if (!clanmatch)
         {
-            if (GUI.Button(rect, DataMgr.localString("mapmode_" + DataMgr.roomValidModes[v2]), DataMgr.smallbtnStyle))
+            if (GUI.Button(rect, DataMgr.localString("mapmode_" + DataMgr.roomValidModes[modeIndex]), DataMgr.smallbtnStyle))
             {
-                v2++;
-                v2 = v2 < DataMgr.roomValidModes.Length ? v2 : 0;
-                mUserDatas[4] = v2;
+                modeIndex++;
+                modeIndex = modeIndex < DataMgr.roomValidModes.Length ? modeIndex : 0;
+                mUserDatas[4] = modeIndex;
             }
         }
         else
         {
             // clan match is clan mode                
-            v2 = 3;
-            GUI.Label(rect, DataMgr.localString("mapmode_" + DataMgr.roomValidModes[v2]), DataMgr.labelStyle);
-            mUserDatas[4] = v2;
+            modeIndex = 3;
+            GUI.Label(rect, DataMgr.localString("mapmode_" + DataMgr.roomValidModes[modeIndex]), DataMgr.labelStyle);
+            mUserDatas[4] = modeIndex;
         }
 
         //sub-mode
@@ -1333,7 +1333,7 @@ public class PopFrame
 
         // Mode index 2 forces sub-mode 0 and shows it as a label. Every other mode lets the user
         // cycle through the sub-modes.
-        if(v2 == 2)//bomb only
+        if(modeIndex == 2)//bomb only
         {
             subMode = 0;//normal
             GUI.Label(rect, DataMgr.localString("mapsubmode_" + DataMgr.roomValidSubModes[subMode]), DataMgr.labelStyle);
@@ -1351,52 +1351,52 @@ public class PopFrame
 
         // In the clan-match branch the player-count and time indexes are forced to 2 and 3 on
         // every frame and drawn as labels.
-        if(v2 == 3)//clan match
+        if(modeIndex == 3)//clan match
         {
-            int v3 = (int)mUserDatas[2];//max ply
+            int playerCountIndex = (int)mUserDatas[2];//max ply
             rect = Rector.scaleRect(0f, 10f, 128f, 40f, rect1, GUIAlign.LeftTop, GUIAlign.LeftBottom);
             GUI.Label(rect, DataMgr.localString("MaxPlayer:"), DataMgr.labelStyle);
             rect = Rector.scaleRect(0f, 0f, 80f, 40f, rect, GUIAlign.Left, GUIAlign.Right);
             {
-                v3 = 2;
-                mUserDatas[2]=v3;
+                playerCountIndex = 2;
+                mUserDatas[2]=playerCountIndex;
             }
-            GUI.Label(rect, DataMgr.roomValidPlys[v3].ToString(), DataMgr.labelStyle);
+            GUI.Label(rect, DataMgr.roomValidPlys[playerCountIndex].ToString(), DataMgr.labelStyle);
 
-            int v4 = (int)mUserDatas[3];//max time
+            int timeIndex = (int)mUserDatas[3];//max time
             rect = Rector.scaleRect(20f, 0f, 128f, 40f, rect, GUIAlign.Left, GUIAlign.Right);
             GUI.Label(rect, DataMgr.localString("MaxTime(M):"), DataMgr.labelStyle);
             rect = Rector.scaleRect(0f, 0f, 80f, 40f, rect, GUIAlign.Left, GUIAlign.Right);
             {
-                v4 = 3;
-                mUserDatas[3]=v4;
+                timeIndex = 3;
+                mUserDatas[3]=timeIndex;
             }
-            GUI.Label(rect, DataMgr.roomValidTimes[v4].ToString(), DataMgr.labelStyle);
+            GUI.Label(rect, DataMgr.roomValidTimes[timeIndex].ToString(), DataMgr.labelStyle);
         }
         else//other normal room
         {
-            int v3 = (int)mUserDatas[2];//max ply
+            int playerCountIndex = (int)mUserDatas[2];//max ply
             rect = Rector.scaleRect(0f, 10f, 128f, 40f, rect1, GUIAlign.LeftTop, GUIAlign.LeftBottom);
             GUI.Label(rect, DataMgr.localString("MaxPlayer:"), DataMgr.labelStyle);
             rect = Rector.scaleRect(0f, 0f, 80f, 40f, rect, GUIAlign.Left, GUIAlign.Right);
             // In other modes the player-count and time buttons cycle through the indexes of their
             // arrays and wrap back to 0.
-            if (GUI.Button(rect, DataMgr.roomValidPlys[v3].ToString(), DataMgr.smallbtnStyle))
+            if (GUI.Button(rect, DataMgr.roomValidPlys[playerCountIndex].ToString(), DataMgr.smallbtnStyle))
             {
-                v3++;
-                v3 = v3 < DataMgr.roomValidPlys.Length ? v3 : 0;
-                mUserDatas[2]=v3;
+                playerCountIndex++;
+                playerCountIndex = playerCountIndex < DataMgr.roomValidPlys.Length ? playerCountIndex : 0;
+                mUserDatas[2]=playerCountIndex;
             }
             
-            int v4 = (int)mUserDatas[3];//max time
+            int timeIndex = (int)mUserDatas[3];//max time
             rect = Rector.scaleRect(20f, 0f, 128f, 40f, rect, GUIAlign.Left, GUIAlign.Right);
             GUI.Label(rect, DataMgr.localString("MaxTime(M):"), DataMgr.labelStyle);
             rect = Rector.scaleRect(0f, 0f, 80f, 40f, rect, GUIAlign.Left, GUIAlign.Right);
-            if(GUI.Button(rect, DataMgr.roomValidTimes[v4].ToString(), DataMgr.smallbtnStyle))
+            if(GUI.Button(rect, DataMgr.roomValidTimes[timeIndex].ToString(), DataMgr.smallbtnStyle))
             {
-                v4++;
-                v4 = v4 < DataMgr.roomValidTimes.Length ? v4 : 0;
-                mUserDatas[3] = v4;
+                timeIndex++;
+                timeIndex = timeIndex < DataMgr.roomValidTimes.Length ? timeIndex : 0;
+                mUserDatas[3] = timeIndex;
             }
         }
         DataMgr.resetLabelStyle();
@@ -1440,10 +1440,10 @@ public class PopFrame
 
         Rect rect = Rector.scaleRect(0f, 0f, 128f, 40f, mContentRect, GUIAlign.Left);
         GUI.Label(rect, DataMgr.localString("Email"), DataMgr.labelStyle);
-        string pass = (string)mUserDatas[0];
+        string mail = (string)mUserDatas[0];
         rect = Rector.scaleRect(0f, 0f, 256f, 40f, rect, GUIAlign.Left, GUIAlign.Right);
-        pass = GUI.TextField(rect, pass, 32);
-        mUserDatas[0] = pass;
+        mail = GUI.TextField(rect, mail, 32);
+        mUserDatas[0] = mail;
 
         DataMgr.resetLabelStyle();
     }
@@ -1546,18 +1546,18 @@ public class PopFrame
 
         Rect rect = Rector.scaleRect(0f, 20f, 128f, 40f, mContentRect, GUIAlign.LeftTop);
         GUI.Label(rect, DataMgr.localString("Password"), DataMgr.labelStyle);
-        string name = (string)mUserDatas[0];
+        string pass = (string)mUserDatas[0];
         rect = Rector.scaleRect(0f, 0f, 256f, 40f, rect, GUIAlign.Left, GUIAlign.Right);
-        name = GUI.TextField(rect, name, 16);
+        pass = GUI.TextField(rect, pass, 16);
         // The pattern in DataMgr.regularPass is removed from both password fields, so it lists the
         // characters that are not allowed.
-        name = Regex.Replace(name, DataMgr.regularPass, string.Empty);
-        mUserDatas[0] = name;
-        string name1 = (string)mUserDatas[1];
+        pass = Regex.Replace(pass, DataMgr.regularPass, string.Empty);
+        mUserDatas[0] = pass;
+        string newPass = (string)mUserDatas[1];
         rect = Rector.scaleRect(0f, 20f, 256f, 40f, rect, GUIAlign.Top, GUIAlign.Bottom);
-        name1 = GUI.TextField(rect, name1, 16);
-        name1 = Regex.Replace(name1, DataMgr.regularPass, string.Empty);
-        mUserDatas[1] = name1;
+        newPass = GUI.TextField(rect, newPass, 16);
+        newPass = Regex.Replace(newPass, DataMgr.regularPass, string.Empty);
+        mUserDatas[1] = newPass;
         rect = Rector.scaleRect(0f, 0f, 128f, 40f, rect, GUIAlign.Right, GUIAlign.Left);
         GUI.Label(rect, DataMgr.localString("newpass"), DataMgr.labelStyle);
 
@@ -1618,7 +1618,7 @@ public class PopFrame
         GUI.Label(rRect1, mUserDatas[3] as string, DataMgr.labelStyle);
         GUI.Label(rRect2, mUserDatas[4] as string, DataMgr.labelStyle);
         GUI.Label(rRect3, mUserDatas[5] as string, DataMgr.labelStyle);
-        int v1 = (int)mUserDatas[6];
+        int digitCount = (int)mUserDatas[6];
         // Each cell rectangle is moved down one row of the same width, so the number keys sit in
         // the same columns as the digit cells above them.
         lRect3 = Rector.scaleRect(0f, 20f, width, height, lRect3, GUIAlign.Top, GUIAlign.Bottom);
@@ -1627,16 +1627,16 @@ public class PopFrame
         rRect1 = Rector.scaleRect(0f, 20f, width, height, rRect1, GUIAlign.Top, GUIAlign.Bottom);
         rRect2 = Rector.scaleRect(0f, 20f, width, height, rRect2, GUIAlign.Top, GUIAlign.Bottom);
         rRect3 = Rector.scaleRect(0f, 20f, width, height, rRect3, GUIAlign.Top, GUIAlign.Bottom);		
-        // Slots 0 to 5 hold the six entered digits and slot 6 holds the next free slot, so v1 is
-        // both the digit count and the index to write. For example, with "1","2" entered v1 is 2,
-        // and pressing "3" writes slot 2 and stores 3. The v1 < 6 test stops a seventh press from
-        // overwriting the counter in slot 6.
-        if (GUI.Button(lRect3, "0", DataMgr.smallbtnStyle) && v1 < 6) { mUserDatas[v1++] = "0"; mUserDatas[6] = v1; }
-        if (GUI.Button(lRect2, "1", DataMgr.smallbtnStyle) && v1 < 6) { mUserDatas[v1++] = "1"; mUserDatas[6] = v1; }
-        if (GUI.Button(lRect1, "2", DataMgr.smallbtnStyle) && v1 < 6) { mUserDatas[v1++] = "2"; mUserDatas[6] = v1; }
-        if (GUI.Button(rRect1, "3", DataMgr.smallbtnStyle) && v1 < 6) { mUserDatas[v1++] = "3"; mUserDatas[6] = v1; }
-        if (GUI.Button(rRect2, "4", DataMgr.smallbtnStyle) && v1 < 6) { mUserDatas[v1++] = "4"; mUserDatas[6] = v1; }
-        if (GUI.Button(rRect3, "5", DataMgr.smallbtnStyle) && v1 < 6) { mUserDatas[v1++] = "5"; mUserDatas[6] = v1; }
+        // Slots 0 to 5 hold the six entered digits and slot 6 holds the next free slot, so
+        // digitCount is both the count and the index to write. For example, with "1","2" entered
+        // digitCount is 2, and pressing "3" writes slot 2 and stores 3. The digitCount < 6 test
+        // stops a seventh press from overwriting the counter in slot 6.
+        if (GUI.Button(lRect3, "0", DataMgr.smallbtnStyle) && digitCount < 6) { mUserDatas[digitCount++] = "0"; mUserDatas[6] = digitCount; }
+        if (GUI.Button(lRect2, "1", DataMgr.smallbtnStyle) && digitCount < 6) { mUserDatas[digitCount++] = "1"; mUserDatas[6] = digitCount; }
+        if (GUI.Button(lRect1, "2", DataMgr.smallbtnStyle) && digitCount < 6) { mUserDatas[digitCount++] = "2"; mUserDatas[6] = digitCount; }
+        if (GUI.Button(rRect1, "3", DataMgr.smallbtnStyle) && digitCount < 6) { mUserDatas[digitCount++] = "3"; mUserDatas[6] = digitCount; }
+        if (GUI.Button(rRect2, "4", DataMgr.smallbtnStyle) && digitCount < 6) { mUserDatas[digitCount++] = "4"; mUserDatas[6] = digitCount; }
+        if (GUI.Button(rRect3, "5", DataMgr.smallbtnStyle) && digitCount < 6) { mUserDatas[digitCount++] = "5"; mUserDatas[6] = digitCount; }
         lRect3 = Rector.scaleRect(0f, 20f, width, height, lRect3, GUIAlign.Top, GUIAlign.Bottom);
         lRect2 = Rector.scaleRect(0f, 20f, width, height, lRect2, GUIAlign.Top, GUIAlign.Bottom);
         lRect1 = Rector.scaleRect(0f, 20f, width, height, lRect1, GUIAlign.Top, GUIAlign.Bottom);
@@ -1645,16 +1645,16 @@ public class PopFrame
         rRect3 = Rector.scaleRect(0f, 20f, width, height, rRect3, GUIAlign.Top, GUIAlign.Bottom);		
         // On the second key row, rRect2 and rRect3 are left for the clear and backspace keys
         // below. Only four digits go on this row.
-        if (GUI.Button(lRect3, "6", DataMgr.smallbtnStyle) && v1 < 6) { mUserDatas[v1++] = "6"; mUserDatas[6] = v1; }
-        if (GUI.Button(lRect2, "7", DataMgr.smallbtnStyle) && v1 < 6) { mUserDatas[v1++] = "7"; mUserDatas[6] = v1; }
-        if (GUI.Button(lRect1, "8", DataMgr.smallbtnStyle) && v1 < 6) { mUserDatas[v1++] = "8"; mUserDatas[6] = v1; }
-        if (GUI.Button(rRect1, "9", DataMgr.smallbtnStyle) && v1 < 6) { mUserDatas[v1++] = "9"; mUserDatas[6] = v1; }
-        // The backspace first moves v1 back one and then blanks that slot, so it clears the last
-        // digit entered. It does nothing when no digit has been entered.
-        if (GUI.Button(rRect3, "←", DataMgr.smallbtnStyle) && v1 > 0) { mUserDatas[v1 -= 1] = string.Empty; mUserDatas[6] = v1; }
+        if (GUI.Button(lRect3, "6", DataMgr.smallbtnStyle) && digitCount < 6) { mUserDatas[digitCount++] = "6"; mUserDatas[6] = digitCount; }
+        if (GUI.Button(lRect2, "7", DataMgr.smallbtnStyle) && digitCount < 6) { mUserDatas[digitCount++] = "7"; mUserDatas[6] = digitCount; }
+        if (GUI.Button(lRect1, "8", DataMgr.smallbtnStyle) && digitCount < 6) { mUserDatas[digitCount++] = "8"; mUserDatas[6] = digitCount; }
+        if (GUI.Button(rRect1, "9", DataMgr.smallbtnStyle) && digitCount < 6) { mUserDatas[digitCount++] = "9"; mUserDatas[6] = digitCount; }
+        // The backspace first moves digitCount back one and then blanks that slot, so it clears the
+        // last digit entered. It does nothing when no digit has been entered.
+        if (GUI.Button(rRect3, "←", DataMgr.smallbtnStyle) && digitCount > 0) { mUserDatas[digitCount -= 1] = string.Empty; mUserDatas[6] = digitCount; }
         // The clear button empties all six digit slots and resets the counter to zero in one step,
         // whatever the current count is.
-        if (GUI.Button(rRect2, "×", DataMgr.smallbtnStyle)) { mUserDatas[0] = string.Empty; mUserDatas[1] = string.Empty; mUserDatas[2] = string.Empty; mUserDatas[3] = string.Empty; mUserDatas[4] = string.Empty; mUserDatas[5] = string.Empty; mUserDatas[6] = v1 = 0; }
+        if (GUI.Button(rRect2, "×", DataMgr.smallbtnStyle)) { mUserDatas[0] = string.Empty; mUserDatas[1] = string.Empty; mUserDatas[2] = string.Empty; mUserDatas[3] = string.Empty; mUserDatas[4] = string.Empty; mUserDatas[5] = string.Empty; mUserDatas[6] = digitCount = 0; }
 
         DataMgr.resetLabelStyle();
     }
@@ -1705,10 +1705,10 @@ public class PopFrame
             mUserDatas[4] = s.mprice * (int)mUserDatas[3];
             mUserDatas[5] = s.sprice * (int)mUserDatas[3];
 		}
-        int v1 = (int)mUserDatas[3];
+        int count = (int)mUserDatas[3];
         DataMgr.labelStyle.alignment = TextAnchor.MiddleLeft;
         Rect rect2 = Rector.scaleRect(0f, 10f, 140f, 40f, rect1, GUIAlign.Top, GUIAlign.Bottom);
-        GUI.Label(rect2, string.Format("{0}({1}:{2}):", DataMgr.localString("Price"), DataMgr.localString("Min"), s.mprice * v1), DataMgr.labelStyle);
+        GUI.Label(rect2, string.Format("{0}({1}:{2}):", DataMgr.localString("Price"), DataMgr.localString("Min"), s.mprice * count), DataMgr.labelStyle);
 
         rect = Rector.scaleRect(10f, 0f, 40f, 40f, rect2, GUIAlign.Left, GUIAlign.Right);
         if (GUI.Button(rect, "▽", DataMgr.smallbtnStyle))
@@ -1717,7 +1717,7 @@ public class PopFrame
             // multiplied by the count. For example, with an mprice of 5 and a count of 3, it
             // cannot go below 15.
             int v = (int)mUserDatas[4] - 10;
-            mUserDatas[4] = mcost = v < s.mprice * v1 ? s.mprice * v1 : v;
+            mUserDatas[4] = mcost = v < s.mprice * count ? s.mprice * count : v;
         }
 
         DataMgr.labelStyle.alignment = TextAnchor.MiddleCenter;
@@ -1728,7 +1728,7 @@ public class PopFrame
         if (GUI.Button(rect, "△", DataMgr.smallbtnStyle))
         {
             int v = (int)mUserDatas[4] + 10;
-            mUserDatas[4] = mcost = v < s.mprice * v1 ? s.mprice * v1 : v;
+            mUserDatas[4] = mcost = v < s.mprice * count ? s.mprice * count : v;
         }
 
         // The clear button for the M price only shows while both prices are above zero. This means
@@ -1761,7 +1761,7 @@ public class PopFrame
         DataMgr.labelStyle.normal.textColor = Color.white;
         DataMgr.labelStyle.alignment = TextAnchor.MiddleLeft;
         Rect rect3 = Rector.scaleRect(0f, 10f, 140f, 40f, rect2, GUIAlign.Top, GUIAlign.Bottom);
-        GUI.Label(rect3, string.Format("{0}({1}:{2}):", DataMgr.localString("Price"), DataMgr.localString("Min"), s.sprice * v1), DataMgr.labelStyle);
+        GUI.Label(rect3, string.Format("{0}({1}:{2}):", DataMgr.localString("Price"), DataMgr.localString("Min"), s.sprice * count), DataMgr.labelStyle);
 
         rect = Rector.scaleRect(10f, 0f, 40f, 40f, rect3, GUIAlign.Left, GUIAlign.Right);
         if (GUI.Button(rect, "▽", DataMgr.smallbtnStyle))
@@ -1769,7 +1769,7 @@ public class PopFrame
             // The G price moves in steps of 100, ten times the step of the M price, and is held at
             // no less than the G minimum multiplied by the count.
             int v = (int)mUserDatas[5] - 100;
-            mUserDatas[5] = scost = v < s.sprice * v1 ? s.sprice * v1 : v;
+            mUserDatas[5] = scost = v < s.sprice * count ? s.sprice * count : v;
         }
 
         DataMgr.labelStyle.alignment = TextAnchor.MiddleCenter;
@@ -1780,7 +1780,7 @@ public class PopFrame
         if (GUI.Button(rect, "△", DataMgr.smallbtnStyle))
         {
             int v = (int)mUserDatas[5] + 100;
-            mUserDatas[5] = scost = v < s.sprice * v1 ? s.sprice * v1 : v;
+            mUserDatas[5] = scost = v < s.sprice * count ? s.sprice * count : v;
         }
 
         if (scost > 0 && mcost > 0)

@@ -37,7 +37,7 @@ public class AuraFrame
 		set
 		{
 			// The layout is only recalculated when the rect actually changes.
-			if (!(mRect == value))
+			if (mRect != value)
 			{
 				mRect = value;
 				calcRects();
@@ -71,13 +71,13 @@ public class AuraFrame
 		{
 			calcRects();
 		}
-		foreach (KeyValuePair<int, Aura> mAura in mAuras)
+		foreach (KeyValuePair<int, Aura> entry in mAuras)
 		{
 			// Removed auras stay in the dictionary as null values and are skipped here.
-			if (mAura.Value != null && !(null == mAura.Value.icon))
+			if (entry.Value != null && entry.Value.icon != null)
 			{
-				GUI.color = mAura.Value.col;
-				GUI.DrawTexture(mAura.Value.rect, mAura.Value.icon, ScaleMode.ScaleToFit);
+				GUI.color = entry.Value.col;
+				GUI.DrawTexture(entry.Value.rect, entry.Value.icon, ScaleMode.ScaleToFit);
 				GUI.color = Color.white;
 			}
 		}
@@ -85,26 +85,26 @@ public class AuraFrame
 
 	private void calcRects()
 	{
-		int num = 0;
-		int num2 = 0;
+		int column = 0;
+		int row = 0;
 		Rect rt = Rector.scaleRect(0f, 0f, 32f, 32f, mRect, GUIAlign.LeftTop);
 		mNeedRecalcRects = false;
-		foreach (KeyValuePair<int, Aura> mAura in mAuras)
+		foreach (KeyValuePair<int, Aura> entry in mAuras)
 		{
-			if (mAura.Value != null)
+			if (entry.Value != null)
 			{
-				mAura.Value.rect = rt;
-				mAura.Value.rect.x += rt.width * ((float)num++);
-				mAura.Value.rect.y += rt.height * (float)num2;
+				entry.Value.rect = rt;
+				entry.Value.rect.x += rt.width * column++;
+				entry.Value.rect.y += rt.height * row;
 				// A cell that would overflow starts a new row at column 0; the counter's
 				// post-increment then moves the next cell to column 1.
-				if (mAura.Value.rect.x + mAura.Value.rect.width > mRect.x + mRect.width)
+				if (entry.Value.rect.x + entry.Value.rect.width > mRect.x + mRect.width)
 				{
-					num = 0;
-					num2++;
-					mAura.Value.rect = rt;
-					mAura.Value.rect.x += rt.width * ((float)num++);
-					mAura.Value.rect.y += rt.height * (float)num2;
+					column = 0;
+					row++;
+					entry.Value.rect = rt;
+					entry.Value.rect.x += rt.width * column++;
+					entry.Value.rect.y += rt.height * row;
 				}
 			}
 		}

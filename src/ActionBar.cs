@@ -65,22 +65,21 @@ public class ActionBar : UIElement
 		base.setLayout(x, y, w, h, a);
 		// The money rect's 200x72 size and -10 x offset are passed unscaled.
 		moneyRect = base.rector(-10f, -100f * Rector.yscale, 200f, 72f, GUIAlign.RightBottom);
-		actBtns[0].btn.setLayout(0f, 0f, btnSize.x, btnSize.y, GUIAlign.Left, (UIElement)this);
-		actBtns[1].btn.setLayout(0f, 0f, btnSize.x, btnSize.y, GUIAlign.Center, (UIElement)this);
-		actBtns[2].btn.setLayout(0f, 0f, btnSize.x, btnSize.y, GUIAlign.Right, (UIElement)this);
-		actBtns[0].cdRect = base.rector(0f, 0f, btnSize.x, btnSize.y, GUIAlign.Left, (UIElement)this);
-		actBtns[1].cdRect = base.rector(0f, 0f, btnSize.x, btnSize.y, GUIAlign.Center, (UIElement)this);
-		actBtns[2].cdRect = base.rector(0f, 0f, btnSize.x, btnSize.y, GUIAlign.Right, (UIElement)this);
+		actBtns[0].btn.setLayout(0f, 0f, btnSize.x, btnSize.y, GUIAlign.Left, this);
+		actBtns[1].btn.setLayout(0f, 0f, btnSize.x, btnSize.y, GUIAlign.Center, this);
+		actBtns[2].btn.setLayout(0f, 0f, btnSize.x, btnSize.y, GUIAlign.Right, this);
+		actBtns[0].cdRect = base.rector(0f, 0f, btnSize.x, btnSize.y, GUIAlign.Left, this);
+		actBtns[1].cdRect = base.rector(0f, 0f, btnSize.x, btnSize.y, GUIAlign.Center, this);
+		actBtns[2].cdRect = base.rector(0f, 0f, btnSize.x, btnSize.y, GUIAlign.Right, this);
 		for (int i = 0; i < 3; i++)
 		{
-			actBtns[i].numRect = base.rector(0f, 0f, 32f * Rector.xscale, 32f * Rector.yscale, GUIAlign.RightBottom, (UIElement)actBtns[i].btn);
+			actBtns[i].numRect = base.rector(0f, 0f, 32f * Rector.xscale, 32f * Rector.yscale, GUIAlign.RightBottom, actBtns[i].btn);
 		}
 	}
 
 	public void update()
 	{
-		ActionBtn[] array = actBtns;
-		foreach (ActionBtn actionBtn in array)
+		foreach (ActionBtn actionBtn in actBtns)
 		{
 			// A disabled slot's cooldown is frozen rather than reset; it carries on when the slot
 			// is enabled again.
@@ -102,8 +101,7 @@ public class ActionBar : UIElement
 
 	public void disable(Texture2D tex)
 	{
-		ActionBtn[] array = actBtns;
-		foreach (ActionBtn actionBtn in array)
+		foreach (ActionBtn actionBtn in actBtns)
 		{
 			actionBtn.btn.disabled = true;
 			actionBtn.btn.disabledTex = tex;
@@ -113,8 +111,7 @@ public class ActionBar : UIElement
 
 	public void disable()
 	{
-		ActionBtn[] array = actBtns;
-		foreach (ActionBtn actionBtn in array)
+		foreach (ActionBtn actionBtn in actBtns)
 		{
 			actionBtn.btn.disabled = true;
 			actionBtn.num = 0;
@@ -170,8 +167,7 @@ public class ActionBar : UIElement
 			return false;
 		}
 		bool result = false;
-		ActionBtn[] array = actBtns;
-		foreach (ActionBtn actionBtn in array)
+		foreach (ActionBtn actionBtn in actBtns)
 		{
 			result |= actionBtn.btn.contains(p);
 		}
@@ -186,8 +182,7 @@ public class ActionBar : UIElement
 			skin.label.alignment = TextAnchor.MiddleRight;
 			GUI.Label(moneyRect, plyData.money + " $", skin.label);
 			skin.label.alignment = alignment;
-			ActionBtn[] array = actBtns;
-			foreach (ActionBtn actionBtn in array)
+			foreach (ActionBtn actionBtn in actBtns)
 			{
 				// The disabled texture is drawn under every slot as a backdrop, and again on top
 				// as a shade while the slot is cooling down.

@@ -101,7 +101,7 @@ public class ToolTip
 			this.mFadeInTime = 0.5f;
 			// Only the tooltip type takes the explicit type, a fade-in and a centred rect of 70%
 			// by 50% of the screen; other types keep the defaults and the full-screen rect.
-			this.mRect = Rector.rect(0f, 0f, (float)Screen.width * 0.7f, (float)Screen.height * 0.5f, GUIAlign.Center);
+			this.mRect = Rector.rect(0f, 0f, Screen.width * 0.7f, Screen.height * 0.5f, GUIAlign.Center);
 		}
 	}
 	private void init()
@@ -127,7 +127,7 @@ public class ToolTip
 	/// </summary>
 	public void onResolutionChanged()
 	{
-		this.mRect = Rector.rect(0f, 0f, (float)Screen.width * 0.7f, (float)Screen.height * 0.5f, GUIAlign.Center);
+		this.mRect = Rector.rect(0f, 0f, Screen.width * 0.7f, Screen.height * 0.5f, GUIAlign.Center);
 
 		int cbOffset = (int)(5 * Rector.xscale);
 		int tbOffset = (int)(5 * Rector.yscale);

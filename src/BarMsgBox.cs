@@ -140,8 +140,7 @@ public class BarMsgBox
 			mPressedFinger = -1;
 			return;
 		}
-		Touch[] touches = Input.touches;
-		foreach (Touch touch in touches)
+		foreach (Touch touch in Input.touches)
 		{
 			switch (touch.phase)
 			{
@@ -161,7 +160,7 @@ public class BarMsgBox
 				{
 					// Touch y grows upward while GUI y grows downward, so the delta is negated to
 					// make the content follow the finger.
-					scrollTo(new Vector2(touch.deltaPosition.x, 0f - touch.deltaPosition.y));
+					scrollTo(new Vector2(touch.deltaPosition.x, -touch.deltaPosition.y));
 					Event.current.Use();
 				}
 				break;

@@ -11,9 +11,9 @@ public class PingFrame : UIElement
 		{
 			return;
 		}
-		float num = DataMgr.gameServer.ping;
+		float ping = DataMgr.gameServer.ping;
 		// Offline, or a ping of 2000 or more, shows gray instead of a colour.
-		if (!DataMgr.gameServer.online || num >= 2000f)
+		if (!DataMgr.gameServer.online || ping >= 2000f)
 		{
 			UnityEngine.GUI.color = UnityEngine.Color.gray;
 			UnityEngine.GUI.DrawTexture(rect, DataMgr.pingIcon, UnityEngine.ScaleMode.ScaleToFit);
@@ -22,7 +22,7 @@ public class PingFrame : UIElement
 		else
 		{
 			// Green at 0 moves to red at worstPing; Lerp clamps, so higher pings stay red.
-			UnityEngine.GUI.color = UnityEngine.Color.Lerp(UnityEngine.Color.green, UnityEngine.Color.red, num / DataMgr.worstPing);
+			UnityEngine.GUI.color = UnityEngine.Color.Lerp(UnityEngine.Color.green, UnityEngine.Color.red, ping / DataMgr.worstPing);
 			UnityEngine.GUI.DrawTexture(rect, DataMgr.pingIcon, UnityEngine.ScaleMode.ScaleToFit);
 			UnityEngine.GUI.color = UnityEngine.Color.white;
 		}

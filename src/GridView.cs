@@ -364,7 +364,7 @@ public class GridView {
 		}
 		
 		Data first = null;
-		bool allSame = false;
+		bool anyDiffers = false;
 		
 		//把这列所有的数据保存在row.data中，并要排序的数据类型必须是每列检查的结果保持一致的
 		//或者你可以在这里将mRow的其他属性也为排序结果服务，只要修改到comparer的代码部分
@@ -378,14 +378,14 @@ public class GridView {
 			if (first == null) {
 				first = r.data;
 			} else {
-				// Despite its name, allSame becomes true as soon as any row differs from the
-				// first. When all values are equal, sorting and relayout are skipped.
-				allSame = allSame || (r.data != null && first.compare (r.data) != 0);
+				// anyDiffers becomes true as soon as any row differs from the first. When all
+				// values are equal, sorting and relayout are skipped.
+				anyDiffers = anyDiffers || (r.data != null && first.compare (r.data) != 0);
 			}
 		}
 		
 		//如果每个row的grid列数据全部相等的话，无需进行任何数据的重建和布局也不需要重设数据
-		if (!allSame) {
+		if (!anyDiffers) {
 			return;
 		}
 		

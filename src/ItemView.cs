@@ -29,7 +29,7 @@ public class ItemView
 	Rect[] mBotBtnRects = new Rect[4];
     bool[] mFlags = new bool[4];
     string[] mBotBtnTexts = new string[4];
-    Action<int>[] mBotBtnCallbaks = new Action<int>[4];
+    Action<int>[] mBotBtnCallbacks = new Action<int>[4];
 
 	string mBtn1Txt = string.Empty;
 	string mBtn2Txt = string.Empty;
@@ -199,7 +199,7 @@ public class ItemView
     public void setBottomBtn(int index, string text, Action<int> handler)
     {
         mBotBtnTexts[index] = DataMgr.localString(text);
-        mBotBtnCallbaks[index] = handler;
+        mBotBtnCallbacks[index] = handler;
     }
 
     /// <summary>
@@ -260,7 +260,7 @@ public class ItemView
         {
 			mFlags[i] = false;
             mBotBtnTexts[i] = string.Empty;
-            mBotBtnCallbaks[i] = null;
+            mBotBtnCallbacks[i] = null;
         }
     }
 
@@ -384,16 +384,16 @@ public class ItemView
 
 		for(int i = 0; i < 4; ++i)
 		{
-			if(!string.IsNullOrEmpty(mBotBtnTexts[i]) && mBotBtnCallbaks[i] != null)
+			if(!string.IsNullOrEmpty(mBotBtnTexts[i]) && mBotBtnCallbacks[i] != null)
 			{
-                bool after = true;
+                bool selected = true;
                 for (int k = 0; k < 4; ++k)
                 {
 					// A tab counts as selected when no other tab's flag is set, so a lone tab or
 					// the first frame with no selection shows every visible tab as on.
-					after = k != i ? (after && (!mFlags[k])) : after;
+					selected = k != i ? (selected && (!mFlags[k])) : selected;
                 }
-                if (after)
+                if (selected)
                 {
                     // The selected tab is drawn as on and its toggle result is ignored, so
                     // clicking it again cannot deselect it.
@@ -401,16 +401,16 @@ public class ItemView
                 }
                 else
                 {
-				    after = GUI.Toggle(mBotBtnRects[i], after, mBotBtnTexts[i], mBotBtnStyle);
+				    selected = GUI.Toggle(mBotBtnRects[i], selected, mBotBtnTexts[i], mBotBtnStyle);
                 }
 
                 // The callback fires only on the false-to-true edge of a tab's flag, never on
                 // every frame it stays selected.
-                if (mFlags[i] != after && after)
+                if (mFlags[i] != selected && selected)
                 {
-                    mBotBtnCallbaks[i](i);
+                    mBotBtnCallbacks[i](i);
                 }
-				mFlags[i] = after;
+				mFlags[i] = selected;
 			}
 		}
 	}

@@ -109,20 +109,20 @@ public class GameInfoPanel : UIElement
 		
 		if(!visible) return;
 		
-		Room mode = DataMgr.gameServer.myPlyData.room;
-		switch(mode.mode)
+		Room room = DataMgr.gameServer.myPlyData.room;
+		switch(room.mode)
 		{
 		case Room.Mode.team: drawTeamGameInfo(); break;
 		case Room.Mode.clan: drawClanGameInfo(); break;
 		case Room.Mode.personal: drawPersonalGameInfo();  break;
 		case Room.Mode.boss: drawBossGameInfo();  break;
 		}
-		drawGameStatue();
+		drawGameStatus();
 	}
 
 	void drawBossGameInfo()
 	{
-		Room mode = DataMgr.gameServer.myPlyData.room;
+		Room room = DataMgr.gameServer.myPlyData.room;
 		// Labels are drawn only on Repaint. The buttons are called on every event so they still
 		// receive mouse input.
 		if(Event.current.type == EventType.Repaint)
@@ -130,7 +130,7 @@ public class GameInfoPanel : UIElement
 			mTimeStyle.fontSize = Rector.fontSize(40);
 			// The seconds left become ticks on a DateTime so "mm:ss" can format them, e.g. 95 s
 			// shows "01:35". Hours are not in the format, so 3725 s shows "02:05".
-			mTimeText = new DateTime(TimeSpan.FromSeconds(mode.timeleft).Ticks).ToString("mm:ss");
+			mTimeText = new DateTime(TimeSpan.FromSeconds(room.timeleft).Ticks).ToString("mm:ss");
 			Utility.outlineLabel(mTimeRect, mTimeText, mTimeStyle, Color.cyan);
 			Utility.outlineLabel(mModeRect, mModeText, mModeStyle, Color.white);
 			// The time style is reused for the score digits at a smaller size. The size is reset
@@ -140,13 +140,13 @@ public class GameInfoPanel : UIElement
 			// and any other team sees score2.
 			if(DataMgr.gameServer.myPlyData.team == 1)
 			{
-				Utility.outlineLabel(mKill1Rect, mode.score1.ToString(), mTimeStyle, Color.green);
-				Utility.outlineLabel(mKill2Rect, mode.score2.ToString(), mTimeStyle, Color.red);
+				Utility.outlineLabel(mKill1Rect, room.score1.ToString(), mTimeStyle, Color.green);
+				Utility.outlineLabel(mKill2Rect, room.score2.ToString(), mTimeStyle, Color.red);
 			}
 			else
 			{
-				Utility.outlineLabel(mKill1Rect, mode.score2.ToString(), mTimeStyle, Color.green);
-				Utility.outlineLabel(mKill2Rect, mode.score1.ToString(), mTimeStyle, Color.red);
+				Utility.outlineLabel(mKill1Rect, room.score2.ToString(), mTimeStyle, Color.green);
+				Utility.outlineLabel(mKill2Rect, room.score1.ToString(), mTimeStyle, Color.red);
 			}
 		}
 		mKill1Btn.onGUI();
@@ -155,23 +155,23 @@ public class GameInfoPanel : UIElement
 
 	void drawTeamGameInfo()
 	{
-		Room mode = DataMgr.gameServer.myPlyData.room;
+		Room room = DataMgr.gameServer.myPlyData.room;
 		if(Event.current.type == EventType.Repaint)
 		{
 			mTimeStyle.fontSize = Rector.fontSize(40);
-			mTimeText = new DateTime(TimeSpan.FromSeconds(mode.timeleft).Ticks).ToString("mm:ss");
+			mTimeText = new DateTime(TimeSpan.FromSeconds(room.timeleft).Ticks).ToString("mm:ss");
 			Utility.outlineLabel(mTimeRect, mTimeText, mTimeStyle, Color.cyan);
 			Utility.outlineLabel(mModeRect, mModeText, mModeStyle, Color.white);
 			mTimeStyle.fontSize = Rector.fontSize(30);
 			if(DataMgr.gameServer.myPlyData.team == 1)
 			{
-				Utility.outlineLabel(mKill1Rect, mode.score1.ToString(), mTimeStyle, Color.green);
-				Utility.outlineLabel(mKill2Rect, mode.score2.ToString(), mTimeStyle, Color.red);
+				Utility.outlineLabel(mKill1Rect, room.score1.ToString(), mTimeStyle, Color.green);
+				Utility.outlineLabel(mKill2Rect, room.score2.ToString(), mTimeStyle, Color.red);
 			}
 			else
 			{
-				Utility.outlineLabel(mKill1Rect, mode.score2.ToString(), mTimeStyle, Color.green);
-				Utility.outlineLabel(mKill2Rect, mode.score1.ToString(), mTimeStyle, Color.red);
+				Utility.outlineLabel(mKill1Rect, room.score2.ToString(), mTimeStyle, Color.green);
+				Utility.outlineLabel(mKill2Rect, room.score1.ToString(), mTimeStyle, Color.red);
 			}
 		}
 		mKill1Btn.onGUI();
@@ -180,23 +180,23 @@ public class GameInfoPanel : UIElement
 
 	void drawClanGameInfo()
 	{
-		Room mode = DataMgr.gameServer.myPlyData.room;
+		Room room = DataMgr.gameServer.myPlyData.room;
 		if(Event.current.type == EventType.Repaint)
 		{
 			mTimeStyle.fontSize = Rector.fontSize(40);
-			mTimeText = new DateTime(TimeSpan.FromSeconds(mode.timeleft).Ticks).ToString("mm:ss");
+			mTimeText = new DateTime(TimeSpan.FromSeconds(room.timeleft).Ticks).ToString("mm:ss");
 			Utility.outlineLabel(mTimeRect, mTimeText, mTimeStyle, Color.cyan);
 			Utility.outlineLabel(mModeRect, mModeText, mModeStyle, Color.white);
 			mTimeStyle.fontSize = Rector.fontSize(30);
 			if(DataMgr.gameServer.myPlyData.team == 1)
 			{
-				Utility.outlineLabel(mKill1Rect, mode.score1.ToString(), mTimeStyle, Color.green);
-				Utility.outlineLabel(mKill2Rect, mode.score2.ToString(), mTimeStyle, Color.red);
+				Utility.outlineLabel(mKill1Rect, room.score1.ToString(), mTimeStyle, Color.green);
+				Utility.outlineLabel(mKill2Rect, room.score2.ToString(), mTimeStyle, Color.red);
 			}
 			else
 			{
-				Utility.outlineLabel(mKill1Rect, mode.score2.ToString(), mTimeStyle, Color.green);
-				Utility.outlineLabel(mKill2Rect, mode.score1.ToString(), mTimeStyle, Color.red);
+				Utility.outlineLabel(mKill1Rect, room.score2.ToString(), mTimeStyle, Color.green);
+				Utility.outlineLabel(mKill2Rect, room.score1.ToString(), mTimeStyle, Color.red);
 			}
 		}
 		mKill1Btn.onGUI();
@@ -205,17 +205,17 @@ public class GameInfoPanel : UIElement
 
 	void drawPersonalGameInfo()
 	{
-		Room mode = DataMgr.gameServer.myPlyData.room;
+		Room room = DataMgr.gameServer.myPlyData.room;
 		if(Event.current.type == EventType.Repaint)
 		{
 			mTimeStyle.fontSize = Rector.fontSize(40);
-			mTimeText = new DateTime(TimeSpan.FromSeconds(mode.timeleft).Ticks).ToString("mm:ss");
+			mTimeText = new DateTime(TimeSpan.FromSeconds(room.timeleft).Ticks).ToString("mm:ss");
 			Utility.outlineLabel(mTimeRect, mTimeText, mTimeStyle, Color.cyan);
 			Utility.outlineLabel(mModeRect, mModeText, mModeStyle, Color.white);
 			mTimeStyle.fontSize = Rector.fontSize(30);
 			// Personal mode has no sides, so the scores are never swapped.
-			Utility.outlineLabel(mKill1Rect, mode.score1.ToString(), mTimeStyle, Color.green);
-			Utility.outlineLabel(mKill2Rect, mode.score2.ToString(), mTimeStyle, Color.red);
+			Utility.outlineLabel(mKill1Rect, room.score1.ToString(), mTimeStyle, Color.green);
+			Utility.outlineLabel(mKill2Rect, room.score2.ToString(), mTimeStyle, Color.red);
 		}
 		mKill1Btn.onGUI();
 		mKill2Btn.onGUI();
@@ -251,7 +251,7 @@ public class GameInfoPanel : UIElement
 		}
 	}
 
-	private void drawGameStatue()
+	private void drawGameStatus()
 	{
 		if(mTitleText.Length <= 0) return;
 		DataMgr.labelStyle.font = DataMgr.sysFont;

@@ -173,8 +173,8 @@ public class KillsInfoFrame: UIElement
         {
             mLines.RemoveAt(0);
         }
-        Line len = new Line(ki, rect,null);
-        mLines.Add(len);
+        Line line = new Line(ki, rect,null);
+        mLines.Add(line);
         float yp = 0;
         // Stack from newest to oldest: the newest sits at the top and older lines move down by
         // their height plus a 3-pixel scaled gap.
@@ -184,7 +184,7 @@ public class KillsInfoFrame: UIElement
             l.calcRect(rect, yp);
             yp += l.rect.height + (3 * Rector.yscale);
         }
-        return len;
+        return line;
     }
 
     public void draw()

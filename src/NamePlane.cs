@@ -383,11 +383,11 @@ public class NamePlane : MonoBehaviour
 				CharacterInfo c;
 				// Characters missing from the font are dropped and take up no space.
 				if(fnt.GetCharacterInfo(str[i],out c)) {
-					float midx = c.glyphHeight*Rector.yscale;
+					float height = c.glyphHeight*Rector.yscale;
 					// A 1-pixel gap is added between glyphs but not after the last one.
 					gsize.x += c.glyphWidth*Rector.xscale + (i<str.Length-1?xpad:0);
 					// The text height is the tallest glyph.
-					gsize.y = gsize.y<midx ? midx : gsize.y;
+					gsize.y = gsize.y<height ? height : gsize.y;
 					CharInfo ch = new CharInfo();
 					ch.cha = str[i];
 					ch.ci = c;
@@ -397,17 +397,17 @@ public class NamePlane : MonoBehaviour
 
 			leftTop = leftTopPosition(gsize,al);
 
-			int num = chars.Count;
-			elements  = new List<Element>(num);
-			trs = new ClearFastList<int>(num*6);
-			uvs = new ClearFastList<Vector2>(num*4);
-			vers = new ClearFastList<Vector3>(num*4);
-			// num*16 is more than the num*4 normals that are actually added; the list only needs
-			// to be at least large enough.
-			nors = new ClearFastList<Vector3>(num*16);
+			int count = chars.Count;
+			elements  = new List<Element>(count);
+			trs = new ClearFastList<int>(count*6);
+			uvs = new ClearFastList<Vector2>(count*4);
+			vers = new ClearFastList<Vector3>(count*4);
+			// count*16 is more than the count*4 normals that are actually added; the list only
+			// needs to be at least large enough.
+			nors = new ClearFastList<Vector3>(count*16);
 
 			float x = 0;
-			for(int i=0;i<num;++i)
+			for(int i=0;i<count;++i)
 			{
 				CharInfo ch = chars[i] as CharInfo;
 				Element e = new Element();

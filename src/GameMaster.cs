@@ -692,7 +692,7 @@ public class GameMaster : MonoBehaviour {
 	public void onPlayerStatsChanged(Player ply) {
 		Transform actCam = mSmoothFollow.getFollowTarget();
 		if (ply.ts == actCam || (ply == DataMgr.mainPlayer && actCam == null)) {
-			gameUI.onUpdateStatue(ply);
+			gameUI.onUpdateStatus(ply);
 		}
 	}
 	
@@ -1204,7 +1204,7 @@ public class GameMaster : MonoBehaviour {
 		ply.ba.objetLayer = ply.ts.gameObject.layer;
 		ply.anim.gameObject.layer = ply.ts.gameObject.layer + 4;
 		gameUI.onPlayerJoined(ply);
-		gameUI.onUpdateStatue(ply);
+		gameUI.onUpdateStatus(ply);
 		gameUI.onUpdatePlayerWeapons();
 		gameUI.updateActionPanel();
 		if (!singleGame) {
@@ -1781,7 +1781,7 @@ public class GameMaster : MonoBehaviour {
 		}
 		// Compared by transform, so this branch runs only for the local player's own death.
 		if (ts == DataMgr.mainPlayer.ts) {
-			gameUI.onUpdateStatue(DataMgr.mainPlayer);
+			gameUI.onUpdateStatus(DataMgr.mainPlayer);
 			gameUI.onMainPlayerDieOrRelive(false);
             // A dead main player starts again with no side contacts.
             for (int i = 0; i < td.ply.collisions.Length; ++i)
@@ -1829,7 +1829,7 @@ public class GameMaster : MonoBehaviour {
 			if (DataMgr.mainPlayer == ply) {
 				refreshCharNames();
 				mSmoothFollow.setFollowTarget(mMainPlayer);
-				gameUI.onUpdateStatue(DataMgr.mainPlayer);
+				gameUI.onUpdateStatus(DataMgr.mainPlayer);
 				gameUI.onUpdatePlayerWeapons();
 				gameUI.onMainPlayerDieOrRelive(true);
 			} else {
@@ -1868,7 +1868,7 @@ public class GameMaster : MonoBehaviour {
 			if (ply.ts == mMainPlayer) {
 				refreshCharNames();
 				mSmoothFollow.setFollowTarget(mMainPlayer);
-				gameUI.onUpdateStatue(DataMgr.mainPlayer);
+				gameUI.onUpdateStatus(DataMgr.mainPlayer);
 				gameUI.onUpdatePlayerWeapons();
 				gameUI.onMainPlayerDieOrRelive(true);
 			} else {
@@ -2571,7 +2571,7 @@ public class GameMaster : MonoBehaviour {
 			refreshCharName(ply);
 			if (ply.ts == mMainPlayer) {
 				mSmoothFollow.setFollowTarget(mMainPlayer);
-				gameUI.onUpdateStatue(DataMgr.mainPlayer);
+				gameUI.onUpdateStatus(DataMgr.mainPlayer);
 				gameUI.onUpdatePlayerWeapons();
 				gameUI.onMainPlayerDieOrRelive(true);
 			}

@@ -1019,7 +1019,7 @@ public class GameUI : UIBase
 		mScoreFrame.onGameOver(rewardMoney, rewardExp, levelup);
 	}
 
-    public	void	onUpdateStatue(Player ply)
+    public	void	onUpdateStatus(Player ply)
     {
 		if(ply == null || ply.gd == null)
 			return;

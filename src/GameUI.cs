@@ -26,7 +26,7 @@ public class GameUI : UIBase
     public      AudioSource                 headshotSound;
     public      AudioSource                 awpzoomSound;
 	private		AudioClip					mFlagNormalSound;
-	private		AudioClip					mFlagSuccedSound;
+	private		AudioClip					mFlagSucceedSound;
     
 	#endregion
 	#region variables & objects
@@ -73,7 +73,7 @@ public class GameUI : UIBase
         // onFlagStatusChanged only uses them in flag rounds.
         if(DataMgr.gameServer.myPlyData.room.subMode == Room.SubMode.flag){
         	mFlagNormalSound = Resources.Load("sounds/CaptureFlag-2") as AudioClip;
-        	mFlagSuccedSound = Resources.Load("sounds/CaptureFlag-1") as AudioClip;        	
+        	mFlagSucceedSound = Resources.Load("sounds/CaptureFlag-1") as AudioClip;        	
         }
 		// Both overlays start fully transparent, so nothing flashes on the first frame.
 		mHurtBloodCol.a = 0;
@@ -263,7 +263,7 @@ public class GameUI : UIBase
 	/// Alive or dead toggles only the combat controls. The scope is always closed and any pending
 	/// delayed reopen cancelled, so a dead player never gets the scope back.
 	/// </summary>
-	private void showUIManiPlayerAlive(bool alive)
+	private void showUIMainPlayerAlive(bool alive)
 	{
 		hideSniperGlass();
 		CancelInvoke("toggleSniperGlassImpl");
@@ -586,7 +586,7 @@ public class GameUI : UIBase
         }else if(status == 3){
         	rm.addStrSector(DataMgr.localString("capturedtheflag"), Color.yellow);
         	if(ply.id == DataMgr.mainPlayer.id){
-        		btnClick.PlayOneShot(this.mFlagSuccedSound, AudioListener.volume);
+        		btnClick.PlayOneShot(this.mFlagSucceedSound, AudioListener.volume);
         	}
 			mMiniMap.clearFlagHolder(ply);
         }
@@ -659,7 +659,7 @@ public class GameUI : UIBase
 	{
 		// Death or respawn clears auras and resets all three action buttons' cooldowns and states,
 		// so a new life starts with everything ready.
-		showUIManiPlayerAlive(relive);
+		showUIMainPlayerAlive(relive);
 		mAuraFrame.clear();
 		mAction1Btn.resetCD();
 		mAction1Btn.resetState();
@@ -951,7 +951,7 @@ public class GameUI : UIBase
 		mAction2Btn.resetCD();
 		mAction3Btn.resetCD();
 		if(DataMgr.mainPlayer != null)
-			showUIManiPlayerAlive(DataMgr.mainPlayer.gd.dead? false: true);
+			showUIMainPlayerAlive(DataMgr.mainPlayer.gd.dead? false: true);
 			
 		mScoreFrame.visible = false;
 		mOptionMenu.visible = false;
@@ -1136,7 +1136,7 @@ public class GameUI : UIBase
 				showAll();
 				mScoreFrame.visible = false;
 				mOptionMenu.visible = false;
-				showUIManiPlayerAlive(DataMgr.mainPlayer.gd.dead? false: true);
+				showUIMainPlayerAlive(DataMgr.mainPlayer.gd.dead? false: true);
 				GameMaster.Instance.refreshCharNames();
 			}
 			else{
@@ -1173,7 +1173,7 @@ public class GameUI : UIBase
 			mChatBtn.visible = DataMgr.cfg.showChat;
 			mScoreFrame.visible = false;
 			mOptionMenu.visible = false;
-			showUIManiPlayerAlive(DataMgr.mainPlayer.gd.dead? false: true);
+			showUIMainPlayerAlive(DataMgr.mainPlayer.gd.dead? false: true);
 			GameMaster.Instance.refreshCharNames();
         }
         else if(btnName == "OptionMenu_Option")
@@ -1203,7 +1203,7 @@ public class GameUI : UIBase
 			mChatBtn.visible = DataMgr.cfg.showChat;
 			mScoreFrame.visible = false;
 			mOptionMenu.visible = false;
-			showUIManiPlayerAlive(DataMgr.mainPlayer.gd.dead? false: true);
+			showUIMainPlayerAlive(DataMgr.mainPlayer.gd.dead? false: true);
 			GameMaster.Instance.refreshCharNames();
         }
         else if (btnName == "ConnectionLost")

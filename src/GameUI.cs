@@ -1186,11 +1186,11 @@ public class GameUI : UIBase
         {
         	// Compare before copying live values into cfg, since after the copy they are always
         	// equal.
-        	bool lev = !(DataMgr.cfg.graphicRank == DataMgr.graphicRank);
+        	bool levelChanged = !(DataMgr.cfg.graphicRank == DataMgr.graphicRank);
 			DataMgr.cfg.soundVolume = AudioListener.volume;
 			DataMgr.cfg.sensitivity = DataMgr.sensitivity;
 			DataMgr.cfg.graphicRank = DataMgr.graphicRank;
-			if(lev){
+			if(levelChanged){
 				GameMaster.Instance.onGraphicLevelChanged();
 				// A changed graphics level asks to quit and relaunch. The config is written either
 				// way.

@@ -1,7 +1,7 @@
 namespace VoxelSpace
 {
 	/// <summary>
-	/// Social pages by their SubMenu.mode number (SubMenu.4.cs compares mode with Clan).
+	/// Social pages by their SubMenu.mode number (SubMenu.Clan.cs compares mode with Clan).
 	/// </summary>
 	public enum SocialPages
 	{

@@ -64,7 +64,7 @@ public class AboutFrame : UIElement
 		base.setLayout(x, y, w, h, a);
 		float width = 220f * Rector.xscale;
 		float height = 64f * Rector.yscale;
-		btn1Rect = rector(rect.width * 0.15f, 120f * Rector.yscale, width, height, GUIAlign.LeftTop, (UIElement)this);
+		btn1Rect = rector(rect.width * 0.15f, 120f * Rector.yscale, width, height, GUIAlign.LeftTop, this);
 		btn2Rect = rector(0f, 15f * Rector.yscale, btn1Rect.width, btn1Rect.height, btn1Rect, GUIAlign.Top, GUIAlign.Bottom);
 		btn3Rect = rector(0f, 15f * Rector.yscale, btn2Rect.width, btn2Rect.height, btn2Rect, GUIAlign.Top, GUIAlign.Bottom);
 		btn4Rect = rector(0f, 15f * Rector.yscale, btn3Rect.width, btn3Rect.height, btn3Rect, GUIAlign.Top, GUIAlign.Bottom);
@@ -101,68 +101,68 @@ public class AboutFrame : UIElement
 		}
 	}
 
-	private void darwMailBox()
+	private void drawMailBox()
 	{
-		Rect rect = Rector.rect(0f, 0f, (float)Screen.width * 0.8f, (float)Screen.height * 0.6f, GUIAlign.Center);
-		Rect rt = Rector.scaleRect(-10f, 10f, 100f, 40f, rect, GUIAlign.RightTop);
-		Rect rt2 = Rector.scaleRect(-10f, 0f, 100f, 40f, rt, GUIAlign.Right, GUIAlign.Left);
-		string @string = DataMgr.localString("email");
-		GUI.Box(rect, @string, mMailBoxStyle);
-		Rect position = Rector.rect(mMailBoxStyle.CalcSize(new GUIContent(@string)).x + 10f + 10f * Rector.xscale, 10f * Rector.yscale, 300f * Rector.xscale, 40f * Rector.yscale, rect, GUIAlign.LeftTop);
+		Rect boxRect = Rector.rect(0f, 0f, Screen.width * 0.8f, Screen.height * 0.6f, GUIAlign.Center);
+		Rect sendRect = Rector.scaleRect(-10f, 10f, 100f, 40f, boxRect, GUIAlign.RightTop);
+		Rect closeRect = Rector.scaleRect(-10f, 0f, 100f, 40f, sendRect, GUIAlign.Right, GUIAlign.Left);
+		string title = DataMgr.localString("email");
+		GUI.Box(boxRect, title, mMailBoxStyle);
+		Rect addressRect = Rector.rect(mMailBoxStyle.CalcSize(new GUIContent(title)).x + 10f + 10f * Rector.xscale, 10f * Rector.yscale, 300f * Rector.xscale, 40f * Rector.yscale, boxRect, GUIAlign.LeftTop);
 		// mMailBodyStyle is shared by the single-line address field and the wrapped message body,
 		// so alignment and wrapping are switched before each control is drawn.
 		mMailBodyStyle.alignment = TextAnchor.MiddleLeft;
 		mMailBodyStyle.wordWrap = false;
-		string text = GUI.TextField(position, mailAdd, mMailBodyStyle);
+		string typedAddress = GUI.TextField(addressRect, mailAdd, mMailBodyStyle);
 		// An edit that would push the address past 30 bytes is dropped, so the field keeps its
 		// previous text and simply stops growing.
-		if (Encoding.UTF8.GetBytes(text).Length <= 30)
+		if (Encoding.UTF8.GetBytes(typedAddress).Length <= 30)
 		{
-			mailAdd = text;
+			mailAdd = typedAddress;
 		}
-		// num holds the message byte count from the check below; it is reused later to colour the
+		// msgBytes holds the message byte count from the check below; it is reused later to colour the
 		// counter and to validate on send, so the value shown and the value tested always match.
-		int num = 0;
-		int num2 = 90;
-		int num3 = 900;
-		Rect position2 = Rector.rect(0f, 10f, rect.width, rect.height - 50f * Rector.yscale, rect, GUIAlign.LeftBottom);
+		int msgBytes = 0;
+		int minBytes = 90;
+		int maxBytes = 900;
+		Rect bodyRect = Rector.rect(0f, 10f, boxRect.width, boxRect.height - 50f * Rector.yscale, boxRect, GUIAlign.LeftBottom);
 		mMailBodyStyle.alignment = TextAnchor.UpperLeft;
 		mMailBodyStyle.wordWrap = true;
 		GUI.SetNextControlName("mailStr");
-		string text2 = GUI.TextField(position2, mailStr, mMailBodyStyle);
+		string typedMessage = GUI.TextField(bodyRect, mailStr, mMailBodyStyle);
 		// While the message box has focus the placeholder prompt is removed from whatever was
 		// typed; once focus leaves and the box is empty, the prompt is put back.
 		if (GUI.GetNameOfFocusedControl().Equals("mailStr"))
 		{
-			text2 = text2.Replace(DataMgr.localString("pleaseentermessage"), string.Empty);
+			typedMessage = typedMessage.Replace(DataMgr.localString("pleaseentermessage"), string.Empty);
 		}
-		else if (string.IsNullOrEmpty(text2))
+		else if (string.IsNullOrEmpty(typedMessage))
 		{
-			text2 = DataMgr.localString("pleaseentermessage");
+			typedMessage = DataMgr.localString("pleaseentermessage");
 		}
 		// Both fields are measured in UTF-8 bytes, not characters: a 30-character ASCII address
 		// fits in 30 bytes, but a 3-byte character uses up three of the budget.
-		if ((num = Encoding.UTF8.GetBytes(text2).Length) <= num3)
+		if ((msgBytes = Encoding.UTF8.GetBytes(typedMessage).Length) <= maxBytes)
 		{
-			mailStr = text2;
+			mailStr = typedMessage;
 		}
-		Rect position3 = Rector.scaleRect(10f, 0f, 128f, 40f, position, GUIAlign.Left, GUIAlign.Right);
+		Rect counterRect = Rector.scaleRect(10f, 0f, 128f, 40f, addressRect, GUIAlign.Left, GUIAlign.Right);
 		DataMgr.labelStyle.fontSize = Rector.fontSize(20);
 		DataMgr.labelStyle.alignment = TextAnchor.MiddleLeft;
 		// Red outside the 90..900 byte range, green inside. The counter shows 90 as the target
 		// until the minimum is reached, then switches to 900, e.g. "(40/90)" then "(120/900)".
-		DataMgr.labelStyle.normal.textColor = ((num < num2 || num > num3) ? Color.red : Color.green);
-		GUI.Label(position3, string.Format("({0}/{1})", num, (num >= num2) ? num3 : num2), DataMgr.labelStyle);
+		DataMgr.labelStyle.normal.textColor = ((msgBytes < minBytes || msgBytes > maxBytes) ? Color.red : Color.green);
+		GUI.Label(counterRect, string.Format("({0}/{1})", msgBytes, (msgBytes >= minBytes) ? maxBytes : minBytes), DataMgr.labelStyle);
 		DataMgr.resetLabelStyle();
 		// Close is tested before Send, so only one of them can act in a frame.
-		if (GUI.Button(rt2, DataMgr.localString("close"), mMailSendStyle))
+		if (GUI.Button(closeRect, DataMgr.localString("close"), mMailSendStyle))
 		{
 			onBtnClicked("soundonly");
 			mode = 0;
 		}
 		else
 		{
-			if (!GUI.Button(rt, DataMgr.localString("send"), mMailSendStyle))
+			if (!GUI.Button(sendRect, DataMgr.localString("send"), mMailSendStyle))
 			{
 				return;
 			}
@@ -173,13 +173,13 @@ public class AboutFrame : UIElement
 			mailAdd = mailAdd.TrimStart();
 			mailStr = mailStr.TrimEnd();
 			mailStr = mailStr.TrimStart();
-			if (num < num2)
+			if (msgBytes < minBytes)
 			{
 				onBtnClicked("soundonly");
 				DataMgr.pop.showOK();
 				DataMgr.pop.contentText = DataMgr.localString("messagetooshort");
 			}
-			else if (num > num3)
+			else if (msgBytes > maxBytes)
 			{
 				onBtnClicked("soundonly");
 			}
@@ -238,7 +238,7 @@ public class AboutFrame : UIElement
 				drawButtons();
 				break;
 			case 1:
-				darwMailBox();
+				drawMailBox();
 				break;
 			}
 			DataMgr.labelStyle.font = DataMgr.sysFont;

@@ -70,7 +70,7 @@ public class OptionMenu
 	/// </summary>
 	public void setLayout(Rect r)
 	{
-		mBoxRect = Rector.rect(0f, -15f * Rector.yscale, (float)Screen.width * 0.9f, (float)Screen.height * 0.66f, GUIAlign.Center);
+		mBoxRect = Rector.rect(0f, -15f * Rector.yscale, Screen.width * 0.9f, Screen.height * 0.66f, GUIAlign.Center);
 		btn1Rect = Rector.rect(0f, 10f * Rector.yscale, mBoxRect.width * 0.8f, mBoxRect.height * 0.1f, mBoxRect, GUIAlign.Top);
 		btn2Rect = Rector.rect(0f, 10f * Rector.yscale, btn1Rect.width, btn1Rect.height, btn1Rect, GUIAlign.Top, GUIAlign.Bottom);
 		btn3Rect = Rector.rect(0f, 10f * Rector.yscale, btn2Rect.width, btn2Rect.height, btn2Rect, GUIAlign.Top, GUIAlign.Bottom);
@@ -184,30 +184,30 @@ public class OptionMenu
 		DataMgr.labelStyle.fontSize = Rector.fontSize(30);
 		DataMgr.labelStyle.alignment = TextAnchor.MiddleLeft;
 		GUI.Label(rect, DataMgr.localString("Volume"), DataMgr.labelStyle);
-		Rect rect2 = Rector.scaleRect(0f, 0f, 100f, 30f, rect, GUIAlign.Center);
+		Rect volumeValueRect = Rector.scaleRect(0f, 0f, 100f, 30f, rect, GUIAlign.Center);
 		DataMgr.labelStyle.fontSize = Rector.fontSize(30);
 		DataMgr.labelStyle.alignment = TextAnchor.MiddleCenter;
-		GUI.Label(rect2, AudioListener.volume.ToString("f2"), DataMgr.labelStyle);
+		GUI.Label(volumeValueRect, AudioListener.volume.ToString("f2"), DataMgr.labelStyle);
 		if (GUI.Button(Rector.scaleRect(0f, 0f, 90f, 44f, rect, GUIAlign.Right), DataMgr.localString("Reset"), DataMgr.smallbtnStyle))
 		{
 			AudioListener.volume = 1f;
 		}
-		Rect rect3 = Rector.scaleRect(0f, 5f, 300f, 44f, rect, GUIAlign.Top, GUIAlign.Bottom);
+		Rect sliderRect = Rector.scaleRect(0f, 5f, 300f, 44f, rect, GUIAlign.Top, GUIAlign.Bottom);
 		// The slider reads and writes AudioListener.volume directly, so changes apply immediately
 		// and the Reset button above takes effect the same frame.
-		AudioListener.volume = GUI.HorizontalSlider(rect3, AudioListener.volume, 0f, 1f, DataMgr.colSliderBarStyle, DataMgr.colSliderBtnStyle);
-		rect = Rector.scaleRect(0f, 10f, 300f, 44f, rect3, GUIAlign.Top, GUIAlign.Bottom);
+		AudioListener.volume = GUI.HorizontalSlider(sliderRect, AudioListener.volume, 0f, 1f, DataMgr.colSliderBarStyle, DataMgr.colSliderBtnStyle);
+		rect = Rector.scaleRect(0f, 10f, 300f, 44f, sliderRect, GUIAlign.Top, GUIAlign.Bottom);
 		DataMgr.labelStyle.fontSize = Rector.fontSize(30);
 		DataMgr.labelStyle.alignment = TextAnchor.MiddleLeft;
 		GUI.Label(rect, DataMgr.localString("Sensitivity"), DataMgr.labelStyle);
-		Rect rect4 = Rector.scaleRect(0f, 0f, 60f, 30f, rect, GUIAlign.Center);
+		Rect sensitivityFieldRect = Rector.scaleRect(0f, 0f, 60f, 30f, rect, GUIAlign.Center);
 		GUI.skin.textField.font = DataMgr.sysFont;
 		GUI.skin.textField.fontSize = Rector.fontSize(30);
 		GUI.skin.textField.alignment = TextAnchor.MiddleCenter;
 		// The field is rebuilt from the current value every frame, so stripping all but digits and
 		// dots before parsing keeps typed letters out; if parsing fails the value becomes 0 and
 		// the clamp below raises it to 0.1.
-		float.TryParse(Regex.Replace(GUI.TextField(rect4, DataMgr.sensitivity.ToString("f2", CultureInfo.InvariantCulture), 6), "[^.0-9]", string.Empty), NumberStyles.Float, CultureInfo.InvariantCulture, out DataMgr.sensitivity);
+		float.TryParse(Regex.Replace(GUI.TextField(sensitivityFieldRect, DataMgr.sensitivity.ToString("f2", CultureInfo.InvariantCulture), 6), "[^.0-9]", string.Empty), NumberStyles.Float, CultureInfo.InvariantCulture, out DataMgr.sensitivity);
 		// Clamps to the slider's range of 0.1 to 10, so the text field and slider never disagree.
 		DataMgr.sensitivity = Mathf.Max(0.1f, DataMgr.sensitivity);
 		DataMgr.sensitivity = Mathf.Min(10f, DataMgr.sensitivity);
@@ -215,39 +215,39 @@ public class OptionMenu
 		{
 			DataMgr.sensitivity = 1f;
 		}
-		rect3 = Rector.scaleRect(0f, 5f, 300f, 44f, rect, GUIAlign.Top, GUIAlign.Bottom);
-		DataMgr.sensitivity = GUI.HorizontalSlider(rect3, DataMgr.sensitivity, 0.1f, 10f, DataMgr.colSliderBarStyle, DataMgr.colSliderBtnStyle);
-		rect = Rector.scaleRect(0f, 10f, 300f, 44f, rect3, GUIAlign.Top, GUIAlign.Bottom);
+		sliderRect = Rector.scaleRect(0f, 5f, 300f, 44f, rect, GUIAlign.Top, GUIAlign.Bottom);
+		DataMgr.sensitivity = GUI.HorizontalSlider(sliderRect, DataMgr.sensitivity, 0.1f, 10f, DataMgr.colSliderBarStyle, DataMgr.colSliderBtnStyle);
+		rect = Rector.scaleRect(0f, 10f, 300f, 44f, sliderRect, GUIAlign.Top, GUIAlign.Bottom);
 		DataMgr.labelStyle.fontSize = Rector.fontSize(30);
 		DataMgr.labelStyle.alignment = TextAnchor.MiddleLeft;
 		GUI.Label(rect, DataMgr.localString("graphiclvl"), DataMgr.labelStyle);
-		Rect rect5 = Rector.scaleRect(0f, 0f, 100f, 30f, rect, GUIAlign.Center);
+		Rect graphicLevelRect = Rector.scaleRect(0f, 0f, 100f, 30f, rect, GUIAlign.Center);
 		DataMgr.labelStyle.fontSize = Rector.fontSize(30);
 		DataMgr.labelStyle.alignment = TextAnchor.MiddleCenter;
 		// Maps the 0..1 slider to a shown level of 1..6, e.g. 0.5 gives (int)2.5 + 1 = 3; only
 		// exactly 1.0 shows 6.
-		GUI.Label(rect5, ((int)(DataMgr.graphicRank * 5f) + 1).ToString(), DataMgr.labelStyle);
+		GUI.Label(graphicLevelRect, ((int)(DataMgr.graphicRank * 5f) + 1).ToString(), DataMgr.labelStyle);
 		if (GUI.Button(Rector.scaleRect(0f, 0f, 90f, 44f, rect, GUIAlign.Right), DataMgr.localString("Reset"), DataMgr.smallbtnStyle))
 		{
 			DataMgr.cfg.setDefaultGraphicLevel();
 		}
-		rect3 = Rector.scaleRect(0f, 5f, 300f, 44f, rect, GUIAlign.Top, GUIAlign.Bottom);
-		DataMgr.graphicRank = GUI.HorizontalSlider(rect3, DataMgr.graphicRank, 0f, 1f, DataMgr.colSliderBarStyle, DataMgr.colSliderBtnStyle);
+		sliderRect = Rector.scaleRect(0f, 5f, 300f, 44f, rect, GUIAlign.Top, GUIAlign.Bottom);
+		DataMgr.graphicRank = GUI.HorizontalSlider(sliderRect, DataMgr.graphicRank, 0f, 1f, DataMgr.colSliderBarStyle, DataMgr.colSliderBtnStyle);
 		// Restarts at the box's top-left corner; the toggles sit to the right of this column
 		// rather than below the sliders.
 		rect = Rector.scaleRect(5f, 5f, 300f, 44f, mBoxRect, GUIAlign.LeftTop);
-		Rect rect6 = Rector.scaleRect(10f, 0f, 44f, 44f, rect, GUIAlign.Left, GUIAlign.Right);
-		DataMgr.cfg.showBlood = GUI.Toggle(rect6, DataMgr.cfg.showBlood, string.Empty, mCheckBtnStyle);
-		Rect rect7 = Rector.scaleRect(5f, 0f, 44f, 44f, rect6, GUIAlign.Left, GUIAlign.Right);
+		Rect toggleRect = Rector.scaleRect(10f, 0f, 44f, 44f, rect, GUIAlign.Left, GUIAlign.Right);
+		DataMgr.cfg.showBlood = GUI.Toggle(toggleRect, DataMgr.cfg.showBlood, string.Empty, mCheckBtnStyle);
+		Rect bloodLabelRect = Rector.scaleRect(5f, 0f, 44f, 44f, toggleRect, GUIAlign.Left, GUIAlign.Right);
 		DataMgr.labelStyle.fontSize = Rector.fontSize(20);
 		DataMgr.labelStyle.alignment = TextAnchor.MiddleLeft;
-		GUI.Label(rect7, DataMgr.localString("showbloodwhenplayerdie"), DataMgr.labelStyle);
-		rect6 = Rector.scaleRect(0f, 10f, 44f, 44f, rect6, GUIAlign.Top, GUIAlign.Bottom);
-		DataMgr.cfg.showChat = GUI.Toggle(rect6, DataMgr.cfg.showChat, string.Empty, mCheckBtnStyle);
-		Rect rect8 = Rector.scaleRect(5f, 0f, 44f, 44f, rect6, GUIAlign.Left, GUIAlign.Right);
+		GUI.Label(bloodLabelRect, DataMgr.localString("showbloodwhenplayerdie"), DataMgr.labelStyle);
+		toggleRect = Rector.scaleRect(0f, 10f, 44f, 44f, toggleRect, GUIAlign.Top, GUIAlign.Bottom);
+		DataMgr.cfg.showChat = GUI.Toggle(toggleRect, DataMgr.cfg.showChat, string.Empty, mCheckBtnStyle);
+		Rect chatLabelRect = Rector.scaleRect(5f, 0f, 44f, 44f, toggleRect, GUIAlign.Left, GUIAlign.Right);
 		DataMgr.labelStyle.fontSize = Rector.fontSize(20);
 		DataMgr.labelStyle.alignment = TextAnchor.MiddleLeft;
-		GUI.Label(rect8, DataMgr.localString("showchatmessage"), DataMgr.labelStyle);
+		GUI.Label(chatLabelRect, DataMgr.localString("showchatmessage"), DataMgr.labelStyle);
 		// Work on a local copy so setLanIndex is called at most once per frame, and only when a
 		// button actually changed the choice.
 		int lanIndex = DataMgr.cfg.lanIndex;
@@ -256,41 +256,41 @@ public class OptionMenu
 		DataMgr.labelStyle.alignment = TextAnchor.MiddleCenter;
 		DataMgr.labelStyle.normal.background = DataMgr.smallbtnStyle.hover.background;
 		DataMgr.labelStyle.border = DataMgr.smallbtnStyle.border;
-		Rect rect9 = Rector.scaleRect(-5f, 5f, 128f, 44f, mBoxRect, GUIAlign.RightTop);
+		Rect lanRect = Rector.scaleRect(-5f, 5f, 128f, 44f, mBoxRect, GUIAlign.RightTop);
 		// The active language is drawn as a label, not a button, so clicking it again does
 		// nothing.
 		if (lanIndex == 0)
 		{
-			GUI.Label(rect9, "English", DataMgr.labelStyle);
+			GUI.Label(lanRect, "English", DataMgr.labelStyle);
 		}
-		else if (GUI.Button(rect9, "English", DataMgr.smallbtnStyle))
+		else if (GUI.Button(lanRect, "English", DataMgr.smallbtnStyle))
 		{
 			lanIndex = 0;
 		}
-		rect9 = Rector.scaleRect(0f, 5f, 128f, 44f, rect9, GUIAlign.Top, GUIAlign.Bottom);
+		lanRect = Rector.scaleRect(0f, 5f, 128f, 44f, lanRect, GUIAlign.Top, GUIAlign.Bottom);
 		if (lanIndex == 1)
 		{
-			GUI.Label(rect9, "繁體中文", DataMgr.labelStyle);
+			GUI.Label(lanRect, "繁體中文", DataMgr.labelStyle);
 		}
-		else if (GUI.Button(rect9, "繁體中文", DataMgr.smallbtnStyle))
+		else if (GUI.Button(lanRect, "繁體中文", DataMgr.smallbtnStyle))
 		{
 			lanIndex = 1;
 		}
-		rect9 = Rector.scaleRect(0f, 5f, 128f, 44f, rect9, GUIAlign.Top, GUIAlign.Bottom);
+		lanRect = Rector.scaleRect(0f, 5f, 128f, 44f, lanRect, GUIAlign.Top, GUIAlign.Bottom);
 		if (lanIndex == 2)
 		{
-			GUI.Label(rect9, "简体中文", DataMgr.labelStyle);
+			GUI.Label(lanRect, "简体中文", DataMgr.labelStyle);
 		}
-		else if (GUI.Button(rect9, "简体中文", DataMgr.smallbtnStyle))
+		else if (GUI.Button(lanRect, "简体中文", DataMgr.smallbtnStyle))
 		{
 			lanIndex = 2;
 		}
-		rect9 = Rector.scaleRect(0f, 5f, 128f, 44f, rect9, GUIAlign.Top, GUIAlign.Bottom);
+		lanRect = Rector.scaleRect(0f, 5f, 128f, 44f, lanRect, GUIAlign.Top, GUIAlign.Bottom);
 		if (lanIndex == 3)
 		{
-			GUI.Label(rect9, "한국의", DataMgr.labelStyle);
+			GUI.Label(lanRect, "한국의", DataMgr.labelStyle);
 		}
-		else if (GUI.Button(rect9, "한국의", DataMgr.smallbtnStyle))
+		else if (GUI.Button(lanRect, "한국의", DataMgr.smallbtnStyle))
 		{
 			lanIndex = 3;
 		}

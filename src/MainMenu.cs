@@ -12,7 +12,7 @@ public class MainMenu : UIElement
     Rect btn3Rect;
     Rect btn4Rect;
     Rect mTwitterBtnRect;
-    Rect mFriendsNumRect;
+    Rect mOfflineRect;
     Rect mVersionRect;
    public Notification msg= new Notification();
     public MainMenu()
@@ -32,7 +32,7 @@ public class MainMenu : UIElement
 		btn2Rect = Rector.scaleRect(0, -20, bw, bh, btn3Rect, GUIAlign.Bottom,GUIAlign.Top);
         btn1Rect = Rector.scaleRect(0, -20, bw, bh, btn2Rect, GUIAlign.Bottom, GUIAlign.Top);
         // Placed right of the top button; the offline notice is drawn here.
-        mFriendsNumRect = Rector.rect(0, 0, 256, bh/2, btn1Rect, GUIAlign.Left, GUIAlign.Right);
+        mOfflineRect = Rector.rect(0, 0, 256, bh/2, btn1Rect, GUIAlign.Left, GUIAlign.Right);
 
         mVersionRect = Rector.scaleRect(0, 0, 128, 20, GUIAlign.RightBottom);
         mTwitterBtnRect = Rector.scaleRect(10, -10, DataMgr.btnTwitterStyle.normal.background.width, DataMgr.btnTwitterStyle.normal.background.height, GUIAlign.LeftBottom);
@@ -75,7 +75,7 @@ public class MainMenu : UIElement
 
             DataMgr.labelStyle.normal.textColor = Color.red;
 
-            GUI.Label(mFriendsNumRect, DataMgr.localString("Offline"), DataMgr.labelStyle);
+            GUI.Label(mOfflineRect, DataMgr.localString("Offline"), DataMgr.labelStyle);
            
             DataMgr.resetLabelStyle();
             return;

@@ -149,7 +149,7 @@ public class ScoreFrame : UIElement
         // The bar shows current experience at once, with no animation. onGameOver later sets it to
         // animate from the pre-reward value.
         mExpBar.maxValue = DataMgr.gameServer.myPlyData.maxExp;
-        mExpBar.setFixedRate((float)DataMgr.gameServer.myPlyData.exp / mExpBar.maxValue);
+        mExpBar.setFixedRate(DataMgr.gameServer.myPlyData.exp / mExpBar.maxValue);
     }
     public void onGUI()
     {
@@ -401,7 +401,7 @@ public class ScoreFrame : UIElement
         // exp 150 with reward 50 goes from 100 to 150 out of maxExp.
         int curExp = DataMgr.gameServer.myPlyData.exp - rewardExp;
         mExpBar.maxValue = DataMgr.gameServer.myPlyData.maxExp;
-        mExpBar.setRate((float)curExp / mExpBar.maxValue, (float)DataMgr.gameServer.myPlyData.exp / mExpBar.maxValue);
+        mExpBar.setRate(curExp / mExpBar.maxValue, DataMgr.gameServer.myPlyData.exp / mExpBar.maxValue);
 
         if (levelup)
         {

@@ -13,7 +13,7 @@ public class IndexPage {
 		public Rect texRect = new Rect();
 		public Texture2D tex = null;
 		public object data = null;
-		public bool flag = false;
+		public bool selected = false;
 	}
 	
 	private Rect mRect = new Rect();
@@ -29,8 +29,8 @@ public class IndexPage {
 	
 	public Action<int> indexChanged = null; 
 	
-	public IndexPage(int num) {
-		mPages = new Page[num];
+	public IndexPage(int pageCount) {
+		mPages = new Page[pageCount];
 		for (int i = 0; i < mPages.Length; ++i) {
 			mPages[i] = new Page();
 		}
@@ -53,10 +53,10 @@ public class IndexPage {
 				return;
 
 			for(int i = 0; i < mPages.Length; ++i) {
-				mPages[i].flag = false;
+				mPages[i].selected = false;
 			}
 			mIndex = value;
-			mPages[mIndex].flag = true;
+			mPages[mIndex].selected = true;
 			if(indexChanged != null) {
 				indexChanged(mIndex);
 			}
@@ -95,11 +95,11 @@ public class IndexPage {
 		set {mVisible = value;}
 	}
 	
-	public void resize(int num) {
+	public void resize(int pageCount) {
 		mIndex = 0;
-		// New pages start unflagged, so no tab shows as selected until one is clicked or index is
+		// New pages start unselected, so no tab shows as selected until one is clicked or index is
 		// set to a value other than 0.
-		mPages = new Page[num];
+		mPages = new Page[pageCount];
 		for (int i = 0; i < mPages.Length; ++i) {
 			mPages[i] = new Page();
 		}
@@ -126,36 +126,36 @@ public class IndexPage {
 			return;
 		
 		for(int i = 0; i < mPages.Length; ++i) {
-			bool flag = true;
+			bool on = true;
 			for(int j = 0; j < mPages.Length; ++j) {
-				// flag is true only when no other page is selected, so with nothing selected every
+				// on is true only when no other page is selected, so with nothing selected every
 				// tab is drawn on and cannot be toggled off.
-				flag = (j != i)? flag && !mPages[j].flag : flag;
+				on = (j != i)? on && !mPages[j].selected : on;
 			}
 			
-			if(flag) {
+			if(on) {
 				// The selected tab ignores clicks, so it can't be deselected; it only changes when
 				// another tab is clicked.
 				GUI.Toggle(mPages[i].rect, true, mPages[i].text, mPageStyle);
 			}
 			else {
-				flag = GUI.Toggle(mPages[i].rect, flag, mPages[i].text, mPageStyle);
+				on = GUI.Toggle(mPages[i].rect, on, mPages[i].text, mPageStyle);
 			}
 			
 			if(mPages[i].tex) {
 				GUI.DrawTexture(mPages[i].texRect, mPages[i].tex, ScaleMode.ScaleToFit);
 			}
 			
-			// Only a transition to on changes the index. Several pages may flag in one pass, and
+			// Only a transition to on changes the index. Several pages may turn on in one pass, and
 			// the last one checked wins mIndex.
-			if(flag != mPages[i].flag && flag == true) {
+			if(on != mPages[i].selected && on == true) {
 				mIndex = i;
 				if(indexChanged != null) {
 					indexChanged(i);
 				}
 			}
 			
-			mPages[i].flag = flag;
+			mPages[i].selected = on;
 		}
 	}
 

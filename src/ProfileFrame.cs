@@ -8,7 +8,6 @@ using UnityEngine;
 /// </summary>
 public class ProfileFrame : UIElement
 {
-	// Token: 0x0600064A RID: 1610 RVA: 0x00021B2C File Offset: 0x0001FD2C
 	public ProfileFrame()
 	{
 		this.fbBtnStyle.normal.background = (Resources.Load("ui/fb_login") as Texture2D);
@@ -23,7 +22,6 @@ public class ProfileFrame : UIElement
 		this.rectBtnStyle.hover.background = (Resources.Load("ui/whiterect") as Texture2D);
 	}
 
-	// Token: 0x0600064B RID: 1611 RVA: 0x00021BF8 File Offset: 0x0001FDF8
 	public override void setLayout(float x, float y, float w, float h, GUIAlign a)
 	{
 		base.setLayout(x, y, w, h, a);
@@ -61,7 +59,6 @@ public class ProfileFrame : UIElement
 		this.passRect.x = this.passRect.x + this.passRect.width;
 	}
 
-	// Token: 0x0600064C RID: 1612 RVA: 0x00021E8C File Offset: 0x0002008C
 	public void update()
 	{
 		if (!this.visible)
@@ -71,7 +68,6 @@ public class ProfileFrame : UIElement
 		this.msg.update();
 	}
 
-	// Token: 0x0600064D RID: 1613 RVA: 0x00021EA4 File Offset: 0x000200A4
 	public void onGUI()
 	{
 		if (!this.visible)
@@ -108,7 +104,6 @@ public class ProfileFrame : UIElement
 		}
 	}
 
-	// Token: 0x0600064E RID: 1614 RVA: 0x00021F54 File Offset: 0x00020154
 	private void drawLogin()
 	{
 		GUI.color = DataMgr.halfDark;
@@ -223,7 +218,6 @@ public class ProfileFrame : UIElement
 		}
 	}
 
-	// Token: 0x0600064F RID: 1615 RVA: 0x0002245C File Offset: 0x0002065C
 	public void showRegisterBox()
 	{
 		// Clears any leftover error text so the register screen opens clean.
@@ -231,7 +225,6 @@ public class ProfileFrame : UIElement
 		this.mode = 1;
 	}
 
-	// Token: 0x06000650 RID: 1616 RVA: 0x00022478 File Offset: 0x00020678
 	private void drawRegister()
 	{
 		GUI.color = DataMgr.halfDark;
@@ -284,7 +277,6 @@ public class ProfileFrame : UIElement
 		}
 	}
 
-	// Token: 0x06000651 RID: 1617 RVA: 0x00022718 File Offset: 0x00020918
 	private void drawFindPassSelection()
 	{
 		GUI.color = DataMgr.halfDark;
@@ -317,7 +309,6 @@ public class ProfileFrame : UIElement
 		}
 	}
 
-	// Token: 0x06000652 RID: 1618 RVA: 0x0002288C File Offset: 0x00020A8C
 	private void drawFindPassWithName()
 	{
 		GUI.color = DataMgr.halfDark;
@@ -362,7 +353,6 @@ public class ProfileFrame : UIElement
 		}
 	}
 
-	// Token: 0x06000653 RID: 1619 RVA: 0x00022AD8 File Offset: 0x00020CD8
 	private void drawFindPassWithMail()
 	{
 		GUI.color = DataMgr.halfDark;
@@ -403,7 +393,6 @@ public class ProfileFrame : UIElement
 		}
 	}
 
-	// Token: 0x06000654 RID: 1620 RVA: 0x00022CEC File Offset: 0x00020EEC
 	private bool _setErrorMessage(string str)
 	{
 		// Always returns false, so callers can write `return _setErrorMessage(...)` as a failed
@@ -412,7 +401,6 @@ public class ProfileFrame : UIElement
 		return false;
 	}
 
-	// Token: 0x06000655 RID: 1621 RVA: 0x00022D08 File Offset: 0x00020F08
 	private bool isValidUserName(string strName)
 	{
 		// A name needs at least 3 characters. Null is rejected rather than throwing.
@@ -444,7 +432,6 @@ public class ProfileFrame : UIElement
 		return true;
 	}
 
-	// Token: 0x06000656 RID: 1622 RVA: 0x00022DE0 File Offset: 0x00020FE0
 	protected bool checkName()
 	{
 		if (this.regName == null || this.regName.Length < 3)
@@ -473,7 +460,6 @@ public class ProfileFrame : UIElement
 		return true;
 	}
 
-	// Token: 0x06000657 RID: 1623 RVA: 0x00022EB0 File Offset: 0x000210B0
 	protected bool checkPass()
 	{
 		// regPass must be non-null; this method does not guard against null. Lengths 0 to 7 are
@@ -490,7 +476,6 @@ public class ProfileFrame : UIElement
 		return this.regPass.Equals(this.regPass2) || this._setErrorMessage(DataMgr.localString("Passwordsarenotsame"));
 	}
 
-	// Token: 0x06000658 RID: 1624 RVA: 0x00022F0C File Offset: 0x0002110C
 	protected bool checkMail()
 	{
 		string[] array = new string[]
@@ -515,7 +500,6 @@ public class ProfileFrame : UIElement
 		return Utility.isValidEmail(this.regMail) || this._setErrorMessage(DataMgr.localString("InvalidEmail"));
 	}
 
-	// Token: 0x04000336 RID: 822
 	public int mode;
 	public static class Mode { public const int LOGIN_OR_REG = 0, FIND_PWD = 2; }
 
@@ -524,103 +508,69 @@ public class ProfileFrame : UIElement
 	/// </summary>
 	public event ProfileFrame.OnBtnClicked onBtnClicked;
 
-	// Token: 0x04000337 RID: 823
 	public Notification msg = new Notification();
 
-	// Token: 0x04000338 RID: 824
 	public bool mailSign;
 
-	// Token: 0x04000339 RID: 825
 	public string userName = string.Empty;
 
-	// Token: 0x0400033A RID: 826
 	public string userMail = string.Empty;
 
-	// Token: 0x0400033B RID: 827
 	public string password = string.Empty;
 
-	// Token: 0x0400033C RID: 828
 	public string regName = string.Empty;
 
-	// Token: 0x0400033D RID: 829
 	public string regPass = string.Empty;
 
-	// Token: 0x0400033E RID: 830
 	public string regPass2 = string.Empty;
 
-	// Token: 0x0400033F RID: 831
 	public string regMail = string.Empty;
 
-	// Token: 0x04000340 RID: 832
 	protected Rect nameRect;
 
-	// Token: 0x04000341 RID: 833
 	protected Rect inputNameRect;
 
-	// Token: 0x04000342 RID: 834
 	protected Rect passRect;
 
-	// Token: 0x04000343 RID: 835
 	protected Rect inputPassRect;
 
-	// Token: 0x04000344 RID: 836
 	protected Rect submitRect;
 
-	// Token: 0x04000345 RID: 837
 	protected GUIStyle fbBtnStyle = new GUIStyle();
 
-	// Token: 0x04000346 RID: 838
 	protected GUIStyle qqtBtnStyle = new GUIStyle();
 
-	// Token: 0x04000347 RID: 839
 	protected Rect btnBackRect;
 
-	// Token: 0x04000348 RID: 840
 	protected Rect registerRect;
 
-	// Token: 0x04000349 RID: 841
 	protected Rect agreementRect;
 
-	// Token: 0x0400034A RID: 842
 	protected Rect forgetRect;
 
-	// Token: 0x0400034B RID: 843
 	protected Rect gcLoginRect;
 
-	// Token: 0x0400034C RID: 844
 	protected Rect qqtLoginRect;
 
-	// Token: 0x0400034D RID: 845
 	protected Rect mRegBox;
 
-	// Token: 0x0400034E RID: 846
 	protected Rect mRegRect1;
 
-	// Token: 0x0400034F RID: 847
 	protected Rect mRegRect2;
 
-	// Token: 0x04000350 RID: 848
 	protected Rect mRegRect3;
 
-	// Token: 0x04000351 RID: 849
 	protected Rect mRegRect4;
 
-	// Token: 0x04000352 RID: 850
 	protected Rect mRegOKRect;
 
-	// Token: 0x04000353 RID: 851
 	protected Rect mRegNORect;
 
-	// Token: 0x04000354 RID: 852
 	protected string mAutoName = string.Empty;
 
-	// Token: 0x04000355 RID: 853
 	protected string mPassword = string.Empty;
 
-	// Token: 0x04000356 RID: 854
 	private GUIStyle rectBtnStyle = new GUIStyle();
 
-	// Token: 0x020000A7 RID: 167
-	// (Invoke) Token: 0x0600065B RID: 1627
 	public delegate void OnBtnClicked(string btnName, params object[] objs);
 }

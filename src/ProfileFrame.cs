@@ -27,7 +27,7 @@ public class ProfileFrame : UIElement
 		base.setLayout(x, y, w, h, a);
 		// Every other rect is placed relative to this box, so it must be computed first. It is 60%
 		// of the screen in each dimension, centred.
-		this.mRegBox = Rector.rect(0f, 0f, (float)Screen.width * 0.6f, (float)Screen.height * 0.6f, GUIAlign.Center);
+		this.mRegBox = Rector.rect(0f, 0f, Screen.width * 0.6f, Screen.height * 0.6f, GUIAlign.Center);
 		this.mRegRect1 = Rector.rect(0f, 64f * Rector.yscale, this.mRegBox.width * 0.8f, this.mRegBox.height * 0.12f, this.mRegBox, GUIAlign.Top);
 		// mRegRect2 to mRegRect4 are stacked below mRegRect1 with a 10-unit scaled gap. Each one
 		// hangs off the rect above it, so the order of these lines matters.
@@ -82,13 +82,13 @@ public class ProfileFrame : UIElement
 		GUI.skin.textField.fontSize = Rector.fontSize(40);
 		switch (this.mode)
 		{
-			case 0:
+			case Mode.LOGIN_OR_REG:
 				this.drawLogin();
 				break;
 			case 1:
 				this.drawRegister();
 				break;
-			case 2:
+			case Mode.FIND_PWD:
 				this.drawFindPassSelection();
 				break;
 			case 3:
@@ -211,7 +211,7 @@ public class ProfileFrame : UIElement
 		if (GUI.Button(this.forgetRect, DataMgr.localString("FindPassword"), DataMgr.smallbtnStyle))
 		{
 			this.msg.text = string.Empty;
-			this.mode = 2;
+			this.mode = Mode.FIND_PWD;
 			// sound_only carries no action. It lets the listener give click feedback for changes
 			// of local mode.
 			this.onBtnClicked("sound_only", new object[0]);
@@ -272,7 +272,7 @@ public class ProfileFrame : UIElement
 		if (GUI.Button(this.btnBackRect, DataMgr.localString("Cancel"), DataMgr.smallbtnStyle))
 		{
 			this.msg.text = string.Empty;
-			this.mode = 0;
+			this.mode = Mode.LOGIN_OR_REG;
 			this.onBtnClicked("sound_only", new object[0]);
 		}
 	}
@@ -304,7 +304,7 @@ public class ProfileFrame : UIElement
 		if (GUI.Button(this.mRegNORect, DataMgr.localString("Back"), DataMgr.smallbtnStyle))
 		{
 			this.msg.text = string.Empty;
-			this.mode = 0;
+			this.mode = Mode.LOGIN_OR_REG;
 			this.onBtnClicked("sound_only", new object[0]);
 		}
 	}
@@ -318,7 +318,7 @@ public class ProfileFrame : UIElement
 		GUI.Box(this.mRegBox, DataMgr.localString("EnterYourName"), DataMgr.boxStyle);
 		GUI.backgroundColor = Color.white;
 		Rect r = Rector.rect(0f, 0f, this.mRegRect1.width * 0.4f, this.mRegRect1.height, this.mRegRect1, GUIAlign.Left);
-		string text = string.Empty;
+		string typedName = string.Empty;
 		DataMgr.labelStyle.fontSize = Rector.fontSize(30);
 		GUI.Label(r, DataMgr.localString("Nickname") + ":", DataMgr.labelStyle);
 		// Resets the shared label style after use, so the 30-point size does not leak into later
@@ -328,11 +328,11 @@ public class ProfileFrame : UIElement
 		// The input field sits directly to the right of the label. Together they take 40% and 60%
 		// of mRegRect1's width.
 		r = Rector.rect(0f, 0f, this.mRegRect1.width * 0.6f, this.mRegRect1.height, r, GUIAlign.Left, GUIAlign.Right);
-		text = GUI.TextField(r, this.regName, GUI.skin.textField);
-		text = Utility.trimAccountName(text);
-		if (text != this.regName)
+		typedName = GUI.TextField(r, this.regName, GUI.skin.textField);
+		typedName = Utility.trimAccountName(typedName);
+		if (typedName != this.regName)
 		{
-			this.regName = text;
+			this.regName = typedName;
 		}
 		if (GUI.Button(this.mRegOKRect, DataMgr.localString("OK"), DataMgr.smallbtnStyle))
 		{
@@ -348,7 +348,7 @@ public class ProfileFrame : UIElement
 		if (GUI.Button(this.mRegNORect, DataMgr.localString("Back"), DataMgr.smallbtnStyle))
 		{
 			this.msg.text = string.Empty;
-			this.mode = 2;
+			this.mode = Mode.FIND_PWD;
 			this.onBtnClicked("sound_only", new object[0]);
 		}
 	}
@@ -362,17 +362,17 @@ public class ProfileFrame : UIElement
 		GUI.Box(this.mRegBox, DataMgr.localString("EnterYourEMail"), DataMgr.boxStyle);
 		GUI.backgroundColor = Color.white;
 		Rect r = Rector.rect(0f, 0f, this.mRegRect1.width * 0.4f, this.mRegRect1.height, this.mRegRect1, GUIAlign.Left);
-		string text = string.Empty;
+		string typedMail = string.Empty;
 		DataMgr.labelStyle.fontSize = Rector.fontSize(30);
 		GUI.Label(r, DataMgr.localString("Email") + ":", DataMgr.labelStyle);
 		DataMgr.resetLabelStyle();
 		GUI.skin.textField.fontSize = Rector.fontSize(25);
 		r = Rector.rect(0f, 0f, this.mRegRect1.width * 0.6f, this.mRegRect1.height, r, GUIAlign.Left, GUIAlign.Right);
-		text = GUI.TextField(r, this.regMail, GUI.skin.textField);
+		typedMail = GUI.TextField(r, this.regMail, GUI.skin.textField);
 		// The e-mail is cleaned the same way as on the login screen before it is validated.
-		text = Regex.Replace(text, "\\s", string.Empty);
-		text = Regex.Replace(text, DataMgr.regularPass, string.Empty);
-		this.regMail = text;
+		typedMail = Regex.Replace(typedMail, "\\s", string.Empty);
+		typedMail = Regex.Replace(typedMail, DataMgr.regularPass, string.Empty);
+		this.regMail = typedMail;
 		if (GUI.Button(this.mRegOKRect, DataMgr.localString("OK"), DataMgr.smallbtnStyle))
 		{
 			if (!Utility.isValidEmail(this.regMail))
@@ -388,7 +388,7 @@ public class ProfileFrame : UIElement
 		if (GUI.Button(this.mRegNORect, DataMgr.localString("Back"), DataMgr.smallbtnStyle))
 		{
 			this.msg.text = string.Empty;
-			this.mode = 2;
+			this.mode = Mode.FIND_PWD;
 			this.onBtnClicked("sound_only", new object[0]);
 		}
 	}
@@ -408,7 +408,7 @@ public class ProfileFrame : UIElement
 		{
 			return this._setErrorMessage(DataMgr.localString("Please Enter More Than 2 Chars."));
 		}
-		string[] array = new string[]
+		string[] reservedWords = new string[]
 		{
 			"waroftank",
 			"garvotia",
@@ -421,10 +421,10 @@ public class ProfileFrame : UIElement
 		};
 		// Matching is a case-insensitive substring test, so any name that contains a listed word
 		// anywhere is rejected.
-		string text = strName.ToLower();
-		foreach (string value in array)
+		string lowerName = strName.ToLower();
+		foreach (string word in reservedWords)
 		{
-			if (text.Contains(value))
+			if (lowerName.Contains(word))
 			{
 				return this._setErrorMessage("[" + strName + "] " + DataMgr.localString("ACCT_PASSWORD"));
 			}
@@ -438,7 +438,7 @@ public class ProfileFrame : UIElement
 		{
 			return this._setErrorMessage(DataMgr.localString("Please Enter More Than 2 Chars."));
 		}
-		string[] array = new string[]
+		string[] reservedWords = new string[]
 		{
 			"waroftank",
 			"garvotia",
@@ -449,10 +449,10 @@ public class ProfileFrame : UIElement
 			"ken",
 			"tankman"
 		};
-		string text = this.regName.ToLower();
-		foreach (string value in array)
+		string lowerName = this.regName.ToLower();
+		foreach (string word in reservedWords)
 		{
-			if (text.Contains(value))
+			if (lowerName.Contains(word))
 			{
 				return this._setErrorMessage("[" + this.regName + "] " + DataMgr.localString("ACCT_PASSWORD"));
 			}
@@ -478,17 +478,17 @@ public class ProfileFrame : UIElement
 
 	protected bool checkMail()
 	{
-		string[] array = new string[]
+		string[] blockedMails = new string[]
 		{
 			"player2003@mail.example",
 			"studio@mail.example"
 		};
 		// The blocked addresses are checked before the emptiness check, so an empty address still
 		// reports Emailempty.
-		string text = this.regMail.ToLower();
-		foreach (string value in array)
+		string lowerMail = this.regMail.ToLower();
+		foreach (string blockedMail in blockedMails)
 		{
-			if (text.Contains(value))
+			if (lowerMail.Contains(blockedMail))
 			{
 				return this._setErrorMessage(DataMgr.localString("InvalidEmail"));
 			}

@@ -882,10 +882,10 @@ public class MenuUI : UIBase
     {
         // For single play a map is picked uniformly from 0 to mapCount - 1 (Random.Range with int
         // bounds excludes the maximum). The map is recorded on the room before the scene loads.
-        int Mcount = Random.Range(0, DataMgr.mapCount);
+        int mapIndex = Random.Range(0, DataMgr.mapCount);
         DataMgr.pop.showLoadFrame();
-        MapDesc map = DataMgr.map(Mcount);
-		DataMgr.gameServer.myPlyData.room.map = Mcount;
+        MapDesc map = DataMgr.map(mapIndex);
+		DataMgr.gameServer.myPlyData.room.map = mapIndex;
 		DataMgr.gameServer.loadScene(map.name);
     }
 
@@ -908,7 +908,7 @@ public class MenuUI : UIBase
 		if (!mSubMenu.visible) return;
 		
 		// Mode 9 is the clan view, and only it refreshes on a clan change.
-		if (mSubMenu.mode == 9)
+		if (mSubMenu.mode == SubMenu.Mode.CLAN)
 		{
 			DataMgr.pop.hide();
 			this.mSubMenu.refreshClanInfo();
@@ -1064,7 +1064,7 @@ public class MenuUI : UIBase
     private void onLoginOK(string msg)
     {
         hideAll();
-        mSubMenu.mode = 0; ;
+        mSubMenu.mode = 0;
         mSubMenu.visible = true;
 
         mSubMenu.clearAllChatMsg();
@@ -1300,7 +1300,7 @@ public class MenuUI : UIBase
 	{
 		if (!mSubMenu.visible) return;
 
-		if (mSubMenu.mode == 9)
+		if (mSubMenu.mode == SubMenu.Mode.CLAN)
 		{
 			mSubMenu.refreshClanMems();
 		}
@@ -1313,8 +1313,8 @@ public class MenuUI : UIBase
             return;
         }
 
-        // Modes 5 and 6 are the two views that show the friend list.
-        if (mSubMenu.mode == 6 || mSubMenu.mode == 5)
+        // The top-10 page and the friends page (mode 6) are the two views that show the friend list.
+        if (mSubMenu.mode == 6 || mSubMenu.mode == SubMenu.Mode.TOP10)
         {
             mSubMenu.refreshFriendList();
 
@@ -1366,12 +1366,12 @@ public class MenuUI : UIBase
 
         // The detail string is a list of integers separated by ';', such as "3;120;7", which gives
         // [3,120,7]. Empty entries are dropped, and a non-numeric entry throws.
-        string[] temp = str.Split(";".ToCharArray(), System.StringSplitOptions.RemoveEmptyEntries);
-        int[] datas = new int[temp.Length];
+        string[] fields = str.Split(";".ToCharArray(), System.StringSplitOptions.RemoveEmptyEntries);
+        int[] datas = new int[fields.Length];
 
-        for (int i = 0; i < temp.Length; i++)
+        for (int i = 0; i < fields.Length; i++)
         {
-            datas[i] = int.Parse(temp[i]);
+            datas[i] = int.Parse(fields[i]);
         }
 
         // The same detail data goes to the top-10 character view or the clan-member view. In any
@@ -1798,9 +1798,9 @@ public class MenuUI : UIBase
             return _profileErrorMsg(DataMgr.localString("Please Enter More Than 2 Chars."));
         }
         // Matching is by substring, so any name containing one of these words is refused.
-        string[] content = { "waroftank", "minicraft", "melvavan", "7654321", "itank", "nettest", "ken", "tankman" };
+        string[] reservedWords = { "waroftank", "minicraft", "melvavan", "7654321", "itank", "nettest", "ken", "tankman" };
         string name = mProfileFrame.regName.ToLower();
-        foreach (string s in content)
+        foreach (string s in reservedWords)
         {
            
             if (name.Contains(s))
@@ -1850,9 +1850,9 @@ public class MenuUI : UIBase
             mProfileFrame.visible = true;
             return false;
         }
-        string[] content = { "waroftank", "minicraft", "melvavan", "7654321", "itank", "nettest", "ken", "tankman" };
+        string[] reservedWords = { "waroftank", "minicraft", "melvavan", "7654321", "itank", "nettest", "ken", "tankman" };
         string lowerName = name.ToLower();
-        foreach (string s in content)
+        foreach (string s in reservedWords)
         {
             if (lowerName.Contains(s))
             {

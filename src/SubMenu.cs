@@ -8,9 +8,9 @@ using LitJson;
 public partial class SubMenu:UIElement {
 
     /// <summary>
-    /// Page numbers of mode. onGUI compares mode with the bare numbers: 0 buttons, 1 room list,
-    /// 2 bag/VIP, 3 shop, 4 bank, 5 TOP10, 6 friends, 7 chat, 8 account, 9 clan, 10 room first UI,
-    /// 11 security, 12 mail, 13 market.
+    /// Page numbers of mode, as onGUI draws them: 0 buttons, 1 room list, 2 bag/VIP, 3 shop,
+    /// 4 bank, 5 TOP10, 6 friends, 7 chat, 8 account, 9 clan, 10 room first UI, 11 security,
+    /// 12 mail, 13 market. Pages with no constant below are compared by their numbers.
     /// </summary>
     public static class Mode
     {
@@ -492,7 +492,7 @@ public partial class SubMenu:UIElement {
                     mRoom2List.onGUI();
                 }
                 break;
-            case 2:
+            case Mode.ITEMS:
                 mIndexPage.draw();
                 
                 if (mIndexPage.index ==0)
@@ -511,12 +511,12 @@ public partial class SubMenu:UIElement {
                 mItemView.onGUI();
                 break;
             // Here the list is drawn before the tab strip, unlike the other list pages.
-            case 4:
+            case Mode.BANK:
                 mBankList.onGUI();
                 mIndexPage.draw();
                 break;
 
-            case 5:
+            case Mode.TOP10:
                 mIndexPage.draw();
                 if (mIndexPage.index == 0)
                 {
@@ -561,7 +561,7 @@ public partial class SubMenu:UIElement {
 
             // Clan page tabs: 0 members, 1 requests, 2 flags, 3 history. Any other index draws
             // only the item view and the tabs.
-            case 9:
+            case Mode.CLAN:
                 mItemView.onGUI();
                 mIndexPage.draw();
                 if (mIndexPage.index == 0)
@@ -584,7 +584,7 @@ public partial class SubMenu:UIElement {
                 break;
 
 
-            case 10:
+            case Mode.ROOM_FIRSTUI_CLAN:
 
                 mClan1List.onGUI();
                 mClan2List.onGUI();
@@ -594,7 +594,7 @@ public partial class SubMenu:UIElement {
                 break;
 
 
-            case 11:
+            case Mode.SECURY:
                 mSecuList.onGUI();
 
                 drawAccountInfo();
@@ -604,7 +604,7 @@ public partial class SubMenu:UIElement {
             case 12:
                 drawMailBox();
                 break;
-            case 13:
+            case Mode.MARKET:
                 mShopList.onGUI();
                 mItemView.onGUI();
                 mIndexPage.draw();
@@ -687,7 +687,7 @@ public partial class SubMenu:UIElement {
     void upgradeBag(ItemView view)
     {
         int money = int.Parse((string)DataMgr.serverConfig["bagUpgradeMi"]);
-        DataMgr.pop.showActionWithMoney(onUpgradeBageOK, null, string.Format(DataMgr.localString("cost{0}micoinsbagcapacity+5"), money), money, 0);
+        DataMgr.pop.showActionWithMoney(onUpgradeBagOK, null, string.Format(DataMgr.localString("cost{0}micoinsbagcapacity+5"), money), money, 0);
     }
 
     void unlockbag(ItemView view)
@@ -753,7 +753,7 @@ public partial class SubMenu:UIElement {
     }
 
 
-    void onUpgradeBageOK(PopFrame.Button obj)
+    void onUpgradeBagOK(PopFrame.Button obj)
     {
         int money = int.Parse((string)DataMgr.serverConfig["bagUpgradeMi"]);
 
@@ -786,7 +786,7 @@ public partial class SubMenu:UIElement {
     {
         // The viewer's own rank decides which actions appear. The player view is raised before the
         // rank check, so it opens even when no buttons are added.
-        ClanMember mem = DataMgr.gameServer.myPlyData.clanMember;
+        ClanMember viewer = DataMgr.gameServer.myPlyData.clanMember;
 
         ClanMember info = grid.data.data as ClanMember;
 
@@ -803,7 +803,7 @@ public partial class SubMenu:UIElement {
 
         // Kick, promote and demote are offered only to members whose memRank is strictly lower
         // than the viewer's.
-        if (mem.memRank <= info.memRank)
+        if (viewer.memRank <= info.memRank)
         {
             return;
         } 
@@ -840,17 +840,17 @@ public partial class SubMenu:UIElement {
 
     void promotionClanMember(ItemView view)
     {
-        int num = (int)mItemView.userData;
+        int memberID = (int)mItemView.userData;
         DataMgr.pop.showLoading();
-        DataMgr.gameServer.promotionClanMember(num);
+        DataMgr.gameServer.promotionClanMember(memberID);
     }
 
 
     void demotionClanMember(ItemView view)
     {
-        int num = (int)mItemView.userData;
+        int memberID = (int)mItemView.userData;
         DataMgr.pop.showLoading();
-        DataMgr.gameServer.demotionClanMember(num);
+        DataMgr.gameServer.demotionClanMember(memberID);
     }
 
     void disbandClan(ItemView view)
@@ -956,9 +956,9 @@ public partial class SubMenu:UIElement {
     void onCreateRoomOK(PopFrame.Button obj)
     {
         // Popup field 4 indexes DataMgr.roomValidModes to give the room mode.
-        int mode = (int)DataMgr.pop.data(4);
+        int modeIndex = (int)DataMgr.pop.data(4);
 
-        if (DataMgr.roomValidModes[mode] == Room.Mode.clan)
+        if (DataMgr.roomValidModes[modeIndex] == Room.Mode.clan)
         {
             if (DataMgr.gameServer.myPlyData.clan.id == 0)
             {
@@ -1148,7 +1148,7 @@ public partial class SubMenu:UIElement {
             case 1:
                 onBtnClicked("RoomList_Back");
                 break;
-            case 2:
+            case Mode.ITEMS:
                 onBtnClicked("MyItems_Back");
                 break;
             case 3:
@@ -1160,7 +1160,7 @@ public partial class SubMenu:UIElement {
             case 8:
                 onBtnClicked("Garage_Back");
                 break;
-            case 10:
+            case Mode.ROOM_FIRSTUI_CLAN:
                 onBtnClicked("RoomFirstUI_Back");
                 break;
             default:

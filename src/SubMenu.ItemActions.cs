@@ -16,7 +16,7 @@ public partial class SubMenu : UIElement {
         Slot slot = g.data?.data as Slot;
         // Default props get no Abandon, Sale or Unsale buttons. Neither does mode 13 or the second
         // index page. In those cases the preview shows stats only.
-        if (!DataMgr.isDefaultProp(prop_id) && this.mode != 13 && this.mIndexPage.index != 1) {
+        if (!DataMgr.isDefaultProp(prop_id) && this.mode != Mode.MARKET && this.mIndexPage.index != 1) {
             // A nonzero saled count means some copies are listed on the market. Those items get
             // Unsale instead of Abandon and Sale.
             if (slot.saled == 0) {
@@ -81,8 +81,7 @@ public partial class SubMenu : UIElement {
             if (slot != null) this.mItemView.addData("Count", slot.num.ToString());
             // Skins, lacquers and decals recolour the model already shown in the item view. Only
             // renderers named body, turret or cannon receive skin and lacquer.
-            MeshRenderer[] array = this.mItemView.child.GetComponentsInChildren<MeshRenderer>();
-            foreach (MeshRenderer mr in array) {
+            foreach (MeshRenderer mr in this.mItemView.child.GetComponentsInChildren<MeshRenderer>()) {
                 if (mr.gameObject.name.Contains("body") || mr.gameObject.name.Contains("turret") || mr.gameObject.name.Contains("cannon")) {
                     mr.material.SetTexture("_PatternTex", tex);
                 }
@@ -91,8 +90,7 @@ public partial class SubMenu : UIElement {
             int color = prop.tmpl;
             this.mItemView.addData("Name", prop.localName);
             if (slot != null) this.mItemView.addData("Count", slot.num.ToString());
-            MeshRenderer[] array2 = this.mItemView.child.GetComponentsInChildren<MeshRenderer>();
-            foreach (MeshRenderer mr in array2) {
+            foreach (MeshRenderer mr in this.mItemView.child.GetComponentsInChildren<MeshRenderer>()) {
                 if (mr.gameObject.name.Contains("body") || mr.gameObject.name.Contains("turret") || mr.gameObject.name.Contains("cannon")) {
                     mr.material.SetColor("_Color", DataMgr.lacquerColor(color));
                 }
@@ -102,8 +100,7 @@ public partial class SubMenu : UIElement {
             Texture2D tex = Resources.Load("decals/decal_" + decal) as Texture2D;
             this.mItemView.addData("Name", prop.localName);
             if (slot != null) this.mItemView.addData("Count", slot.num.ToString());
-            MeshRenderer[] array3 = this.mItemView.child.GetComponentsInChildren<MeshRenderer>();
-            foreach (MeshRenderer mr in array3) {
+            foreach (MeshRenderer mr in this.mItemView.child.GetComponentsInChildren<MeshRenderer>()) {
                 if (mr.gameObject.name.Contains("decal")) {
                     mr.material.mainTexture = tex;
                     mr.material.color = Color.red;
@@ -130,8 +127,7 @@ public partial class SubMenu : UIElement {
             child.localRotation = loadItem.transform.localRotation;
             // Negative move speed plays the track animation for the idle preview.
             child.gameObject.AddComponent<TankAnimPlayer>().setMoveSpeed(-3.0f);
-            MeshRenderer[] array4 = child.GetComponentsInChildren<MeshRenderer>();
-            foreach (MeshRenderer mr in array4) {
+            foreach (MeshRenderer mr in child.GetComponentsInChildren<MeshRenderer>()) {
                 // Each renderer gets a ShaderEffect that starts disabled, so the preview draws
                 // plain until something enables it.
                 mr.gameObject.AddComponent<ShaderEffect>().enabled = false;
@@ -320,11 +316,11 @@ public partial class SubMenu : UIElement {
         this.mClanTop10List.mouseDisabled = false;
         // Closing restores what each mode showed behind the view. Mode 2 redraws the character,
         // mode 6 keeps the item view visible, and mode 9 also refreshes clan info.
-        if (mode == 2) {
+        if (mode == Mode.ITEMS) {
             showCurCharacter();
         } else if (mode == 6) {
             this.mItemView.visible = true;
-        } else if (mode == 9) {
+        } else if (mode == Mode.CLAN) {
             showCurCharacter();
             refreshClanInfo();
         }
@@ -403,12 +399,12 @@ public partial class SubMenu : UIElement {
     }
 
     private void onItemViewEquip(ItemView v) {
-        PlayerNetData tmpl = DataMgr.gameServer.myPlyData;
-        if (this.mode == 2 && this.mIndexPage.index == 1) {
+        PlayerNetData myData = DataMgr.gameServer.myPlyData;
+        if (this.mode == Mode.ITEMS && this.mIndexPage.index == 1) {
             // Equipping on the second page of mode 2 first checks the VIP level. A player below
             // the level listed for this prop gets the VIP card offer instead. A negative vip skips
             // the check and equips directly.
-            if (tmpl.vip >= 0 && tmpl.vip < DataMgr.VIPProps[this.selected]) {
+            if (myData.vip >= 0 && myData.vip < DataMgr.VIPProps[this.selected]) {
                 Item item = null;
                 // The VIP card's tmpl is the required level plus 100. For example, a required
                 // level of 3 looks for item 103. Without that shop item or its prop, nothing
@@ -474,23 +470,23 @@ public partial class SubMenu : UIElement {
                     row = this.mRoom1List.addRow();
                     this.mRoomDatas.Add(room.id, row);
                 }
-                GridView.Corner roomid_1 = new GridView.Corner();
-                roomid_1.style.fontSize = Rector.fontSize(12);
-                roomid_1.style.alignment = TextAnchor.MiddleCenter;
-                roomid_1.style.normal.textColor = Color.white;
-                roomid_1.style.normal.background = DataMgr.blackBack;
-                roomid_1.text = string.Format("NO.{0}", room.id);
+                GridView.Corner idCorner = new GridView.Corner();
+                idCorner.style.fontSize = Rector.fontSize(12);
+                idCorner.style.alignment = TextAnchor.MiddleCenter;
+                idCorner.style.normal.textColor = Color.white;
+                idCorner.style.normal.background = DataMgr.blackBack;
+                idCorner.text = string.Format("NO.{0}", room.id);
 
-                GridView.Corner roomid_2 = new GridView.Corner();
-                roomid_2.style.fontSize = Rector.fontSize(12);
-                roomid_2.style.alignment = TextAnchor.MiddleCenter;
-                roomid_2.style.normal.textColor = Color.cyan;
-                roomid_2.style.normal.background = DataMgr.blackBack;
-                roomid_2.text = DataMgr.localString(string.Format("mapmode_{0}", room.mode));
+                GridView.Corner modeCorner = new GridView.Corner();
+                modeCorner.style.fontSize = Rector.fontSize(12);
+                modeCorner.style.alignment = TextAnchor.MiddleCenter;
+                modeCorner.style.normal.textColor = Color.cyan;
+                modeCorner.style.normal.background = DataMgr.blackBack;
+                modeCorner.text = DataMgr.localString(string.Format("mapmode_{0}", room.mode));
 
-                this.mRoom1List.setGrid(row, field++, map.image128, new GridView.Data(room.id)).corner_lt = roomid_1;
+                this.mRoom1List.setGrid(row, field++, map.image128, new GridView.Data(room.id)).corner_lt = idCorner;
                 this.mRoom1List.setGrid(row, field++, room.name, new GridView.Data(room.name));
-                this.mRoom1List.setGrid(row, field++, string.Format("mapsubmode_{0}", room.subMode), new GridView.Data((int)room.subMode)).corner_lt = roomid_2;
+                this.mRoom1List.setGrid(row, field++, string.Format("mapsubmode_{0}", room.subMode), new GridView.Data((int)room.subMode)).corner_lt = modeCorner;
                 this.mRoom1List.setGrid(row, field++, string.Format("{0}/{1}", room.plyNum, room.maxNum), new GridView.Data(room.plyNum));
                 // An empty password shows a Join text button. Any password shows the lock icon,
                 // and both go to the same join handler.
@@ -505,22 +501,22 @@ public partial class SubMenu : UIElement {
                     row = this.mRoom2List.addRow();
                     this.mRoomDatas.Add(room.id, row);
                 }
-                GridView.Corner roomid_1 = new GridView.Corner();
-                roomid_1.style.fontSize = Rector.fontSize(12);
-                roomid_1.style.alignment = TextAnchor.MiddleCenter;
-                roomid_1.style.normal.textColor = Color.white;
-                roomid_1.style.normal.background = DataMgr.blackBack;
-                roomid_1.text = string.Format("NO.{0}", room.id);
+                GridView.Corner idCorner = new GridView.Corner();
+                idCorner.style.fontSize = Rector.fontSize(12);
+                idCorner.style.alignment = TextAnchor.MiddleCenter;
+                idCorner.style.normal.textColor = Color.white;
+                idCorner.style.normal.background = DataMgr.blackBack;
+                idCorner.text = string.Format("NO.{0}", room.id);
 
-                GridView.Corner roomid_2 = new GridView.Corner();
-                roomid_2.style.fontSize = Rector.fontSize(12);
-                roomid_2.style.alignment = TextAnchor.MiddleCenter;
-                roomid_2.style.normal.textColor = Color.cyan;
-                roomid_2.style.normal.background = DataMgr.blackBack;
-                roomid_2.text = DataMgr.localString(string.Format("mapmode_{0}", room.mode));
+                GridView.Corner modeCorner = new GridView.Corner();
+                modeCorner.style.fontSize = Rector.fontSize(12);
+                modeCorner.style.alignment = TextAnchor.MiddleCenter;
+                modeCorner.style.normal.textColor = Color.cyan;
+                modeCorner.style.normal.background = DataMgr.blackBack;
+                modeCorner.text = DataMgr.localString(string.Format("mapmode_{0}", room.mode));
 
-                this.mRoom2List.setGrid(row, field++, map.image128, new GridView.Data(room.id)).corner_lt = roomid_1;
-                this.mRoom2List.setGrid(row, field++, string.Format("mapsubmode_{0}", room.subMode), new GridView.Data((int)room.subMode)).corner_lt = roomid_2;
+                this.mRoom2List.setGrid(row, field++, map.image128, new GridView.Data(room.id)).corner_lt = idCorner;
+                this.mRoom2List.setGrid(row, field++, string.Format("mapsubmode_{0}", room.subMode), new GridView.Data((int)room.subMode)).corner_lt = modeCorner;
                 this.mRoom2List.setGrid(row, field++, string.Format("{0}/{1}", room.plyNum, room.maxNum), new GridView.Data(room.plyNum));
                 // Both clan names share one cell on separate lines. The cell's data keeps only the
                 // first clan name.
@@ -553,23 +549,23 @@ public partial class SubMenu : UIElement {
             if (room.mode != Room.Mode.clan) {
                 GridView.Row row = this.mRoom1List.addRow();
                 this.mRoomDatas.Add(room.id, row);
-                GridView.Corner roomid_1 = new GridView.Corner();
-                roomid_1.style.fontSize = Rector.fontSize(12);
-                roomid_1.style.alignment = TextAnchor.MiddleCenter;
-                roomid_1.style.normal.textColor = Color.white;
-                roomid_1.style.normal.background = DataMgr.blackBack;
-                roomid_1.text = string.Format("NO.{0}", room.id);
+                GridView.Corner idCorner = new GridView.Corner();
+                idCorner.style.fontSize = Rector.fontSize(12);
+                idCorner.style.alignment = TextAnchor.MiddleCenter;
+                idCorner.style.normal.textColor = Color.white;
+                idCorner.style.normal.background = DataMgr.blackBack;
+                idCorner.text = string.Format("NO.{0}", room.id);
 
-                GridView.Corner roomid_2 = new GridView.Corner();
-                roomid_2.style.fontSize = Rector.fontSize(12);
-                roomid_2.style.alignment = TextAnchor.MiddleCenter;
-                roomid_2.style.normal.textColor = Color.cyan;
-                roomid_2.style.normal.background = DataMgr.blackBack;
-                roomid_2.text = DataMgr.localString(string.Format("mapmode_{0}", room.mode));
+                GridView.Corner modeCorner = new GridView.Corner();
+                modeCorner.style.fontSize = Rector.fontSize(12);
+                modeCorner.style.alignment = TextAnchor.MiddleCenter;
+                modeCorner.style.normal.textColor = Color.cyan;
+                modeCorner.style.normal.background = DataMgr.blackBack;
+                modeCorner.text = DataMgr.localString(string.Format("mapmode_{0}", room.mode));
 
-                this.mRoom1List.setGrid(row, field++, map.image128, new GridView.Data(room.id)).corner_lt = roomid_1;
+                this.mRoom1List.setGrid(row, field++, map.image128, new GridView.Data(room.id)).corner_lt = idCorner;
                 this.mRoom1List.setGrid(row, field++, room.name, new GridView.Data(room.name));
-                this.mRoom1List.setGrid(row, field++, string.Format("mapsubmode_{0}", room.subMode), new GridView.Data((int)room.subMode)).corner_lt = roomid_2;
+                this.mRoom1List.setGrid(row, field++, string.Format("mapsubmode_{0}", room.subMode), new GridView.Data((int)room.subMode)).corner_lt = modeCorner;
                 this.mRoom1List.setGrid(row, field++, string.Format("{0}/{1}", room.plyNum, room.maxNum), new GridView.Data(room.plyNum));
                 if (room.pass.Length == 0) {
                     this.mRoom1List.setGrid(row, field++, "Join", this.onJoinRoomClicked, new GridView.Data(room));
@@ -579,22 +575,22 @@ public partial class SubMenu : UIElement {
             } else {
                 GridView.Row row = this.mRoom2List.addRow();
                 this.mRoomDatas.Add(room.id, row);
-                GridView.Corner roomid_1 = new GridView.Corner();
-                roomid_1.style.fontSize = Rector.fontSize(12);
-                roomid_1.style.alignment = TextAnchor.MiddleCenter;
-                roomid_1.style.normal.textColor = Color.white;
-                roomid_1.style.normal.background = DataMgr.blackBack;
-                roomid_1.text = string.Format("NO.{0}", room.id);
+                GridView.Corner idCorner = new GridView.Corner();
+                idCorner.style.fontSize = Rector.fontSize(12);
+                idCorner.style.alignment = TextAnchor.MiddleCenter;
+                idCorner.style.normal.textColor = Color.white;
+                idCorner.style.normal.background = DataMgr.blackBack;
+                idCorner.text = string.Format("NO.{0}", room.id);
 
-                GridView.Corner roomid_2 = new GridView.Corner();
-                roomid_2.style.fontSize = Rector.fontSize(12);
-                roomid_2.style.alignment = TextAnchor.MiddleCenter;
-                roomid_2.style.normal.textColor = Color.cyan;
-                roomid_2.style.normal.background = DataMgr.blackBack;
-                roomid_2.text = DataMgr.localString(string.Format("mapmode_{0}", room.mode));
+                GridView.Corner modeCorner = new GridView.Corner();
+                modeCorner.style.fontSize = Rector.fontSize(12);
+                modeCorner.style.alignment = TextAnchor.MiddleCenter;
+                modeCorner.style.normal.textColor = Color.cyan;
+                modeCorner.style.normal.background = DataMgr.blackBack;
+                modeCorner.text = DataMgr.localString(string.Format("mapmode_{0}", room.mode));
 
-                this.mRoom2List.setGrid(row, field++, map.image128, new GridView.Data(room.id)).corner_lt = roomid_1;
-                this.mRoom2List.setGrid(row, field++, string.Format("mapsubmode_{0}", room.subMode), new GridView.Data((int)room.subMode)).corner_lt = roomid_2;
+                this.mRoom2List.setGrid(row, field++, map.image128, new GridView.Data(room.id)).corner_lt = idCorner;
+                this.mRoom2List.setGrid(row, field++, string.Format("mapsubmode_{0}", room.subMode), new GridView.Data((int)room.subMode)).corner_lt = modeCorner;
                 this.mRoom2List.setGrid(row, field++, string.Format("{0}/{1}", room.plyNum, room.maxNum), new GridView.Data(room.plyNum));
                 this.mRoom2List.setGrid(row, field++, room.clan1.name + "\n" + room.clan2.name, new GridView.Data(room.clan1.name));
                 this.mRoom2List.setGrid(row, field++, "join", this.onJoinRoomClicked, new GridView.Data(room));

@@ -46,7 +46,7 @@ public partial class SubMenu : UIElement
             if (entry.gfactor * entry.mi > 0 || entry.sfactor * entry.money > 0)
             {
                 if (entry.day > 0f)
-                    mShopList.setGrid(row, column++, Utility.timeToString(entry.day), new Action<GridView.Grid>(onShopExpiryClicked), new GridView.Data(entry.day));
+                    mShopList.setGrid(row, column++, Utility.timeToString(entry.day), onShopExpiryClicked, new GridView.Data(entry.day));
                 else
                     mShopList.setGrid(row, column++, Utility.timeToString(entry.day), new GridView.Data(entry.day));
             }
@@ -54,7 +54,7 @@ public partial class SubMenu : UIElement
                 mShopList.setGrid(row, column++, Utility.timeToString(entry.day), new GridView.Data(entry.day));
             mShopList.setGrid(row, column++, Utility.moneyToString(entry.money), new GridView.Data(entry.money));
             mShopList.setGrid(row, column++, Utility.moneyToString(entry.mi), new GridView.Data(entry.mi));
-            mShopList.setGrid(row, column++, "Buy", new Action<GridView.Grid>(onShopPreviewClicked), new GridView.Data(entry.tmpl));
+            mShopList.setGrid(row, column++, "Buy", onShopPreviewClicked, new GridView.Data(entry.tmpl));
         }
         // Sort on column 5, the last price column before the Buy button. The column layout above
         // must stay in this order or the default sort moves to another column.
@@ -104,7 +104,7 @@ public partial class SubMenu : UIElement
                 {
                     mItemList.setGrid(row, column++, "Expired", new GridView.Data(0));
 
-                    mItemList.setGrid(row, column++, "Renew", new Action<GridView.Grid>(onRenewClicked), new GridView.Data(1));
+                    mItemList.setGrid(row, column++, "Renew", onRenewClicked, new GridView.Data(1));
                 }
                 else
                     mItemList.setGrid(row, column++, Utility.timeToString(entry.life), new GridView.Data(entry.life));
@@ -173,7 +173,7 @@ public partial class SubMenu : UIElement
             {
                 mItemList.setGrid(row, column++, "Expired", new GridView.Data(0));
 
-                mItemList.setGrid(row, column++, "Renew", new Action<GridView.Grid>(onRenewClicked), new GridView.Data(1));
+                mItemList.setGrid(row, column++, "Renew", onRenewClicked, new GridView.Data(1));
             }
             else
             {
@@ -182,16 +182,16 @@ public partial class SubMenu : UIElement
                 if (prop.type.Equals("combine"))
                 {
                     if (DataMgr.isCombineable(entry.tmpl, out combine))
-                        mItemList.setGrid(row, column++, "Use", new Action<GridView.Grid>(onCombineClicked), new GridView.Data(combine.tmpl));
+                        mItemList.setGrid(row, column++, "Use", onCombineClicked, new GridView.Data(combine.tmpl));
                     else
                         mItemList.setGrid(row, column++, string.Empty, new GridView.Data(0));
                 }
                 else if (prop.type.Equals("skin") || prop.type.Equals("lacquer") || prop.type.Equals("decal"))
-                    mItemList.setGrid(row, column++, "Apply", new Action<GridView.Grid>(onEquipClicked), new GridView.Data(3));
+                    mItemList.setGrid(row, column++, "Apply", onEquipClicked, new GridView.Data(3));
                 else if (DataMgr.gameServer.usedProps.Contains(entry.tmpl))
                 {
                     if (!DataMgr.isDefaultProp(entry.tmpl))
-                        mItemList.setGrid(row, column++, "Unequip", new Action<GridView.Grid>(onUnequipClicked), new GridView.Data(0));
+                        mItemList.setGrid(row, column++, "Unequip", onUnequipClicked, new GridView.Data(0));
                     else
                         mItemList.setGrid(row, column++, "Equipped", new GridView.Data(0));
                 }
@@ -206,7 +206,7 @@ public partial class SubMenu : UIElement
                         // is not saleable at all. With every unit listed, e.g. num 3 and saled 3,
                         // the cell reads "On Sale".
                         if (entry.num - entry.saled > 0 || !DataMgr.Saleables.ContainsKey(entry.tmpl))
-                            mItemList.setGrid(row, column++, "Equip", new Action<GridView.Grid>(onEquipClicked), new GridView.Data(1));
+                            mItemList.setGrid(row, column++, "Equip", onEquipClicked, new GridView.Data(1));
                         else
                             mItemList.setGrid(row, column++, "On Sale", new GridView.Data(2));
                     }
@@ -219,7 +219,7 @@ public partial class SubMenu : UIElement
                     }
                 }
             }
-            mItemList.setGrid(row, column++, "Preview", new Action<GridView.Grid>(onItemPreviewClicked), new GridView.Data(entry));
+            mItemList.setGrid(row, column++, "Preview", onItemPreviewClicked, new GridView.Data(entry));
         }
 
         // Deleting happens after the slot loop, because mItemDatas cannot be changed while
@@ -247,8 +247,8 @@ public partial class SubMenu : UIElement
             if (DataMgr.gameServer.usedProps.Contains(tmpl))
                 mVIPList.setGrid(row, column++, "Equipped", new GridView.Data(0));
             else
-                mVIPList.setGrid(row, column++, "Equip", new Action<GridView.Grid>(onEquipClicked), new GridView.Data(1));
-            mVIPList.setGrid(row, column++, "Preview", new Action<GridView.Grid>(onItemPreviewClicked), null);
+                mVIPList.setGrid(row, column++, "Equip", onEquipClicked, new GridView.Data(1));
+            mVIPList.setGrid(row, column++, "Preview", onItemPreviewClicked, null);
         }
         // The character view is redrawn only in the inventory modes 2 and 13. The lists above are
         // still refreshed in every mode.
@@ -402,13 +402,13 @@ public partial class SubMenu : UIElement
             // The add-friend button appears only for other players who are not already friends.
             // refreshFriendList rewrites this same cell at index 6.
             if (!isFriend && !isMe)
-                mPlyTop10List.setGrid(row, column++, "+", new Action<GridView.Grid>(onAddFriend), new GridView.Data(id));
+                mPlyTop10List.setGrid(row, column++, "+", onAddFriend, new GridView.Data(id));
             else
                 mPlyTop10List.setGrid(row, column++, string.Empty, null, null);
             if (isMe)
                 mPlyTop10List.setGrid(row, column++, string.Empty, null, null);
             else
-                mPlyTop10List.setGrid(row, column++, "view", new Action<GridView.Grid>(onViewPlayerClicked), new GridView.Data(id));
+                mPlyTop10List.setGrid(row, column++, "view", onViewPlayerClicked, new GridView.Data(id));
         }
         mPlyTop10List.setSortIndex(0);
         mPlyTop10List.sortInverse();
@@ -446,7 +446,7 @@ public partial class SubMenu : UIElement
             mClanTop10List.setGrid(row, column++, lose.ToString(), new GridView.Data(lose));
             mClanTop10List.setGrid(row, column++, string.Format("{0}/{1}", memCount, capacity), new GridView.Data(memCount));
             if (!haveClan)
-                mClanTop10List.setGrid(row, column++, "Join", new Action<GridView.Grid>(onJoinClanFromClanTop10), new GridView.Data(name));
+                mClanTop10List.setGrid(row, column++, "Join", onJoinClanFromClanTop10, new GridView.Data(name));
             else
                 mClanTop10List.setGrid(row, column++, string.Empty, null, null);
         }
@@ -474,7 +474,7 @@ public partial class SubMenu : UIElement
                     // that layout changes.
                     column += 6;
                     if (!isFriend && !isMe)
-                        mPlyTop10List.setGrid(row, column++, "+", new Action<GridView.Grid>(onAddFriend), new GridView.Data(id));
+                        mPlyTop10List.setGrid(row, column++, "+", onAddFriend, new GridView.Data(id));
                     else
                         mPlyTop10List.setGrid(row, column++, string.Empty, null, new GridView.Data(string.Empty));
                 }
@@ -534,7 +534,7 @@ public partial class SubMenu : UIElement
                         GridView.Grid grid = mRelationList.setGrid(row, column++, "Offline", new GridView.Data(-2));
                         grid.col = DataMgr.halfWhiteSolid;
                         grid.corner_lt = null;
-                        mRelationList.setGrid(row, column++, "-", new Action<GridView.Grid>(onDelFriend), new GridView.Data(id));
+                        mRelationList.setGrid(row, column++, "-", onDelFriend, new GridView.Data(id));
                         mRelationList.setGrid(row, column++, string.Empty, null, new GridView.Data(string.Empty));
                     }
                     else
@@ -561,13 +561,13 @@ public partial class SubMenu : UIElement
                             GridView.Grid roomGrid = mRelationList.setGrid(row, column++, DataMgr.localString("Room") + room, new GridView.Data(mode));
                             roomGrid.col = Color.white;
                             roomGrid.corner_lt = modeCorner;
-                            mRelationList.setGrid(row, column++, "-", new Action<GridView.Grid>(onDelFriend), new GridView.Data(id));
-                            mRelationList.setGrid(row, column++, "Join", new Action<GridView.Grid>(onJoinFriend), new GridView.Data(id));
+                            mRelationList.setGrid(row, column++, "-", onDelFriend, new GridView.Data(id));
+                            mRelationList.setGrid(row, column++, "Join", onJoinFriend, new GridView.Data(id));
                         }
                         else
                         {
                             mRelationList.setGrid(row, column++, "Online", new GridView.Data(-1)).col = Color.white;
-                            mRelationList.setGrid(row, column++, "-", new Action<GridView.Grid>(onDelFriend), new GridView.Data(id));
+                            mRelationList.setGrid(row, column++, "-", onDelFriend, new GridView.Data(id));
                             mRelationList.setGrid(row, column++, string.Empty, null, new GridView.Data(string.Empty));
                         }
                     }

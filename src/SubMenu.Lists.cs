@@ -87,7 +87,7 @@ public partial class SubMenu : UIElement
 
     private void updateItemLife()
     {
-        if (mode != 2)
+        if (mode != Mode.ITEMS)
             return;
 
         foreach (Slot entry in DataMgr.gameServer.slots)
@@ -252,7 +252,7 @@ public partial class SubMenu : UIElement
         }
         // The character view is redrawn only in the inventory modes 2 and 13. The lists above are
         // still refreshed in every mode.
-        if (mode != 2 && mode != 13)
+        if (mode != Mode.ITEMS && mode != Mode.MARKET)
             return;
         showCurCharacter();
     }
@@ -265,11 +265,11 @@ public partial class SubMenu : UIElement
             return;
         if (mPlyTop10List.loading)
             return;
-        DateTime test = DateTime.FromBinary(HttpHandler.plyTop10LoadTime);
+        DateTime stamp = DateTime.FromBinary(HttpHandler.plyTop10LoadTime);
         // The stored stamp is shifted by the present local-minus-UTC offset. The offset is taken
         // now, not at the stamp's own date, so a stamp from before a daylight-saving change shows
         // one hour off.
-        DateTime loadTime = test + (DateTime.Now - DateTime.UtcNow);
+        DateTime loadTime = stamp + (DateTime.Now - DateTime.UtcNow);
         string text = string.Format("{0} : {1}", DataMgr.localString("thislistdatacreatedon"), loadTime.ToString("MM/dd/yy HH:mm:ss"));
         DataMgr.labelStyle.fontSize = Rector.fontSize(20);
         DataMgr.labelStyle.alignment = TextAnchor.UpperLeft;
@@ -287,8 +287,8 @@ public partial class SubMenu : UIElement
         // Same pattern as the player list: the stored load time is converted with FromBinary, then
         // the current local offset (DateTime.Now - DateTime.UtcNow) is added. The stamp is treated
         // as UTC and shown in the viewer's local time.
-        DateTime test = DateTime.FromBinary(HttpHandler.clanTop10LoadTime);
-        DateTime loadTime = test + (DateTime.Now - DateTime.UtcNow);
+        DateTime stamp = DateTime.FromBinary(HttpHandler.clanTop10LoadTime);
+        DateTime loadTime = stamp + (DateTime.Now - DateTime.UtcNow);
         string text = string.Format("{0} : {1}", DataMgr.localString("thislistdatacreatedon"), loadTime.ToString("MM/dd/yy HH:mm:ss"));
         DataMgr.labelStyle.fontSize = Rector.fontSize(20);
         DataMgr.labelStyle.alignment = TextAnchor.UpperLeft;
@@ -310,7 +310,7 @@ public partial class SubMenu : UIElement
 
     private void onTop10MenuIndexChanged(int index)
     {
-        if (mode != 5)
+        if (mode != Mode.TOP10)
             return;
         if (index == 0)
             onShowPlayerTop10List();
@@ -456,7 +456,7 @@ public partial class SubMenu : UIElement
 
     public void refreshFriendList()
     {
-        if (mode == 5)
+        if (mode == Mode.TOP10)
         {
             mPlyTop10List.loading = false;
             foreach (Hashtable ply in (DataMgr.top10["plyTop10"] as Hashtable).Values)
@@ -540,10 +540,9 @@ public partial class SubMenu : UIElement
                     else
                     {
                         int room = relation.intValue("room");
-                        // This local mode hides the menu's mode field for the rest of this block.
-                        // It indexes roomValidModes, so an out-of-range value from the server
+                        // roomMode indexes roomValidModes, so an out-of-range value from the server
                         // would throw.
-                        int mode = relation.intValue("mode");
+                        int roomMode = relation.intValue("mode");
                         string svr = relation.stringValue("server");
                         GridView.Corner corner = new GridView.Corner();
                         corner.text = svr;
@@ -554,11 +553,11 @@ public partial class SubMenu : UIElement
                         if (room > 0)
                         {
                             GridView.Corner modeCorner = new GridView.Corner();
-                            modeCorner.text = DataMgr.localString("mapmode_" + DataMgr.roomValidModes[mode]);
+                            modeCorner.text = DataMgr.localString("mapmode_" + DataMgr.roomValidModes[roomMode]);
                             modeCorner.style.normal.textColor = Color.cyan;
                             modeCorner.style.alignment = TextAnchor.LowerLeft;
                             modeCorner.style.fontSize = Rector.fontSize(12);
-                            GridView.Grid roomGrid = mRelationList.setGrid(row, column++, DataMgr.localString("Room") + room, new GridView.Data(mode));
+                            GridView.Grid roomGrid = mRelationList.setGrid(row, column++, DataMgr.localString("Room") + room, new GridView.Data(roomMode));
                             roomGrid.col = Color.white;
                             roomGrid.corner_lt = modeCorner;
                             mRelationList.setGrid(row, column++, "-", onDelFriend, new GridView.Data(id));

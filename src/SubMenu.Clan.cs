@@ -400,11 +400,11 @@ public partial class SubMenu : UIElement
             }
             else
             {
-                long ln;
+                long packedFlag;
                 // The whole flag, meaning three templates and three colours, is packed into one
                 // long. That value is handed to the confirm popup and read back in onApplyFlagOK
                 // through data(0).
-                ln = Utility.flagToInt64(DataMgr.FlagShapes[mCurFlagShapeIndex].tmpl,
+                packedFlag = Utility.flagToInt64(DataMgr.FlagShapes[mCurFlagShapeIndex].tmpl,
                     DataMgr.FlagSigils[mCurFlagSigilIndex].tmpl,
                     DataMgr.FlagStyles[mCurFlagStyleIndex].tmpl,
                     mFlagShapeColor,
@@ -416,7 +416,7 @@ public partial class SubMenu : UIElement
                 DataMgr.pop.showApplyClanFlag(onApplyFlagOK, 
                     mprice, 
                     sprice,
-                    ln);
+                    packedFlag);
             }
         }
 
@@ -441,15 +441,15 @@ public partial class SubMenu : UIElement
     void onApplyFlagOK(PopFrame.Button btn)
     {
         // The packed flag value that was stored in the popup when Save was pressed.
-        long ln = (long)DataMgr.pop.data(0);
+        long packedFlag = (long)DataMgr.pop.data(0);
         // If it matches the current clan flag, no request is sent and the popup simply closes.
-        if (DataMgr.gameServer.myPlyData.clan.flag == ln)
+        if (DataMgr.gameServer.myPlyData.clan.flag == packedFlag)
         {
             DataMgr.pop.hide();
         }
         else
         {
-            HttpServer.requestHttpsGet("clanflag", ln.ToString());
+            HttpServer.requestHttpsGet("clanflag", packedFlag.ToString());
             DataMgr.pop.showLoading();
         }
     }
@@ -496,9 +496,8 @@ public partial class SubMenu : UIElement
                 else
                 {
                     int room = person.intValue("room");
-                    // This local shadows the class member `mode` within this block. It indexes
-                    // roomValidModes, so it must be a valid index into that table.
-                    int mode = person.intValue("mode");
+                    // roomMode indexes roomValidModes, so it must be a valid index into that table.
+                    int roomMode = person.intValue("mode");
                     string server = person.stringValue("server");
 
                     corner = new GridView.Corner();
@@ -510,16 +509,16 @@ public partial class SubMenu : UIElement
 
                     if (room > 0)
                     {
-                        GridView.Corner lt = new GridView.Corner();
-                        lt.text = DataMgr.localString("mapmode_" + DataMgr.roomValidModes[mode]);
-                        lt.style.normal.textColor = Color.cyan;
-                        lt.style.alignment = TextAnchor.MiddleLeft;
-                        lt.style.fontSize = Rector.fontSize(12);
+                        GridView.Corner modeCorner = new GridView.Corner();
+                        modeCorner.text = DataMgr.localString("mapmode_" + DataMgr.roomValidModes[roomMode]);
+                        modeCorner.style.normal.textColor = Color.cyan;
+                        modeCorner.style.alignment = TextAnchor.MiddleLeft;
+                        modeCorner.style.fontSize = Rector.fontSize(12);
 
                         GridView.Grid grid;
-                        grid = mClanMemList.setGrid(row, index++, DataMgr.localString("Room") + room, new GridView.Data(mode));
+                        grid = mClanMemList.setGrid(row, index++, DataMgr.localString("Room") + room, new GridView.Data(roomMode));
                         grid.col = Color.white;
-                        grid.corner_lt = lt;
+                        grid.corner_lt = modeCorner;
                         // This skips one column, so Join lands in column 4, the slot that
                         // showClanMembers fills with View or the member id.
                         index++;
@@ -654,7 +653,7 @@ public partial class SubMenu : UIElement
             // "time" is read as minutes before now. Example: 90 shows as the local time one and a
             // half hours ago.
             TimeSpan span = TimeSpan.FromMinutes(time);
-            DateTime result = DateTime.Now - span;
+            DateTime playedAt = DateTime.Now - span;
 
             string resultStr = "N/A";
             // winner is -1 for a draw and 1 or 2 for the side that won. Side 1 is the clan with
@@ -677,14 +676,14 @@ public partial class SubMenu : UIElement
             // A negative trophy change already carries its own minus sign, so only non-negative
             // values get a "+" added. Example: score 12 with +3 trophies shows "(12)+3", and with
             // -3 trophies it shows "(12)-3".
-            string resultStrk = (resultTrophy >= 0) ? string.Format("({0})+{1}", resultScore, resultTrophy) : string.Format("({0}){1}", resultScore, resultTrophy);
+            string scoreStr = (resultTrophy >= 0) ? string.Format("({0})+{1}", resultScore, resultTrophy) : string.Format("({0}){1}", resultScore, resultTrophy);
 
             // The opponent's name and score come from the side that is not this clan.
             string name = (id1 == myclan.id) ? string.Format("{0}\n({1})", h.stringValue("name2"), h.intValue("score2")) : string.Format("{0}\n({1})", h.stringValue("name1"), h.intValue("score1"));
-            mClanHisList.setGrid(row, index++, name.ToString(), new GridView.Data(name));
-            mClanHisList.setGrid(row, index++, result.ToString("MM/dd/yy HH:mm"), new GridView.Data(time));
+            mClanHisList.setGrid(row, index++, name, new GridView.Data(name));
+            mClanHisList.setGrid(row, index++, playedAt.ToString("MM/dd/yy HH:mm"), new GridView.Data(time));
             mClanHisList.setGrid(row, index++, resultStr, new GridView.Data(winner));
-            mClanHisList.setGrid(row, index++, resultStrk, new GridView.Data(resultScore));
+            mClanHisList.setGrid(row, index++, scoreStr, new GridView.Data(resultScore));
         }
     }
 
@@ -755,13 +754,13 @@ public partial class SubMenu : UIElement
                     GridView.Row row = mBankList.addRow();
 
                     // The item name must contain a '-', because the part after the first '-'
-                    // becomes the label key. A name without one throws when pa[1] is read.
-                    string[] pa = bi.name.Split('-');
+                    // becomes the label key. A name without one throws when nameParts[1] is read.
+                    string[] nameParts = bi.name.Split('-');
                     // This packs name, price and unit into one string, separated by '-'.
-                    string sp = string.Format("{0}-{1}-{2}", bi.name, bi.price, bi.unit);
+                    string purchaseData = string.Format("{0}-{1}-{2}", bi.name, bi.price, bi.unit);
 
-                    mBankList.setGrid(row, index++, pa[1], new GridView.Data(sp), GridView.Mode.miLabel).corner_lt = ppcorner;
-                    mBankList.setGrid(row, index++, pa[1] + "description", new GridView.Data(bi.name));
+                    mBankList.setGrid(row, index++, nameParts[1], new GridView.Data(purchaseData), GridView.Mode.miLabel).corner_lt = ppcorner;
+                    mBankList.setGrid(row, index++, nameParts[1] + "description", new GridView.Data(bi.name));
                     mBankList.setGrid(row, index++, bi.price.ToString("f2") + "$", onPurchaseMiIconByPaypal, new GridView.Data(bi.price));
                 }
                 else

@@ -189,7 +189,7 @@ public partial class SubMenu : UIElement
 		Texture2D patternTexture = Resources.Load("patterns/pattern_" + skinID) as Texture2D;
 		Texture2D decalTexture = Resources.Load("decals/decal_" + decalID) as Texture2D;
 
-		Transform t = (Transform)UnityEngine.Object.Instantiate(body.transform, Vector3.zero, Quaternion.identity);
+		Transform t = UnityEngine.Object.Instantiate(body.transform, Vector3.zero, Quaternion.identity);
 		t.name = "body";
 		t.localPosition = body.transform.localPosition;
 		t.localRotation = body.transform.localRotation;
@@ -259,7 +259,7 @@ public partial class SubMenu : UIElement
 		Texture2D patternTexture = Resources.Load("patterns/pattern_" + skinID) as Texture2D;
 		Texture2D decalTexture = Resources.Load("decals/decal_" + decalID) as Texture2D;
 
-		Transform t = (Transform)UnityEngine.Object.Instantiate(body.transform, Vector3.zero, Quaternion.identity);
+		Transform t = UnityEngine.Object.Instantiate(body.transform, Vector3.zero, Quaternion.identity);
 		t.name = "body";
 		t.localPosition = body.transform.localPosition;
 		t.localRotation = body.transform.localRotation;
@@ -322,7 +322,7 @@ public partial class SubMenu : UIElement
 		Texture2D patternTexture = Resources.Load("patterns/pattern_" + mShowSkinID) as Texture2D;
 		Texture2D decalTexture = Resources.Load("decals/decal_" + mShowDecalID) as Texture2D;
 
-		Transform t = (Transform)UnityEngine.Object.Instantiate(body.transform, Vector3.zero, Quaternion.identity);
+		Transform t = UnityEngine.Object.Instantiate(body.transform, Vector3.zero, Quaternion.identity);
 		t.name = "body";
 		t.localPosition = body.transform.localPosition;
 		t.localRotation = body.transform.localRotation;
@@ -413,7 +413,7 @@ public partial class SubMenu : UIElement
 		Debug.Log("[itemViewPageChanged] : " + index);
 		if (index == 0)
 		{
-			mode = 2;
+			mode = Mode.ITEMS;
 
 			mIndexPage.resize(2);
 			mIndexPage.rect = Rector.rect(mIndexPage.rect, mClanMemList.rect, GUIAlign.RightTop, GUIAlign.RightBottom);
@@ -427,7 +427,7 @@ public partial class SubMenu : UIElement
 		}
 		else if (index == 1)
 		{
-			mode = 9;
+			mode = Mode.CLAN;
 
 			mIndexPage.resize(4);
 			mIndexPage.rect = Rector.rect(mIndexPage.rect, mClanMemList.rect, GUIAlign.RightTop, GUIAlign.RightBottom);
@@ -693,7 +693,7 @@ public partial class SubMenu : UIElement
 		// rebuild on the texture path.
 		if (!mItemView.child.name.Equals("flag3d"))
 		{
-			GameObject flag3d = UnityEngine.Object.Instantiate(Resources.Load("props/prop_8_mesh") as GameObject, Vector3.zero, Quaternion.identity) as GameObject;
+			GameObject flag3d = UnityEngine.Object.Instantiate(Resources.Load("props/prop_8_mesh") as GameObject, Vector3.zero, Quaternion.identity);
 			mItemView.reset3Ds();
 			mItemView.addChild(flag3d.transform);
 			// The position and scale are set after addChild, so they are relative to the item

@@ -74,7 +74,7 @@ public partial class SubMenu : UIElement
     {
         // Page changes only refresh the clan view while mode 9 is active; in any other mode the
         // index change is ignored.
-        if (mode != 9)
+        if (mode != Mode.CLAN)
         {
             return;
         }
@@ -190,22 +190,21 @@ public partial class SubMenu : UIElement
 			return;
 		}
 
-		GameObject obj = Resources.Load("chars/tank_" + mesh) as GameObject;
+		GameObject prefab = Resources.Load("chars/tank_" + mesh) as GameObject;
 		var meshTex = Resources.Load("chars/tankuv_body_" + mesh) as Texture2D;
 		var trackTex = Resources.Load("chars/tankuv_track_" + mesh) as Texture2D;
 		var skinTex = Resources.Load("patterns/pattern_" + skin) as Texture2D;
 		var decalTex = Resources.Load("decals/decal_" + decal) as Texture2D;
 
 		// The instance is placed at the origin and then given the prefab's own local pose.
-		var item = UnityEngine.Object.Instantiate(obj.transform, Vector3.zero, Quaternion.identity) as Transform;
+		var item = UnityEngine.Object.Instantiate(prefab.transform, Vector3.zero, Quaternion.identity);
 		item.name = "body";
-		item.localPosition = obj.transform.localPosition;
-		item.localRotation = obj.transform.localRotation;
+		item.localPosition = prefab.transform.localPosition;
+		item.localRotation = prefab.transform.localRotation;
         var animPlayer = item.gameObject.AddComponent<TankAnimPlayer>();
         animPlayer.setMoveSpeed(-3f);
 
-		var meshRenders = item.GetComponentsInChildren<MeshRenderer>();
-		foreach (var meshRender in meshRenders)
+		foreach (var meshRender in item.GetComponentsInChildren<MeshRenderer>())
 		{
             // Every renderer gets a ShaderEffect that starts disabled.
             var effect = meshRender.gameObject.AddComponent<ShaderEffect>();
@@ -303,13 +302,13 @@ public partial class SubMenu : UIElement
 		}
 		else if (prop.type.Equals("card"))
 		{
-			var card2 = DataMgr.card(tmpl);
-			mItemView.setDetail(Utility.buildCardDetails(prop, card2));
+			var cardData = DataMgr.card(tmpl);
+			mItemView.setDetail(Utility.buildCardDetails(prop, cardData));
 		}
 		else if (prop.type.Equals("bullet"))
 		{
-			var bullet2 = DataMgr.bullet(tmpl);
-			mItemView.setDetail(Utility.buildBulletDetails(prop, bullet2));
+			var bulletData = DataMgr.bullet(tmpl);
+			mItemView.setDetail(Utility.buildBulletDetails(prop, bulletData));
 		}
 		else if (prop.type.Equals("combine"))
 		{
@@ -331,7 +330,7 @@ public partial class SubMenu : UIElement
 	/// </summary>
 	public void showMarketList()
 	{
-		mode = 13;
+		mode = Mode.MARKET;
 		mItemView.visible = false;
 		mItemView.clearBottomButtons();
 		mIndexPage.resize(2);
@@ -345,7 +344,7 @@ public partial class SubMenu : UIElement
 		HttpServer.requestHttpsGet("marketlist");
 	}
 
-	private void onMariketMoneyBuy(ItemView view)
+	private void onMarketMoneyBuy(ItemView view)
 	{
 		DataMgr.pop.showLoading();
 		HttpServer.requestHttpsGet("marketbuy", string.Format("sbuy;{0}", view.userData));
@@ -353,7 +352,7 @@ public partial class SubMenu : UIElement
 		this.mItemView.onClose(this.mItemView);
 	}
 
-	private void onMariketMiBuy(ItemView view)
+	private void onMarketMiBuy(ItemView view)
 	{
 		DataMgr.pop.showLoading();
 		HttpServer.requestHttpsGet("marketbuy", string.Format("mbuy;{0}", view.userData));
@@ -383,11 +382,11 @@ public partial class SubMenu : UIElement
 
 		if (itemPriceS >= 0)
 		{
-			mItemView.setButton1(itemPriceS + "[G]", this.onMariketMoneyBuy);
+			mItemView.setButton1(itemPriceS + "[G]", this.onMarketMoneyBuy);
 		}
 		if (itemPriceM >= 0)
 		{
-			mItemView.setButton2(itemPriceM + "[M]", this.onMariketMiBuy);
+			mItemView.setButton2(itemPriceM + "[M]", this.onMarketMiBuy);
 		}
 
 		showPreviewFrameImpl(itemTmpl, itemNum, itemDay);

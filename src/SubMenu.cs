@@ -380,7 +380,7 @@ public partial class SubMenu:UIElement {
         float bw = 200 * Rector.xscale;
         float bh = 60 * Rector.yscale;
         
-        // The y offset uses xscale, not yscale, as written.
+        // The y offset is scaled by xscale, not yscale.
         mSubMenuRect = Rector.rect(120 * Rector.xscale, 20 * Rector.xscale, Screen.width * 0.2f, Screen.height * 0.6f, GUIAlign.Left);
 
         // This centred value is overwritten further down by the rect placed next to mBtn6Rect, so
@@ -410,49 +410,49 @@ public partial class SubMenu:UIElement {
     void drawSubMenu()
     {
         // At most one action fires per frame. If several buttons reported a click, the later check
-        // overwrites b and wins.
-        string b = string.Empty;
+        // overwrites click and wins.
+        string click = string.Empty;
 
         if (Utility.outlineButton(mBtnStartRect, DataMgr.localString("QuickGame"), DataMgr.btnStartStyle, Color.gray))
         {
-            b = "SubMenu_QuickGame";
+            click = "SubMenu_QuickGame";
         }
 
 
         if (Utility.outlineButton(mBtn1Rect, DataMgr.localString("RoomList"), DataMgr.btnStyle))
         {
-            b = "SubMenu_RoomList";
+            click = "SubMenu_RoomList";
         }
 
         if (Utility.outlineButton(mBtn2Rect, DataMgr.localString("TOP10"), DataMgr.btnStyle))
         {
-            b = "SubMenu_TOP10";
+            click = "SubMenu_TOP10";
         }
 
         if (Utility.outlineButton(mBtn3Rect, DataMgr.localString("Profile"), DataMgr.btnStyle))
         {
-            b = "SubMenu_Account";
+            click = "SubMenu_Account";
         }
 
         if (Utility.outlineButton(mBtn4Rect, DataMgr.localString("Bank"), DataMgr.btnStyle))
         {
-            b = "SubMenu_Bank";
+            click = "SubMenu_Bank";
         }
 
         if (Utility.outlineButton(mBtn5Rect, DataMgr.localString("Shop"), DataMgr.btnStyle))
         {
-            b = "SubMenu_Shop";
+            click = "SubMenu_Shop";
         }
 
         if (Utility.outlineButton(mBtn6Rect, DataMgr.localString("Market"), DataMgr.btnStyle))
         {
-            b = "SubMenu_Market";
+            click = "SubMenu_Market";
         }
 
 
-        if (string.IsNullOrEmpty(b) == false)
+        if (string.IsNullOrEmpty(click) == false)
         {
-            onBtnClicked(b);
+            onBtnClicked(click);
         }
 
         // News is drawn only when HttpHandler.news has text.
@@ -651,7 +651,7 @@ public partial class SubMenu:UIElement {
         DataMgr.pop.showInputNameID(onAddClanMember, false);
     }
 
-    private void onAddClanMember(PopFrame.Button obj)
+    private void onAddClanMember(PopFrame.Button btn)
     {
         onBtnClicked("Account_AddClanMember");
     }
@@ -709,7 +709,7 @@ public partial class SubMenu:UIElement {
        
     }
 
-    void unlockBagOK(PopFrame.Button obj)
+    void unlockBagOK(PopFrame.Button btn)
     {
         // The pin is made from six popup fields joined together and is sent only when the result
         // is exactly 6 characters. Empty fields shorten the string, so the request is not sent.
@@ -728,7 +728,7 @@ public partial class SubMenu:UIElement {
         HttpServer.requestHttpsGet("bagunlock", str);
     }
 
-    void onExitClan(PopFrame.Button obj)
+    void onExitClan(PopFrame.Button btn)
     {
         DataMgr.pop.showLoading();
         DataMgr.gameServer.quitClan();
@@ -736,7 +736,7 @@ public partial class SubMenu:UIElement {
          
     }
 
-    void onUpgradeClanOK(PopFrame.Button obj)
+    void onUpgradeClanOK(PopFrame.Button btn)
     {
         // The balance is checked again at confirm time with a freshly read price, because it may
         // have changed while the popup was open.
@@ -753,7 +753,7 @@ public partial class SubMenu:UIElement {
     }
 
 
-    void onUpgradeBagOK(PopFrame.Button obj)
+    void onUpgradeBagOK(PopFrame.Button btn)
     {
         int money = int.Parse((string)DataMgr.serverConfig["bagUpgradeMi"]);
 
@@ -831,7 +831,7 @@ public partial class SubMenu:UIElement {
 
     }
      
-    void onKickClanMember(PopFrame.Button obj)
+    void onKickClanMember(PopFrame.Button btn)
     {
         int id = (int)DataMgr.pop.data(0);
         DataMgr.pop.showLoading();
@@ -872,7 +872,7 @@ public partial class SubMenu:UIElement {
         DataMgr.pop.contentText = DataMgr.localString("suredisbandclan?");
     }
 
-    void onDisbandClan(PopFrame.Button obj)
+    void onDisbandClan(PopFrame.Button btn)
     {
         onBtnClicked("Account_DisbandClan");
     }
@@ -888,12 +888,12 @@ public partial class SubMenu:UIElement {
         DataMgr.pop.showJoinClan(onShowClanlist, onJoinClanOK, 8, true);
     }
 
-    void onJoinClanOK(PopFrame.Button obj)
+    void onJoinClanOK(PopFrame.Button btn)
     {
         onBtnClicked("Account_JoinClan", DataMgr.pop.data(0));
     }
 
-    void onShowClanlist(PopFrame.Button obj)
+    void onShowClanlist(PopFrame.Button btn)
     {
         onBtnClicked("Account_ClanList");
     }
@@ -932,12 +932,12 @@ public partial class SubMenu:UIElement {
         DataMgr.pop.showActionWithMoney(null, onCreateClanOK, string.Format(DataMgr.localString("cost{0}silvercoinsnewclan"), money), 0, money); 
     }
 
-    void onCreateClanOK(PopFrame.Button obj)
+    void onCreateClanOK(PopFrame.Button btn)
     {
         DataMgr.pop.showInputName(onInputClanNameOK, 8, true);
     }
 
-    void onInputClanNameOK(PopFrame.Button obj)
+    void onInputClanNameOK(PopFrame.Button btn)
     {
         onBtnClicked("Account_CreateClan");
     }
@@ -953,7 +953,7 @@ public partial class SubMenu:UIElement {
     }
 
 
-    void onCreateRoomOK(PopFrame.Button obj)
+    void onCreateRoomOK(PopFrame.Button btn)
     {
         // Popup field 4 indexes DataMgr.roomValidModes to give the room mode.
         int modeIndex = (int)DataMgr.pop.data(4);
@@ -983,7 +983,7 @@ public partial class SubMenu:UIElement {
     }
 
 
-    void onInputPassOK(PopFrame.Button obj)
+    void onInputPassOK(PopFrame.Button btn)
     {
         onBtnClicked("RoomList_JoinWithPass");
     }

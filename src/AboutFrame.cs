@@ -4,7 +4,7 @@ using UnityEngine;
 
 public class AboutFrame : UIElement
 {
-	public delegate void OnBtnClicked(string str, params object[] obj);
+	public delegate void OnBtnClicked(string btnName, params object[] objs);
 
 	public int mode;
 

@@ -5,7 +5,7 @@ using UnityEngine;
 
 public partial class SubMenu : UIElement
 {
-	public delegate void OnBtnClicked(string str, params object[] obj);
+	public delegate void OnBtnClicked(string btnName, params object[] objs);
 
     /// <summary>
     /// Rebuilds the clan panel from scratch: lists, buttons and flag are cleared first so nothing

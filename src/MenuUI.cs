@@ -925,13 +925,13 @@ public class MenuUI : UIBase
 		{
 			DataMgr.pop.showOK();
             DataMgr.pop.contentText = DataMgr.localString("EMAIL_SENDING");
-			mSubMenu.refreshSecuryInfo();
+			mSubMenu.refreshSecurityInfo();
 		}
 		else
 		{
 			DataMgr.pop.showOK();
             DataMgr.pop.contentText = DataMgr.localString(error);
-			mSubMenu.refreshSecuryInfo();
+			mSubMenu.refreshSecurityInfo();
 		}
 	}
 
@@ -940,7 +940,7 @@ public class MenuUI : UIBase
 		if (!mSubMenu.visible) return;
 		
 		DataMgr.pop.hide();
-		mSubMenu.refreshSecuryInfo();
+		mSubMenu.refreshSecurityInfo();
 	}
 
 	public void onShowClanList()
@@ -1409,9 +1409,9 @@ public class MenuUI : UIBase
 	{
 		 if (!this.mSubMenu.visible)
                 return;
-		if (this.mSubMenu.mode == SubMenu.Mode.SECURY)
+		if (this.mSubMenu.mode == SubMenu.Mode.SECURITY)
 		{
-			this.mSubMenu.refreshSecuryInfo();
+			this.mSubMenu.refreshSecurityInfo();
             // With a bag password set, the reply points the player to the mail that was sent.
             // Without one, a plain OK is shown.
             if (DataMgr.gameServer.myPlyData.bagPass)
@@ -1449,9 +1449,9 @@ public class MenuUI : UIBase
 	{
 		if (!this.mSubMenu.visible)
                 return;
-		if (this.mSubMenu.mode == SubMenu.Mode.SECURY)
+		if (this.mSubMenu.mode == SubMenu.Mode.SECURITY)
 		{
-			this.mSubMenu.refreshSecuryInfo();
+			this.mSubMenu.refreshSecurityInfo();
 		}
 		else if(this.mSubMenu.mode == SubMenu.Mode.ITEMS)
 		{

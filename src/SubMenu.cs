@@ -14,7 +14,7 @@ public partial class SubMenu:UIElement {
     /// </summary>
     public static class Mode
     {
-        public const int ITEMS = 2, BANK = 4, TOP10 = 5, CLAN = 9, ROOM_FIRSTUI_CLAN = 10, SECURY = 11, MARKET = 13;
+        public const int ITEMS = 2, BANK = 4, TOP10 = 5, CLAN = 9, ROOM_FIRSTUI_CLAN = 10, SECURITY = 11, MARKET = 13;
     }
 
     /// <summary>
@@ -594,7 +594,7 @@ public partial class SubMenu:UIElement {
                 break;
 
 
-            case Mode.SECURY:
+            case Mode.SECURITY:
                 mSecuList.onGUI();
 
                 drawAccountInfo();
@@ -1179,8 +1179,8 @@ public partial class SubMenu:UIElement {
 
     void onAcctBtnClicked()
     {
-        mode = Mode.SECURY;
-        refreshSecuryInfo();
+        mode = Mode.SECURITY;
+        refreshSecurityInfo();
     }
 
     void onMailBtnClicked()
@@ -1276,9 +1276,9 @@ public partial class SubMenu:UIElement {
     {
         mFlagTex = DataMgr.ctryFlag(DataMgr.gameServer.myPlyData.country);
 
-        if (mode == Mode.SECURY)
+        if (mode == Mode.SECURITY)
         {
-            refreshSecuryInfo();
+            refreshSecurityInfo();
         }
     }
 
@@ -1286,7 +1286,7 @@ public partial class SubMenu:UIElement {
     /// Rebuilds the security page: nickname, password, e-mail and the bag key, each with its
     /// action.
     /// </summary>
-    public void refreshSecuryInfo()
+    public void refreshSecurityInfo()
     {
         PlayerNetData data = DataMgr.gameServer.myPlyData;
 

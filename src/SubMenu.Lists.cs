@@ -342,10 +342,10 @@ public partial class SubMenu : UIElement
             HttpServer.requestHttpsGet("clantop10");
     }
 
-    public void onGetPlayerTop10(bool successed)
+    public void onGetPlayerTop10(bool succeeded)
     {
         mPlyTop10List.loading = false;
-        if (!successed)
+        if (!succeeded)
             return;
         foreach (Hashtable ply in (DataMgr.top10["plyTop10"] as Hashtable).Values)
         {
@@ -414,10 +414,10 @@ public partial class SubMenu : UIElement
         mPlyTop10List.sortInverse();
     }
 
-    public void onGetClanTop10(bool successed)
+    public void onGetClanTop10(bool succeeded)
     {
         mClanTop10List.loading = false;
-        if (!successed)
+        if (!succeeded)
             return;
         foreach (Hashtable clan in (DataMgr.top10["clanTop10"] as Hashtable).Values)
         {

@@ -8,13 +8,13 @@ using LitJson;
 public partial class SubMenu:UIElement {
 
     /// <summary>
-    /// Page numbers of mode. onGUI compares mode with the bare numbers: 0 buttons, 1 room list,
-    /// 2 bag/VIP, 3 shop, 4 bank, 5 TOP10, 6 friends, 7 chat, 8 account, 9 clan, 10 room first UI,
-    /// 11 security, 12 mail, 13 market.
+    /// Page numbers of mode, as onGUI draws them: 0 buttons, 1 room list, 2 bag/VIP, 3 shop,
+    /// 4 bank, 5 TOP10, 6 friends, 7 chat, 8 account, 9 clan, 10 room first UI, 11 security,
+    /// 12 mail, 13 market. Pages with no constant below are compared by their numbers.
     /// </summary>
     public static class Mode
     {
-        public const int ITEMS = 2, BANK = 4, TOP10 = 5, CLAN = 9, ROOM_FIRSTUI_CLAN = 10, SECURY = 11, MARKET = 13;
+        public const int ITEMS = 2, BANK = 4, TOP10 = 5, CLAN = 9, ROOM_FIRSTUI_CLAN = 10, SECURITY = 11, MARKET = 13;
     }
 
     /// <summary>
@@ -380,7 +380,7 @@ public partial class SubMenu:UIElement {
         float bw = 200 * Rector.xscale;
         float bh = 60 * Rector.yscale;
         
-        // The y offset uses xscale, not yscale, as written.
+        // The y offset is scaled by xscale, not yscale.
         mSubMenuRect = Rector.rect(120 * Rector.xscale, 20 * Rector.xscale, Screen.width * 0.2f, Screen.height * 0.6f, GUIAlign.Left);
 
         // This centred value is overwritten further down by the rect placed next to mBtn6Rect, so
@@ -410,49 +410,49 @@ public partial class SubMenu:UIElement {
     void drawSubMenu()
     {
         // At most one action fires per frame. If several buttons reported a click, the later check
-        // overwrites b and wins.
-        string b = string.Empty;
+        // overwrites click and wins.
+        string click = string.Empty;
 
         if (Utility.outlineButton(mBtnStartRect, DataMgr.localString("QuickGame"), DataMgr.btnStartStyle, Color.gray))
         {
-            b = "SubMenu_QuickGame";
+            click = "SubMenu_QuickGame";
         }
 
 
         if (Utility.outlineButton(mBtn1Rect, DataMgr.localString("RoomList"), DataMgr.btnStyle))
         {
-            b = "SubMenu_RoomList";
+            click = "SubMenu_RoomList";
         }
 
         if (Utility.outlineButton(mBtn2Rect, DataMgr.localString("TOP10"), DataMgr.btnStyle))
         {
-            b = "SubMenu_TOP10";
+            click = "SubMenu_TOP10";
         }
 
         if (Utility.outlineButton(mBtn3Rect, DataMgr.localString("Profile"), DataMgr.btnStyle))
         {
-            b = "SubMenu_Account";
+            click = "SubMenu_Account";
         }
 
         if (Utility.outlineButton(mBtn4Rect, DataMgr.localString("Bank"), DataMgr.btnStyle))
         {
-            b = "SubMenu_Bank";
+            click = "SubMenu_Bank";
         }
 
         if (Utility.outlineButton(mBtn5Rect, DataMgr.localString("Shop"), DataMgr.btnStyle))
         {
-            b = "SubMenu_Shop";
+            click = "SubMenu_Shop";
         }
 
         if (Utility.outlineButton(mBtn6Rect, DataMgr.localString("Market"), DataMgr.btnStyle))
         {
-            b = "SubMenu_Market";
+            click = "SubMenu_Market";
         }
 
 
-        if (string.IsNullOrEmpty(b) == false)
+        if (string.IsNullOrEmpty(click) == false)
         {
-            onBtnClicked(b);
+            onBtnClicked(click);
         }
 
         // News is drawn only when HttpHandler.news has text.
@@ -492,7 +492,7 @@ public partial class SubMenu:UIElement {
                     mRoom2List.onGUI();
                 }
                 break;
-            case 2:
+            case Mode.ITEMS:
                 mIndexPage.draw();
                 
                 if (mIndexPage.index ==0)
@@ -511,12 +511,12 @@ public partial class SubMenu:UIElement {
                 mItemView.onGUI();
                 break;
             // Here the list is drawn before the tab strip, unlike the other list pages.
-            case 4:
+            case Mode.BANK:
                 mBankList.onGUI();
                 mIndexPage.draw();
                 break;
 
-            case 5:
+            case Mode.TOP10:
                 mIndexPage.draw();
                 if (mIndexPage.index == 0)
                 {
@@ -561,7 +561,7 @@ public partial class SubMenu:UIElement {
 
             // Clan page tabs: 0 members, 1 requests, 2 flags, 3 history. Any other index draws
             // only the item view and the tabs.
-            case 9:
+            case Mode.CLAN:
                 mItemView.onGUI();
                 mIndexPage.draw();
                 if (mIndexPage.index == 0)
@@ -584,7 +584,7 @@ public partial class SubMenu:UIElement {
                 break;
 
 
-            case 10:
+            case Mode.ROOM_FIRSTUI_CLAN:
 
                 mClan1List.onGUI();
                 mClan2List.onGUI();
@@ -594,7 +594,7 @@ public partial class SubMenu:UIElement {
                 break;
 
 
-            case 11:
+            case Mode.SECURITY:
                 mSecuList.onGUI();
 
                 drawAccountInfo();
@@ -604,7 +604,7 @@ public partial class SubMenu:UIElement {
             case 12:
                 drawMailBox();
                 break;
-            case 13:
+            case Mode.MARKET:
                 mShopList.onGUI();
                 mItemView.onGUI();
                 mIndexPage.draw();
@@ -651,7 +651,7 @@ public partial class SubMenu:UIElement {
         DataMgr.pop.showInputNameID(onAddClanMember, false);
     }
 
-    private void onAddClanMember(PopFrame.Button obj)
+    private void onAddClanMember(PopFrame.Button btn)
     {
         onBtnClicked("Account_AddClanMember");
     }
@@ -687,7 +687,7 @@ public partial class SubMenu:UIElement {
     void upgradeBag(ItemView view)
     {
         int money = int.Parse((string)DataMgr.serverConfig["bagUpgradeMi"]);
-        DataMgr.pop.showActionWithMoney(onUpgradeBageOK, null, string.Format(DataMgr.localString("cost{0}micoinsbagcapacity+5"), money), money, 0);
+        DataMgr.pop.showActionWithMoney(onUpgradeBagOK, null, string.Format(DataMgr.localString("cost{0}micoinsbagcapacity+5"), money), money, 0);
     }
 
     void unlockbag(ItemView view)
@@ -709,7 +709,7 @@ public partial class SubMenu:UIElement {
        
     }
 
-    void unlockBagOK(PopFrame.Button obj)
+    void unlockBagOK(PopFrame.Button btn)
     {
         // The pin is made from six popup fields joined together and is sent only when the result
         // is exactly 6 characters. Empty fields shorten the string, so the request is not sent.
@@ -728,7 +728,7 @@ public partial class SubMenu:UIElement {
         HttpServer.requestHttpsGet("bagunlock", str);
     }
 
-    void onExitClan(PopFrame.Button obj)
+    void onExitClan(PopFrame.Button btn)
     {
         DataMgr.pop.showLoading();
         DataMgr.gameServer.quitClan();
@@ -736,7 +736,7 @@ public partial class SubMenu:UIElement {
          
     }
 
-    void onUpgradeClanOK(PopFrame.Button obj)
+    void onUpgradeClanOK(PopFrame.Button btn)
     {
         // The balance is checked again at confirm time with a freshly read price, because it may
         // have changed while the popup was open.
@@ -753,7 +753,7 @@ public partial class SubMenu:UIElement {
     }
 
 
-    void onUpgradeBageOK(PopFrame.Button obj)
+    void onUpgradeBagOK(PopFrame.Button btn)
     {
         int money = int.Parse((string)DataMgr.serverConfig["bagUpgradeMi"]);
 
@@ -786,7 +786,7 @@ public partial class SubMenu:UIElement {
     {
         // The viewer's own rank decides which actions appear. The player view is raised before the
         // rank check, so it opens even when no buttons are added.
-        ClanMember mem = DataMgr.gameServer.myPlyData.clanMember;
+        ClanMember viewer = DataMgr.gameServer.myPlyData.clanMember;
 
         ClanMember info = grid.data.data as ClanMember;
 
@@ -803,7 +803,7 @@ public partial class SubMenu:UIElement {
 
         // Kick, promote and demote are offered only to members whose memRank is strictly lower
         // than the viewer's.
-        if (mem.memRank <= info.memRank)
+        if (viewer.memRank <= info.memRank)
         {
             return;
         } 
@@ -831,7 +831,7 @@ public partial class SubMenu:UIElement {
 
     }
      
-    void onKickClanMember(PopFrame.Button obj)
+    void onKickClanMember(PopFrame.Button btn)
     {
         int id = (int)DataMgr.pop.data(0);
         DataMgr.pop.showLoading();
@@ -840,17 +840,17 @@ public partial class SubMenu:UIElement {
 
     void promotionClanMember(ItemView view)
     {
-        int num = (int)mItemView.userData;
+        int memberID = (int)mItemView.userData;
         DataMgr.pop.showLoading();
-        DataMgr.gameServer.promotionClanMember(num);
+        DataMgr.gameServer.promotionClanMember(memberID);
     }
 
 
     void demotionClanMember(ItemView view)
     {
-        int num = (int)mItemView.userData;
+        int memberID = (int)mItemView.userData;
         DataMgr.pop.showLoading();
-        DataMgr.gameServer.demotionClanMember(num);
+        DataMgr.gameServer.demotionClanMember(memberID);
     }
 
     void disbandClan(ItemView view)
@@ -872,7 +872,7 @@ public partial class SubMenu:UIElement {
         DataMgr.pop.contentText = DataMgr.localString("suredisbandclan?");
     }
 
-    void onDisbandClan(PopFrame.Button obj)
+    void onDisbandClan(PopFrame.Button btn)
     {
         onBtnClicked("Account_DisbandClan");
     }
@@ -888,12 +888,12 @@ public partial class SubMenu:UIElement {
         DataMgr.pop.showJoinClan(onShowClanlist, onJoinClanOK, 8, true);
     }
 
-    void onJoinClanOK(PopFrame.Button obj)
+    void onJoinClanOK(PopFrame.Button btn)
     {
         onBtnClicked("Account_JoinClan", DataMgr.pop.data(0));
     }
 
-    void onShowClanlist(PopFrame.Button obj)
+    void onShowClanlist(PopFrame.Button btn)
     {
         onBtnClicked("Account_ClanList");
     }
@@ -932,12 +932,12 @@ public partial class SubMenu:UIElement {
         DataMgr.pop.showActionWithMoney(null, onCreateClanOK, string.Format(DataMgr.localString("cost{0}silvercoinsnewclan"), money), 0, money); 
     }
 
-    void onCreateClanOK(PopFrame.Button obj)
+    void onCreateClanOK(PopFrame.Button btn)
     {
         DataMgr.pop.showInputName(onInputClanNameOK, 8, true);
     }
 
-    void onInputClanNameOK(PopFrame.Button obj)
+    void onInputClanNameOK(PopFrame.Button btn)
     {
         onBtnClicked("Account_CreateClan");
     }
@@ -953,12 +953,12 @@ public partial class SubMenu:UIElement {
     }
 
 
-    void onCreateRoomOK(PopFrame.Button obj)
+    void onCreateRoomOK(PopFrame.Button btn)
     {
         // Popup field 4 indexes DataMgr.roomValidModes to give the room mode.
-        int mode = (int)DataMgr.pop.data(4);
+        int modeIndex = (int)DataMgr.pop.data(4);
 
-        if (DataMgr.roomValidModes[mode] == Room.Mode.clan)
+        if (DataMgr.roomValidModes[modeIndex] == Room.Mode.clan)
         {
             if (DataMgr.gameServer.myPlyData.clan.id == 0)
             {
@@ -983,7 +983,7 @@ public partial class SubMenu:UIElement {
     }
 
 
-    void onInputPassOK(PopFrame.Button obj)
+    void onInputPassOK(PopFrame.Button btn)
     {
         onBtnClicked("RoomList_JoinWithPass");
     }
@@ -1148,7 +1148,7 @@ public partial class SubMenu:UIElement {
             case 1:
                 onBtnClicked("RoomList_Back");
                 break;
-            case 2:
+            case Mode.ITEMS:
                 onBtnClicked("MyItems_Back");
                 break;
             case 3:
@@ -1160,7 +1160,7 @@ public partial class SubMenu:UIElement {
             case 8:
                 onBtnClicked("Garage_Back");
                 break;
-            case 10:
+            case Mode.ROOM_FIRSTUI_CLAN:
                 onBtnClicked("RoomFirstUI_Back");
                 break;
             default:
@@ -1179,8 +1179,8 @@ public partial class SubMenu:UIElement {
 
     void onAcctBtnClicked()
     {
-        mode = Mode.SECURY;
-        refreshSecuryInfo();
+        mode = Mode.SECURITY;
+        refreshSecurityInfo();
     }
 
     void onMailBtnClicked()
@@ -1276,9 +1276,9 @@ public partial class SubMenu:UIElement {
     {
         mFlagTex = DataMgr.ctryFlag(DataMgr.gameServer.myPlyData.country);
 
-        if (mode == Mode.SECURY)
+        if (mode == Mode.SECURITY)
         {
-            refreshSecuryInfo();
+            refreshSecurityInfo();
         }
     }
 
@@ -1286,7 +1286,7 @@ public partial class SubMenu:UIElement {
     /// Rebuilds the security page: nickname, password, e-mail and the bag key, each with its
     /// action.
     /// </summary>
-    public void refreshSecuryInfo()
+    public void refreshSecurityInfo()
     {
         PlayerNetData data = DataMgr.gameServer.myPlyData;
 

@@ -46,7 +46,7 @@ public partial class SubMenu : UIElement
             if (entry.gfactor * entry.mi > 0 || entry.sfactor * entry.money > 0)
             {
                 if (entry.day > 0f)
-                    mShopList.setGrid(row, column++, Utility.timeToString(entry.day), new Action<GridView.Grid>(onShopExpiryClicked), new GridView.Data(entry.day));
+                    mShopList.setGrid(row, column++, Utility.timeToString(entry.day), onShopExpiryClicked, new GridView.Data(entry.day));
                 else
                     mShopList.setGrid(row, column++, Utility.timeToString(entry.day), new GridView.Data(entry.day));
             }
@@ -54,7 +54,7 @@ public partial class SubMenu : UIElement
                 mShopList.setGrid(row, column++, Utility.timeToString(entry.day), new GridView.Data(entry.day));
             mShopList.setGrid(row, column++, Utility.moneyToString(entry.money), new GridView.Data(entry.money));
             mShopList.setGrid(row, column++, Utility.moneyToString(entry.mi), new GridView.Data(entry.mi));
-            mShopList.setGrid(row, column++, "Buy", new Action<GridView.Grid>(onShopPreviewClicked), new GridView.Data(entry.tmpl));
+            mShopList.setGrid(row, column++, "Buy", onShopPreviewClicked, new GridView.Data(entry.tmpl));
         }
         // Sort on column 5, the last price column before the Buy button. The column layout above
         // must stay in this order or the default sort moves to another column.
@@ -87,7 +87,7 @@ public partial class SubMenu : UIElement
 
     private void updateItemLife()
     {
-        if (mode != 2)
+        if (mode != Mode.ITEMS)
             return;
 
         foreach (Slot entry in DataMgr.gameServer.slots)
@@ -104,7 +104,7 @@ public partial class SubMenu : UIElement
                 {
                     mItemList.setGrid(row, column++, "Expired", new GridView.Data(0));
 
-                    mItemList.setGrid(row, column++, "Renew", new Action<GridView.Grid>(onRenewClicked), new GridView.Data(1));
+                    mItemList.setGrid(row, column++, "Renew", onRenewClicked, new GridView.Data(1));
                 }
                 else
                     mItemList.setGrid(row, column++, Utility.timeToString(entry.life), new GridView.Data(entry.life));
@@ -173,7 +173,7 @@ public partial class SubMenu : UIElement
             {
                 mItemList.setGrid(row, column++, "Expired", new GridView.Data(0));
 
-                mItemList.setGrid(row, column++, "Renew", new Action<GridView.Grid>(onRenewClicked), new GridView.Data(1));
+                mItemList.setGrid(row, column++, "Renew", onRenewClicked, new GridView.Data(1));
             }
             else
             {
@@ -182,16 +182,16 @@ public partial class SubMenu : UIElement
                 if (prop.type.Equals("combine"))
                 {
                     if (DataMgr.isCombineable(entry.tmpl, out combine))
-                        mItemList.setGrid(row, column++, "Use", new Action<GridView.Grid>(onCombineClicked), new GridView.Data(combine.tmpl));
+                        mItemList.setGrid(row, column++, "Use", onCombineClicked, new GridView.Data(combine.tmpl));
                     else
                         mItemList.setGrid(row, column++, string.Empty, new GridView.Data(0));
                 }
                 else if (prop.type.Equals("skin") || prop.type.Equals("lacquer") || prop.type.Equals("decal"))
-                    mItemList.setGrid(row, column++, "Apply", new Action<GridView.Grid>(onEquipClicked), new GridView.Data(3));
+                    mItemList.setGrid(row, column++, "Apply", onEquipClicked, new GridView.Data(3));
                 else if (DataMgr.gameServer.usedProps.Contains(entry.tmpl))
                 {
                     if (!DataMgr.isDefaultProp(entry.tmpl))
-                        mItemList.setGrid(row, column++, "Unequip", new Action<GridView.Grid>(onUnequipClicked), new GridView.Data(0));
+                        mItemList.setGrid(row, column++, "Unequip", onUnequipClicked, new GridView.Data(0));
                     else
                         mItemList.setGrid(row, column++, "Equipped", new GridView.Data(0));
                 }
@@ -206,7 +206,7 @@ public partial class SubMenu : UIElement
                         // is not saleable at all. With every unit listed, e.g. num 3 and saled 3,
                         // the cell reads "On Sale".
                         if (entry.num - entry.saled > 0 || !DataMgr.Saleables.ContainsKey(entry.tmpl))
-                            mItemList.setGrid(row, column++, "Equip", new Action<GridView.Grid>(onEquipClicked), new GridView.Data(1));
+                            mItemList.setGrid(row, column++, "Equip", onEquipClicked, new GridView.Data(1));
                         else
                             mItemList.setGrid(row, column++, "On Sale", new GridView.Data(2));
                     }
@@ -219,7 +219,7 @@ public partial class SubMenu : UIElement
                     }
                 }
             }
-            mItemList.setGrid(row, column++, "Preview", new Action<GridView.Grid>(onItemPreviewClicked), new GridView.Data(entry));
+            mItemList.setGrid(row, column++, "Preview", onItemPreviewClicked, new GridView.Data(entry));
         }
 
         // Deleting happens after the slot loop, because mItemDatas cannot be changed while
@@ -247,12 +247,12 @@ public partial class SubMenu : UIElement
             if (DataMgr.gameServer.usedProps.Contains(tmpl))
                 mVIPList.setGrid(row, column++, "Equipped", new GridView.Data(0));
             else
-                mVIPList.setGrid(row, column++, "Equip", new Action<GridView.Grid>(onEquipClicked), new GridView.Data(1));
-            mVIPList.setGrid(row, column++, "Preview", new Action<GridView.Grid>(onItemPreviewClicked), null);
+                mVIPList.setGrid(row, column++, "Equip", onEquipClicked, new GridView.Data(1));
+            mVIPList.setGrid(row, column++, "Preview", onItemPreviewClicked, null);
         }
         // The character view is redrawn only in the inventory modes 2 and 13. The lists above are
         // still refreshed in every mode.
-        if (mode != 2 && mode != 13)
+        if (mode != Mode.ITEMS && mode != Mode.MARKET)
             return;
         showCurCharacter();
     }
@@ -265,11 +265,11 @@ public partial class SubMenu : UIElement
             return;
         if (mPlyTop10List.loading)
             return;
-        DateTime test = DateTime.FromBinary(HttpHandler.plyTop10LoadTime);
+        DateTime stamp = DateTime.FromBinary(HttpHandler.plyTop10LoadTime);
         // The stored stamp is shifted by the present local-minus-UTC offset. The offset is taken
         // now, not at the stamp's own date, so a stamp from before a daylight-saving change shows
         // one hour off.
-        DateTime loadTime = test + (DateTime.Now - DateTime.UtcNow);
+        DateTime loadTime = stamp + (DateTime.Now - DateTime.UtcNow);
         string text = string.Format("{0} : {1}", DataMgr.localString("thislistdatacreatedon"), loadTime.ToString("MM/dd/yy HH:mm:ss"));
         DataMgr.labelStyle.fontSize = Rector.fontSize(20);
         DataMgr.labelStyle.alignment = TextAnchor.UpperLeft;
@@ -287,8 +287,8 @@ public partial class SubMenu : UIElement
         // Same pattern as the player list: the stored load time is converted with FromBinary, then
         // the current local offset (DateTime.Now - DateTime.UtcNow) is added. The stamp is treated
         // as UTC and shown in the viewer's local time.
-        DateTime test = DateTime.FromBinary(HttpHandler.clanTop10LoadTime);
-        DateTime loadTime = test + (DateTime.Now - DateTime.UtcNow);
+        DateTime stamp = DateTime.FromBinary(HttpHandler.clanTop10LoadTime);
+        DateTime loadTime = stamp + (DateTime.Now - DateTime.UtcNow);
         string text = string.Format("{0} : {1}", DataMgr.localString("thislistdatacreatedon"), loadTime.ToString("MM/dd/yy HH:mm:ss"));
         DataMgr.labelStyle.fontSize = Rector.fontSize(20);
         DataMgr.labelStyle.alignment = TextAnchor.UpperLeft;
@@ -310,7 +310,7 @@ public partial class SubMenu : UIElement
 
     private void onTop10MenuIndexChanged(int index)
     {
-        if (mode != 5)
+        if (mode != Mode.TOP10)
             return;
         if (index == 0)
             onShowPlayerTop10List();
@@ -342,10 +342,10 @@ public partial class SubMenu : UIElement
             HttpServer.requestHttpsGet("clantop10");
     }
 
-    public void onGetPlayerTop10(bool successed)
+    public void onGetPlayerTop10(bool succeeded)
     {
         mPlyTop10List.loading = false;
-        if (!successed)
+        if (!succeeded)
             return;
         foreach (Hashtable ply in (DataMgr.top10["plyTop10"] as Hashtable).Values)
         {
@@ -402,22 +402,22 @@ public partial class SubMenu : UIElement
             // The add-friend button appears only for other players who are not already friends.
             // refreshFriendList rewrites this same cell at index 6.
             if (!isFriend && !isMe)
-                mPlyTop10List.setGrid(row, column++, "+", new Action<GridView.Grid>(onAddFriend), new GridView.Data(id));
+                mPlyTop10List.setGrid(row, column++, "+", onAddFriend, new GridView.Data(id));
             else
                 mPlyTop10List.setGrid(row, column++, string.Empty, null, null);
             if (isMe)
                 mPlyTop10List.setGrid(row, column++, string.Empty, null, null);
             else
-                mPlyTop10List.setGrid(row, column++, "view", new Action<GridView.Grid>(onViewPlayerClicked), new GridView.Data(id));
+                mPlyTop10List.setGrid(row, column++, "view", onViewPlayerClicked, new GridView.Data(id));
         }
         mPlyTop10List.setSortIndex(0);
         mPlyTop10List.sortInverse();
     }
 
-    public void onGetClanTop10(bool successed)
+    public void onGetClanTop10(bool succeeded)
     {
         mClanTop10List.loading = false;
-        if (!successed)
+        if (!succeeded)
             return;
         foreach (Hashtable clan in (DataMgr.top10["clanTop10"] as Hashtable).Values)
         {
@@ -446,7 +446,7 @@ public partial class SubMenu : UIElement
             mClanTop10List.setGrid(row, column++, lose.ToString(), new GridView.Data(lose));
             mClanTop10List.setGrid(row, column++, string.Format("{0}/{1}", memCount, capacity), new GridView.Data(memCount));
             if (!haveClan)
-                mClanTop10List.setGrid(row, column++, "Join", new Action<GridView.Grid>(onJoinClanFromClanTop10), new GridView.Data(name));
+                mClanTop10List.setGrid(row, column++, "Join", onJoinClanFromClanTop10, new GridView.Data(name));
             else
                 mClanTop10List.setGrid(row, column++, string.Empty, null, null);
         }
@@ -456,7 +456,7 @@ public partial class SubMenu : UIElement
 
     public void refreshFriendList()
     {
-        if (mode == 5)
+        if (mode == Mode.TOP10)
         {
             mPlyTop10List.loading = false;
             foreach (Hashtable ply in (DataMgr.top10["plyTop10"] as Hashtable).Values)
@@ -474,7 +474,7 @@ public partial class SubMenu : UIElement
                     // that layout changes.
                     column += 6;
                     if (!isFriend && !isMe)
-                        mPlyTop10List.setGrid(row, column++, "+", new Action<GridView.Grid>(onAddFriend), new GridView.Data(id));
+                        mPlyTop10List.setGrid(row, column++, "+", onAddFriend, new GridView.Data(id));
                     else
                         mPlyTop10List.setGrid(row, column++, string.Empty, null, new GridView.Data(string.Empty));
                 }
@@ -534,16 +534,15 @@ public partial class SubMenu : UIElement
                         GridView.Grid grid = mRelationList.setGrid(row, column++, "Offline", new GridView.Data(-2));
                         grid.col = DataMgr.halfWhiteSolid;
                         grid.corner_lt = null;
-                        mRelationList.setGrid(row, column++, "-", new Action<GridView.Grid>(onDelFriend), new GridView.Data(id));
+                        mRelationList.setGrid(row, column++, "-", onDelFriend, new GridView.Data(id));
                         mRelationList.setGrid(row, column++, string.Empty, null, new GridView.Data(string.Empty));
                     }
                     else
                     {
                         int room = relation.intValue("room");
-                        // This local mode hides the menu's mode field for the rest of this block.
-                        // It indexes roomValidModes, so an out-of-range value from the server
+                        // roomMode indexes roomValidModes, so an out-of-range value from the server
                         // would throw.
-                        int mode = relation.intValue("mode");
+                        int roomMode = relation.intValue("mode");
                         string svr = relation.stringValue("server");
                         GridView.Corner corner = new GridView.Corner();
                         corner.text = svr;
@@ -554,20 +553,20 @@ public partial class SubMenu : UIElement
                         if (room > 0)
                         {
                             GridView.Corner modeCorner = new GridView.Corner();
-                            modeCorner.text = DataMgr.localString("mapmode_" + DataMgr.roomValidModes[mode]);
+                            modeCorner.text = DataMgr.localString("mapmode_" + DataMgr.roomValidModes[roomMode]);
                             modeCorner.style.normal.textColor = Color.cyan;
                             modeCorner.style.alignment = TextAnchor.LowerLeft;
                             modeCorner.style.fontSize = Rector.fontSize(12);
-                            GridView.Grid roomGrid = mRelationList.setGrid(row, column++, DataMgr.localString("Room") + room, new GridView.Data(mode));
+                            GridView.Grid roomGrid = mRelationList.setGrid(row, column++, DataMgr.localString("Room") + room, new GridView.Data(roomMode));
                             roomGrid.col = Color.white;
                             roomGrid.corner_lt = modeCorner;
-                            mRelationList.setGrid(row, column++, "-", new Action<GridView.Grid>(onDelFriend), new GridView.Data(id));
-                            mRelationList.setGrid(row, column++, "Join", new Action<GridView.Grid>(onJoinFriend), new GridView.Data(id));
+                            mRelationList.setGrid(row, column++, "-", onDelFriend, new GridView.Data(id));
+                            mRelationList.setGrid(row, column++, "Join", onJoinFriend, new GridView.Data(id));
                         }
                         else
                         {
                             mRelationList.setGrid(row, column++, "Online", new GridView.Data(-1)).col = Color.white;
-                            mRelationList.setGrid(row, column++, "-", new Action<GridView.Grid>(onDelFriend), new GridView.Data(id));
+                            mRelationList.setGrid(row, column++, "-", onDelFriend, new GridView.Data(id));
                             mRelationList.setGrid(row, column++, string.Empty, null, new GridView.Data(string.Empty));
                         }
                     }

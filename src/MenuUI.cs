@@ -504,11 +504,11 @@ public class MenuUI : UIBase
                 return;
             }
 
-            // The slot layout for room creation is: 0 id, 1 name, 2 player-count index, 3 time
-            // index, 4 mode index, 6 map, 7 sub-mode index.
-            int roomID = (int)DataMgr.pop.data(0);
-            string roomName = (string)DataMgr.pop.data(1);
-            string roomMap = (string)DataMgr.pop.data(6);
+            // The slot layout for room creation is: 0 map index, 1 password, 2 player-count index,
+            // 3 time index, 4 mode index, 6 room name, 7 sub-mode index.
+            int mapIndex = (int)DataMgr.pop.data(0);
+            string pass = (string)DataMgr.pop.data(1);
+            string roomName = (string)DataMgr.pop.data(6);
             int plyRank = (int)DataMgr.pop.data(2);
             int timeRank = (int)DataMgr.pop.data(3);
             int modeRank = (int)DataMgr.pop.data(4);
@@ -524,9 +524,9 @@ public class MenuUI : UIBase
 
             DataMgr.pop.showLoadFrame();
             DataMgr.gameServer.createRoom(
-                roomMap,
-                roomID,
                 roomName,
+                mapIndex,
+                pass,
                 plyRank,
                 timeRank,
                 modeRank,

@@ -2094,10 +2094,10 @@ public class GameServer : MonoBehaviour
 			{
 				int id = pkt.readInt32();
 				int reward = pkt.readInt32();
-				int exp = pkt.readInt32();
-				int combo = pkt.readInt32();
+				int count = pkt.readInt32();
+				int day = pkt.readInt32();
 				if (GameMaster.Instance != null)
-					GameMaster.Instance.onKillingReward(id, reward, exp, combo);
+					GameMaster.Instance.onKillingReward(id, reward, count, day);
 			}
 			break;
 		case NetCode.CMD_RECV.USER_FINDPASS:

@@ -406,7 +406,7 @@ public class GameMaster : MonoBehaviour {
 			this.clear();
 			gameServer.exitRoom();
 			gameServer.requestServerInfo();
-			gameServer.mode = 1;
+			gameServer.mode = GameServer.GAME_MODE_SINGLE;
 			gameServer.requestMyItems();
 			SceneManager.LoadScene("MainMenu");
 		}
@@ -422,9 +422,9 @@ public class GameMaster : MonoBehaviour {
 			gameServer.exitRoom();
 			gameServer.requestMyItems();
 			gameServer.requestServerInfo();
-			gameServer.mode = 2;
+			gameServer.mode = GameServer.GAME_MODE_MULTI;
 		} else {
-			gameServer.mode = 4;
+			gameServer.mode = GameServer.GAME_MODE_STARTUP;
 		}
 		SceneManager.LoadScene("MainMenu");
 		DataMgr.btnClickedSound = null;
